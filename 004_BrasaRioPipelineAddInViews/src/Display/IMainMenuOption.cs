@@ -1,0 +1,7 @@
+namespace BrasaRio.Pipeline.AddInViews.Display
+{
+    public interface IMainMenuOption : IOption
+    {
+        string MainMenuText { get; }
+    }
+}

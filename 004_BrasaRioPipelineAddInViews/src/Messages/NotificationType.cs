@@ -1,0 +1,12 @@
+namespace BrasaRio.Pipeline.AddInViews.Messages
+{
+    /// <summary>
+    /// Severity passed to ShowNotification.
+    /// </summary>
+    public enum NotificationType
+    {
+        Warning,
+        Error,
+        General
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrasaRio.Pipeline.AddInViews.Models.Search
+{
+    /// <summary>
+    /// Only two comparisons exist for file size.
+    /// </summary>
+    public enum FileSizeSearchOperator
+    {
+        GreaterOrEquals,
+        Less
+    }
+}

@@ -1,0 +1,12 @@
+namespace BrasaRio.Pipeline.AddInViews
+{
+    /// <summary>
+    /// Chooses which set of tags SelectTags offers.
+    /// </summary>
+    public enum TagSelectionType
+    {
+        DocumentTags,
+        FolderTags,
+        MergeTags
+    }
+}

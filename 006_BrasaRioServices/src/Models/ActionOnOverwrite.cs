@@ -1,0 +1,10 @@
+namespace BrasaRio.Services.Models
+{
+    public enum ActionOnOverwrite
+    {
+        None,
+        Skip,
+        Overwrite,
+        SaveAs
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrasaRio.Services.Models
+{
+    public enum ActionOnUncheckout
+    {
+        None,
+        DiscardChanges,
+        Skip,
+        SetTags
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrasaRio.Services.Models.Administration.Templates
+{
+    public enum TemplateItemType
+    {
+        Template,
+        Document,
+        Folder
+    }
+}

@@ -1,0 +1,12 @@
+namespace BrasaRio.Services.Models.Preferences
+{
+    public enum DateFormatType
+    {
+        Local,
+
+        /// <summary>
+        /// ISO-8601
+        /// </summary>
+        Raw
+    }
+}

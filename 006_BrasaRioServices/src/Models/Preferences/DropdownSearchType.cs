@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace BrasaRio.Services.Models.Preferences
+{
+    public enum DropdownSearchType
+    {
+        [Description("None")]
+        None,
+
+        [Description("Defalut")]
+        Defalut,
+
+        [Description("Sticky")]
+        Sticky
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrasaRio.Services.Models.Preferences
+{
+    public enum FormatTextType
+    {
+        RichText,
+
+        Simplpe,
+
+        Choose
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace BrasaRio.Services.Models.Preferences
+{
+    public enum LoggingType
+    {
+        [Description("Warnings and Errors")]
+        WarningsAndErrors,
+
+        [Description("Simple Tracing")]
+        Simple,
+
+        [Description("Full")]
+        Full
+    }
+}

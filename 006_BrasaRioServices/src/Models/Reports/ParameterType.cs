@@ -1,0 +1,9 @@
+namespace BrasaRio.Services.Models.Reports
+{
+    public enum ParameterType
+    {
+        Parameter,
+
+        Column
+    }
+}

@@ -1,0 +1,15 @@
+namespace BrasaRio.Services.Models.Reports
+{
+    public enum ReportColumnType
+    {
+        Text,
+
+        Date,
+
+        Integer,
+
+        Float,
+
+        Boolean
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrasaRio.Services.Models.Search
+{
+    public enum FileSizeSearchOperator
+    {
+        GreaterOrEquals,
+
+        Less
+    }
+}

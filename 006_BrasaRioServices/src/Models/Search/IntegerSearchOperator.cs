@@ -1,0 +1,11 @@
+namespace BrasaRio.Services.Models.Search
+{
+    public enum IntegerSearchOperator
+    {
+        Equals,
+
+        GreaterOrEquals,
+
+        LessOrEquals
+    }
+}

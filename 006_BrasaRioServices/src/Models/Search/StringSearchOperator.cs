@@ -1,0 +1,13 @@
+namespace BrasaRio.Services.Models.Search
+{
+    public enum StringSearchOperator
+    {
+        Contains,
+
+        Begins,
+
+        Ends,
+
+        Is
+    }
+}

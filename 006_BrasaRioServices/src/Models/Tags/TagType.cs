@@ -1,0 +1,19 @@
+namespace BrasaRio.Services.Models.Tags
+{
+    public enum TagType
+    {
+        String,
+
+        Date,
+
+        Integer,
+
+        Decimal,
+
+        UserName,
+
+        FileSize,
+
+        Template
+    }
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace BrasaRio.Services.Models.UsersAndGroups
+{
+    public enum LicencedType
+    {
+        [Description("Named User")]
+        NamedUser,
+
+        [Description("Floating User")]
+        FloatingUser
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrasaRio.Services.Models
+{
+    public enum ViewType
+    {
+        Personal,
+
+        Shared
+    }    
+}

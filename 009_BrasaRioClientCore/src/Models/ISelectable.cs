@@ -1,0 +1,10 @@
+namespace BrasaRio.Client.Core.Models
+{
+    /// <summary>
+    /// Selection state for items shown in selectable lists.
+    /// </summary>
+    public interface ISelectable
+    {
+        bool IsSelected { get; set; }
+    }
+}

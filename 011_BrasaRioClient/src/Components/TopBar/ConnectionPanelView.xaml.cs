@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace BrasaRio.Client.Components.TopBar
+{
+	public partial class ConnectionPanelView : UserControl
+	{
+		/// <summary>
+		/// Generated XAML initialization must run before the control is used.
+		/// </summary>
+		public ConnectionPanelView()
+		{
+			InitializeComponent();
+
+		}
+	}
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Windows.Data;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Markup;
+using Autofac;
+using BrasaRio.Client.Code;
+using BrasaRio.Client.Core.Messages;
+using BrasaRio.Client.Core.Models;
+using BrasaRio.Client.Helpers;
+using BrasaRio.Services.Abstracts;
+
+namespace BrasaRio.Client.Converters
+{
+    /// <summary>
+    /// Returns the shell icon for a document's file extension, cached per size and extension.
+    /// </summary>
+    public class IconApplicationConverter : MarkupExtension, IValueConverter
+    {
+        private static IFileSystemHelper fileSystemHelper;
+        private static IconApplicationConverter converter;
+        private string imagesFolder;
+        private Dictionary<string, ImageSource> cachedImages;
+        private Dictionary<string, ImageSource> cachedIcons;
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value is MasterDocumentItem masterDocumentItem)
+            {
+                return GetImage(masterDocumentItem);
+            }
+            return "";
+        }
+
+        private ImageSource GetImage(MasterDocumentItem masterDocumentItem)
+        {
+            // The name must contain a dot; without one LastIndexOf returns -1 and Substring
+            // throws. For "report.pdf" the key is "1.pdf".
+            var extension = "1" + masterDocumentItem.Name.Substring(masterDocumentItem.Name.LastIndexOf('.'));
+            var size = 1;
+            // Maps pixel size to the index IconExtractor expects; any size other than 16, 32, 64
+            // or 256 falls back to 1, same as 16.
+            switch (masterDocumentItem.IconSize)
+            {
+                case 16:
+                    size = 1;
+                    break;
+                case 32:
+                    size = 0;
+                    break;
+                case 64:
+                    size = 2;
+                    break;
+                case 256:
+                    size = 4;
+                    break;
+            }
+            // Example: a 64-pixel pdf gives key "2_1.pdf".
+            var compoundSize = size + "_" + extension;
+            if (cachedImages.ContainsKey(compoundSize))
+            {
+                return cachedImages[compoundSize];
+            }
+            var imageSource = IconExtractor.GetImageSource(extension, size);
+            cachedImages.Add(compoundSize, imageSource);
+            return imageSource;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            fileSystemHelper = ServiceProviders.Container.Resolve<IFileSystemHelper>();
+            // Clears the cache when a connection reports a different images folder, so icons from
+            // the previous folder are not reused.
+            ServiceProviders.Container.Resolve<IMessageHub>().Messages<ConnectionChanged>().Subscribe(e =>
+            {
+                if (e.IsConnected)
+                {
+                    if (fileSystemHelper?.ImagesDataFolder != imagesFolder)
+                    {
+                        imagesFolder = fileSystemHelper?.ImagesDataFolder;
+                        cachedImages = new Dictionary<string, ImageSource>();
+                    }
+                }
+            });
+            // Each XAML use resets the cache and adds another subscription, while the static field
+            // keeps returning the first instance.
+            cachedImages = new Dictionary<string, ImageSource>();
+            return converter ?? (converter = this);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace BrasaRio.Client.Dialogs
+{
+    using BrasaRio.Client.Core.Annotations;
+
+    [UsedImplicitly]
+    public partial class InformationView
+    {
+        /// <summary>
+        /// Instantiated by view convention rather than direct code references.
+        /// </summary>
+        public InformationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using Caliburn.Micro;
+using BrasaRio.Client.Core.Concrete.Components;
+using BrasaRio.Client.Core.Concrete.Dialogs;
+using BrasaRio.Services.Abstracts;
+
+namespace BrasaRio.Client.Dialogs;
+
+/// <inheritdoc cref="IDeactivate" />
+/// <inheritdoc cref="BaseQuickLookViewModel" />
+public class QuickLookViewModel(
+    object parameters,
+    IFoldersService foldersService,
+    IDocumentsService documentsService,
+    IMessageHub messageHub,
+    DocumentPreviewModel previewModel,
+    IUiPreferencesService uiPreferencesService)
+    : BaseQuickLookViewModel(parameters, foldersService, documentsService, messageHub, previewModel,
+        uiPreferencesService), IDeactivate
+{
+    /// <inheritdoc />
+    public event EventHandler<DeactivationEventArgs>? AttemptingDeactivation;
+
+    /// <inheritdoc />
+    public event EventHandler<DeactivationEventArgs>? Deactivated;
+
+
+    /// <inheritdoc />
+    public void Deactivate(bool close)
+    {
+        IsActive = false;
+        // Dropping the preview model lets the previewed document's resources be freed once the
+        // dialog goes away.
+        PreviewModel = null;
+        // Deactivated is raised on every call, whatever the close argument, and
+        // AttemptingDeactivation is never raised here.
+        Deactivated?.Invoke(this, new DeactivationEventArgs());
+
+        // Only attachments publish a request, and they do so after the Deactivated subscribers
+        // have run.
+        if (IsAttachment)
+        {
+            PublishSetAttachmentRequest();
+        }
+    }
+}

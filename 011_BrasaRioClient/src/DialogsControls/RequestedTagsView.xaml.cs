@@ -1,0 +1,18 @@
+namespace BrasaRio.Client.DialogsControls
+{
+	using System.Windows.Controls;
+
+	/// <summary>
+	/// RequestedTagsView.xaml 的交互逻辑
+	/// </summary>
+	public partial class RequestedTagsView : UserControl
+	{
+		/// <summary>
+		/// Only loads the XAML; this view has no code-behind logic of its own.
+		/// </summary>
+		public RequestedTagsView()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace BrasaRio.Client.DialogsControls
+{
+	using System.Windows.Controls;
+
+	/// <summary>
+	/// UpdateTagsControlView.xaml 的交互逻辑
+	/// </summary>
+	public partial class UpdateTagsControlView : UserControl
+	{
+		/// <summary>
+		/// Only loads the XAML; this view has no code-behind logic of its own.
+		/// </summary>
+		public UpdateTagsControlView() => InitializeComponent();
+	}
+}

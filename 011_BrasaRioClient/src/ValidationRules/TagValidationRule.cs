@@ -1,0 +1,64 @@
+using System.Globalization;
+using System.Windows.Controls;
+using BrasaRio.Services.Models.Tags;
+
+namespace BrasaRio.Client.ValidationRules
+{
+    /// <summary>
+    /// Checks a tag field's text against the rules for Wrapper.TagType. Wrapper must be set before
+    /// Validate runs.
+    /// </summary>
+    public class TagValidationRule : BaseValidationRule
+    {
+        public InternalWrapper Wrapper { get; set; }
+
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+        {
+            var v = GetBoundValue(value);
+
+            // A null bound value becomes an empty string, so it counts as empty for the required
+            // checks.
+            string s = string.Empty;
+            if (v != null)
+            {
+                s = v.ToString();
+            }
+
+            switch (Wrapper.TagType)
+            {
+                case TagType.TextLine:
+                case TagType.Choice:
+                    // Text-line and choice tags accept any text. They fail only when the field is
+                    // required and empty.
+                    return new ValidationResult(!Wrapper.IsNotEmpty || !string.IsNullOrEmpty(s), "Field is required.");
+                case TagType.Integer:
+                case TagType.DDChoice:
+                    if (Wrapper.IsNotEmpty && string.IsNullOrEmpty(s))
+                    {
+                        return new ValidationResult(false, "Field is required.");
+                    }
+
+                    {
+                        // An empty value reaching this point still fails, because int.TryParse
+                        // rejects an empty string.
+                        return new ValidationResult(int.TryParse(s, out _), "Field is not a valid interger");
+                    }
+
+                case TagType.Decimal:
+                    if (Wrapper.IsNotEmpty && string.IsNullOrEmpty(s))
+                    {
+                        return new ValidationResult(false, "Field is required.");
+                    }
+
+                    {
+                        // Parsing uses the current thread culture's number format.
+                        return new ValidationResult(decimal.TryParse(s, out _), "Field is not a valid decimal");
+                    }
+
+                default:
+                    // Any other tag type always passes.
+                    return new ValidationResult(true, "Field is required.");
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Microsoft.IO;
+using System.Threading.Tasks;
+
+namespace BrasaRio.Plugin.BundleExport
+{
+    public class PDFBase
+    {
+        public PDFBase()
+        {
+        }
+
+        /// <summary>
+        /// One shared pool of recyclable memory streams serves every subclass instance.
+        /// </summary>
+        protected static RecyclableMemoryStreamManager rmsManager = Task.Run(() =>
+        {
+            return new RecyclableMemoryStreamManager();
+
+        }).GetAwaiter().GetResult();
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrasaRio.WebDavClient.Models
+{
+    public enum ConnectionType
+    {
+        Digest,
+        Adfs
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrasaRio.WebDavClient.Models
+{
+    public enum FoundObjectType
+    {
+        Folder,
+        Document
+    }
+}
