@@ -1,0 +1,9 @@
+namespace BrasaRio.Pipeline.HostViews.Extensions
+{
+    /// <summary>
+    /// Base of the extensions a plugin offers.
+    /// </summary>
+    public interface IExtension
+    {
+    }
+}
