@@ -242,8 +242,8 @@ namespace BrasaRio.Pipeline.AddInAdapters
             // integer, throws before the host shows anything.
             switch (type)
             {
-                case NotificationType.Info:
-                    convertedType = AddInContracts.Messages.NotificationType.Info;
+                case NotificationType.General:
+                    convertedType = AddInContracts.Messages.NotificationType.General;
                     break;
                 case NotificationType.Warning:
                     convertedType = AddInContracts.Messages.NotificationType.Warning;
@@ -531,12 +531,12 @@ namespace BrasaRio.Pipeline.AddInAdapters
         {
             switch (selectionType)
             {
-                case TagSelectionType.OnlyDocuments:
-                    return AddInContracts.TagSelectionType.OnlyDocuments;
-                case TagSelectionType.OnlyFolders:
-                    return AddInContracts.TagSelectionType.OnlyFolders;
-                case TagSelectionType.DocumentsAndFolders:
-                    return AddInContracts.TagSelectionType.DocumentsAndFolders;
+                case TagSelectionType.DocumentTags:
+                    return AddInContracts.TagSelectionType.DocumentTags;
+                case TagSelectionType.FolderTags:
+                    return AddInContracts.TagSelectionType.FolderTags;
+                case TagSelectionType.MergeTags:
+                    return AddInContracts.TagSelectionType.MergeTags;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(selectionType), selectionType, null);
             }

@@ -46,16 +46,16 @@ namespace BrasaRio.Pipeline.AddInAdapters
 				// the view enum without a case here makes this getter throw.
 				switch (view.Type)
 				{
-					case AddInViews.PluginType.General:
-						return PluginType.General;
-					case AddInViews.PluginType.ProgressReport:
-						return PluginType.ProgressReport;
-					case AddInViews.PluginType.WhereUsed:
-						return PluginType.WhereUsed;
-					case AddInViews.PluginType.Where:
-						return PluginType.Where;
-					case AddInViews.PluginType.Merge:
-						return PluginType.Merge;
+					case AddInViews.PluginType.UI:
+						return PluginType.UI;
+					case AddInViews.PluginType.Background:
+						return PluginType.Background;
+					case AddInViews.PluginType.CustomFooter:
+						return PluginType.CustomFooter;
+					case AddInViews.PluginType.UnpackEmail:
+						return PluginType.UnpackEmail;
+					case AddInViews.PluginType.MergeTags:
+						return PluginType.MergeTags;
 					case AddInViews.PluginType.Compare:
 						return PluginType.Compare;
 					default:
@@ -79,7 +79,7 @@ namespace BrasaRio.Pipeline.AddInAdapters
 		/// </summary>
 		public DisplayOptions DisplayOptions
 		{
-			get { return view.DisplayOptions; }
+			get { return (DisplayOptions)view.DisplayOptions; }
 		}
 
 		/// <summary>
@@ -94,7 +94,7 @@ namespace BrasaRio.Pipeline.AddInAdapters
 			// The plugin is queried once, and the result is wrapped only when its runtime type
 			// matches the requested option, so a provider of the wrong kind yields null rather
 			// than a mismatched adapter.
-			var result = view.FindDisplayOption(option);
+			var result = view.FindDisplayOption((AddInViews.Display.DisplayOptions)option);
 
 			if (option == DisplayOptions.MainMenu)
 			{

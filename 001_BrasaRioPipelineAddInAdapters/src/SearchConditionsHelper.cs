@@ -94,16 +94,16 @@ namespace BrasaRio.Pipeline.AddInAdapters
 		{
 			switch (searchOperator)
 			{
-				case AddInViews.Models.Search.ContentSearchOperator.None:
-					return ContentSearchOperator.None;
+				case AddInViews.Models.Search.ContentSearchOperator.AnyWord:
+					return ContentSearchOperator.AnyWord;
 				case AddInViews.Models.Search.ContentSearchOperator.AllWords:
 					return ContentSearchOperator.AllWords;
-				case AddInViews.Models.Search.ContentSearchOperator.Exact:
-					return ContentSearchOperator.Exact;
-				case AddInViews.Models.Search.ContentSearchOperator.Phonetic:
-					return ContentSearchOperator.Phonetic;
-				case AddInViews.Models.Search.ContentSearchOperator.RightTruncated:
-					return ContentSearchOperator.RightTruncated;
+				case AddInViews.Models.Search.ContentSearchOperator.Phrase:
+					return ContentSearchOperator.Phrase;
+				case AddInViews.Models.Search.ContentSearchOperator.Advanced:
+					return ContentSearchOperator.Advanced;
+				case AddInViews.Models.Search.ContentSearchOperator.QuickSearch:
+					return ContentSearchOperator.QuickSearch;
 			}
 
 			// Any operator value without a case, including a value newly added to the view enum,
@@ -119,16 +119,16 @@ namespace BrasaRio.Pipeline.AddInAdapters
 					return DateSearchOperator.After;
 				case AddInViews.Models.Search.DateSearchOperator.Before:
 					return DateSearchOperator.Before;
-				case AddInViews.Models.Search.DateSearchOperator.Between:
-					return DateSearchOperator.Between;
-				case AddInViews.Models.Search.DateSearchOperator.GreaterThanOrEqual:
-					return DateSearchOperator.GreaterThanOrEqual;
-				case AddInViews.Models.Search.DateSearchOperator.LessThanOrEqual:
-					return DateSearchOperator.LessThanOrEqual;
-				case AddInViews.Models.Search.DateSearchOperator.OnlyBefore:
-					return DateSearchOperator.OnlyBefore;
-				case AddInViews.Models.Search.DateSearchOperator.OnlyAfter:
-					return DateSearchOperator.OnlyAfter;
+				case AddInViews.Models.Search.DateSearchOperator.Exactly:
+					return DateSearchOperator.Exactly;
+				case AddInViews.Models.Search.DateSearchOperator.ThisWeek:
+					return DateSearchOperator.ThisWeek;
+				case AddInViews.Models.Search.DateSearchOperator.LastWeek:
+					return DateSearchOperator.LastWeek;
+				case AddInViews.Models.Search.DateSearchOperator.ThisMonth:
+					return DateSearchOperator.ThisMonth;
+				case AddInViews.Models.Search.DateSearchOperator.LastMonth:
+					return DateSearchOperator.LastMonth;
 			}
 
 			throw new ArgumentOutOfRangeException(nameof(searchOperator), searchOperator, null);
@@ -138,10 +138,10 @@ namespace BrasaRio.Pipeline.AddInAdapters
 		{
 			switch (searchOperator)
 			{
-				case AddInViews.Models.Search.FileSizeSearchOperator.Maximum:
-					return FileSizeSearchOperator.Maximum;
-				case AddInViews.Models.Search.FileSizeSearchOperator.Minimum:
-					return FileSizeSearchOperator.Minimum;
+				case AddInViews.Models.Search.FileSizeSearchOperator.Less:
+					return FileSizeSearchOperator.Less;
+				case AddInViews.Models.Search.FileSizeSearchOperator.GreaterOrEquals:
+					return FileSizeSearchOperator.GreaterOrEquals;
 			}
 
 			throw new ArgumentOutOfRangeException(nameof(searchOperator), searchOperator, null);
@@ -172,12 +172,12 @@ namespace BrasaRio.Pipeline.AddInAdapters
 		{
 			switch (searchOperator)
 			{
-				case AddInViews.Models.Search.IntegerSearchOperator.EqualTo:
-					return IntegerSearchOperator.EqualTo;
-				case AddInViews.Models.Search.IntegerSearchOperator.LessThanOrEqual:
-					return IntegerSearchOperator.LessThanOrEqual;
-				case AddInViews.Models.Search.IntegerSearchOperator.GreaterThanOrEqual:
-					return IntegerSearchOperator.GreaterThanOrEqual;
+				case AddInViews.Models.Search.IntegerSearchOperator.Equals:
+					return IntegerSearchOperator.Equals;
+				case AddInViews.Models.Search.IntegerSearchOperator.LessOrEquals:
+					return IntegerSearchOperator.LessOrEquals;
+				case AddInViews.Models.Search.IntegerSearchOperator.GreaterOrEquals:
+					return IntegerSearchOperator.GreaterOrEquals;
 			}
 
 			throw new ArgumentOutOfRangeException(nameof(searchOperator), searchOperator, null);
@@ -187,12 +187,12 @@ namespace BrasaRio.Pipeline.AddInAdapters
 		{
 			switch (objectType)
 			{
-				case AddInViews.Models.Search.SearchedObjectType.Documents:
-					return SearchedObjectType.Documents;
-				case AddInViews.Models.Search.SearchedObjectType.Versions:
-					return SearchedObjectType.Versions;
-				case AddInViews.Models.Search.SearchedObjectType.All:
-					return SearchedObjectType.All;
+				case AddInViews.Models.Search.SearchedObjectType.Files:
+					return SearchedObjectType.Files;
+				case AddInViews.Models.Search.SearchedObjectType.Folders:
+					return SearchedObjectType.Folders;
+				case AddInViews.Models.Search.SearchedObjectType.Both:
+					return SearchedObjectType.Both;
 			}
 
 			throw new ArgumentOutOfRangeException(nameof(objectType), objectType, null);
@@ -202,10 +202,10 @@ namespace BrasaRio.Pipeline.AddInAdapters
 		{
 			switch (searchType)
 			{
-				case AddInViews.Models.Search.SearchType.Advanced:
-					return SearchType.Advanced;
-				case AddInViews.Models.Search.SearchType.Quick:
-					return SearchType.Quick;
+				case AddInViews.Models.Search.SearchType.All:
+					return SearchType.All;
+				case AddInViews.Models.Search.SearchType.Any:
+					return SearchType.Any;
 			}
 
 			throw new ArgumentOutOfRangeException(nameof(searchType), searchType, null);
@@ -215,14 +215,14 @@ namespace BrasaRio.Pipeline.AddInAdapters
 		{
 			switch (searchOperator)
 			{
-				case AddInViews.Models.Search.StringSearchOperator.Equal:
-					return StringSearchOperator.Equal;
+				case AddInViews.Models.Search.StringSearchOperator.Is:
+					return StringSearchOperator.Is;
 				case AddInViews.Models.Search.StringSearchOperator.Contains:
 					return StringSearchOperator.Contains;
-				case AddInViews.Models.Search.StringSearchOperator.StartsWith:
-					return StringSearchOperator.StartsWith;
-				case AddInViews.Models.Search.StringSearchOperator.EndsWith:
-					return StringSearchOperator.EndsWith;
+				case AddInViews.Models.Search.StringSearchOperator.Begins:
+					return StringSearchOperator.Begins;
+				case AddInViews.Models.Search.StringSearchOperator.Ends:
+					return StringSearchOperator.Ends;
 			}
 
 			throw new ArgumentOutOfRangeException(nameof(searchOperator), searchOperator, null);

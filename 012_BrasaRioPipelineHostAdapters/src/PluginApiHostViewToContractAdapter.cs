@@ -277,8 +277,8 @@ namespace BrasaRio.Pipeline.HostAdapters
 
             switch (type)
             {
-                case NotificationType.Info:
-                    notificationType = BrasaRio.Pipeline.HostViews.Messages.NotificationType.Info;
+                case NotificationType.General:
+                    notificationType = BrasaRio.Pipeline.HostViews.Messages.NotificationType.General;
                     break;
 
                 case NotificationType.Error:
@@ -574,14 +574,14 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             switch (selectionType)
             {
-                case TagSelectionType.All:
-                    return TagSelectionTypeHv.All;
+                case TagSelectionType.MergeTags:
+                    return TagSelectionTypeHv.MergeTags;
 
-                case TagSelectionType.Folders:
-                    return TagSelectionTypeHv.Folders;
+                case TagSelectionType.FolderTags:
+                    return TagSelectionTypeHv.FolderTags;
 
-                case TagSelectionType.Documents:
-                    return TagSelectionTypeHv.Documents;
+                case TagSelectionType.DocumentTags:
+                    return TagSelectionTypeHv.DocumentTags;
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(selectionType), selectionType, null);

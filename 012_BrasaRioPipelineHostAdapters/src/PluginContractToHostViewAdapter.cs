@@ -41,18 +41,18 @@ namespace BrasaRio.Pipeline.HostAdapters
                 // without a case here throws, so a new contract kind needs its own case.
                 switch (contract.Type)
                 {
-                    case AddInContracts.PluginType.Display:
-                        return PluginType.Display;
-                    case AddInContracts.PluginType.Extension:
-                        return PluginType.Extension;
-                    case AddInContracts.PluginType.Sfx:
-                        return PluginType.Sfx;
-                    case AddInContracts.PluginType.Value:
-                        return PluginType.Value;
-                    case AddInContracts.PluginType.WebApi:
-                        return PluginType.WebApi;
-                    case AddInContracts.PluginType.Utility:
-                        return PluginType.Utility;
+                    case AddInContracts.PluginType.UI:
+                        return PluginType.UI;
+                    case AddInContracts.PluginType.Background:
+                        return PluginType.Background;
+                    case AddInContracts.PluginType.Compare:
+                        return PluginType.Compare;
+                    case AddInContracts.PluginType.CustomFooter:
+                        return PluginType.CustomFooter;
+                    case AddInContracts.PluginType.UnpackEmail:
+                        return PluginType.UnpackEmail;
+                    case AddInContracts.PluginType.MergeTags:
+                        return PluginType.MergeTags;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
@@ -69,13 +69,13 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             get
             {
-                return contract.DisplayOptions;
+                return (DisplayOptions)contract.DisplayOptions;
             }
         }
 
         public IOption FindDisplayOption(DisplayOptions option)
         {
-            var result = contract.FindDisplayOption(option);
+            var result = contract.FindDisplayOption((AddInContracts.Display.DisplayOptions)option);
 
             // Each option is wrapped only when the plug-in returns the matching contract type. A
             // mismatched or missing result, or an option not listed here, gives null.

@@ -148,16 +148,16 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             switch (searchOperator)
             {
-                case AddInContracts.Models.Search.ContentSearchOperator.Contains:
-                    return ContentSearchOperator.Contains;
-                case AddInContracts.Models.Search.ContentSearchOperator.Equals:
-                    return ContentSearchOperator.Equals;
-                case AddInContracts.Models.Search.ContentSearchOperator.EndsWith:
-                    return ContentSearchOperator.EndsWith;
-                case AddInContracts.Models.Search.ContentSearchOperator.Exists:
-                    return ContentSearchOperator.Exists;
-                case AddInContracts.Models.Search.ContentSearchOperator.StartsWith:
-                    return ContentSearchOperator.StartsWith;
+                case AddInContracts.Models.Search.ContentSearchOperator.AnyWord:
+                    return ContentSearchOperator.AnyWord;
+                case AddInContracts.Models.Search.ContentSearchOperator.Phrase:
+                    return ContentSearchOperator.Phrase;
+                case AddInContracts.Models.Search.ContentSearchOperator.AllWords:
+                    return ContentSearchOperator.AllWords;
+                case AddInContracts.Models.Search.ContentSearchOperator.Advanced:
+                    return ContentSearchOperator.Advanced;
+                case AddInContracts.Models.Search.ContentSearchOperator.QuickSearch:
+                    return ContentSearchOperator.QuickSearch;
                 default:
                     throw new ArgumentOutOfRangeException("searchOperator", searchOperator, null);
             }
@@ -169,18 +169,18 @@ namespace BrasaRio.Pipeline.HostAdapters
             {
                 case AddInContracts.Models.Search.DateSearchOperator.After:
                     return DateSearchOperator.After;
-                case AddInContracts.Models.Search.DateSearchOperator.All:
-                    return DateSearchOperator.All;
+                case AddInContracts.Models.Search.DateSearchOperator.Exactly:
+                    return DateSearchOperator.Exactly;
                 case AddInContracts.Models.Search.DateSearchOperator.Before:
                     return DateSearchOperator.Before;
-                case AddInContracts.Models.Search.DateSearchOperator.Exists:
-                    return DateSearchOperator.Exists;
-                case AddInContracts.Models.Search.DateSearchOperator.Last:
-                    return DateSearchOperator.Last;
-                case AddInContracts.Models.Search.DateSearchOperator.Next:
-                    return DateSearchOperator.Next;
-                case AddInContracts.Models.Search.DateSearchOperator.None:
-                    return DateSearchOperator.None;
+                case AddInContracts.Models.Search.DateSearchOperator.ThisWeek:
+                    return DateSearchOperator.ThisWeek;
+                case AddInContracts.Models.Search.DateSearchOperator.LastWeek:
+                    return DateSearchOperator.LastWeek;
+                case AddInContracts.Models.Search.DateSearchOperator.ThisMonth:
+                    return DateSearchOperator.ThisMonth;
+                case AddInContracts.Models.Search.DateSearchOperator.LastMonth:
+                    return DateSearchOperator.LastMonth;
                 default:
                     throw new ArgumentOutOfRangeException("searchOperator", searchOperator, null);
             }
@@ -190,10 +190,10 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             switch (searchOperator)
             {
-                case AddInContracts.Models.Search.FileSizeSearchOperator.Above:
-                    return FileSizeSearchOperator.Above;
-                case AddInContracts.Models.Search.FileSizeSearchOperator.Below:
-                    return FileSizeSearchOperator.Below;
+                case AddInContracts.Models.Search.FileSizeSearchOperator.GreaterOrEquals:
+                    return FileSizeSearchOperator.GreaterOrEquals;
+                case AddInContracts.Models.Search.FileSizeSearchOperator.Less:
+                    return FileSizeSearchOperator.Less;
                 default:
                     throw new ArgumentOutOfRangeException("searchOperator", searchOperator, null);
             }
@@ -208,12 +208,12 @@ namespace BrasaRio.Pipeline.HostAdapters
             {
                 case AddInContracts.Models.Search.FileSizeUnit.Bytes:
                     return FileSizeUnit.Bytes;
-                case AddInContracts.Models.Search.FileSizeUnit.GigaBytes:
-                    return FileSizeUnit.GigaBytes;
-                case AddInContracts.Models.Search.FileSizeUnit.KiloBytes:
-                    return FileSizeUnit.KiloBytes;
-                case AddInContracts.Models.Search.FileSizeUnit.MegaBytes:
-                    return FileSizeUnit.MegaBytes;
+                case AddInContracts.Models.Search.FileSizeUnit.GB:
+                    return FileSizeUnit.GB;
+                case AddInContracts.Models.Search.FileSizeUnit.KB:
+                    return FileSizeUnit.KB;
+                case AddInContracts.Models.Search.FileSizeUnit.MB:
+                    return FileSizeUnit.MB;
                 default:
                     throw new ArgumentOutOfRangeException("hostOperator", hostOperator, null);
             }
@@ -223,12 +223,12 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             switch (searchOperator)
             {
-                case AddInContracts.Models.Search.IntegerSearchOperator.Below:
-                    return IntegerSearchOperator.Below;
+                case AddInContracts.Models.Search.IntegerSearchOperator.LessOrEquals:
+                    return IntegerSearchOperator.LessOrEquals;
                 case AddInContracts.Models.Search.IntegerSearchOperator.Equals:
                     return IntegerSearchOperator.Equals;
-                case AddInContracts.Models.Search.IntegerSearchOperator.Above:
-                    return IntegerSearchOperator.Above;
+                case AddInContracts.Models.Search.IntegerSearchOperator.GreaterOrEquals:
+                    return IntegerSearchOperator.GreaterOrEquals;
                 default:
                     throw new ArgumentOutOfRangeException("searchOperator", searchOperator, null);
             }
@@ -241,28 +241,28 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             switch (objectType)
             {
-                case AddInContracts.Models.Search.SearchedObjectType.File:
-                    return SearchedObjectType.File;
-                case AddInContracts.Models.Search.SearchedObjectType.Folder:
-                    return SearchedObjectType.Folder;
-                case AddInContracts.Models.Search.SearchedObjectType.Item:
-                    return SearchedObjectType.Item;
+                case AddInContracts.Models.Search.SearchedObjectType.Files:
+                    return SearchedObjectType.Files;
+                case AddInContracts.Models.Search.SearchedObjectType.Folders:
+                    return SearchedObjectType.Folders;
+                case AddInContracts.Models.Search.SearchedObjectType.Both:
+                    return SearchedObjectType.Both;
                 default:
                     throw new ArgumentOutOfRangeException("objectType", objectType, null);
             }
         }
 
         /// <summary>
-        /// Public for the same reason; only Advanced and Quick are accepted.
+        /// Public for the same reason; only All and Any are accepted.
         /// </summary>
         public static SearchType Convert(AddInContracts.Models.Search.SearchType searchType)
         {
             switch (searchType)
             {
-                case AddInContracts.Models.Search.SearchType.Advanced:
-                    return SearchType.Advanced;
-                case AddInContracts.Models.Search.SearchType.Quick:
-                    return SearchType.Quick;
+                case AddInContracts.Models.Search.SearchType.All:
+                    return SearchType.All;
+                case AddInContracts.Models.Search.SearchType.Any:
+                    return SearchType.Any;
                 default:
                     throw new ArgumentOutOfRangeException("searchType", searchType, null);
             }
@@ -274,12 +274,12 @@ namespace BrasaRio.Pipeline.HostAdapters
             {
                 case AddInContracts.Models.Search.StringSearchOperator.Contains:
                     return StringSearchOperator.Contains;
-                case AddInContracts.Models.Search.StringSearchOperator.EndsWith:
-                    return StringSearchOperator.EndsWith;
-                case AddInContracts.Models.Search.StringSearchOperator.Equals:
-                    return StringSearchOperator.Equals;
-                case AddInContracts.Models.Search.StringSearchOperator.StartsWith:
-                    return StringSearchOperator.StartsWith;
+                case AddInContracts.Models.Search.StringSearchOperator.Ends:
+                    return StringSearchOperator.Ends;
+                case AddInContracts.Models.Search.StringSearchOperator.Is:
+                    return StringSearchOperator.Is;
+                case AddInContracts.Models.Search.StringSearchOperator.Begins:
+                    return StringSearchOperator.Begins;
                 default:
                     throw new ArgumentOutOfRangeException("searchOperator", searchOperator, null);
             }
