@@ -33,7 +33,7 @@ namespace BrasaRio.Plugin.UnpackEmail
         /// <summary>
         /// Gets the type of the plugin
         /// </summary>
-        public PluginType Type => PluginType.FileProcessing;
+        public PluginType Type => PluginType.UnpackEmail;
 
         /// <summary>
         /// Initialise the plugin.
