@@ -230,7 +230,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
                         // right now we don't have any other explicit way of checking it
                         foundObject.Type = foundObject.Path.EndsWith("/")
                             ? FoundObjectType.Folder
-                            : FoundObjectType.File;
+                            : FoundObjectType.Document;
                     }
 
                     if (reader.Name == DavConstants.Prop)

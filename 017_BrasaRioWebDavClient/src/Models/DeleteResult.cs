@@ -1,0 +1,9 @@
+using BrasaRio.WebDavClient.Models.ErrorCodes;
+
+namespace BrasaRio.WebDavClient.Models
+{
+    public class DeleteResult : Result<DeleteErrorCode>
+    {
+        public string Message { get; set; }
+    }
+}

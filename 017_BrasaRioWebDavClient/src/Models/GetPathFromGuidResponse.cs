@@ -1,0 +1,9 @@
+using BrasaRio.WebDavClient.Models.ErrorCodes;
+
+namespace BrasaRio.WebDavClient.Models
+{
+    public class GetPathFromGuidResponse : Result<GetPathFromGuidError>
+    {
+        public string Path { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrasaRio.WebDavClient.Models
+{
+    public class ReportColumn
+    {
+        public string Name { get; set; }
+        public ColumnType Type { get; set; }
+    }
+}
