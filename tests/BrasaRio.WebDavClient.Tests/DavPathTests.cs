@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using BrasaRio.WebDavClient.Models;
+using Xunit;
+
+namespace BrasaRio.WebDavClient.Tests
+{
+	public class DavPathTests
+	{
+		[Fact]
+		public void CreateEncodedPath_EscapesEachSegment()
+		{
+			var encoded = DavPath.CreateEncodedPath(new DavPath("/Contents/a b/c+d#1.txt"));
+
+			Assert.Equal("/Contents/a%20b/c%2Bd%231.txt", encoded.GetValue());
+			Assert.Equal("/", DavPath.CreateEncodedPath(DavPath.CreateRootPath()).ToString());
+		}
+
+		[Fact]
+		public void Equality_IsByValueAndCaseSensitive()
+		{
+			var path = new DavPath("/Contents/a/");
+
+			Assert.True(path == new DavPath("/Contents/a/"));
+			Assert.True(path.Equals((object)path.Clone()));
+			Assert.True(path != new DavPath("/Contents/A/"));
+			Assert.False(path == null);
+			Assert.True((DavPath)null == null);
+			Assert.Single(new HashSet<DavPath> { path, new DavPath("/Contents/a/") });
+		}
+	}
+}
