@@ -27,9 +27,9 @@ namespace BrasaRio.Plugin.MatterManager
 
         public string Name => PluginName;
 
-        public PluginType Type => PluginType.Panel;
+        public PluginType Type => PluginType.UI;
 
-        public DisplayOptions DisplayOptions => DisplayOptions.Toolbar | DisplayOptions.Panel | DisplayOptions.UseBorder;
+        public DisplayOptions DisplayOptions => DisplayOptions.Toolbar | DisplayOptions.Panel;
 
         public IExtension Extension => null; // Plugin is not extensible
 

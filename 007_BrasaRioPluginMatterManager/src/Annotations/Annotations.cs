@@ -102,4 +102,10 @@ namespace BrasaRio.Plugin.MatterManager.Annotations
   /// </summary>
   [AttributeUsage(AttributeTargets.Parameter)]
   public sealed class AspMvcModelTypeAttribute : Attribute { }
+
+  /// <summary>
+  /// Marks the method that raises PropertyChanged for the property named by its argument.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Method)]
+  public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute { }
 }

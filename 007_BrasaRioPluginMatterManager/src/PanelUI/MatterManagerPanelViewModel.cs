@@ -489,17 +489,17 @@ namespace BrasaRio.Plugin.MatterManager.PanelUI
                         Conditions = new List<ISearchCondition>
                         {
                             new UserSearchCondition{Tag = CreatorNameTag, Value = CurrentUserName},
-                            new StringSearchCondition{Tag = MatterManagerTag, Operator = StringSearchOperator.CONTAINS, Value = string.Empty}
+                            new StringSearchCondition{Tag = MatterManagerTag, Operator = StringSearchOperator.Contains, Value = string.Empty}
                         },
-                        ObjectType = SearchedObjectType.FOLDERS, Scope = SearchRoot,
-                        Type = SearchType.NORMAL
+                        ObjectType = SearchedObjectType.Folders, Scope = SearchRoot,
+                        Type = SearchType.All
                     });
                 var returnList = new List<Matter>();
                 if (searchResults?.Items != null)
                 {
                     // Tags are fetched in one batch and keyed by path, because descriptor
                     // instances from different calls cannot be matched by reference.
-                    var itemTags = pluginApi.GetItemsTags(searchResults.Items.Select(x => x.Item).ToList())
+                    var itemTags = pluginApi.GetItemsTags(searchResults.Items.Select(x => x.Item).ToList<ItemDescriptor>())
                         .ToDictionary(x => x.Key.Path, y => y.Value);
                     foreach (var item in searchResults.Items)
                     {

@@ -14,7 +14,7 @@ namespace BrasaRio.Plugin.MatterManager.SettingsUI
         /// <summary>
         /// The tree always starts from this fixed root; paths outside it cannot be picked.
         /// </summary>
-        private readonly NamedDescriptor RootFolder = new NamedDescriptor(path: "/Contents/", name: "Contents", folder: true);
+        private readonly NamedDescriptor RootFolder = new NamedDescriptor(path: "/Contents/", name: "Contents", isFolder: true);
 
         public List<FoldersTreeItem> Items { get; }
 
