@@ -10,34 +10,33 @@ using BrasaRio.WebDavClient.Models.ErrorCodes;
 
 namespace BrasaRio.WebDavClient.Concrete.Internal
 {
-    /// <summary>
-    /// Admin requests for the user list and for permissions, and the parsing of their answers.
-    /// Flags are "1"/"0"; level and authentication are the enums' integer values. The command
-    /// element of an answer carries ok="1" when the server did the work.
-    ///
-    /// Users and groups: the request (UserManagementHelper) is
-    ///   &lt;BRASARIOADMIN-2.0&gt;&lt;getGroupsAndUsers/&gt;&lt;/BRASARIOADMIN-2.0&gt;
-    /// and the answer
-    ///   &lt;AdminResponse&gt;&lt;getGroupsAndUsers ok="1"&gt;
-    ///     &lt;Group name="Staff" isAdmin="0" isProtected="0"/&gt;
-    ///     &lt;User login="ann" fullName="Ann" emailAddress="ann@x" folder="/Home/ann/" inactive="0"
-    ///       totpEnabled="0" named="1" allowSharing="1" restrictions="" level="0" authentication="3"&gt;
-    ///       &lt;groups&gt;&lt;group name="Staff"/&gt;&lt;/groups&gt;
-    ///     &lt;/User&gt;
-    ///   &lt;/getGroupsAndUsers&gt;&lt;/AdminResponse&gt;
-    ///
-    /// Permissions of a path (the path URL-encoded, folders ending in "/"): the requests are
-    ///   &lt;BRASARIOADMIN-2.0&gt;&lt;getPermissions path="/Contents/a%20b/"/&gt;&lt;/BRASARIOADMIN-2.0&gt;
-    ///   &lt;BRASARIOADMIN-2.0&gt;&lt;setPermissions path="/Contents/a%20b/"&gt;&lt;GroupPermissions&gt;
-    ///     &lt;permissions name="Staff" isAdmin="0" read="1" write="1" remove="0" admin="0" inherited="0"/&gt;
-    ///   &lt;/GroupPermissions&gt;&lt;/setPermissions&gt;&lt;/BRASARIOADMIN-2.0&gt;
-    /// and the answers
-    ///   &lt;AdminResponse&gt;&lt;getPermissions ok="1"&gt;&lt;GroupPermissions&gt;
-    ///     &lt;permissions name="*" isAdmin="0" read="1" write="0" remove="0" admin="0" inherited="1"/&gt; ...
-    ///   &lt;/GroupPermissions&gt;&lt;/getPermissions&gt;&lt;/AdminResponse&gt;
-    ///   &lt;AdminResponse&gt;&lt;setPermissions ok="1"/&gt;&lt;/AdminResponse&gt;
-    /// setPermissions lists only the groups that change; the group "*" is everyone else.
-    /// </summary>
+    // Admin requests (method ADMIN on "/") for the user list and for permissions, and the parsing
+    // of their answers. Flags are "1"/"0"; level and authentication are the enums' integer values.
+    // The command element of an answer carries ok="1" when the server did the work; without it
+    // the result fails with ResponseIsNotOk.
+    //
+    // Users and groups. Request (built by UserManagementHelper):
+    //   <BRASARIOADMIN-2.0><getGroupsAndUsers/></BRASARIOADMIN-2.0>
+    // Answer:
+    //   <AdminResponse><getGroupsAndUsers ok="1">
+    //     <Group name="Staff" isAdmin="0" isProtected="0"/>
+    //     <User login="ann" fullName="Ann" emailAddress="ann@x" folder="/Home/ann/" inactive="0"
+    //           totpEnabled="0" named="1" allowSharing="1" restrictions="" level="0" authentication="3">
+    //       <groups><group name="Staff"/></groups>
+    //     </User>
+    //   </getGroupsAndUsers></AdminResponse>
+    //
+    // Permissions of a path (URL-encoded, a folder ends in "/"; the group "*" is everyone else).
+    // Requests:
+    //   <BRASARIOADMIN-2.0><getPermissions path="/Contents/a%20b/"/></BRASARIOADMIN-2.0>
+    //   <BRASARIOADMIN-2.0><setPermissions path="/Contents/a%20b/"><GroupPermissions>
+    //     <permissions name="Staff" isAdmin="0" read="1" write="1" remove="0" admin="0" inherited="0"/>
+    //   </GroupPermissions></setPermissions></BRASARIOADMIN-2.0>
+    // setPermissions lists only the groups that change. Answers:
+    //   <AdminResponse><getPermissions ok="1"><GroupPermissions>
+    //     <permissions name="*" isAdmin="0" read="1" write="0" remove="0" admin="0" inherited="1"/> ...
+    //   </GroupPermissions></getPermissions></AdminResponse>
+    //   <AdminResponse><setPermissions ok="1"/></AdminResponse>   (the client reads only the status)
     public class AdministratorHelper : XmlHelper
     {
         internal void ParseUserAndGroupsResponseToResult(string xmlResponseString, UsersAndGroupsResult result)
