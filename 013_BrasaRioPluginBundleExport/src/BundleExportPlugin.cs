@@ -26,7 +26,7 @@ namespace BrasaRio.Plugin.BundleExport
 
         public string Name => FullPluginName;
 
-        public PluginType Type => PluginType.ViewWithMenu;
+        public PluginType Type => PluginType.UI;
 
         /// <summary>
         /// The panel, settings and toolbar flags are combined, so one instance serves all three

@@ -5,6 +5,11 @@ namespace BrasaRio.Plugin.BundleExport
 {
     public class PDFBase
     {
+        static PDFBase()
+        {
+            FontResolver.Register();
+        }
+
         public PDFBase()
         {
         }

@@ -15,7 +15,7 @@ namespace BrasaRio.Plugin.BundleExport
 
         /// <summary>
         /// Stamps the document in memory in batches of PagesPerIteration pages, reopening and
-        /// resaving the stream after each batch. The stamped result is never written back to
+        /// resaving the stream after each batch, then writes the stamped result back to
         /// documentPath.
         /// </summary>
         public void DrawBatesNumber(string documentPath, BatesNumberingParameters parameters) {
@@ -29,6 +29,7 @@ namespace BrasaRio.Plugin.BundleExport
             for (int startingPageIndex = 0; startingPageIndex >= 0;)
             {
                 PdfDocument inputDocument = PdfReader.Open(outputStream, PdfDocumentOpenMode.Modify);
+                int pageCount = inputDocument.PageCount;
                 int batchSize = PagesPerIteration;
                 // The final batch is trimmed to the pages left, for example 250 pages gives
                 // batches of 100, 100 and 50.
@@ -46,7 +47,11 @@ namespace BrasaRio.Plugin.BundleExport
                 inputDocument.Save(outputStream, false);
                 inputDocument.Close();
                 inputDocument.Dispose();
-                startingPageIndex = startingPageIndex + batchSize == inputDocument.PageCount ? -1 : startingPageIndex + batchSize;
+                startingPageIndex = startingPageIndex + batchSize == pageCount ? -1 : startingPageIndex + batchSize;
+            }
+            outputStream.Position = 0;
+            using (FileStream fs = new FileStream(documentPath, FileMode.Create, FileAccess.Write)) {
+                outputStream.CopyTo(fs);
             }
             outputStream.Close();
             outputStream.Dispose();

@@ -7,7 +7,6 @@ using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
-using PdfSharp.Pdf.Outlines;
 
 namespace BrasaRio.Plugin.BundleExport
 {
@@ -236,9 +235,9 @@ namespace BrasaRio.Plugin.BundleExport
             PdfDocument outputDocument = PdfReader.Open(outputStream, PdfDocumentOpenMode.Modify);
             var documentPagesCount = outputDocument.PageCount;
             outputDocument.Pages.InsertRange(documentPagesCount, innerDocument, index, batchSize);
-            // Counts the placeholder page, so this gives the next free number plus one. The caller
-            // adds the 1 back after its decrement.
-            lastPageNumber = outputDocument.PageCount + startPageNumber;
+            // The last number stamped: the placeholder page is not numbered, so the caller's next
+            // bundle starts one after it.
+            lastPageNumber = outputDocument.PageCount + startPageNumber - 2;
 
             for (int i = 0; i < batchSize; i++) {
                 if (cancelBundling)
@@ -261,7 +260,7 @@ namespace BrasaRio.Plugin.BundleExport
             innerDocument.Close();
             innerDocument.Dispose();
 
-            return index + batchSize == innerDocument.PageCount ? -1 : index + batchSize;
+            return index + batchSize == sourcePagesCount ? -1 : index + batchSize;
         }
 
         /// <summary>
@@ -281,7 +280,7 @@ namespace BrasaRio.Plugin.BundleExport
             XGraphics gfx = XGraphics.FromPdfPage(page);
             var tf = new XTextFormatter(gfx);
 
-            var titleFont = new XFont(FontFamilyName, 14, XFontStyle.Bold);
+            var titleFont = new XFont(FontFamilyName, 14, XFontStyleEx.Bold);
             const string title = "Table of contents";
             var titleWidth = gfx.MeasureString(title, titleFont);
             gfx.DrawString(title, titleFont, XBrushes.Black, horizontalOffset, verticalOffset, XStringFormats.TopLeft);

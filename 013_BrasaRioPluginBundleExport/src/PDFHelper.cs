@@ -19,6 +19,7 @@ namespace BrasaRio.Plugin.BundleExport
             // Turns on per-AppDomain memory monitoring for the whole process domain, not only for
             // this helper.
             AppDomain.MonitoringIsEnabled = true;
+            FontResolver.Register();
         }
 
         /// <summary>

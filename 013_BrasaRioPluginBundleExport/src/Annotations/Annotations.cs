@@ -45,4 +45,20 @@ namespace BrasaRio.Plugin.BundleExport.Annotations
         /// </summary>
         UpdatedContent = ModifyExistingContent | 4
     }
+
+    /// <summary>
+    /// Marks a member that is used without a visible reference, e.g. through data binding.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class UsedImplicitlyAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// Marks the method that raises PropertyChanged for the property named by its argument.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
 }

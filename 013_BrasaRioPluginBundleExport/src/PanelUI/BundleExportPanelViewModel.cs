@@ -607,7 +607,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 					{
 						var criteria = new SearchCriteria
 						{
-							Type = Pipeline.AddInViews.Models.Search.SearchType.Tagged,
+							Type = Pipeline.AddInViews.Models.Search.SearchType.All,
 							Columns = new List<Tag>
 							{
 								displayname
@@ -621,7 +621,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 									// The condition uses a date far in the past, so every file
 									// with a creation date in the folder scope matches, up to
 									// SearchLimit results.
-									Operator = DateSearchOperator.GreaterOrEqual,
+									Operator = DateSearchOperator.After,
 									Tag = new Tag
 									{
 										Id = "DAV:creationdate",
