@@ -47,4 +47,12 @@ namespace BrasaRio.Plugin.DocumentProfiler.Annotations
       Members = 2,
       WithMembers = 3,
    }
+
+   /// <summary>
+   /// Marks the method that raises PropertyChanged for the property named by its argument.
+   /// </summary>
+   [AttributeUsage(AttributeTargets.Method)]
+   public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+   {
+   }
 }

@@ -294,7 +294,7 @@ namespace BrasaRio.Plugin.DocumentProfiler.PanelUI
       {
          // The current ids go to the picker so it can show them; ids it returns that are already
          // listed are skipped below.
-         var newTagIds = api.SelectTags(TagValues.Select(x => x.Tag.Id).ToList(), TagSelectionType.All);
+         var newTagIds = api.SelectTags(TagValues.Select(x => x.Tag.Id).ToList(), TagSelectionType.DocumentTags);
          foreach (var newTagId in newTagIds)
          {
             // Ignore tags that are already listed.
