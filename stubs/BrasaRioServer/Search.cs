@@ -182,8 +182,8 @@ namespace BrasaRioServer
 		private static readonly Column[] Columns =
 		{
 			new Column { Name = "name", Type = "text", Value = n => Store.Name(n.Path) },
-			new Column { Name = "path", Type = "text", Value = n => n.Path },
 			new Column { Name = "type", Type = "text", Value = n => n.IsFolder ? "folder" : "document" },
+			new Column { Name = "path", Type = "text", Value = n => n.Path },
 			new Column { Name = "size", Type = "int", Value = n => n.IsFolder ? (object)null : n.Length },
 			new Column { Name = "created", Type = "datetime", Value = n => n.Created },
 			new Column { Name = "modified", Type = "datetime", Value = n => n.Modified },
