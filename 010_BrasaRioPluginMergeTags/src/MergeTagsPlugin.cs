@@ -38,7 +38,7 @@ namespace BrasaRio.Plugin.MergeTags
 
         public string Name => pluginName;
 
-        public PluginType Type => PluginType.MergeExtension;
+        public PluginType Type => PluginType.MergeTags;
 
         public DisplayOptions DisplayOptions => DisplayOptions.Settings;
 

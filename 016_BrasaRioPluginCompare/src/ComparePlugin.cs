@@ -32,12 +32,12 @@ namespace BrasaRio.Plugin.Compare
         #region Implementation of IAddin
 
         public string Name { get { return PluginName; } }
-        public PluginType Type { get { return PluginType.Build; } }
+        public PluginType Type { get { return PluginType.Compare; } }
         public void Initialize(IPluginApi api)
         {
         }
 
-        public DisplayOptions DisplayOptions { get { return DisplayOptions.Normal; } }
+        public DisplayOptions DisplayOptions { get { return DisplayOptions.None; } }
         public IOption FindDisplayOption(DisplayOptions option)
         {
             return null;
