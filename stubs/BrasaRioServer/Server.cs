@@ -282,7 +282,7 @@ namespace BrasaRioServer
 		/// </summary>
 		private bool Authenticate(Request request, Response response)
 		{
-			foreach (var old in sessions.Values.Where(s => DateTime.UtcNow - s.LastUsed > NonceLifetime + NonceLifetime).ToList())
+			foreach (var old in sessions.Values.Where(s => !s.LoggedOut && DateTime.UtcNow - s.LastUsed > NonceLifetime + NonceLifetime).ToList())
 			{
 				sessions.Remove(old.Nonce);
 			}
@@ -298,16 +298,21 @@ namespace BrasaRioServer
 				&& Uri.UnescapeDataString(uri.Split('?')[0]) == request.Path
 				&& fields.TryGetValue("response", out var signature)
 				&& signature == Md5(Md5(user.Login + ":" + Realm + ":" + user.Password) + ":" + nonce + ":" + Md5(request.Method + ":" + uri));
-			if (!sessions.TryGetValue(nonce, out var session) || DateTime.UtcNow - session.LastUsed > NonceLifetime)
+			sessions.TryGetValue(nonce, out var session);
+			if (session?.LoggedOut == true)
+			{
+				return Challenge(response, nonce, false);
+			}
+			if (session == null || DateTime.UtcNow - session.LastUsed > NonceLifetime)
 			{
 				var renewed = NewSession();
-				if (session != null && session.User == user?.Login && !session.LoggedOut)
+				if (session != null && session.User == user?.Login)
 				{
 					renewed.TotpOk = session.TotpOk;
 				}
 				return Challenge(response, renewed.Nonce, signed);
 			}
-			if (!signed || session.LoggedOut || (session.User != null && session.User != user.Login))
+			if (!signed || session.User != null && session.User != user.Login)
 			{
 				return Challenge(response, nonce, false);
 			}
