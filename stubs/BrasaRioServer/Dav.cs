@@ -187,11 +187,15 @@ namespace BrasaRioServer
 			return Uri.UnescapeDataString(destination);
 		}
 
-		/// <summary>Checks a target path for a copy, move or rename: a folder to write in, no clash unless overwriting.</summary>
+		/// <summary>
+		/// Checks a target path for a copy, move or rename: a folder to write in, no clash unless overwriting. A move into or
+		/// out of the trash, which keeps whole former paths, makes the folders that are missing.
+		/// </summary>
 		private bool TargetFree(Request r, Response res, Node node, string target, bool overwrite)
 		{
 			var existing = store.Get(target);
 			string parent = Store.Parent(target);
+			bool makeParents = r.Method == "MOVE" && (node.Path.StartsWith("/Trash/") || target.StartsWith("/Trash/"));
 			if (string.IsNullOrEmpty(target) || parent == null || node.IsFolder && target.TrimEnd('/').StartsWith(node.Path, StringComparison.Ordinal))
 			{
 				res.Text(403, "Cannot put " + node.Path + " at " + target);
@@ -200,7 +204,7 @@ namespace BrasaRioServer
 			{
 				res.Text(412, target + " exists");
 			}
-			else if (store.Get(parent)?.IsFolder != true)
+			else if (store.Get(parent) == null ? !makeParents : !store.Get(parent).IsFolder)
 			{
 				res.Text(409, "No folder " + parent);
 			}
@@ -213,6 +217,7 @@ namespace BrasaRioServer
 			}
 			else
 			{
+				store.EnsureFolder(parent, r.User.Login);
 				if (existing != null && existing != node)
 				{
 					store.Remove(existing);

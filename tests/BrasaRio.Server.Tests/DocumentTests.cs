@@ -65,6 +65,9 @@ namespace BrasaRio.Server.Tests
 			Assert.Equal("d", await Get(client, "/Contents/H/d.txt"));
 			Assert.True((await client.Trash(new DavPath("/Contents/F/"))).Success);
 			Assert.Equal("d", await Get(client, "/Trash/admin/Contents/F/d.txt"));
+			Assert.True((await client.Move(new DavPath("/Contents/H/d.txt"), new DavPath("/Trash/admin/Contents/H/d.txt"))).Success);
+			Assert.True((await client.Delete(new DavPath("/Contents/H/"))).Success);
+			Assert.True((await client.Move(new DavPath("/Trash/admin/Contents/H/d.txt"), new DavPath("/Contents/H/d.txt"))).Success);
 			Assert.True((await client.Delete(new DavPath("/Contents/H/"))).Success);
 			Assert.Equal(DeleteErrorCode.NotFound, (await client.Delete(new DavPath("/Contents/H/"))).ErrorCode);
 			Assert.False((await client.Delete(new DavPath("/Contents/"))).Success);
