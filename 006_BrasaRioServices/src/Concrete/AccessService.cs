@@ -39,7 +39,7 @@ namespace BrasaRio.Services.Concrete
             }
 
             var path = objectToCheck.Type == ObjectType.Document ? objectToCheck.Parent.Path : objectToCheck.Path;
-            var result = await webDavHelper.Client.PropertyFind(path, Depth.Zero, new List<PropertyToFind> { PropertiesToFind.CurrentUserPrivelege });
+            var result = await webDavHelper.Client.PropertyFind(path, Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.CurrentUserPrivelege });
 
             // A successful reply with no privilege value counts as access, and a failed request
             // counts as no access. Errors thrown by the client are not caught here.
@@ -72,7 +72,7 @@ namespace BrasaRio.Services.Concrete
 
             try
             {
-                var result = await webDavHelper.Client.PropertyFind(path, Depth.Zero, new List<PropertyToFind>
+                var result = await webDavHelper.Client.PropertyFind(path, Depth.CurrentOnly, new List<PropertyToFind>
                 {
                     PropertiesToFind.DisplayName,
                     PropertiesToFind.AdminFolder

@@ -106,14 +106,14 @@ namespace BrasaRio.Services.Concrete
                     return;
             }
             // Any exception type not matched above ends up here, wrapped with the scope name.
-            throw new ServiceException("Error during service " + scope + " call", exception);
+            throw new ServiceException("Error during service " + scope + " call", exception, ServiceExceptionKind.Error);
         }
 
         /// <summary>
         /// Always throws; a null or unmapped code gives NotSupportedException rather than a
         /// ServiceException.
         /// </summary>
-        protected void ThrowPropertiesFindException(PropertyFindErrorCode? errorCode, string path)
+        protected void ThrowPropertiesFindException(PropertyFindErrorCode? errorCode, string path = null)
         {
             if (errorCode != null)
             {
@@ -121,7 +121,7 @@ namespace BrasaRio.Services.Concrete
                 {
                     case PropertyFindErrorCode.NotFound:
                         throw new ServiceException("Properties not found " + (path ?? string.Empty) + "!", ServiceExceptionKind.NotFound);
-                    case PropertyFindErrorCode.ServerError:
+                    case PropertyFindErrorCode.Error:
                         throw new ServiceException("Error on find properties " + (path ?? string.Empty) + "!", ServiceExceptionKind.GeneralWebDavError);
                 }
             }
@@ -138,11 +138,11 @@ namespace BrasaRio.Services.Concrete
             {
                 switch (errorCode.Value)
                 {
-                    case GetErrorCode.AccessDenied:
+                    case GetErrorCode.Forbidden:
                         throw new ServiceException("Forbidden to get " + path, ServiceExceptionKind.Forbidden);
                     case GetErrorCode.NotFound:
                         throw new ServiceException("Object " + path + " not found", ServiceExceptionKind.NotFound);
-                    case GetErrorCode.ServerError:
+                    case GetErrorCode.Error:
                         throw new ServiceException("Error on getting " + path, ServiceExceptionKind.GeneralWebDavError);
                 }
             }
@@ -157,7 +157,7 @@ namespace BrasaRio.Services.Concrete
                 {
                     case DeleteErrorCode.NotFound:
                         throw new ServiceException("Could not delete. Pth " + path + " is not found", ServiceExceptionKind.NotFound);
-                    case DeleteErrorCode.ServerError:
+                    case DeleteErrorCode.Error:
                         throw new ServiceException("Could not delete " + path, ServiceExceptionKind.GeneralWebDavError);
                 }
             }

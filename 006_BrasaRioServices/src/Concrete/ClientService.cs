@@ -217,13 +217,13 @@ namespace BrasaRio.Services.Concrete
                             // Message types not listed here are not shown.
                             switch (serverMessage.Type)
                             {
-                                case MessageType.Information:
+                                case MessageType.General:
                                     notificationHelper.ShowGeneralMessage(serverMessage.Body, serverMessage.Title);
                                     break;
                                 case MessageType.Warning:
                                     notificationHelper.ShowWarning(serverMessage.Body, serverMessage.Title);
                                     break;
-                                case MessageType.Error:
+                                case MessageType.Critical:
                                     notificationHelper.ShowError(serverMessage.Body, serverMessage.Title);
                                     break;
                             }

@@ -117,7 +117,7 @@ namespace BrasaRio.Services.Concrete
                 ConnectionOptions result = (await connectionHelper.GetConnections()).Connections.FirstOrDefault(c => c != null && c.Id == id);
                 if (result != null)
                 {
-                    if (result.Type == AuthenticationType.Basic || result.Type == AuthenticationType.MultiFactor)
+                    if (result.Type == AuthenticationType.Digest || result.Type == AuthenticationType.MultiFactor)
                     {
                         string password = credentialHelper.GetCredential(ConstructCredentialsId(id));
                         if (!string.IsNullOrEmpty(password))
@@ -154,7 +154,7 @@ namespace BrasaRio.Services.Concrete
                 ConnectionOptions result = await connectionHelper.GetConnectionByName(name);
                 // Unlike Load, only Basic profiles get their stored password here, so a
                 // MultiFactor profile found by name comes back without one.
-                if (result != null && result.Type == AuthenticationType.Basic)
+                if (result != null && result.Type == AuthenticationType.Digest)
                 {
                     string password = credentialHelper.GetCredential(ConstructCredentialsId(result.Id));
                     if (!string.IsNullOrEmpty(password))
@@ -191,7 +191,7 @@ namespace BrasaRio.Services.Concrete
                 // first match when several profiles share a host. Unlike Load, null entries are
                 // not skipped here.
                 ConnectionOptions result = (await connectionHelper.GetConnections()).Connections.FirstOrDefault(c => c.Host == name);
-                if (result != null && result.Type == AuthenticationType.Basic)
+                if (result != null && result.Type == AuthenticationType.Digest)
                 {
                     string password = credentialHelper.GetCredential(ConstructCredentialsId(result.Id));
                     if (!string.IsNullOrEmpty(password))

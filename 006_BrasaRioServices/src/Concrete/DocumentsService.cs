@@ -16,7 +16,6 @@ using BrasaRio.WebDavClient.Abstracts;
 using BrasaRio.WebDavClient.Models;
 using BrasaRio.WebDavClient.Models.ErrorCodes;
 using BrasaRio.WebDavClient.Models.Options;
-using BrasaRio.WebDavClient.Models.ResultStatuses;
 using Serilog;
 
 namespace BrasaRio.Services.Concrete
@@ -152,12 +151,12 @@ namespace BrasaRio.Services.Concrete
 				}
 
 				List<Models.Administration.Tags.Tag> allTags = await tagHelper.AllTags();
-				PropertyFindResult findResult = await webDavHelper.Client.PropertyFind(document.Path, Depth.Self);
+				PropertyFindResult findResult = await webDavHelper.Client.PropertyFind(document.Path, Depth.CurrentOnly, null);
 				if (!findResult.Success)
 				{
 				    // This error code yields an empty list instead of a failure, so callers get no
 				    // tag values rather than an exception.
-				    if (findResult.ErrorCode == PropertyFindErrorCode.PreconditionAllpropFiniteDepth)
+				    if (findResult.ErrorCode == PropertyFindErrorCode.Error)
 				        return new List<TagValue>();
                     throw new Exception($"Could not find properties for {document.Path}");
 				}
@@ -218,7 +217,7 @@ namespace BrasaRio.Services.Concrete
 				}
 
 				List<Models.Administration.Tags.Tag> allTags = await tagHelper.AllTags();
-				Dictionary<string, List<PropertyFound>> response = await batchPropertyFindHelper.BatchPropertyFind(documents.Select(x => x.Path).ToList(), Depth.Self);
+				Dictionary<string, List<PropertyFound>> response = await batchPropertyFindHelper.BatchPropertyFind(documents.Select(x => x.Path).ToList(), Depth.CurrentOnly);
 
 				var result = new Dictionary<Models.ObjectDescriptor, List<TagValue>>();
 
@@ -295,7 +294,7 @@ namespace BrasaRio.Services.Concrete
 				// takes precedence over the master file.
 				if (fileContent == null)
 				{
-					masterContents = await webDavHelper.Client.Get(master.Path);
+					masterContents = await webDavHelper.Client.Get(master.Path, null);
 					if (!masterContents.Success)
 					{
 						// A failed download is turned into an exception here so AddDocument is
@@ -306,7 +305,7 @@ namespace BrasaRio.Services.Concrete
 
 				Models.ObjectDescriptor document = GetDocumentDescriptor(name, destination.Path.ToString());
 				List<PropertyToUpdate> updateProperties = tagPropertyConverter.PropertiesToUpdate(tags, await tagHelper.AllTags());
-				await webDavHelper.AddDocument(document, fileContent ?? masterContents.Body, updateProperties);
+				await webDavHelper.AddDocument(document, fileContent ?? masterContents.Body, updateProperties, null);
 				// The new document is recorded as recent only after AddDocument completed.
 				recentDocumentsHelper.Add(new List<Models.ObjectDescriptor> {document});
 				if (IsTracingEnabled)
@@ -369,8 +368,8 @@ namespace BrasaRio.Services.Concrete
 
 				// An explicit Cleanup setting always wins; the user preference is consulted only
 				// when the setting is Unknown.
-				cleanAfterUpload = context.CleanOnUploadSetting == CleanOnUploadSetting.Cleanup ||
-					(context.CleanOnUploadSetting == CleanOnUploadSetting.Unknown && preferences.IsOnInitialUpload);
+				cleanAfterUpload = context.CleanOnUploadSetting == CleanOnUploadSetting.Yes ||
+					(context.CleanOnUploadSetting == CleanOnUploadSetting.User && preferences.IsOnInitialUpload);
 			}
 			catch (Exception exception)
 			{

@@ -98,7 +98,7 @@ namespace BrasaRio.Services.Concrete
             {
                 // Each user's favourites live in their own settings file under their home folder.
                 var favoritesUrl = $"/Home/{this.context.UserName}/.settings/favourites.xml";
-                var favorites_xml = await xmlDocumentHelper.GetXmlContent(favoritesUrl);
+                var favorites_xml = await xmlDocumentHelper.GetXmlContent(favoritesUrl, false);
                 // Elements are matched on local name only, so favourite, url, title and id are
                 // found whatever namespace the file uses.
                 var items = favorites_xml.Descendants().Where(e => e.Name.LocalName == "favourite").ToList();
@@ -144,7 +144,7 @@ namespace BrasaRio.Services.Concrete
                 // gets no result below and is reported as not checked out, whatever its earlier
                 // state.
                 var objects = changedObjects != null ? changedObjects.Select(c => c.Path) : favorites.Select(f => f.Path);
-                var results = await this.propertyFindHelper.BatchPropertyFind(objects.ToList(), Depth.Zero, new List<PropertyToFind>()
+                var results = await this.propertyFindHelper.BatchPropertyFind(objects.ToList(), Depth.CurrentOnly, new List<PropertyToFind>()
                 {
                     PropertiesToFind.CheckedOut
                 });
@@ -194,7 +194,7 @@ namespace BrasaRio.Services.Concrete
 
                 // All property lookups run in parallel. Any single failure throws before the
                 // settings file is read, so nothing is written when one item cannot be looked up.
-                var propTasks = items.Select(item => this.webDavHelper.Client.PropertyFind(item.Path, Depth.Zero, propertytofind)).ToList();
+                var propTasks = items.Select(item => this.webDavHelper.Client.PropertyFind(item.Path, Depth.CurrentOnly, propertytofind)).ToList();
 
                 await Task.WhenAll(propTasks);
 
@@ -375,7 +375,7 @@ namespace BrasaRio.Services.Concrete
                 ObjectTag = "folderid";
             }
 
-            var result = await this.webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.Zero, propertytofind);
+            var result = await this.webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.CurrentOnly, propertytofind);
 
             if (!result.Success)
                 throw new ServiceException($"Objects Canot find property {objectToFind.Path}", ServiceExceptionKind.Error);

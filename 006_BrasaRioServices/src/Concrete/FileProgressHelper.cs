@@ -7,7 +7,7 @@ public class FileProgressHelper: WebDavClient.Abstracts.IProgressCallback
     private readonly Abstracts.IProgress progress;
     private readonly long current;
 
-    public FileProgressHelper(Abstracts.IProgress progress, long current)
+    public FileProgressHelper(Abstracts.IProgress progress, long current = 0)
     {
         this.progress = progress;
         this.current = current;

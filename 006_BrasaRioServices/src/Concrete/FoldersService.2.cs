@@ -48,7 +48,7 @@ namespace BrasaRio.Services.Concrete
 
 				// Request properties for all folders via PROPFIND (depth = 0, Enhanced PROPFIND)
 				var foldersProperties = await batchPropertyFindHelper
-					.BatchPropertyFind(folders.Select(f => f.Path).ToList(), Depth.Zero);
+					.BatchPropertyFind(folders.Select(f => f.Path).ToList(), Depth.CurrentOnly);
 
 				// All tags are loaded once per call and shared by every folder in the batch.
 				List<Tag> allTags = await tagHelper.AllTags();

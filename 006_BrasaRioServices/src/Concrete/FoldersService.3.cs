@@ -2,6 +2,7 @@ using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Abstracts.Tags;
 using BrasaRio.Services.Concrete.Internal;
 using BrasaRio.Services.Concrete.Internal.Tags;
+using BrasaRio.Services.Constants;
 using BrasaRio.Services.Exceptions;
 using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Administration.Tags;
@@ -56,7 +57,7 @@ namespace BrasaRio.Services.Concrete
             // the column headers.
             foreach (var criteriaColumn in columns)
             {
-                var tag = tags.FirstOrDefault(t => t.Id == criteriaColumn.Id);
+                var tag = tags.FirstOrDefault(t => t.Descriptor.Id == criteriaColumn.Id);
                 var foundProperty = foundObject.FoundProperties.FirstOrDefault(p => p.Name == criteriaColumn.Id);
                 if (foundProperty != null)
                 {

@@ -210,17 +210,15 @@ namespace BrasaRio.Services.Concrete
 
             // Items are grouped by parent so each folder is listed once with depth one. group[0]
             // always exists, because GroupBy never yields an empty group.
-            var groups = items.GroupBy(i => i.ParentPath).Select(j => j.ToList());
+            var groups = items.GroupBy(i => i.Parent.Path).Select(j => j.ToList());
             foreach (var group in groups)
             {
-                var folderPath = group[0].ParentPath;
+                var folderPath = group[0].Parent.Path;
 
-                var folderItems = await this.webDavHelper.Client.PropFind(folderPath, DepthHeaderValue.One);
+                var folderItems = await this.FindChildDisplayNames(folderPath);
 
-                // Names are compared as parent path plus name, while DuplicatedNameForObject
-                // yields a bare name. A candidate only counts as taken if its string matches this
-                // exact form.
-                var existingNames = folderItems.Items.Select(i => i.Path.ParentPath.ToString() + i.Path.Name).ToList();
+                // The display names of the folder's children are the names already taken.
+                var existingNames = folderItems.FoundObjects.Select(i => i.FoundProperties.FirstOrDefault(p => p.Id == PropertiesToFind.DisplayName.Namespace + PropertiesToFind.DisplayName.Name)?.Value?.ToString()).ToList();
 
                 this.FindDuplicatedNamesForItems(group, folderPath, existingNames, newPaths);
             }
@@ -308,7 +306,7 @@ namespace BrasaRio.Services.Concrete
                     {
                         case MakeCollectionErrorCode.MethodNotAllowed:
                             throw new ServiceException("Creating folder is not allowed " + validFolderPath + "!", ServiceExceptionKind.MethodNotAllowed);
-                        case MakeCollectionErrorCode.Unknown:
+                        case MakeCollectionErrorCode.Error:
                             throw new ServiceException("Error on creating folder " + validFolderPath + "!", ServiceExceptionKind.GeneralWebDavError);
                     }
 
@@ -438,18 +436,17 @@ namespace BrasaRio.Services.Concrete
                 var allTags = await this.tagHelper.AllTags();
                 // Only the tag-order and file-meta-tag properties are read, and only for the
                 // folder itself (depth zero). All reads run in parallel.
-                var tagsOrderProperties = foldersTags.FoldersToUpdate.Select(f => this.webDavHelper.Client.PropFind(
+                var tagsOrderProperties = foldersTags.FoldersToUpdate.Select(f => this.webDavHelper.Client.PropertyFind(
                     f.Path,
-                    DepthHeaderValue.Zero,
-                    PropertyTagsNames.FolderTagNamesOrder,
-                    PropertyTagsNames.FileMetaTags)).ToList();
+                    Depth.CurrentOnly,
+                    new List<PropertyToFind> { PropertiesToFind.FolderMetaTagOrder, PropertiesToFind.FileMetaTags })).ToList();
 
                 await Task.WhenAll(tagsOrderProperties);
 
                 // Each folder's properties are found by matching the returned path to the folder
                 // path. If nothing matches, null is passed to SetFolderTags.
                 await Task.WhenAll(foldersTags.FoldersToUpdate.Select(f =>
-                    this.SetFolderTags(f, foldersTags, tagsOrderProperties.FirstOrDefault(p => p.Result.Items.FirstOrDefault()?.Path == f.Path)?.Result.Items.FirstOrDefault(), allTags)));
+                    this.SetFolderTags(f, foldersTags, tagsOrderProperties.FirstOrDefault(p => p.Result.FoundObjects?.FirstOrDefault()?.Path == f.Path)?.Result.FoundObjects.FirstOrDefault(), allTags)));
 
                 if (IsTracingEnabled)
                 {
@@ -466,6 +463,7 @@ namespace BrasaRio.Services.Concrete
             }
         }
 
+#if false // another version: FoldersService.8.cs builds the fuller TemplatesForFolder
         public async Task<List<Template>> TemplatesForFolder(ObjectDescriptor parentFolder)
         {
             var templates = await this.AllTemplates();
@@ -488,6 +486,7 @@ namespace BrasaRio.Services.Concrete
 
             return new List<Template>();
         }
+#endif
 
         public async Task<List<Template>> AllTemplates()
         {

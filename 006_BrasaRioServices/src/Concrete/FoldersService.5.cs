@@ -12,7 +12,6 @@ using BrasaRio.Services.Models.Administration.Tags;
 using BrasaRio.Services.Models.Tags;
 using BrasaRio.Services.Models.Version;
 using BrasaRio.WebDavClient.Models;
-using TenantDescriptor = BrasaRio.Services.Models.TenantDescriptor;
 using BrasaRio.WebDavClient.Models.ErrorCodes;
 using BrasaRio.Services.Concrete.Internal;
 
@@ -43,7 +42,7 @@ namespace BrasaRio.Services.Concrete
         {
             return webDavHelper.Client.PropertyFind(
                 path,
-                Depth.One,
+                Depth.Children,
                 new List<PropertyToFind>() { PropertiesToFind.DisplayName });
         }
 
@@ -146,6 +145,17 @@ namespace BrasaRio.Services.Concrete
                 Id = "Template_Name",
                 Value = uriBuilder.Path
             };
+        }
+
+        /// <summary>
+        /// Sets the common tags on one folder of SetFoldersTags, appending new tag ids to the
+        /// folder's stored tag order.
+        /// </summary>
+        private async Task SetFolderTags(ObjectDescriptor folder, UpdateFoldersTags foldersTags, FoundObject folderProperties, List<Tag> allTags)
+        {
+            var update = new UpdateObjectTags { ObjectToUpdate = folder, SetTags = foldersTags.SetTags.ToList(), RemoveTags = new List<string>() };
+            SetFolderMetaTagOrderIfChanged(foldersTags.SetTags, folderProperties?.FoundProperties?.FirstOrDefault(p => p.Id == "BRASARIO:folder-meta-tag-order"), update);
+            await UpdateFolderTags(update, allTags);
         }
 
         private async Task UpdateFolderTags(UpdateObjectTags update, List<Tag> allTags)

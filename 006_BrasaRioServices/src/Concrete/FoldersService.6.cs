@@ -1,7 +1,7 @@
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Abstracts.Tags;
 using BrasaRio.Services.Concrete.Internal;
-using BrasaRio.Services.Enums;
+using BrasaRio.Services.Constants;
 using BrasaRio.Services.Exceptions;
 using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Administration.Tags;
@@ -56,7 +56,7 @@ namespace BrasaRio.Services.Concrete
         var allColumns = new
         {
           allTags,
-          requestedColumnIds = criteria.Columns.Select(c => c.TagName).ToList(),
+          requestedColumnIds = criteria.Columns.Select(c => c.Id).ToList(),
           validColumnTags = new List<Tag>()
         };
 
@@ -64,7 +64,7 @@ namespace BrasaRio.Services.Concrete
         // error.
         allColumns.requestedColumnIds.ForEach(rc =>
         {
-          var t = allColumns.allTags.FirstOrDefault(at => at.TagName == rc);
+          var t = allColumns.allTags.FirstOrDefault(at => at.Descriptor.Id == rc);
           if (null != t)
             allColumns.validColumnTags.Add(t);
         });
@@ -72,24 +72,20 @@ namespace BrasaRio.Services.Concrete
         if (!allColumns.validColumnTags.Any())
           throw new Exception("No valid columns passed!");
 
-        var propertiesToFind = allColumns.validColumnTags.Select(c => new PropertyToFind(c.DavTagName, string.IsNullOrEmpty(c.DavNamespace) ? Resources.namespaces.custom : c.DavNamespace)).ToList();
+        var propertiesToFind = allColumns.validColumnTags.Select(c => new PropertyToFind { Name = c.Descriptor.Name, Namespace = c.Descriptor.Namespace }).ToList();
 
         // Mandatory properties are added after the requested ones, so every found object can be
         // filled in even when the user did not ask for those columns.
         AddMandatoryProperties(propertiesToFind);
 
-        var findResult = await webDavHelper.Client.PropertyFind(criteria.Path, Depth.One, propertiesToFind);
+        var findResult = await webDavHelper.Client.PropertyFind(criteria.Path, Depth.Children, propertiesToFind);
         if (!findResult.Success)
           ThrowPropertiesFindException(findResult.ErrorCode, criteria.Path.ToString());
 
         var listView = new ListView
         {
           Items = new List<ListViewItem>(),
-          Columns = allColumns.validColumnTags.Where(v => v.TagName != DefaultDisplayNameTagName).Select(t => new Column
-          {
-            Number = t.TagNumber,
-            Name = t.TagName
-          }).ToList()
+          Columns = allColumns.validColumnTags.Where(v => v.Descriptor.Name != TagNames.BrasaRio.Name).Select(t => new Column(t)).ToList()
         };
 
         var addAdminFolderAndPreferredTemplateColumns = false;
@@ -102,11 +98,11 @@ namespace BrasaRio.Services.Concrete
 
         foreach (var item in findResult.FoundObjects)
         {
-          // With Depth.One the result also holds the browsed folder itself; it gives the list's
+          // With Depth.Children the result also holds the browsed folder itself; it gives the list's
           // display name and admin flag and is never added as an item.
           if (item.Path != criteria.Path)
           {
-            var displayName = item.FoundProperties.FirstOrDefault(p => p.Name == DefaultDisplayNameTagName)?.Value?.ToString();
+            var displayName = item.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.Name)?.Value?.ToString();
             // Dot-prefixed items are listed only when admin folders are shown; an item with no
             // display name is hidden too unless admin folders are shown.
             if (showParentFolder || (!string.IsNullOrEmpty(displayName) && !displayName.StartsWith(".")))
@@ -118,19 +114,17 @@ namespace BrasaRio.Services.Concrete
           else
           {
             //Parent folder (Metadata)
-            listView.DisplayName = item.FoundProperties?.FirstOrDefault(p => p.Name == DefaultDisplayNameTagName)?.Value?.ToString();
+            listView.DisplayName = item.FoundProperties?.FirstOrDefault(p => p.Name == TagNames.BrasaRio.Name)?.Value?.ToString();
             //Admin folders
-            addAdminFolderAndPreferredTemplateColumns = item.FoundProperties?.Any(p => p.Name == AdminFoldersTagName) ?? false;
+            addAdminFolderAndPreferredTemplateColumns = item.FoundProperties?.Any(p => p.Name == TagNames.WebDav.IsAdminFolder) ?? false;
           }
         }
 
-        // Admin marking must run before the Invalid filter, because it can change AttributeValue
-        // on the items.
         await adminFoldersHelper.SetIsAdminFolder(items, new ExtendedObjectDescriptor { Path = criteria.Path, IsAdminFolder = addAdminFolderAndPreferredTemplateColumns });
 
         // Invalid items stay in the list when preferences are ignored or admin folders are shown.
         if (!(criteria.IgnorePreference) && !showParentFolder)
-          items.RemoveAll(li => li.AttributeValue == AttributeValue.Invalid);
+          items.RemoveAll(li => li.Type == ObjectType.Invalid);
 
         listView.Items = items;
 
@@ -164,11 +158,11 @@ namespace BrasaRio.Services.Concrete
       var result = new Dictionary<string, string>();
 
       //For each of paths get proper subfolders
-      var paths = items.Select(i => DavPath.Parent(i.Path)).Distinct().ToList();
+      var paths = items.Select(i => i.Parent.Path).Distinct().ToList();
 
-      var findTasks = paths.Select(p => webDavHelper.Client.PropertyFind(p, Depth.One, new List<PropertyToFind>
+      var findTasks = paths.Select(p => webDavHelper.Client.PropertyFind(p, Depth.Children, new List<PropertyToFind>
       {
-        new PropertyToFind(DefaultDisplayNameTagName, Resources.namespaces.dav)
+        PropertiesToFind.DisplayName
       })).ToList();
 
       //Wait for all find own tasks
@@ -184,11 +178,11 @@ namespace BrasaRio.Services.Concrete
         foreach (var parentPath in paths)
         {
           //Get found display names only for proper patch
-          var findResults = findTasks.FirstOrDefault(t => t.Result.FoundObjects[0].Path == parentPath.CombineWith("/"))?.Result.FoundObjects?
-            .Where(o => o.Path != parentPath.CombineWith("/"))
+          var findResults = findTasks.FirstOrDefault(t => t.Result.FoundObjects[0].Path == parentPath)?.Result.FoundObjects?
+            .Where(o => o.Path != parentPath)
             .Select(o =>
             {
-              var value = o.FoundProperties.FirstOrDefault(p => p.Name == DefaultDisplayNameTagName)?.Value;
+              var value = o.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.Name)?.Value;
 
               // A display name that is missing or not a string counts as an empty name.
               return value == null ? "" : value as string;

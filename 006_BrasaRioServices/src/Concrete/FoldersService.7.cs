@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using BrasaRio.Common;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Abstracts.Tags;
 using BrasaRio.Services.Concrete.Extensions;
@@ -13,7 +12,6 @@ using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Tags;
 using BrasaRio.WebDavClient.Models;
 using Constants = BrasaRio.Services.Constants;
-using ObjectType = BrasaRio.Common.Enums.ObjectType;
 using PropertyToFind = BrasaRio.WebDavClient.Models.PropertyToFind;
 using Tag = BrasaRio.Services.Models.Administration.Tags.Tag;
 
@@ -104,7 +102,7 @@ namespace BrasaRio.Services.Concrete
                     stopwatch = TraceServiceCallStart(scope, $"Check if folder '{folder.Path}' is admin folder");
 
                 var findResult = await webDavHelper.Client
-                    .PropertyFind(folder.Path, Depth.CurrentResource, new List<PropertyToFind> { Constants.PropertiesToFind.AdminFolder });
+                    .PropertyFind(folder.Path, Depth.CurrentOnly, new List<PropertyToFind> { Constants.PropertiesToFind.AdminFolder });
 
                 if (IsTracingEnabled)
                     TraceServiceCallEnd(stopwatch, scope, null);
@@ -140,7 +138,7 @@ namespace BrasaRio.Services.Concrete
             List<FileMetatag>? result = new List<FileMetatag>();
 
             var propertiesResponse = await webDavHelper.Client
-                .PropertyFind(folder.Path, Depth.CurrentResource, new List<PropertyToFind>() { Constants.PropertiesToFind.FileMetaTags });
+                .PropertyFind(folder.Path, Depth.CurrentOnly, new List<PropertyToFind>() { Constants.PropertiesToFind.FileMetaTags });
 
             // A failed lookup throws here, which DocumentTags passes on unchanged if it is a
             // ServiceException.
@@ -148,7 +146,7 @@ namespace BrasaRio.Services.Concrete
                 ThrowPropertiesFindException(propertiesResponse.ErrorCode, folder.Path.ToString());
 
             // Only the folder entry of the response is read; other object types are ignored.
-            var properties = propertiesResponse.FoundObjects!.FirstOrDefault(o => o.ObjectType == Enumerations.GetObjectTypeName(ObjectType.Folder))?.FoundProperties;
+            var properties = propertiesResponse.FoundObjects!.FirstOrDefault(o => o.Type == FoundObjectType.Folder)?.FoundProperties;
             var property = properties?.FirstOrDefault(p => p.Id == "BRASARIO:filemetatags");
             // The tag definition for the property itself is needed to convert the raw property
             // value.
@@ -171,7 +169,7 @@ namespace BrasaRio.Services.Concrete
             
             // Setting it from folder view columns
             var folderViewColumnsResult = await webDavHelper.Client.PropertyFind(folder.Path,
-                Depth.CurrentResource,
+                Depth.CurrentOnly,
                 new List<PropertyToFind>() { Constants.PropertiesToFind.ViewColumns });
             var viewColumnsXml = folderViewColumnsResult.FoundObjects?.FirstOrDefault()?.FoundProperties?.FirstOrDefault(p => p.Name == "viewcolumns" && p.Namespace == "BRASARIO:")?.Value;
             

@@ -2,7 +2,6 @@ using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Concrete.Internal;
 using BrasaRio.Services.Constants;
 using BrasaRio.Services.Exceptions;
-using BrasaRio.Services.Extensions;
 using BrasaRio.Services.Models;
 using BrasaRio.WebDavClient.Models;
 using Serilog;
@@ -19,7 +18,7 @@ namespace BrasaRio.Services.Concrete
         /// <summary>
         /// Returns every template with the folder's rules applied: if the folder names mandatory
         /// templates, only those remain; otherwise a no-templates option is added. The folder's
-        /// preferred template is flagged with IsPreferred.
+        /// preferred template is flagged with IsSelected.
         /// </summary>
         public async Task<List<Template>> TemplatesForFolder(ObjectDescriptor parentFolder)
         {
@@ -33,10 +32,10 @@ namespace BrasaRio.Services.Concrete
                     stopwatch = TraceServiceCallStart(scope, $"Get templates for folder {parentFolder.Path}");
                 }
 
-                // Depth.SelectedResourceOnly reads properties of the folder itself, not of its
+                // Depth.CurrentOnly reads properties of the folder itself, not of its
                 // children, so one found object is expected.
                 var propertyFindResult = await webDavHelper.Client.PropertyFind(
-                    parentFolder.Path, Depth.SelectedResourceOnly,
+                    parentFolder.Path, Depth.CurrentOnly,
                     new List<PropertyToFind> { PropertiesToFind.PreferredTemplate, PropertiesToFind.MandatoryTemplate }).ConfigureAwait(false);
 
                 if (!propertyFindResult.Success)
@@ -49,7 +48,7 @@ namespace BrasaRio.Services.Concrete
                 // different case still matches the folder.
                 var propertiesForFolder =
                     propertyFindResult.FoundObjects.FirstOrDefault(
-                        o => string.Equals(o.FromPath, parentFolder.Path, StringComparison.OrdinalIgnoreCase))?.FoundProperties;
+                        o => string.Equals(o.Path?.ToString(), parentFolder.Path.ToString(), StringComparison.OrdinalIgnoreCase))?.FoundProperties;
 
                 if (propertiesForFolder != null && propertiesForFolder.Any())
                 {
@@ -66,7 +65,7 @@ namespace BrasaRio.Services.Concrete
                         // "B" stay and "c" is removed.
                         allTemplates.RemoveAll(
                             t => !mandatoryTemplates.Any(
-                                m => string.Equals(t.TemplateId, m.Value.ToString(), StringComparison.OrdinalIgnoreCase)));
+                                m => string.Equals(t.DisplayName, m.Value.ToString(), StringComparison.OrdinalIgnoreCase)));
                     }
                     else
                     {
@@ -80,9 +79,9 @@ namespace BrasaRio.Services.Concrete
                             ?.Value?.ToString();
                     if (!string.IsNullOrEmpty(preferredTemplate))
                     {
-                        // |= only ever sets the flag, so a template already marked preferred by
-                        // AllTemplates keeps the mark.
-                        allTemplates.ForEach(t => { t.IsPreferred |= string.Equals(t.TemplateId, preferredTemplate, StringComparison.OrdinalIgnoreCase); });
+                        // |= only ever sets the flag, so a template already marked selected keeps
+                        // the mark.
+                        allTemplates.ForEach(t => { t.IsSelected |= string.Equals(t.DisplayName, preferredTemplate, StringComparison.OrdinalIgnoreCase); });
                     }
                 }
                 else

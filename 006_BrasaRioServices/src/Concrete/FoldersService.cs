@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace BrasaRio.Services.Concrete
 {
-    public class FoldersService : BaseService, IFoldersService
+    public partial class FoldersService : BaseService, IFoldersService
     {
         private const string ScopePrefix = "FoldersService.{0}";
         private readonly WebDavHelper webDavHelper;
@@ -136,7 +136,7 @@ namespace BrasaRio.Services.Concrete
                 List<Tag> columnTags = tags.Where(t => columnIds.Contains(t.Descriptor.Id)).ToList();
 
                 // One request per object is started at once and all run concurrently.
-                List<Task<PropertyFindResult>> objectProperties = options.Objects.Select(o => webDavHelper.Client.PropertyFind(o.Path, Depth.Current, propertiesToFind)).ToList();
+                List<Task<PropertyFindResult>> objectProperties = options.Objects.Select(o => webDavHelper.Client.PropertyFind(o.Path, Depth.CurrentOnly, propertiesToFind)).ToList();
 
                 await Task.WhenAll(objectProperties);
 
@@ -179,9 +179,8 @@ namespace BrasaRio.Services.Concrete
 
         public async Task<bool> FolderIsAdmin(ObjectDescriptor folder)
         {
-            // This does no argument check or exception handling, so failures from the privilege
-            // lookup reach the caller directly.
-            return (await tagValueConverter.CurrentUserPrivilege.Privilege(folder.Path)).PrivilegeType == ObjectPrivileges.PrivilegeTypes.Administrator;
+            // The folder counts as admin when it or one of its parents is an admin folder.
+            return await adminFoldersHelper.FolderIsAdmin(new ExtendedObjectDescriptor { Path = folder.Path, IsAdminFolder = await FolderIsAdminFolder(folder) });
         }
 
         public async Task<List<ObjectDescriptor>> ListAllFolderFiles(ObjectDescriptor folder)
@@ -200,7 +199,7 @@ namespace BrasaRio.Services.Concrete
                 // covers the whole subtree.
                 List<PropertyToFind> propertiesToFind = (await tagHelper.AllTags()).Select(c => new PropertyToFind() { Name = c.Descriptor.Name, Namespace = c.Descriptor.Namespace }).ToList();
 
-                PropertyFindResult propertyFindResult = await webDavHelper.Client.PropertyFind(folder.Path, Depth.Recursive, propertiesToFind);
+                PropertyFindResult propertyFindResult = await webDavHelper.Client.PropertyFind(folder.Path, Depth.Infinity, propertiesToFind);
 
                 if (!propertyFindResult.Success)
                 {
@@ -236,6 +235,7 @@ namespace BrasaRio.Services.Concrete
             return folderFindResult.Success && folderFindResult.FoundObjects.Where(o => o.Path != folder.Path).Select(o => fileSystemHelper.FolderName(o.Path.ToString()).ToLower()).Contains(requestedFolderName);
         }
 
+#if false // another version: FoldersService.6.cs builds the fuller Browse
         public async Task<ListView> Browse(BrowseCriteria criteria)
         {
             CheckArgumentIsValidBrowseCriteria(criteria);
@@ -301,7 +301,9 @@ namespace BrasaRio.Services.Concrete
                 return null;
             }
         }
+#endif
 
+#if false // another version: FoldersService.7.cs builds the fuller Columns
         public async Task<List<ITagDescriptor>> Columns(ObjectDescriptor folder)
         {
             CheckArgumentIsFolder(folder);
@@ -346,6 +348,7 @@ namespace BrasaRio.Services.Concrete
                 return null;
             }
         }
+#endif
 
         private string GetColumnsFolderCacheKey(ObjectDescriptor folder)
         {
@@ -354,11 +357,12 @@ namespace BrasaRio.Services.Concrete
             return $"columns_{folder.Path}";
         }
 
+#if false // used only by the Columns of another version (above)
         private async Task<List<ITagDescriptor>> GetFolderColumns(ObjectDescriptor folder)
         {
-            (List<Tag> tags, PropertyFindResult propertiesResult) = await batchPropertyFindHelper.AllTagsAndProperties(folder.Path, Depth.Current, null);
+            (List<Tag> tags, PropertyFindResult propertiesResult) = await batchPropertyFindHelper.AllTagsAndProperties(folder.Path, Depth.CurrentOnly, null);
 
-            // FoundObjects[0] assumes a Depth.Current query returns the folder itself as the first
+            // FoundObjects[0] assumes a Depth.CurrentOnly query returns the folder itself as the first
             // entry; an empty result throws here.
             PropertyFound propertyFound = propertiesResult.FoundObjects[0].FoundProperties.FirstOrDefault(p => p.Id == "BRASARIO:folder-meta-tag-order");
             object columnsOrder = propertyFound?.Value;
@@ -389,6 +393,7 @@ namespace BrasaRio.Services.Concrete
 
             return resultColumns;
         }
+#endif
 
         public async Task<List<ITagDescriptor>> DefaultColumnDescriptors()
         {
@@ -481,6 +486,7 @@ namespace BrasaRio.Services.Concrete
             }
         }
 
+#if false // another version: FoldersService.7.cs builds the fuller DocumentTags
         public async Task<List<ObjectTag>> DocumentTags(ObjectDescriptor folder)
         {
             CheckArgumentIsFolder(folder);
@@ -498,7 +504,7 @@ namespace BrasaRio.Services.Concrete
                 // is made.
                 webDavHelper.CheckDavPathIsInDocumentsCollection(folder.Path, documentsCollectionUrl);
 
-                (List<Tag> tags, PropertyFindResult allPropertyValuesResult) = await batchPropertyFindHelper.AllTagsAndProperties(folder.Path, Depth.Current);
+                (List<Tag> tags, PropertyFindResult allPropertyValuesResult) = await batchPropertyFindHelper.AllTagsAndProperties(folder.Path, Depth.CurrentOnly);
 
                 // FoldersService.FoundObjects[0] assumes the folder itself is the first entry
                 // returned.
@@ -517,6 +523,7 @@ namespace BrasaRio.Services.Concrete
                 return null;
             }
         }
+#endif
 
         public async Task<List<TagValue>> FolderTagValues(ObjectDescriptor folder)
         {
@@ -533,12 +540,12 @@ namespace BrasaRio.Services.Concrete
 
                 List<TagValue> results = new List<TagValue>();
 
-                PropertyFindResult properties = await webDavHelper.Client.PropertyFind(folder.Path, Depth.Current, null);
+                PropertyFindResult properties = await webDavHelper.Client.PropertyFind(folder.Path, Depth.CurrentOnly, null);
                 // A missing folder gives an empty list instead of an error. Any other failure
                 // throws a ServiceException, which the catch below lets through.
                 if (!properties.Success)
                 {
-                    if (properties.ErrorCode == PropertyFindErrorCode.FolderDoesNotExist)
+                    if (properties.ErrorCode == PropertyFindErrorCode.NotFound)
                     {
                         return results;
                     }

@@ -76,7 +76,7 @@ namespace BrasaRio.Services.Concrete
 
                 AddMandatoryProperties(propertiesToFind);
 
-                var versionResult = await this.webDavHelper.Client.VersionTree(browseCriteria.Path, propertiesToFind).ConfigureAwait(false);
+                var versionResult = await this.webDavHelper.Client.VersionTree(browseCriteria.Path, propertiesToFind, null).ConfigureAwait(false);
 
                 var columns = await foundObjectParseHelper.GetColumnTags(browseCriteria.Columns).ConfigureAwait(false);
 

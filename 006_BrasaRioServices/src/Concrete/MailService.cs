@@ -41,7 +41,7 @@ namespace BrasaRio.Services.Concrete
 
             // Anything neither a document nor Unknown counts as a folder, and Unknown items are
             // never attached.
-            var folders = mailAsAttachment.ItemsToSend.FindAll(d => d.Type != ObjectType.Document && d.Type != ObjectType.Unknown);
+            var folders = mailAsAttachment.ItemsToSend.FindAll(d => d.Type != ObjectType.Document && d.Type != ObjectType.Invalid);
             var documents = mailAsAttachment.ItemsToSend.FindAll(d => d.Type == ObjectType.Document);
             foreach (var document in documents)
             {

@@ -112,7 +112,7 @@ namespace BrasaRio.Services.Concrete
                     stopwatch = TraceServiceCallStart(scope, "Check added existing files " + string.Join(",", addedFiles));
                 }
 
-                var existing = await Task.WhenAll(addedFiles.Select(obj => webDavHelper.Client.PropertyFind(obj.Path, Depth.Zero, new List<PropertyToFind>()
+                var existing = await Task.WhenAll(addedFiles.Select(obj => webDavHelper.Client.PropertyFind(obj.Path, Depth.CurrentOnly, new List<PropertyToFind>()
                 {
                     PropertiesToFind.DisplayName
                 })));
@@ -170,7 +170,7 @@ namespace BrasaRio.Services.Concrete
                 {
                     // All lookups run at the same time, one request per saved path.
                     var existing = await Task.WhenAll(uiPreferences.AwaitingFirstCheckInPaths.Select(p =>
-                        webDavHelper.Client.PropertyFind(new DavPath(p), Depth.Zero,
+                        webDavHelper.Client.PropertyFind(new DavPath(p), Depth.CurrentOnly,
                             new List<PropertyToFind>()
                             {
                                 PropertiesToFind.DisplayName
@@ -274,7 +274,7 @@ namespace BrasaRio.Services.Concrete
                 .ToList();
 
             var properties = notCheckedOutPaths.Select(path =>
-                webDavHelper.Client.PropertyFind(new DavPath(path), Depth.Zero,
+                webDavHelper.Client.PropertyFind(new DavPath(path), Depth.CurrentOnly,
                     new List<PropertyToFind>()
                     {
                         PropertiesToFind.DisplayName
@@ -297,7 +297,7 @@ namespace BrasaRio.Services.Concrete
         private async Task CheckDocuments(List<MonitoredPath> serverPaths, Dictionary<string, string> localChecksumsByPath,
             ObjectDescriptor folder, MonitoredDocumentsCheckResult checkResult, bool isDriveEnabled)
         {
-            var folderProperties = await webDavHelper.Client.PropertyFind(folder.Path, Depth.One, new List<PropertyToFind>()
+            var folderProperties = await webDavHelper.Client.PropertyFind(folder.Path, Depth.Children, new List<PropertyToFind>()
             {
                 PropertiesToFind.DisplayName,
                 PropertiesToFind.CheckedOut,
@@ -405,7 +405,7 @@ namespace BrasaRio.Services.Concrete
 
         private async Task<bool> FolderNotExists(ObjectDescriptor folder)
         {
-            var result = await webDavHelper.Client.PropertyFind(folder.Path, Depth.Zero, new List<PropertyToFind>()
+            var result = await webDavHelper.Client.PropertyFind(folder.Path, Depth.CurrentOnly, new List<PropertyToFind>()
             {
             });
 
@@ -520,7 +520,7 @@ namespace BrasaRio.Services.Concrete
         async Task<bool> FolderIsIgnored(ObjectDescriptor folder)
         {
             bool ignoreFolder = false;
-            var properties = await webDavHelper.Client.PropertyFind(folder.Path, Depth.Zero, new List<PropertyToFind>()
+            var properties = await webDavHelper.Client.PropertyFind(folder.Path, Depth.CurrentOnly, new List<PropertyToFind>()
             {
                 PropertiesToFind.CheckedOut,
             });

@@ -189,23 +189,23 @@ namespace BrasaRio.Services.Concrete
         }
 
         /// <summary>
-        /// Checks run from broadest to narrowest and the first match wins, so Default outranks
-        /// every other flag and Write outranks ReadWrite and Read.
+        /// Checks run from broadest to narrowest and the first match wins, so Inherited outranks
+        /// every other flag and Delete outranks Write and Read.
         /// </summary>
         private DefaultPermission GetDefaultPermission(Permissions permissions)
         {
             var returnValue = DefaultPermission.NoAccess;
-            // For example Read | ReadWrite | Write gives ReadWriteDelete, Read | ReadWrite gives
+            // For example Read | Write | Delete gives ReadWriteDelete, Read | Write gives
             // ReadWrite, and 0 stays NoAccess.
-            if (permissions.HasFlag(Permissions.Default))
+            if (permissions.HasFlag(Permissions.Inherited))
             {
                 returnValue = DefaultPermission.InheritedFromParent;
             }
-            else if (permissions.HasFlag(Permissions.Write))
+            else if (permissions.HasFlag(Permissions.Delete))
             {
                 returnValue = DefaultPermission.ReadWriteDelete;
             }
-            else if (permissions.HasFlag(Permissions.ReadWrite))
+            else if (permissions.HasFlag(Permissions.Write))
             {
                 returnValue = DefaultPermission.ReadWrite;
             }
@@ -218,25 +218,25 @@ namespace BrasaRio.Services.Concrete
         }
 
         /// <summary>
-        /// Same precedence as GetDefaultPermission with Admin inserted after Default, so Admin
-        /// together with Write still maps to Admin.
+        /// Same precedence as GetDefaultPermission with Administer inserted after Inherited, so
+        /// Administer together with Delete still maps to Admin.
         /// </summary>
         private void SetPermission(Permissions permissions, GroupPermission groupPermission)
         {
             groupPermission.Permissions = Permission.NoAccess;
-            if (permissions.HasFlag(Permissions.Default))
+            if (permissions.HasFlag(Permissions.Inherited))
             {
                 groupPermission.Permissions = Permission.Default;
             }
-            else if (permissions.HasFlag(Permissions.Admin))
+            else if (permissions.HasFlag(Permissions.Administer))
             {
                 groupPermission.Permissions = Permission.Admin;
             }
-            else if (permissions.HasFlag(Permissions.Write))
+            else if (permissions.HasFlag(Permissions.Delete))
             {
                 groupPermission.Permissions = Permission.ReadWriteDelete;
             }
-            else if (permissions.HasFlag(Permissions.ReadWrite))
+            else if (permissions.HasFlag(Permissions.Write))
             {
                 groupPermission.Permissions = Permission.ReadWrite;
             }
@@ -254,24 +254,24 @@ namespace BrasaRio.Services.Concrete
         {
             if (newPermission.Permissions == Permission.Default)
             {
-                // Uses OR on the fresh object's Permissions, so this adds Default to whatever that
+                // Uses OR on the fresh object's Permissions, so this adds Inherited to whatever that
                 // object starts with; the later branches assign outright.
-                permissionToSet.Permissions |= Permissions.Default;
+                permissionToSet.Permissions |= Permissions.Inherited;
             }
 
             if (newPermission.Permissions == Permission.Admin)
             {
-                permissionToSet.Permissions = Permissions.Read | Permissions.ReadWrite | Permissions.Write | Permissions.Admin;
+                permissionToSet.Permissions = Permissions.Read | Permissions.Write | Permissions.Delete | Permissions.Administer;
             }
 
             if (newPermission.Permissions == Permission.ReadWriteDelete)
             {
-                permissionToSet.Permissions = Permissions.Read | Permissions.ReadWrite | Permissions.Write;
+                permissionToSet.Permissions = Permissions.Read | Permissions.Write | Permissions.Delete;
             }
 
             if (newPermission.Permissions == Permission.ReadWrite)
             {
-                permissionToSet.Permissions = Permissions.Read | Permissions.ReadWrite;
+                permissionToSet.Permissions = Permissions.Read | Permissions.Write;
             }
 
             // NoAccess matches no branch and leaves Permissions as it was on the new object.
@@ -287,7 +287,7 @@ namespace BrasaRio.Services.Concrete
             switch (defaultPermission)
             {
                 case DefaultPermission.InheritedFromParent:
-                    returnValue.Permissions = Permissions.Default;
+                    returnValue.Permissions = Permissions.Inherited;
                     break;
 
                 case DefaultPermission.ReadOnly:
@@ -295,11 +295,11 @@ namespace BrasaRio.Services.Concrete
                     break;
 
                 case DefaultPermission.ReadWrite:
-                    returnValue.Permissions = Permissions.Read | Permissions.ReadWrite;
+                    returnValue.Permissions = Permissions.Read | Permissions.Write;
                     break;
 
                 case DefaultPermission.ReadWriteDelete:
-                    returnValue.Permissions = Permissions.Read | Permissions.ReadWrite | Permissions.Write;
+                    returnValue.Permissions = Permissions.Read | Permissions.Write | Permissions.Delete;
                     break;
 
                 // NoAccess and any unmapped value send no flags for the default entry.

@@ -190,7 +190,7 @@ namespace BrasaRio.Services.Concrete
                 jsonSerializer.Serialize(writer, preferences, typeof(UiPreferences));
             }
 
-            this.fileSystemHelper.SaveFile(filePath, stream);
+            this.fileSystemHelper.SaveFile(filePath, stream, false);
         } 
     }
 }

@@ -99,7 +99,7 @@ namespace BrasaRio.Services.Concrete
                         jsonSerializer.Serialize(writer, preferences);
                     }
 
-                    this.fileHelper.SaveFile(filePath, memoryStream);
+                    this.fileHelper.SaveFile(filePath, memoryStream, false);
                 }
 
                 // Cache is updated only after the file write returned, so a failed write leaves

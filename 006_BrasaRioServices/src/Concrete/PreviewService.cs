@@ -142,10 +142,10 @@ namespace BrasaRio.Services.Concrete
 
         private async Task DownloadFileAsync(string path, string filename)
         {
-            var result = await this.webDavHelper.Client.Get(new DavPath(path));
+            var result = await this.webDavHelper.Client.Get(new DavPath(path), null);
             // Quota errors are checked before the general failure so the user sees the quota
             // message and callers get a distinct exception.
-            if (result.ErrorCode == GetErrorCode.DownloadQuotaExceeded)
+            if (result.ErrorCode == GetErrorCode.Forbidden)
             {
                 this.notificationHelper.ShowDownloadQuotaMessage();
                 throw new QuotaExceededException("Download Quota Exceeded");

@@ -68,7 +68,7 @@ namespace BrasaRio.Services.Concrete
                 foreach (var document in documentsToPrint)
                 {
                     progress.Step(string.Format(ServicesTerms.Print_Update_PreparingFileWithParam, document.Path));
-                    await this.webDavHelper.SyncDocument(document);
+                    await this.webDavHelper.SyncDocument(document, true);
                 }
 
                 var selectedPrinter = this.printHelper.GetSelectedPrinter();

@@ -190,7 +190,7 @@ namespace BrasaRio.Services.Concrete
                 {
                     // SQL parsing errors are returned to the caller as a message rather than
                     // thrown, so the user can correct their input. Any other run failure throws.
-                    if (result.ErrorCode == RunReportErrorCode.SQLPARSING)
+                    if (result.ErrorCode == WebDavClient.Models.ErrorCodes.RunReportErrorCode.SqlError)
                     {
                         reportResult = new ReportResult { SqlErrorMessage = result.Message };
                     }
@@ -329,7 +329,7 @@ namespace BrasaRio.Services.Concrete
                     Type = (TagType?)tag?.TypeDefinition.Type ?? TagType.String,
                     PossibleValues = tag?.TypeDefinition.Values,
                     DefaultValue = tag != null
-                        ? (tag.TypeDefinition.Type == TagType.Date ? (object)ParseDefaultDate(defaultValue) : tagValueConverter.GetValue(tag.TypeDefinition.Type, defaultValue))
+                        ? (tag.TypeDefinition.Type == TagType.Date ? (object)ParseDefaultDate(defaultValue) : tagValueConverter.GetValue(tag.TypeDefinition.Type, defaultValue, null))
                         : defaultValue
                 };
 
@@ -511,7 +511,7 @@ namespace BrasaRio.Services.Concrete
         {
             ReportResult reportResult = new ReportResult
             {
-                Columns = runReportResult.Columns.Select(c => new Models.Reports.ReportColumn { Name = c.Name, Type = c.Type })
+                Columns = runReportResult.Columns.Select(c => new Models.Reports.ReportColumn { Name = c.Name, Type = (ReportColumnType)c.Type })
                     .ToList(),
                 Items = new List<List<object>>()
             };

@@ -152,9 +152,9 @@ namespace BrasaRio.Services.Concrete
             {
                 switch (errorCode.Value)
                 {
-                    case BrasaRio.WebDavClient.Models.ErrorCodes.RunReportErrorCode.WebDavBadRequest:
+                    case BrasaRio.WebDavClient.Models.ErrorCodes.RunReportErrorCode.BadRequest:
                         throw new ServiceException($"Bad request for simple search in {parameters.Folder.Path} by '{parameters.Text}'", ServiceExceptionKind.BadRequest);
-                    case BrasaRio.WebDavClient.Models.ErrorCodes.RunReportErrorCode.WebDavXmlContentWasNotWellFormed:
+                    case BrasaRio.WebDavClient.Models.ErrorCodes.RunReportErrorCode.WrongResponseXmlFormat:
                         throw new ServiceException($"Xml content was not well formed for simple search in {parameters.Folder.Path} by '{parameters.Text}'", ServiceExceptionKind.WrongXmlContent);
                     default:
                         break;
@@ -281,15 +281,13 @@ namespace BrasaRio.Services.Concrete
                     new SearchParameters
                     {
                         ScopePath = criteria.Scope.Path.ToString(),
-                        Depth = Depth.Infinite,
+                        Depth = Depth.Infinity,
                         Limit = resultLimit,
                         PropertiesToFind = propertiesToFind,
                         SearchCriteria = new SearchCriteria
                         {
-                            SearchType = criteria.Type == Models.Search.SearchType.Advanced
-                                            ? SearchType.StartingFromRoot
-                                            : SearchType.FromScopeAndDepth,
-                            ObjectType = criteria.ObjectType,
+                            SearchType = criteria.Type == Models.Search.SearchType.All ? SearchType.And : SearchType.Or,
+                            ObjectType = (WebDavClient.Models.Search.SearchedObjectType)criteria.ObjectType,
                             Conditions = searchHelper.GetSearchConditions(criteria.Conditions, allTags)
                         }
                     }

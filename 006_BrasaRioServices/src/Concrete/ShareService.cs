@@ -89,7 +89,7 @@ namespace BrasaRio.Services.Concrete
                     // the Select would be re-evaluated and the requests sent again.
                     var objectProperties = shares.Select(s =>
                             webDavHelper.Client.PropertyFind(new DavPath(EncodingHelper.DecodePath(s.Path)),
-                                Depth.Zero, new List<PropertyToFind>
+                                Depth.CurrentOnly, new List<PropertyToFind>
                                 {
                                     PropertiesToFind.DisplayName,
                                 })).ToList();
@@ -180,7 +180,7 @@ namespace BrasaRio.Services.Concrete
                 // query for folder
                 var folderRequest =
                     await webDavHelper.Client.PropertyFind(
-                        new DavPath(EncodingHelper.DecodePath(webDavShare.Path)), Depth.Zero,
+                        new DavPath(EncodingHelper.DecodePath(webDavShare.Path)), Depth.CurrentOnly,
                         new List<PropertyToFind>
                         {
                             PropertiesToFind.DisplayName,
@@ -481,19 +481,19 @@ namespace BrasaRio.Services.Concrete
             {
                 switch (errorCode)
                 {
-                    case SharesErrorCode.ShareNotFound:
+                    case SharesErrorCode.NotFound:
                         {
                             throw new ServiceException("Could not find share(s) " + (title ?? string.Empty),
                                 ServiceExceptionKind.NotFound);
                         }
 
-                    case SharesErrorCode.ShareAccessDenied:
+                    case SharesErrorCode.MethodNotAllowed:
                         {
                             throw new ServiceException("Not allowed. Share(s) " + (title ?? string.Empty),
                                 ServiceExceptionKind.MethodNotAllowed);
                         }
 
-                    case SharesErrorCode.ShareGeneralError:
+                    case SharesErrorCode.Error:
                         {
                             throw new ServiceException("Error with share(s) " + (title ?? string.Empty),
                                 ServiceExceptionKind.GeneralWebDavError);

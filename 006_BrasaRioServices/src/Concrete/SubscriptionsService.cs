@@ -109,7 +109,7 @@ namespace BrasaRio.Services.Concrete
 
 				SubscriptionType subscriptionType = SubscriptionType.None;
 
-				var findResult = await webDavHelper.Client.PropertyFind(objectDescriptor.Path, Depth.CurrentLevelOnly, new List<PropertyToFind>
+				var findResult = await webDavHelper.Client.PropertyFind(objectDescriptor.Path, Depth.CurrentOnly, new List<PropertyToFind>
 				{
 					PropertiesToFind.EmailNotification
 				});

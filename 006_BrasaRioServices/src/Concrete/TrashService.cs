@@ -11,6 +11,7 @@ using BrasaRio.Services.Models;
 using BrasaRio.WebDavClient.Models;
 using BrasaRio.WebDavClient.Models.ErrorCodes;
 using Serilog;
+using DeleteResult = BrasaRio.Services.Models.DeleteResult;
 
 namespace BrasaRio.Services.Concrete
 {
@@ -69,10 +70,10 @@ namespace BrasaRio.Services.Concrete
                 // The whole emptying counts as a single progress step, however many entries the
                 // trash holds.
                 progress?.UpdateTotal(1, "Empty trashcan...");
-                // Depth.One returns the trash folder itself along with its direct children.
+                // Depth.Children returns the trash folder itself along with its direct children.
                 PropertyFindResult res =
                     await
-                        webDavHelper.Client.PropertyFind(new DavPath(UserTrashPath), Depth.One,
+                        webDavHelper.Client.PropertyFind(new DavPath(UserTrashPath), Depth.Children,
                             new List<PropertyToFind>()
                             {
                                 PropertiesToFind.DisplayName
@@ -114,7 +115,7 @@ namespace BrasaRio.Services.Concrete
                                                   Path = path
                                               }
                                               );
-                        ThrowDeleteException(DeleteErrorCode.CannotDelete, UserTrashPath);
+                        ThrowDeleteException(DeleteErrorCode.Error, UserTrashPath);
                     }
                 }
 
@@ -144,7 +145,7 @@ namespace BrasaRio.Services.Concrete
 
         /// <summary>
         /// Walks the subtree under the given path with Depth.Infinity, so the object itself is
-        /// included. For each document or folder it reads the matching id with a second Depth.Zero
+        /// included. For each document or folder it reads the matching id with a second Depth.CurrentOnly
         /// query. Other object types are skipped, and so are objects whose id property is missing
         /// or empty. A failed query throws a ServiceException.
         /// </summary>
@@ -182,7 +183,7 @@ namespace BrasaRio.Services.Concrete
                             result =
                                 await
                                     this.webDavHelper.Client.PropertyFind(o.Path,
-                                                                            Depth.Zero,
+                                                                            Depth.CurrentOnly,
                                                                             properiestosearch
                                     );
                             if (!result.Success)
@@ -719,7 +720,7 @@ namespace BrasaRio.Services.Concrete
                     string ObjectId = await GetDocumentOrFolderId(objectToRemove);
 
                
-                    DeleteResult deleteResult = await webDavHelper.Client.Delete(objectToRemove.Path);
+                    WebDavClient.Models.DeleteResult deleteResult = await webDavHelper.Client.Delete(objectToRemove.Path);
                     if (deleteResult.Success)
                     {
                         objectToRemove.Id = ObjectId;
@@ -784,7 +785,7 @@ namespace BrasaRio.Services.Concrete
                     var res =
                         await
                             this.webDavHelper.Client.PropertyFind(objectToFind.Path,
-                                                                    Depth.Zero,
+                                                                    Depth.CurrentOnly,
                                                                     properiestosearch
                             );
                     if (!res.Success)

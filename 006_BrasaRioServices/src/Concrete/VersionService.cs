@@ -13,7 +13,6 @@ namespace BrasaRio.Services.Concrete
   using BrasaRio.Services.Concrete.Internal;
   using BrasaRio.Services.Concrete.Internal.Tags;
   using BrasaRio.Services.Constants;
-  using BrasaRio.Services.DataAccess.Abstracts;
   using BrasaRio.Services.Exceptions;
   using BrasaRio.Services.Models;
   using BrasaRio.Services.Models.Administration.Tags;
@@ -335,7 +334,7 @@ namespace BrasaRio.Services.Concrete
                                     throw new IllegalCharactersException(ServicesTerms.VersionService_IllegalCharactersCheckOutInSingleFile);
                                   }
 
-                                  GetResult getResult = await webDavHelper.Client.Get(checkOutDocument.Path);
+                                  GetResult getResult = await webDavHelper.Client.Get(checkOutDocument.Path, null);
                                   // Forbidden becomes a ServiceException of kind Forbidden, which
                                   // the caller turns into the quota message.
                                   if (getResult.ErrorCode == GetErrorCode.Forbidden)
@@ -445,7 +444,7 @@ namespace BrasaRio.Services.Concrete
       var fileInfoDictionary = new Dictionary<string, DownloadingFileInfo>();
       progress?.UpdateTotal(1, ServicesTerms.Version_Message_PreparingFiles, true);
       Dictionary<string, List<PropertyFound>> propertiesFoundResults = await Task.Run(async () => await batchPropertyFindHelper.BatchPropertyFind(
-                                                                                                         paths, Depth.Zero,
+                                                                                                         paths, Depth.CurrentOnly,
                                                                                                          new List<PropertyToFind>
                                                                                                          {
                                                                                                            PropertiesToFind.LastModified,
@@ -457,7 +456,7 @@ namespace BrasaRio.Services.Concrete
         if (!propertiesFoundResults.ContainsKey(path.ToString()))
         {
           // Any path absent from the batch reply aborts the whole lookup.
-          ThrowPropertiesFindException(PropertyFindErrorCode.Forbidden);
+          ThrowPropertiesFindException(PropertyFindErrorCode.Error);
         }
 
         var fileInfo = new DownloadingFileInfo();
@@ -573,7 +572,7 @@ namespace BrasaRio.Services.Concrete
           stopwatch = TraceServiceCallStart(scope, $"Download content of document {document.Path}");
         }
 
-        GetResult getResult = await webDavHelper.Client.Get(document.Path);
+        GetResult getResult = await webDavHelper.Client.Get(document.Path, null);
         if (!getResult.Success)
         {
           // Turns the failed GET into an exception, so null is returned only through
@@ -626,8 +625,8 @@ namespace BrasaRio.Services.Concrete
 
         // An explicit Clean setting wins. ApplicationPreferences defers to the saved user
         // preference, and any other value means no cleaning.
-        bool cleanAfterUndoLock = context.CleanOnUploadSetting == CleanOnUploadSetting.Clean;
-        if (context.CleanOnUploadSetting == CleanOnUploadSetting.ApplicationPreferences)
+        bool cleanAfterUndoLock = context.CleanOnUploadSetting == CleanOnUploadSetting.Yes;
+        if (context.CleanOnUploadSetting == CleanOnUploadSetting.User)
         {
           Preferences preferences = await preferencesHelper.Load();
           cleanAfterUndoLock = preferences.IsOnUndoLock;
@@ -740,11 +739,11 @@ namespace BrasaRio.Services.Concrete
         // progress steps below.
         progress?.UpdateTotal(preparedResult.PreparedObjects.Count + preparedResult.NotCheckInObjects.Count, ServicesTerms.Version_Message_CheckInFiles, true);
         List<Tag> allTags = await tagHelper.AllTags();
-        bool cleanAfterCheckIn = context.CleanOnUploadSetting == CleanOnUploadSetting.Clean;
+        bool cleanAfterCheckIn = context.CleanOnUploadSetting == CleanOnUploadSetting.Yes;
         // Check-in and undo can clean differently. Both follow the same setting or preference
         // source.
-        bool cleanAfterUndoLock = context.CleanOnUploadSetting == CleanOnUploadSetting.Clean;
-        if (context.CleanOnUploadSetting == CleanOnUploadSetting.ApplicationPreferences)
+        bool cleanAfterUndoLock = context.CleanOnUploadSetting == CleanOnUploadSetting.Yes;
+        if (context.CleanOnUploadSetting == CleanOnUploadSetting.User)
         {
           Preferences preferences = await preferencesHelper.Load();
           cleanAfterCheckIn = preferences.IsOnCheckIn;
@@ -772,7 +771,7 @@ namespace BrasaRio.Services.Concrete
               string fileChecksum = null;
               if (newContent)
               {
-                var uploadResult = await checkInHelper.UploadNewContent(checkInObject);
+                var uploadResult = await checkInHelper.UploadNewContent(checkInObject, null);
                 uploadSuccess = uploadResult.Success;
                 fileChecksum = uploadResult.Checksum;
               }
@@ -970,7 +969,7 @@ namespace BrasaRio.Services.Concrete
         }
 
         // Checks every target's checkout state at the same time before changing anything.
-        List<Task<PropertyFindResult>> propertiesTasks = updateTags.Select(o => webDavHelper.Client.PropertyFind(o.ObjectToUpdate.Path, Depth.Zero, new List<PropertyToFind> { PropertiesToFind.CheckedOut })).ToList();
+        List<Task<PropertyFindResult>> propertiesTasks = updateTags.Select(o => webDavHelper.Client.PropertyFind(o.ObjectToUpdate.Path, Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.CheckedOut })).ToList();
         await Task.WhenAll(propertiesTasks);
         if (progress?.CancellationToken.IsCancellationRequested == true)
         {
@@ -1068,7 +1067,7 @@ namespace BrasaRio.Services.Concrete
                            };
         // One property request per object, all at the same time. The results are matched back by
         // path, not by position.
-        List<Task<PropertyFindResult>> tasks = objectsToCheck.Select(o => webDavHelper.Client.PropertyFind(o.Path, Depth.Zero, new List<PropertyToFind> { PropertiesToFind.LastModified, PropertiesToFind.ContentLength })).ToList();
+        List<Task<PropertyFindResult>> tasks = objectsToCheck.Select(o => webDavHelper.Client.PropertyFind(o.Path, Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.LastModified, PropertiesToFind.ContentLength })).ToList();
         await Task.WhenAll(tasks);
         foreach (var objectToCheck in objects)
         {
@@ -1229,7 +1228,7 @@ namespace BrasaRio.Services.Concrete
           progress?.Step();
           // Sorts each checked-out object into "changed" (to be uploaded and checked in) or
           // "unchanged" (to have its checkout undone).
-          versionServiceHelper.CheckObjectForChanges(checkedOutObject, true, false, true, null, progress, preparedFiles);
+          versionServiceHelper.CheckObjectForChanges(checkedOutObject, true, false, true, null, progress, preparedFiles, null);
         }
 
         // The progress total is reset to the number of objects actually processed below.
@@ -1257,7 +1256,7 @@ namespace BrasaRio.Services.Concrete
 
           progress?.Step(TrimFileProgressMessage(ServicesTerms.Version_Message_CheckingIn, versionServiceHelper.GetObjectName(objectToCheckIn), progress.MessageMaxLenght));
           // Uploads the current local content. Its checksum is then stored on the server.
-          var checkInResult = await checkInHelper.UploadNewContent(objectToCheckIn);
+          var checkInResult = await checkInHelper.UploadNewContent(objectToCheckIn, null);
           List<PropertyToUpdate> propertiesToUpdate = new List<PropertyToUpdate>
                                                       {
                                                         new PropertyToUpdate
@@ -1349,7 +1348,7 @@ namespace BrasaRio.Services.Concrete
         progress?.Step(TrimFileProgressMessage(ServicesTerms.Version_Message_PreparingFile, fileSystemHelper.DocumentName(document.Path.ToString()), progress.MessageMaxLenght));
         // Checkout state is read first, so a document locked by another user is rejected before
         // any change.
-        PropertyFindResult searchResult = await webDavHelper.Client.PropertyFind(document.Path, Depth.Zero, new List<PropertyToFind> { PropertiesToFind.CheckedOut, PropertiesToFind.CheckOutUserName });
+        PropertyFindResult searchResult = await webDavHelper.Client.PropertyFind(document.Path, Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.CheckedOut, PropertiesToFind.CheckOutUserName });
         FoundObject foundObject = searchResult.FoundObjects?.First();
         if (progress?.CancellationToken.IsCancellationRequested == true)
         {
@@ -1388,8 +1387,8 @@ namespace BrasaRio.Services.Concrete
         }
 
         List<Tag> allTags = await tagHelper.AllTags();
-        bool cleanAfterCheckIn = context.CleanOnUploadSetting == CleanOnUploadSetting.Clean;
-        if (context.CleanOnUploadSetting == CleanOnUploadSetting.ApplicationPreferences)
+        bool cleanAfterCheckIn = context.CleanOnUploadSetting == CleanOnUploadSetting.Yes;
+        if (context.CleanOnUploadSetting == CleanOnUploadSetting.User)
         {
           Preferences preferences = await preferencesHelper.Load();
           cleanAfterCheckIn = preferences.IsOnCheckIn;
@@ -1754,7 +1753,7 @@ namespace BrasaRio.Services.Concrete
                                   throw new IllegalCharactersException(ServicesTerms.VersionService_IllegalCharactersDownloadInSingleFile);
                                 }
 
-                                CheckFileResult checkFileResult = fileSystemHelper.CheckFile(downloadDocument);
+                                CheckFileResult checkFileResult = fileSystemHelper.CheckFile(fileSystemHelper.LocalName(downloadDocument));
                                 // When the check says the local file should be kept, the download
                                 // is skipped but still counted as a success.
                                 bool doDownload = checkFileResult.Result != CheckFileResultKind.CheckLocalFile;
@@ -1762,7 +1761,7 @@ namespace BrasaRio.Services.Concrete
                                 {
                                   // The file is saved to the temporary location, so `tempFolder`
                                   // decides where it goes.
-                                  string tempLocalName = fileSystemHelper.GetTemporaryLocation(downloadDocument, tempFolder);
+                                  string tempLocalName = tempFolder == null ? fileSystemHelper.LocalName(downloadDocument) : Path.Combine(tempFolder, Path.GetFileName(fileSystemHelper.LocalName(downloadDocument)));
                                   GetResult downloadResult = await webDavHelper.Client.Get(downloadDocument.Path, new FileProgressHelper(progress));
                                   if (!downloadResult.Success)
                                   {
@@ -1776,7 +1775,7 @@ namespace BrasaRio.Services.Concrete
 
                                   // The local read-only state found by the check is kept on the
                                   // new file.
-                                  SaveDocument(downloadDocument.Path.ToString(), tempLocalName, downloadResult.Body, lastModifiedDates, checkFileResult.ReadOnly);
+                                  SaveDocument(downloadDocument.Path.ToString(), tempLocalName, downloadResult.Body, lastModifiedDates, checkFileResult.IsReadonly);
                                   if (removeMetadata)
                                   {
                                     metadataHelper.RemoveMetadata(tempLocalName);
@@ -1824,7 +1823,7 @@ namespace BrasaRio.Services.Concrete
         }
 
         progress?.Step(ServicesTerms.Version_Message_PreparingFile);
-        PropertyFindResult searchResult = await webDavHelper.Client.PropertyFind(versionObject.Path, Depth.Zero, new List<PropertyToFind> { PropertiesToFind.ContentLength, PropertiesToFind.DisplayName });
+        PropertyFindResult searchResult = await webDavHelper.Client.PropertyFind(versionObject.Path, Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.ContentLength, PropertiesToFind.DisplayName });
         if (progress?.CancellationToken.IsCancellationRequested == true)
         {
           return string.Empty;

@@ -9,7 +9,7 @@ namespace BrasaRio.Services.Exceptions
     {
         public ServiceExceptionKind Kind { get; }
 
-        public ServiceException(string message, ServiceExceptionKind kind) 
+        public ServiceException(string message, ServiceExceptionKind kind = ServiceExceptionKind.Error) 
             : base(message)
         {
             Kind = kind;

@@ -32,5 +32,11 @@ namespace BrasaRio.Services.Models
         /// Gets or sets a value indicating whether file is readonly or not
         /// </summary>
         public bool IsReadonly { get; set; }
+
+        /// <summary>
+        /// Gets or sets what is to be done with the local file; a download skips the file when it
+        /// is CheckLocalFile.
+        /// </summary>
+        public CheckFileResultKind Result { get; set; }
     }
 }

@@ -63,7 +63,7 @@ namespace BrasaRio.Services.Concrete.Administration
                         Password = webDavConfiguration.Password,
                         Port = webDavConfiguration.Port,
                         EnableEmailNotifications = webDavConfiguration.EnableEmailNotifications,
-                        Encryption = webDavConfiguration.Encryption,
+                        Encryption = (Models.Administration.Email.EncryptionType)webDavConfiguration.Encryption,
                         TestEmailAddress = webDavConfiguration.TestEmailAddress
                     };
                 }
@@ -100,7 +100,7 @@ namespace BrasaRio.Services.Concrete.Administration
         /// </summary>
         private void ProcessGetEmailConfigurationError(GetEmailConfigurationErrorCode? errorCode)
         {
-            if (errorCode == GetEmailConfigurationErrorCode.XmlContentError)
+            if (errorCode == GetEmailConfigurationErrorCode.ParserError)
             {
                 throw new ServiceException(ServicesTerms.EmailConfiguration_Message_ErrorOnParsingEmailConfiguration, ServiceExceptionKind.WrongXmlContent);
             }
@@ -161,7 +161,7 @@ namespace BrasaRio.Services.Concrete.Administration
         /// </summary>
         private void Map(EmailConfiguration configuration, WebDavEmailConfiguration webDavConfiguration)
         {
-            webDavConfiguration.Encryption = configuration.Encryption;
+            webDavConfiguration.Encryption = (WebDavClient.Models.Administration.Email.EncryptionType)configuration.Encryption;
             webDavConfiguration.EmailAddress = configuration.EmailAddress;
             webDavConfiguration.EnableEmailNotifications = configuration.EnableEmailNotifications;
             webDavConfiguration.Port = configuration.Port;
@@ -217,11 +217,11 @@ namespace BrasaRio.Services.Concrete.Administration
                     var testResult = await this.webDavHelper.Client.TestEmailConfiguration(webDavConfiguration);
                     if (!testResult.Success)
                     {
-                        if (testResult.ErrorCode == TestEmailConfigurationErrorCode.XmlContentError)
+                        if (testResult.ErrorCode == TestEmailConfigurationErrorCode.ParserError)
                         {
                             throw new ServiceException(ServicesTerms.EmailConfiguration_Message_ErrorOnParsingTestEmailResult, ServiceExceptionKind.WrongXmlContent);
                         }
-                        else if (testResult.ErrorCode == TestEmailConfigurationErrorCode.TestEmailFailed)
+                        else if (testResult.ErrorCode == TestEmailConfigurationErrorCode.OperationError)
                         {
                             // A failed test mail carries the server's own message, so it is raised
                             // as a validation error the user can read rather than a service fault.

@@ -6,7 +6,6 @@ namespace BrasaRio.Services.Concrete.Administration
     using Abstracts.Administration;
     using BrasaRio.Services.Concrete.Internal;
     using BrasaRio.WebDavClient.Models.Administration.License;
-    using BrasaRio.WebDavClient.Requests.Administration.License;
     using Exceptions;
     using Localizations.Properties.Services;
     using Models;
@@ -67,7 +66,7 @@ namespace BrasaRio.Services.Concrete.Administration
                 }
                 else
                 {
-                    if (webDavResult.ErrorCode == GetLicenseErrorCode.XmlContentError)
+                    if (webDavResult.ErrorCode == GetLicenseErrorCode.ParserError)
                     {
                         throw new ServiceException("Error on parsing license", ServiceExceptionKind.WrongXmlContent);
                     }
@@ -126,11 +125,11 @@ namespace BrasaRio.Services.Concrete.Administration
                 var result = await this.webDavHelper.Client.SetLicense(webDavLicence);
                 if (!result.Success)
                 {
-                    if (result.ErrorCode == SetLicenseErrorCode.XmlContentError)
+                    if (result.ErrorCode == SetLicenseErrorCode.ParserError)
                     {
                         throw new ServiceException(ServicesTerms.Licence_Message_ErrorOnParsingSetLicenseResult, ServiceExceptionKind.WrongXmlContent);
                     }
-                    else if (result.ErrorCode == SetLicenseErrorCode.LicenseFailed)
+                    else if (result.ErrorCode == SetLicenseErrorCode.OperationError)
                     {
                         throw new BrasaRio.Services.Exceptions.ValidationException(result.Message);
                     }

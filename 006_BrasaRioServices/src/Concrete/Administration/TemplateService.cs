@@ -13,7 +13,6 @@ using BrasaRio.Services.Models.Tags;
 using BrasaRio.Utils;
 using BrasaRio.WebDavClient.Models;
 using BrasaRio.WebDavClient.Models.ErrorCodes;
-using BrasaRio.WebDavClient.Models.Property;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -24,6 +23,8 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
 using PropertiesToFind = BrasaRio.Services.Constants.PropertiesToFind;
+using GroupPermission = BrasaRio.Services.Models.Permissions.GroupPermission;
+using Template = BrasaRio.Services.Models.Administration.Templates.Template;
 
 namespace BrasaRio.Services.Concrete.Administration
 {
@@ -846,7 +847,7 @@ namespace BrasaRio.Services.Concrete.Administration
         private async Task<List<NamedObjectDescriptor>> UnavailableDocuments()
         {
             List<NamedObjectDescriptor> unavailable = new List<NamedObjectDescriptor>();
-            PropertyFindResult result = await this.webDavHelper.Client.PropertyFind(ObjectDescriptors.Templates.Path, Depth.One,
+            PropertyFindResult result = await this.webDavHelper.Client.PropertyFind(ObjectDescriptors.Templates.Path, Depth.Children,
                                                                                     new List<PropertyToFind>
                                                                                     {
                                                                                         PropertiesToFind.DisplayName,
@@ -860,7 +861,7 @@ namespace BrasaRio.Services.Concrete.Administration
 
             foreach (FoundObject foundObject in result.FoundObjects)
             {
-                // Depth.One also returns the collection itself, which is skipped.
+                // Depth.Children also returns the collection itself, which is skipped.
                 if (foundObject.Path != ObjectDescriptors.Templates.Path)
                 {
                     string displayName = foundObject.FoundProperties?.FirstOrDefault(p => p.Id == "DAV:displayname")?.Value?.ToString();
@@ -1186,12 +1187,12 @@ namespace BrasaRio.Services.Concrete.Administration
         private async Task<bool> DocumentAlreadyExists(string documentPath)
         {
             var propertyFindResult = await this.webDavHelper.Client.PropertyFind(new DavPath(documentPath),
-                                                                                 Depth.Zero,
+                                                                                 Depth.CurrentOnly,
                                                                                  new List<PropertyToFind> { PropertiesToFind.DisplayName });
 
             // Only an explicit FileNotFound counts as "does not exist". Any other failed lookup is
             // treated as existing, so Create refuses the name.
-            var result = propertyFindResult.Success || propertyFindResult.ErrorCode != PropertyFindErrorCode.FileNotFound;
+            var result = propertyFindResult.Success || propertyFindResult.ErrorCode != PropertyFindErrorCode.NotFound;
             return result;
         }
 

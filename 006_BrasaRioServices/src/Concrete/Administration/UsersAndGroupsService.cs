@@ -187,7 +187,7 @@ namespace BrasaRio.Services.Concrete.Administration
                     Password = user.Password,
                     TotpSecret = user.TotpSecret,
                     TotpEnabled = user.TotpEnabled,
-                    Level = user.Level,
+                    Level = (Level)user.Level,
                     Restrictions = user.Restrictions,
                     IsNamed = user.Licenced == LicencedType.NamedUser,
                 };  
@@ -196,7 +196,7 @@ namespace BrasaRio.Services.Concrete.Administration
                 // its default value.
                 if (user.Authentication==AuthenticationType.NameAndPasswordOnly)
                 {
-                    userInformation.Authentication = Authentication.UserNamePasswordOnly;
+                    userInformation.Authentication = Authentication.NameAndPasswordOnly;
                 }
 
 				if (string.IsNullOrEmpty(user.Id))
@@ -504,14 +504,14 @@ namespace BrasaRio.Services.Concrete.Administration
 						TotpEnabled = u.TotpEnabled,
 						ListGroups = u.Groups.OrderBy(g => g).ToList(),
 						Restrictions = u.Restrictions,
-                        Level = u.Level,
+                        Level = (LevelType)u.Level,
 					};
-				    if (u.Authentication == Authentication.UserNamePasswordOnly)
+				    if (u.Authentication == Authentication.NameAndPasswordOnly)
 				    {
 				        result.Authentication = AuthenticationType.NameAndPasswordOnly;
 				    }
-				    // Any user not marked as named is reported as a corporate user.
-				    result.Licenced = u.IsNamed ? LicencedType.NamedUser : LicencedType.CorporateUser;
+				    // Any user not marked as named is reported as a floating user.
+				    result.Licenced = u.IsNamed ? LicencedType.NamedUser : LicencedType.FloatingUser;
 
 					if (IsTracingEnabled) TraceServiceCallEnd(stopwatch, scope);
 					return result;

@@ -120,7 +120,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 List<Task<PropertyFindResult>> tasks = parentFoldersWithoutCache.Select(f =>
                     webDavHelper.Client.PropertyFind(
                         f.Path,
-                        Depth.Zero,
+                        Depth.CurrentOnly,
                         new List<PropertyToFind>
                         {
                             PropertiesToFind.AdminFolder

@@ -17,7 +17,7 @@ namespace BrasaRio.Services.Concrete.Internal
             this.webDavHelper = webDavHelper;
         }
 
-        internal async Task<Dictionary<string, List<PropertyFound>>> BatchPropertyFind(List<DavPath> paths, Depth depth, List<PropertyToFind> properties)
+        internal async Task<Dictionary<string, List<PropertyFound>>> BatchPropertyFind(List<DavPath> paths, Depth depth, List<PropertyToFind> properties = null)
         {
             var propertiesPerPath = new Dictionary<string, List<PropertyFound>>();
 

@@ -3,11 +3,12 @@ using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Concrete.Internal.Tags;
 using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Administration.Tags;
-using BrasaRio.Services.Models.Prerequisites;
+using BrasaRio.WebDavClient.Abstracts;
 using BrasaRio.Services.Models.Tags;
 using BrasaRio.Services.Models.Version;
 using BrasaRio.WebDavClient.Concrete.Converters;
 using BrasaRio.WebDavClient.Models;
+using BrasaRio.WebDavClient.Models.ErrorCodes;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -106,7 +107,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
         // Lists the folder's existing server children; local subfolders and files missing from
         // this list become items to create or add.
-        var newDocuments = await webDavHelper.Client.PropertyFind(folder.Path, Depth.ResourceOnly,
+        var newDocuments = await webDavHelper.Client.PropertyFind(folder.Path, Depth.CurrentOnly,
           new List<PropertyToFind>());
         if (newDocuments.Success)
         {

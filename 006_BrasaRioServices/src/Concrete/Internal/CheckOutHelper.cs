@@ -78,7 +78,7 @@ namespace BrasaRio.Services.Concrete.Internal
                                 var propertyResult =
                                     await webDavHelper.Client.PropertyFind(
                                         folder.Path,
-                                        Depth.OneLevel,
+                                        Depth.Children,
                                         new List<PropertyToFind>
                                         {
                                             PropertiesToFind.CheckedOut,
@@ -151,7 +151,7 @@ namespace BrasaRio.Services.Concrete.Internal
                                     await
                                         batchPropertyFindHelper.BatchPropertyFind(
                                             startingPaths,
-                                            Depth.Zero,
+                                            Depth.CurrentOnly,
                                             new List<PropertyToFind>
                                             {
                                                 PropertiesToFind.CheckedOut,
@@ -268,7 +268,7 @@ namespace BrasaRio.Services.Concrete.Internal
         /// </summary>
         private bool AskOnFileOverrite(IDownloadCallback downloadHelper, string localName)
         {
-            var actionToAll = downloadHelper.ActionToAll == ActionOnOverwrite.Undefined ?
+            var actionToAll = downloadHelper.ActionToAll == ActionOnOverwrite.None ?
                 downloadHelper.ShowDialog(new OverwriteFileParameters { CheckOut = true, FileName = fileSystemHelper.DocumentName(localName) }) :
                 downloadHelper.ActionToAll;
 
@@ -294,7 +294,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 // FileMode.Open throws if the file vanished since the existence check, which the
                 // catch turns into "not equal".
                 stream = new FileStream(localName, FileMode.Open);
-                getResult = await webDavHelper.Client.Get(checkOutObject.Path);
+                getResult = await webDavHelper.Client.Get(checkOutObject.Path, null);
 
                 if (getResult.Success)
                 {
@@ -464,7 +464,7 @@ namespace BrasaRio.Services.Concrete.Internal
         {
             return webDavHelper.Client.PropertyFind(
                 objectCheckoutInfo.Path,
-                Depth.Zero,
+                Depth.CurrentOnly,
                 new List<PropertyToFind>
                 {
                     PropertiesToFind.FileModified,

@@ -44,7 +44,7 @@ namespace BrasaRio.Services.Concrete.Internal
             var allTags = await tagHelper.AllTags();
 
             //get properties and values for concrete file or folder
-            findProperties = await webDavHelper.Client.PropertyFind(path, Depth.Zero);
+            findProperties = await webDavHelper.Client.PropertyFind(path, Depth.CurrentOnly, null);
             if (!findProperties.Success)
             {
                 throw new Exception(string.Format(BrasaRioTerms.Details_Message_CannotGetPropertyValuesFor, path));
@@ -104,7 +104,7 @@ namespace BrasaRio.Services.Concrete.Internal
         /// </summary>
         internal async Task<List<TagValueDetailed>> GetFolderTagValues(DavPath path)
         {
-            var folderProperties = await webDavHelper.Client.PropertyFind(path, Depth.Zero);
+            var folderProperties = await webDavHelper.Client.PropertyFind(path, Depth.CurrentOnly, null);
             if (!folderProperties.Success)
             {
                 throw new Exception(string.Format(BrasaRioTerms.Details_Message_CannotGetPropertyValuesFor, path));

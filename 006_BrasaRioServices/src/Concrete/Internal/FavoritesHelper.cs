@@ -162,7 +162,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 ObjectTag = "folderid";
             }
 
-            var parentFolder = await webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.Current,  propertiesToFind);
+            var parentFolder = await webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.CurrentOnly,  propertiesToFind);
             if (!parentFolder.Success)
                 throw new ServiceException($"Objects Canot find property {objectToFind.Path}", ServiceExceptionKind.Error);
 

@@ -16,8 +16,8 @@ namespace BrasaRio.Services.Concrete.Internal
     using Localizations.Properties.Services;
     using Exceptions;
     using WebDavClient.Models;
-    using WebDavClient.Models.Requests;
     using Constants;
+    using RecentDocuments = Constants.Elements;
     using Serilog;
     using System.Threading.Tasks;
     #endregion
@@ -119,7 +119,7 @@ namespace BrasaRio.Services.Concrete.Internal
             Dictionary<string, List<PropertyFound>> foundProperties = await propertyFindHelper.BatchPropertyFind
             (
                 objectDavPaths.ToList(),
-                WebDavClient.Models.Depth.Object,
+                WebDavClient.Models.Depth.CurrentOnly,
                 new List<PropertyToFind>
                 {
                     PropertiesToFind.CheckedOut
@@ -182,7 +182,7 @@ namespace BrasaRio.Services.Concrete.Internal
                         await propertyFindHelper.BatchPropertyFind
                         (
                             toTakeObjects.Select(i => i.Path).ToList(),
-                            Depth.Object,
+                            Depth.CurrentOnly,
                             new List<PropertyToFind>()
                             {
                                 PropertiesToFind.DisplayName,
@@ -296,7 +296,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 objectTag = WebDavClient.Constants.WebDav.FolderId;
             }
 
-            PropertyFindResult findResult = await webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.Object, toFindProperties);
+            PropertyFindResult findResult = await webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.CurrentOnly, toFindProperties);
             if (!findResult.Success)
             {
                 throw new ServiceException(string.Format("Objects Canot find property {0}", objectToFind.Path), ServiceExceptionKind.Error);
@@ -357,7 +357,7 @@ namespace BrasaRio.Services.Concrete.Internal
                        await propertyFindHelper.BatchPropertyFind
                        (
                            objects.Select(i => new DavPath(i.NewPath)).ToList(),
-                           Depth.Object,
+                           Depth.CurrentOnly,
                            new List<PropertyToFind>()
                            {
                                 PropertiesToFind.DisplayName,
@@ -583,7 +583,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
             foreach (var o in newPathObjects)
             {
-                PropertyFindResult find = await webDavHelper.Client.PropertyFind(new DavPath(o.NewPath), Depth.Object, new List<PropertyToFind> { PropertiesToFind.DocumentId, PropertiesToFind.FolderId });
+                PropertyFindResult find = await webDavHelper.Client.PropertyFind(new DavPath(o.NewPath), Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.DocumentId, PropertiesToFind.FolderId });
 
                 FoundObject foundObject = find.FoundObjects.FirstOrDefault();
                 string tagValue = foundObject?.FoundProperties?.FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.DocumentId)?.Value?.ToString() ?? foundObject?.FoundProperties?.FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.FolderId)?.Value?.ToString();

@@ -12,6 +12,8 @@ using BrasaRio.Services.Models.Search;
 using BrasaRio.Services.Models.Tags;
 using BrasaRio.WebDavClient.Models;
 using BrasaRio.WebDavClient.Models.Search;
+using SearchCriteria = BrasaRio.WebDavClient.Models.Search.SearchCriteria;
+using SearchType = BrasaRio.WebDavClient.Models.Search.SearchType;
 
 namespace BrasaRio.Services.Concrete.Internal
 {
@@ -49,17 +51,17 @@ namespace BrasaRio.Services.Concrete.Internal
 					},
 					SearchCriteria = new SearchCriteria
 					{
-						SearchType = SearchType.BasicSearch,
+						SearchType = SearchType.And,
 						Conditions = new List<SearchCondition>
 						{
 							new SearchCondition
 							{
-								Operator = SearchOperator.Eq,
-								Property = new ConditionProperty
+								Operator = SearchOperator.Equals,
+								Property = new PropertyToFind
 								{
 									Name = "checked-out-user",
 									Namespace = "BRASARIO:",
-									Type = PropertyValueType.User
+									Type = PropertyValueType.UserName
 								},
 								Value = context.UserName
 							}
@@ -93,12 +95,12 @@ namespace BrasaRio.Services.Concrete.Internal
 			// the user name.
 			if (!toAnyUser)
 			{
-				condition.Operator = SearchOperator.Eq;
-				condition.Property = new ConditionProperty
+				condition.Operator = SearchOperator.Equals;
+				condition.Property = new PropertyToFind
 				{
 					Name = "checked-out-user",
 					Namespace = "BRASARIO:",
-					Type = PropertyValueType.User
+					Type = PropertyValueType.UserName
 				};
 				condition.Value = context.UserName;
 			}
@@ -106,12 +108,12 @@ namespace BrasaRio.Services.Concrete.Internal
 			{
 				// Contains with an empty value matches any non-empty checked-out user, so this
 				// finds items checked out to anyone.
-				condition.Operator = SearchOperator.Contains;
-				condition.Property = new ConditionProperty
+				condition.Operator = SearchOperator.StringContains;
+				condition.Property = new PropertyToFind
 				{
 					Name = "checked-out-user",
 					Namespace = "BRASARIO:",
-					Type = PropertyValueType.User
+					Type = PropertyValueType.UserName
 				};
 				// An empty value is needed with Contains so that no particular user is required.
 				condition.Value = string.Empty;
@@ -137,7 +139,7 @@ namespace BrasaRio.Services.Concrete.Internal
 					},
 					SearchCriteria = new SearchCriteria
 					{
-						SearchType = SearchType.BasicSearch,
+						SearchType = SearchType.And,
 						Conditions = new List<SearchCondition>
 						{
 							condition
@@ -206,11 +208,11 @@ namespace BrasaRio.Services.Concrete.Internal
 			searchConditions.Add(new SearchCondition
 			{
 				Operator = GetSearchOperator(condition.Operator),
-				Property = new ConditionProperty
+				Property = new PropertyToFind
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
-					Type = PropertyValueType.Text
+					Type = PropertyValueType.String
 				},
 				Value = condition.Value,
 			});
@@ -229,12 +231,12 @@ namespace BrasaRio.Services.Concrete.Internal
 
 			searchConditions.Add(new SearchCondition
 			{
-				Operator = isAny ? SearchOperator.Contains : SearchOperator.Eq,
-				Property = new ConditionProperty
+				Operator = isAny ? SearchOperator.StringContains : SearchOperator.Equals,
+				Property = new PropertyToFind
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
-					Type = PropertyValueType.User
+					Type = PropertyValueType.UserName
 				},
 				Value = isAny ? string.Empty : condition.Value,
 			});
@@ -248,7 +250,7 @@ namespace BrasaRio.Services.Concrete.Internal
 			searchConditions.Add(new SearchCondition
 			{
 				Operator = GetSearchOperator(condition.Operator),
-				Property = new ConditionProperty
+				Property = new PropertyToFind
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
@@ -266,7 +268,7 @@ namespace BrasaRio.Services.Concrete.Internal
 			searchConditions.Add(new SearchCondition
 			{
 				Operator = GetSearchOperator(condition.Operator),
-				Property = new ConditionProperty
+				Property = new PropertyToFind
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
@@ -294,7 +296,7 @@ namespace BrasaRio.Services.Concrete.Internal
 			searchConditions.Add(new SearchCondition
 			{
 				Operator = SearchOperator.Is,
-				Property = new ConditionProperty
+				Property = new PropertyToFind
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
@@ -325,7 +327,7 @@ namespace BrasaRio.Services.Concrete.Internal
 		{
 			searchConditions.Add(new SearchCondition
 			{
-				Operator = SearchOperator.QuickSearch,
+				Operator = SearchOperator.ContentQuickSearch,
 				Value = condition.Text
 			});
 		}
@@ -339,7 +341,7 @@ namespace BrasaRio.Services.Concrete.Internal
 			{
 				Operator = GetSearchOperator(condition.Operator),
 				Value = condition.Value,
-				Property = new ConditionProperty
+				Property = new PropertyToFind
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
@@ -358,7 +360,7 @@ namespace BrasaRio.Services.Concrete.Internal
 			searchConditions.Add(new SearchCondition
 			{
 				Operator = GetSearchOperator(condition.Operator),
-				Property = new ConditionProperty
+				Property = new PropertyToFind
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
@@ -376,19 +378,19 @@ namespace BrasaRio.Services.Concrete.Internal
 			switch (searchOperator)
 			{
 				case DateSearchOperator.Exactly:
-					return SearchOperator.Eq;
+					return SearchOperator.Equals;
 				case DateSearchOperator.Before:
-					return SearchOperator.LtEq;
+					return SearchOperator.LessOrEquals;
 				case DateSearchOperator.After:
-					return SearchOperator.GtEq;
+					return SearchOperator.GreaterOrEquals;
 				case DateSearchOperator.ThisWeek:
-					return SearchOperator.ThisWeek;
+					return SearchOperator.DateThisWeek;
 				case DateSearchOperator.LastWeek:
-					return SearchOperator.LastWeek;
+					return SearchOperator.DateLastWeek;
 				case DateSearchOperator.ThisMonth:
-					return SearchOperator.ThisMonth;
+					return SearchOperator.DateThisMonth;
 				case DateSearchOperator.LastMonth:
-					return SearchOperator.LastMonth;
+					return SearchOperator.DateLastMonth;
 				default:
 					throw new ArgumentOutOfRangeException(nameof(searchOperator), searchOperator, null);
 			}
@@ -402,13 +404,13 @@ namespace BrasaRio.Services.Concrete.Internal
 			switch (searchOperator)
 			{
 				case StringSearchOperator.Begins:
-					return SearchOperator.StartsWith;
+					return SearchOperator.Begins;
 				case StringSearchOperator.Ends:
-					return SearchOperator.EndsWith;
+					return SearchOperator.Ends;
 				case StringSearchOperator.Is:
 					return SearchOperator.Is;
 				case StringSearchOperator.Contains:
-					return SearchOperator.Contains;
+					return SearchOperator.StringContains;
 				default:
 					throw new Exception(
 						string.Format(ServicesTerms.Search_Message_SearchOperatorIsNotSupported, searchOperator.ToString()));
@@ -420,11 +422,11 @@ namespace BrasaRio.Services.Concrete.Internal
 			switch (searchOperator)
 			{
 				case IntegerSearchOperator.Equals:
-					return SearchOperator.Eq;
+					return SearchOperator.Equals;
 				case IntegerSearchOperator.GreaterOrEquals:
-					return SearchOperator.GtEq;
+					return SearchOperator.GreaterOrEquals;
 				case IntegerSearchOperator.LessOrEquals:
-					return SearchOperator.LtEq;
+					return SearchOperator.LessOrEquals;
 
 				default:
 					throw new Exception(
@@ -441,9 +443,9 @@ namespace BrasaRio.Services.Concrete.Internal
 			switch (searchOperator)
 			{
 				case FileSizeSearchOperator.GreaterOrEquals:
-					return SearchOperator.GtEq;
+					return SearchOperator.GreaterOrEquals;
 				case FileSizeSearchOperator.Less:
-					return SearchOperator.Lt;
+					return SearchOperator.LessThan;
 				default:
 					throw new Exception(
 						string.Format(ServicesTerms.Search_Message_SearchOperatorIsNotSupported, searchOperator.ToString()));
@@ -458,15 +460,15 @@ namespace BrasaRio.Services.Concrete.Internal
 			switch (searchOperator)
 			{
 				case ContentSearchOperator.AllWords:
-					return SearchOperator.All;
+					return SearchOperator.ContentAllWords;
 				case ContentSearchOperator.AnyWord:
-					return SearchOperator.Any;
+					return SearchOperator.ContentAnyWord;
 				case ContentSearchOperator.Advanced:
-					return SearchOperator.Freetext;
+					return SearchOperator.ContentAdvanced;
 				case ContentSearchOperator.Phrase:
-					return SearchOperator.Phrase;
+					return SearchOperator.ContentPhrase;
 				case ContentSearchOperator.QuickSearch:
-					return SearchOperator.QuickSearch;
+					return SearchOperator.ContentQuickSearch;
 				default:
 					throw new Exception(
 						string.Format(ServicesTerms.Search_Message_SearchOperatorIsNotSupported, searchOperator.ToString()));
@@ -483,13 +485,13 @@ namespace BrasaRio.Services.Concrete.Internal
 				return PropertyValueType.DateTime;
 
 			if (tagType == TagType.Decimal)
-				return PropertyValueType.Decimal;
+				return PropertyValueType.Float;
 
 			// File size tags are searched as integers because they hold byte counts.
 			if (tagType == TagType.Integer || tagType == TagType.FileSize)
 				return PropertyValueType.Integer;
 
-			return PropertyValueType.Text;
+			return PropertyValueType.String;
 		}
 
 		/// <summary>

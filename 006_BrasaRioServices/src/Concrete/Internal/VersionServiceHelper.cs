@@ -41,7 +41,7 @@ namespace BrasaRio.Services.Concrete.Internal
             // Task.Run moves the batch request off the caller's thread, so a UI caller is not
             // blocked while the request is built and sent.
             return await Task.Run(async () =>
-                await batchPropertyFindHelper.BatchPropertyFind(documents.Select(x => x.Path).ToList(), Depth.File,
+                await batchPropertyFindHelper.BatchPropertyFind(documents.Select(x => x.Path).ToList(), Depth.CurrentOnly,
                     new List<PropertyToFind>
                     {
                         PropertiesToFind.CheckedOut,
@@ -165,7 +165,7 @@ namespace BrasaRio.Services.Concrete.Internal
                     {
                         setTags =
                             uploadHelper?.ActionToAll == ActionOnUncheckout.SetTags ||
-                            uploadHelper?.ActionToAll == ActionOnUncheckout.Ask &&
+                            uploadHelper?.ActionToAll == ActionOnUncheckout.None &&
                             uploadHelper.AskIfSetTags(checkedObject);
 
                         if (setTags) preparedResult.PreparedObjects.Add(checkedObject);
@@ -175,7 +175,7 @@ namespace BrasaRio.Services.Concrete.Internal
                     {
                         if (
                             uploadHelper?.ActionToAll == ActionOnUncheckout.DiscardChanges ||
-                            uploadHelper?.ActionToAll == ActionOnUncheckout.Ask &&
+                            uploadHelper?.ActionToAll == ActionOnUncheckout.None &&
                             uploadHelper.AskIfDiscardChanges(checkedObject, progress))
                             preparedResult.PreparedObjects.Add(checkedObject);
 
@@ -255,7 +255,7 @@ namespace BrasaRio.Services.Concrete.Internal
         internal bool IsDocumentOrComposite(FoundObject objectToCheck)
         {
             // if it's composite, we should upload whole folder, so even if it's not changed
-            return objectToCheck.Type == FoundObjectType.File
+            return objectToCheck.Type == FoundObjectType.Document
                    || objectToCheck.FoundProperties.Any(p => p.Id == "composite-file-type");
         }
 

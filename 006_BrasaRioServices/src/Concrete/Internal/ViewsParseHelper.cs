@@ -51,7 +51,7 @@ namespace BrasaRio.Services.Concrete.Internal {
 
         var type = xmlParseHelper.GetElementValue(viewXml, "operator");
         // Any operator other than exactly "and", including a missing element, loads as OR.
-        view.SearchCriteria.Type = type == "and" ? SearchType.And : SearchType.Or;
+        view.SearchCriteria.Type = type == "and" ? SearchType.All : SearchType.Any;
 
         var columns = xmlParseHelper.GetElement(viewXml, "columns");
 
@@ -205,7 +205,7 @@ namespace BrasaRio.Services.Concrete.Internal {
         viewXml.Root.Name = brasaRioNamespace + viewXml.Root.Name.LocalName;
 
         // global?
-        viewXml.Root.Add(new XAttribute("global", view.ViewType == ViewType.Global ? "0" : "1"));
+        viewXml.Root.Add(new XAttribute("global", view.ViewType == Models.ViewType.Shared ? "0" : "1"));
 
         // Id, last synchronised time and name
         viewXml.Root.Add(new XElement(brasaRioNamespace + "id", view.Id.ToUpperInvariant()));
@@ -231,7 +231,7 @@ namespace BrasaRio.Services.Concrete.Internal {
         viewXml.Root.Add(new XElement(brasaRioNamespace + "depth", 0));
 
         // "and" or "or", the operator used in the filter
-        viewXml.Root.Add(new XElement(brasaRioNamespace + "operator", view.SearchCriteria.Type == SearchType.And ? "and" : "or"));
+        viewXml.Root.Add(new XElement(brasaRioNamespace + "operator", view.SearchCriteria.Type == SearchType.All ? "and" : "or"));
 
         // Conditions that are neither a tag condition nor a quick search are left out of the file.
         foreach (var condition in view.SearchCriteria.Conditions) {

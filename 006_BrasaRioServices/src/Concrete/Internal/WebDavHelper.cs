@@ -256,7 +256,7 @@ namespace BrasaRio.Services.Concrete.Internal
             var features = new Features();
             if (optionsResult.SharingAllowed)
             {
-                features |= Features.Share;
+                features |= Features.Shares;
             }
 
             // If the server reports no username, the name entered for the connection is used.
@@ -326,9 +326,9 @@ namespace BrasaRio.Services.Concrete.Internal
             // unlisted items are removed.
             string localFolderName = fileSystemHelper.LocalName(folder);
             bool exists = fileSystemHelper.CheckFolder(localFolderName);
-            // Depth.One asks for this collection and its direct children only. Subfolders are
+            // Depth.Children asks for this collection and its direct children only. Subfolders are
             // created locally but not filled.
-            PropertyFindResult properties = await Client.PropertyFind(folder.Path, Depth.One, new List<PropertyToFind>
+            PropertyFindResult properties = await Client.PropertyFind(folder.Path, Depth.Children, new List<PropertyToFind>
             {
                 PropertiesToFind.LastModified
             });
@@ -342,14 +342,14 @@ namespace BrasaRio.Services.Concrete.Internal
             if (properties.Success)
             {
                 List<Task> tasks = new List<Task>();
-                List<FoundObject> foundFiles = properties.FoundObjects.Where(o => o.Type == FoundObjectType.File)
+                List<FoundObject> foundFiles = properties.FoundObjects.Where(o => o.Type == FoundObjectType.Document)
                                                          .ToList();
                 List<string> foundLocalNames = new List<string>();
                 foreach (FoundObject file in foundFiles)
                 {
                     string localFileName = fileSystemHelper.LocalName(new ObjectDescriptor {Path = file.Path});
                     object rawLastModified = GetPropertyValue(file, "DAV:getlastmodified");
-                    DateTime? lastModified = dateConverter.ToDateTime(rawLastModified);
+                    DateTime? lastModified = dateConverter.ToDateTime(rawLastModified, null);
                     // A server date equal to DateTime.MinValue counts as unknown. An unknown date
                     // always forces a download, and the cached file then gets no server timestamp.
                     if (lastModified == DateTime.MinValue)
@@ -393,7 +393,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 // Every non-file entry is treated as a folder, and its local path is created and
                 // kept.
                 List<string> foundDirectories = properties.FoundObjects
-                                                          .Where(o => o.Type != FoundObjectType.File)
+                                                          .Where(o => o.Type != FoundObjectType.Document)
                                                           .Select(o => fileSystemHelper.LocalName(new ObjectDescriptor {Path = o.Path}))
                                                           .ToList();
 
@@ -454,14 +454,14 @@ namespace BrasaRio.Services.Concrete.Internal
 
             string localFileName = fileSystemHelper.LocalName(document);
             CheckFileResult check = fileSystemHelper.CheckFile(localFileName);
-            PropertyFindResult propertyFindResult = await Client.PropertyFind(document.Path, Depth.Zero, new List<PropertyToFind>
+            PropertyFindResult propertyFindResult = await Client.PropertyFind(document.Path, Depth.CurrentOnly, new List<PropertyToFind>
             {
                 PropertiesToFind.LastModified,
                 PropertiesToFind.CheckedOut
             });
             // Only Forbidden throws. Any other failure, including NotFound, leaves the local copy
             // untouched and returns quietly.
-            if (!propertyFindResult.Success && propertyFindResult.ErrorCode is PropertyFindErrorCode.Forbidden)
+            if (!propertyFindResult.Success && propertyFindResult.ErrorCode is PropertyFindErrorCode.Error)
             {
                 throw new Exception(string.Format(ServicesTerms.Common_Message_CouldNotFindPropertiesFor, document.Path));
             }
@@ -472,7 +472,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 // Any non-null value counts as checked out.
                 bool isCheckedOut = GetPropertyValue(foundObject, "DAV:checked-out") != null;
                 object rawLastModified = GetPropertyValue(foundObject, "DAV:getlastmodified");
-                DateTime? lastModified = dateConverter.ToDateTime(rawLastModified);
+                DateTime? lastModified = dateConverter.ToDateTime(rawLastModified, null);
                 if (lastModified == DateTime.MinValue)
                 {
                     lastModified = null;
@@ -508,7 +508,7 @@ namespace BrasaRio.Services.Concrete.Internal
         internal async Task UploadAndCheckInDocument(ObjectDescriptor document, Stream newContent)
         {
             //Check if file exists
-            PropertyFindResult result = await Client.PropertyFind(document.Path, Depth.Zero, new List<PropertyToFind>
+            PropertyFindResult result = await Client.PropertyFind(document.Path, Depth.CurrentOnly, new List<PropertyToFind>
             {
                 PropertiesToFind.CheckedOut
             });
@@ -536,7 +536,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 // NotFound and Forbidden fall through without any action.
                 await CreateAndUploadDocument(document, newContent);
             }
-            else if (result.ErrorCode is PropertyFindErrorCode.Forbidden)
+            else if (result.ErrorCode is PropertyFindErrorCode.Error)
             {
                 throw new Exception(string.Format(ServicesTerms.Common_Message_CouldNotFindPropertiesFor, document.Path));
             }
@@ -546,10 +546,10 @@ namespace BrasaRio.Services.Concrete.Internal
         {
             // The content is written to the cache first and then read back. The server thus gets
             // exactly the cached bytes, and the caller's stream is consumed here.
-            fileSystemHelper.SaveFile(fileSystemHelper.LocalName(document), content);
+            fileSystemHelper.SaveFile(fileSystemHelper.LocalName(document), content, false);
             using (Stream newFileContent = fileSystemHelper.LoadFile(fileSystemHelper.LocalName(document)))
             {
-                ChecksumResult<PutErrorCode> result = await Client.Put(document.Path, newFileContent);
+                ChecksumResult<PutErrorCode> result = await Client.Put(document.Path, newFileContent, null);
                 if (!result.Success)
                 {
                     throw new Exception(string.Format(ServicesTerms.Common_Message_CouldNotSaveContentOfAFile, document.Path));
@@ -624,7 +624,7 @@ namespace BrasaRio.Services.Concrete.Internal
             // which throws.
             await CreateCollectionIfNotExist(document.Parent.Path);
             string localFileName = fileSystemHelper.LocalName(document);
-            fileSystemHelper.SaveFile(localFileName, content);
+            fileSystemHelper.SaveFile(localFileName, content, false);
             using (Stream documentContent = fileSystemHelper.LoadFile(localFileName))
             {
                 // An empty list lets SetInitialProperties supply both the created and the modified
@@ -635,7 +635,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
         private async Task CreateCollectionIfNotExist(DavPath settingsCollectionPath)
         {
-            PropertyFindResult propertyFindResult = await Client.PropertyFind(settingsCollectionPath, Depth.Zero);
+            PropertyFindResult propertyFindResult = await Client.PropertyFind(settingsCollectionPath, Depth.CurrentOnly, null);
             // Only NotFound triggers creation. Other lookup failures are ignored, and the Put that
             // follows meets them.
             if (!propertyFindResult.Success && propertyFindResult.ErrorCode is PropertyFindErrorCode.NotFound)
@@ -693,7 +693,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 Namespace = "BRASARIO:",
                 Value = result.Checksum
             });
-            PropertyPatchResult propertyPatchResult = await Client.PropertyPatch(document.Path, newProperties);
+            Result<CommonErrorCode> propertyPatchResult = await Client.PropertyPatch(document.Path, newProperties);
             if (!propertyPatchResult.Success)
             {
                 throw new Exception(string.Format(ServicesTerms.Common_Message_CouldNotUpdatePropertiesFor, document.Path));
@@ -701,7 +701,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
             // Version control is enabled only after content and properties are stored. The first
             // version therefore includes them.
-            VersionControlResult versionControlResult = await Client.VersionControl(document.Path);
+            Result<CommonErrorCode> versionControlResult = await Client.VersionControl(document.Path);
 
             if (!versionControlResult.Success)
             {
@@ -711,7 +711,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
         private async Task DownloadAndSaveFile(DavPath path, string localFileName, DateTime? lastModified, bool isReadonly)
         {
-            GetResult result = await Client.Get(path);
+            GetResult result = await Client.Get(path, null);
             // Forbidden is reported as its own exception type, so callers can tell a denied access
             // from a missing file.
             if (result.ErrorCode is GetErrorCode.Forbidden)

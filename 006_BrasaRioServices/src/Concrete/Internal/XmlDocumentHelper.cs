@@ -111,7 +111,7 @@ namespace BrasaRio.Services.Concrete.Internal
         /// </summary>
         internal async Task<bool> CanEditFile(string documentPath)
         {
-            var properties = await webDavHelper.Client.PropertyFind(new DavPath(documentPath), Depth.Current, new List<PropertyToFind> { PropertiesToFind.CheckedOut, PropertiesToFind.CheckOutUserName });              
+            var properties = await webDavHelper.Client.PropertyFind(new DavPath(documentPath), Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.CheckedOut, PropertiesToFind.CheckOutUserName });              
 
             // An empty or null result counts as not checked out.
             var isCheckedOut = properties.FoundObjects?.FirstOrDefault()?.FoundProperties.Any(p => p.Id == "DAV:checked-out") ?? false;

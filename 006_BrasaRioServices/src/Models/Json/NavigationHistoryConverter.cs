@@ -1,4 +1,3 @@
-using BrasaRio.Services.Models.Navigation;
 using Newtonsoft.Json;
 
 namespace BrasaRio.Services.Models.Json
