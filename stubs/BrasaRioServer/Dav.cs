@@ -102,27 +102,29 @@ namespace BrasaRioServer
 			if (node != null && node.IsFolder || r.Path.EndsWith("/"))
 			{
 				res.Text(405, "A folder has no content");
+				return;
 			}
-			else if (store.Get(parent)?.IsFolder != true)
+			if (store.Get(parent)?.IsFolder != true)
 			{
 				res.Text(409, "No folder " + parent);
+				return;
 			}
-			else if (!Can(r.User, parent, Rights.Write))
+			if (!Can(r.User, parent, Rights.Write))
 			{
 				res.Text(403, "No write permission on " + parent);
+				return;
 			}
-			else if (node != null && LockedByOther(r, res, node))
+			if (node != null && LockedByOther(r, res, node))
 			{
+				return;
 			}
-			else if (node != null && node.Versions.Any() && node.CheckedOutBy == null)
+			if (node != null && node.Versions.Any() && node.CheckedOutBy == null)
 			{
 				res.Text(409, node.Path + " is checked in: check it out first");
+				return;
 			}
-			else
-			{
-				res.Status = node == null ? 201 : 204;
-				store.WriteContent(node ?? store.Add(r.Path, false, r.User.Login), r.Body);
-			}
+			res.Status = node == null ? 201 : 204;
+			store.WriteContent(node ?? store.Add(r.Path, false, r.User.Login), r.Body);
 		}
 
 		private void MakeCollection(Request r, Response res, Node node)
@@ -199,32 +201,33 @@ namespace BrasaRioServer
 			if (string.IsNullOrEmpty(target) || parent == null || node.IsFolder && target.TrimEnd('/').StartsWith(node.Path, StringComparison.Ordinal))
 			{
 				res.Text(403, "Cannot put " + node.Path + " at " + target);
+				return false;
 			}
-			else if (existing != null && !overwrite)
+			if (existing != null && !overwrite)
 			{
 				res.Text(412, target + " exists");
+				return false;
 			}
-			else if (store.Get(parent) == null ? !makeParents : !store.Get(parent).IsFolder)
+			if (store.Get(parent) == null ? !makeParents : !store.Get(parent).IsFolder)
 			{
 				res.Text(409, "No folder " + parent);
+				return false;
 			}
-			else if (!Can(r.User, parent, Rights.Write))
+			if (!Can(r.User, parent, Rights.Write))
 			{
 				res.Text(403, "No write permission on " + parent);
+				return false;
 			}
-			else if (existing != null && existing != node && !MayRemove(r, res, existing))
+			if (existing != null && existing != node)
 			{
-			}
-			else
-			{
-				store.EnsureFolder(parent, r.User.Login);
-				if (existing != null && existing != node)
+				if (!MayRemove(r, res, existing))
 				{
-					store.Remove(existing);
+					return false;
 				}
-				return true;
+				store.Remove(existing);
 			}
-			return false;
+			store.EnsureFolder(parent, r.User.Login);
+			return true;
 		}
 
 		private void CopyOrMove(Request r, Response res, Node node)
