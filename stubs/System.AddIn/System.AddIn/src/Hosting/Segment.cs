@@ -39,7 +39,7 @@ namespace System.AddIn.Hosting
             {
                 try
                 {
-                    var assembly = Assembly.LoadFrom(path);
+                    var assembly = Load(path);
 
                     if (!assembly.GetReferencedAssemblies().Any(x => x.Name == "System.AddIn" || x.Name == "System.AddIn.Contract"))
                     {
@@ -103,7 +103,7 @@ namespace System.AddIn.Hosting
         internal Type LoadType()
         {
             AddProbeFolder(Path.GetDirectoryName(AssemblyPath));
-            return Assembly.LoadFrom(AssemblyPath).GetType(TypeName, true);
+            return Load(AssemblyPath).GetType(TypeName, true);
         }
 
         internal static void AddProbeFolder(string folder)
@@ -115,6 +115,16 @@ namespace System.AddIn.Hosting
                     probeFolders.Add(folder);
                 }
             }
+        }
+
+        /// <summary>
+        /// One copy of an assembly per name: a pipeline folder may hold copies of another
+        /// segment's assembly, and two loaded copies would make two distinct types.
+        /// </summary>
+        private static Assembly Load(string path)
+        {
+            var name = AssemblyName.GetAssemblyName(path).Name;
+            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name) ?? Assembly.LoadFrom(path);
         }
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly, List<string> warnings)
@@ -155,13 +165,6 @@ namespace System.AddIn.Hosting
         private static Assembly ResolveFromProbeFolders(object sender, ResolveEventArgs args)
         {
             var name = new AssemblyName(args.Name).Name;
-            var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
-
-            if (loaded != null)
-            {
-                return loaded;
-            }
-
             string[] folders;
             lock (probeFolders)
             {
@@ -169,7 +172,7 @@ namespace System.AddIn.Hosting
             }
 
             var path = folders.Select(f => Path.Combine(f, name + ".dll")).FirstOrDefault(File.Exists);
-            return path == null ? null : Assembly.LoadFrom(path);
+            return path == null ? null : Load(path);
         }
     }
 }
