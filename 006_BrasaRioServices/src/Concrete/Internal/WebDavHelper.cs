@@ -765,7 +765,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
         public void Dispose()
         {
-            ((IDisposable) Client)?.Dispose();
+            ((IDisposable) client)?.Dispose();
         }
     }
 }
