@@ -22,5 +22,19 @@ namespace BrasaRio.Services.Tests
 			await Get<IClientService>().Disconnect();
 			Assert.False(context.IsConnected);
 		}
+
+		[Fact]
+		public async Task SavedConnectionKeepsItsPasswordOutOfTheFileAndInTheCredentialStore()
+		{
+			var connections = Get<IConnectionsService>();
+			var id = await connections.Save(new Models.ConnectionOptions { Name = "office", Host = "127.0.0.1", Port = 8080, Username = "ann", Password = "pa55", RememberPassword = true });
+			Assert.Equal("office", Assert.Single(await connections.List()).Name);
+			Assert.Equal(id, await connections.GetLastConnection());
+			Assert.Equal("pa55", (await connections.Load(id)).Password);
+			Assert.DoesNotContain("pa55", File.ReadAllText(Path.Combine(Get<IFileSystemHelper>().ApplicationDataFolder, "connections.json")));
+			await connections.Remove(id);
+			Assert.Empty(await connections.List());
+			Assert.Null(Get<ICredentialHelper>().GetCredential("BrasaRio" + id));
+		}
 	}
 }

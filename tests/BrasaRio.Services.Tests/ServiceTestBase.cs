@@ -32,15 +32,46 @@ namespace BrasaRio.Services.Tests
 				MemoryCache.Default.Remove(key);
 			}
 			FileSystemHelper.Root = Path.Combine(dir, "client");
+			Directory.CreateDirectory(FileSystemHelper.Root);
 			Server = Server.Start(0, Path.Combine(dir, "server"), "admin", AdminPassword);
 			var builder = new ContainerBuilder();
 			builder.RegisterModule<ServicesModule>();
 			builder.RegisterInstance(Serilog.Core.Logger.None).As<ILogger>();
 			builder.RegisterType<MetadataHelper>().As<IMetadataHelper>();
 			container = builder.Build();
+			Seed("/BrasaRioConfig/MetaTags/_Test.xml", MetaTags);
 		}
 
+		/// <summary>The tag definitions a test server carries in /BrasaRioConfig/MetaTags/.</summary>
+		protected const string MetaTags = @"<metatags>
+<group group=""BRASARIO:/Case"" displayname=""Case"" parentgroups=""""/>
+<picklist name=""Status""><value>Open</value><value realvalue=""C"">Closed</value></picklist>
+<metatag tag=""DAV:/displayname"" displayname=""Name""><string/></metatag>
+<metatag tag=""DAV:/getcontentlength"" displayname=""Size""><filesize/></metatag>
+<metatag tag=""DAV:/getlastmodified"" displayname=""Modified"" editable=""false""><date/></metatag>
+<metatag tag=""DAV:/comment"" displayname=""Comment""><string/></metatag>
+<metatag tag=""BRASARIO:/Client"" displayname=""Client"" parentgroups=""Case""><string/></metatag>
+<metatag tag=""BRASARIO:/Amount"" displayname=""Amount"" parentgroups=""Case""><decimal/></metatag>
+<metatag tag=""BRASARIO:/Pages"" displayname=""Pages"" parentgroups=""Case""><integer/></metatag>
+<metatag tag=""BRASARIO:/Due"" displayname=""Due"" parentgroups=""Case""><date/></metatag>
+<metatag tag=""BRASARIO:/Status"" displayname=""Status"" type=""Status"" parentgroups=""Case""/>
+</metatags>";
+
+		/// <summary>Puts a file straight into the server's store (the set-up of a case).</summary>
+		protected void Seed(string path, string content)
+		{
+			Server.Store.EnsureFolder(Store.Parent(path), "admin");
+			var node = Server.Store.Get(path) ?? Server.Store.Add(path, false, "admin");
+			Server.Store.WriteContent(node, System.Text.Encoding.UTF8.GetBytes(content));
+		}
+
+		protected static string FileSystemHelperRoot => FileSystemHelper.Root;
+
 		protected T Get<T>() => container.Resolve<T>();
+
+		protected static WebDavClient.Models.DavPath P(string path) => new WebDavClient.Models.DavPath(path);
+
+		protected static ObjectDescriptor D(string path) => new ObjectDescriptor { Path = P(path) };
 
 		protected ConnectionOptions Options(string user = "admin", string password = AdminPassword) =>
 			new ConnectionOptions { Name = "stand-in", Host = "127.0.0.1", Port = Server.Port, Username = user, Password = password };

@@ -58,7 +58,7 @@ namespace BrasaRio.Services.Concrete
             foreach (var criteriaColumn in columns)
             {
                 var tag = tags.FirstOrDefault(t => t.Descriptor.Id == criteriaColumn.Id);
-                var foundProperty = foundObject.FoundProperties.FirstOrDefault(p => p.Name == criteriaColumn.Id);
+                var foundProperty = foundObject.FoundProperties.FirstOrDefault(p => p.Id == criteriaColumn.Id);
                 if (foundProperty != null)
                 {
                     listViewItem.Tags.Add(tagValueConverter.GetTagValue(tag, foundProperty));

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Models;
+using BrasaRio.Services.Models.Tags;
+using Xunit;
+
+namespace BrasaRio.Services.Tests
+{
+	public class DocumentTests : ServiceTestBase
+	{
+		private async Task<ObjectDescriptor> AddLetter(string text = "dear")
+		{
+			await Connect();
+			var file = Path.Combine(FileSystemHelperRoot, "letter.txt");
+			File.WriteAllText(file, text);
+			var tags = new List<TagValue> { new TagValue { Id = "BRASARIO:Client", Value = "ACME" }, new TagValue { Id = "BRASARIO:Amount", Value = 12.5m } };
+			var added = await Get<IDocumentsService>().AddExistingFiles(new List<string> { file }, D("/Contents/"), tags, new Progress());
+			return Assert.Single(added);
+		}
+
+		[Fact]
+		public async Task AddedFileKeepsItsContentAndTags()
+		{
+			var letter = await AddLetter();
+			Assert.Equal("/Contents/letter.txt", letter.Path.ToString());
+			Assert.Equal("dear", File.ReadAllText(Server.Store.ContentFile(Server.Store.Get("/Contents/letter.txt"), null)));
+			var values = await Get<IDocumentsService>().DocumentTagValues(letter);
+			Assert.Equal("ACME", values.Single(v => v.Id == "BRASARIO:Client").Value);
+			Assert.Equal(12.5m, values.Single(v => v.Id == "BRASARIO:Amount").Value);
+			var details = await Get<IDocumentsService>().Details(letter);
+			Assert.Equal("letter.txt", details.Name);
+		}
+
+		[Fact]
+		public async Task CheckOutChangeCheckInMakesANewVersionAndHistoryListsBoth()
+		{
+			var letter = await AddLetter();
+			var versions = Get<IVersionService>();
+			var progress = new Progress();
+			var checkedOut = await versions.CheckOut(new[] { letter }, progress, progress, progress);
+			Assert.Equal(letter, Assert.Single(checkedOut.ChangedObjects));
+			Assert.Equal("admin", Server.Store.Get("/Contents/letter.txt").CheckedOutBy);
+			Assert.Equal("dear", File.ReadAllText(Local("/Contents/letter.txt")));
+			var unchanged = await versions.CheckDocumentsChanges(new[] { letter }, progress);
+			Assert.Empty(unchanged.ChangedObjects);
+			File.WriteAllText(Local("/Contents/letter.txt"), "dear sir");
+			var changes = await versions.CheckDocumentsChanges(new[] { letter }, progress);
+			Assert.Equal(letter.Path, Assert.Single(changes.ChangedObjects).Path);
+			await versions.CheckIn(new[] { letter }, false, progress, progress, new List<Models.Version.UpdateObjectTags>());
+			var node = Server.Store.Get("/Contents/letter.txt");
+			Assert.Null(node.CheckedOutBy);
+			Assert.Equal(2, node.Versions.Count);
+			Assert.Equal("dear sir", File.ReadAllText(Server.Store.ContentFile(node, null)));
+			var history = await Get<IHistoryService>().List(new BrowseCriteria { Path = letter.Path, Columns = new List<Abstracts.Tags.ITagDescriptor>() });
+			Assert.Equal(2, history.Items.Count);
+		}
+	}
+}

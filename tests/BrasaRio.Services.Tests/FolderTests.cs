@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Models;
+using Xunit;
+
+namespace BrasaRio.Services.Tests
+{
+	public class FolderTests : ServiceTestBase
+	{
+		[Fact]
+		public async Task BrowseListsTheChildrenWithTheFolderColumns()
+		{
+			Seed("/Contents/Case 1/letter.txt", "dear");
+			await Connect();
+			var folders = Get<IFoldersService>();
+			var columns = await folders.Columns(D("/Contents/Case 1/"));
+			Assert.Equal(new[] { "DAV:displayname", "DAV:getcontentlength", "DAV:getlastmodified", "DAV:comment" }, columns.Select(c => c.Id));
+			var view = await folders.Browse(new BrowseCriteria { Path = P("/Contents/"), Columns = columns });
+			Assert.Equal("Contents", view.DisplayName);
+			var item = Assert.Single(view.Items);
+			Assert.Equal("/Contents/Case 1/", item.Path.ToString());
+			Assert.Equal("Case 1", item.Name);
+			Assert.Equal("Case 1", item.Tags.First(t => t.Id == "DAV:displayname").Value);
+			var files = await folders.Browse(new BrowseCriteria { Path = P("/Contents/Case 1/"), Columns = columns });
+			Assert.Equal(4, files.Items.Single().Tags.First(t => t.Id == "DAV:getcontentlength").Value);
+		}
+
+		[Fact]
+		public async Task FolderIsCreatedRenamedCopiedMovedAndDuplicated()
+		{
+			await Connect();
+			var folders = Get<IFoldersService>();
+			await folders.Create(D("/Contents/A/"));
+			Assert.True(await folders.FolderAlreadyExists(D("/Contents/a/")));
+			await folders.Rename(D("/Contents/A/"), "B", null);
+			Seed("/Contents/B/x.txt", "x");
+			await folders.Create(D("/Contents/C/"));
+			await folders.DeepCopy(new List<NamedObjectDescriptor> { new NamedObjectDescriptor { Path = P("/Contents/B/"), Name = "B" } }, new List<string>(), D("/Contents/C/"), new Progress());
+			Assert.NotNull(Server.Store.Get("/Contents/C/B/x.txt"));
+			await folders.Move(new List<NamedObjectDescriptor> { new NamedObjectDescriptor { Path = P("/Contents/B/x.txt"), Name = "x.txt" } }, new List<string>(), D("/Contents/C/"), new Progress());
+			Assert.NotNull(Server.Store.Get("/Contents/C/x.txt"));
+			Assert.Null(Server.Store.Get("/Contents/B/x.txt"));
+			await folders.Duplicate(new List<NamedObjectDescriptor> { new NamedObjectDescriptor { Path = P("/Contents/C/x.txt"), Name = "x.txt" } });
+			await folders.Duplicate(new List<NamedObjectDescriptor> { new NamedObjectDescriptor { Path = P("/Contents/C/x.txt"), Name = "x.txt" } });
+			Assert.NotNull(Server.Store.Get("/Contents/C/x copy.txt"));
+			Assert.NotNull(Server.Store.Get("/Contents/C/x copy 2.txt"));
+		}
+	}
+}
