@@ -89,8 +89,17 @@ namespace Caliburn.Micro
                 if (!(model is IGuardClose guard) || (bool)window.GetValue(CloseAgreedProperty))
                     return;
 
+                // An answer given at once decides this close; a later one closes the window again,
+                // since a window cannot be closed while it is closing.
+                var canClose = guard.CanCloseAsync();
+                if (canClose.IsCompleted)
+                {
+                    e.Cancel = !await canClose;
+                    return;
+                }
+
                 e.Cancel = true;
-                if (await guard.CanCloseAsync())
+                if (await canClose)
                 {
                     window.SetValue(CloseAgreedProperty, true);
                     window.Close();
