@@ -69,6 +69,16 @@ namespace BrasaRio.Services.Tests
 
 		protected T Get<T>() => container.Resolve<T>();
 
+		/// <summary>Waits for the background sync that Connect starts.</summary>
+		protected static async Task WaitFor(Func<bool> done)
+		{
+			for (int i = 0; i < 100 && !done(); i++)
+			{
+				await Task.Delay(50);
+			}
+			Assert.True(done());
+		}
+
 		protected static WebDavClient.Models.DavPath P(string path) => new WebDavClient.Models.DavPath(path);
 
 		protected static ObjectDescriptor D(string path) => new ObjectDescriptor { Path = P(path) };

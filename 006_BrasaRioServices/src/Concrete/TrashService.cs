@@ -100,8 +100,6 @@ namespace BrasaRio.Services.Concrete
                     objecttoRemove.AddRange(descriptors);
                 }
 
-                pathsToRemove.Select(p => webDavHelper.Client.Delete(p)).ToList();
-                ;
 
 
                 // The first failed delete throws, and no later entry is attempted.

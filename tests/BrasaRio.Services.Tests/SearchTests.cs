@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Abstracts.Tags;
+using BrasaRio.Services.Models;
+using BrasaRio.Services.Models.Search;
+using Xunit;
+
+namespace BrasaRio.Services.Tests
+{
+	public class SearchTests : ServiceTestBase
+	{
+		private async Task<ITagDescriptor> Tag(string id) => (await Get<ITagsService>().AllTags()).Single(t => t.Descriptor.Id == id).Descriptor;
+
+		private async Task SeedCases()
+		{
+			Seed("/Contents/A/acme.txt", "a");
+			Seed("/Contents/A/other.txt", "b");
+			Server.Store.Get("/Contents/A/acme.txt").Props["{BRASARIO:}Client"] = "ACME Ltd";
+			Server.Store.Get("/Contents/A/other.txt").Props["{BRASARIO:}Client"] = "Globex";
+			await Connect();
+		}
+
+		[Fact]
+		public async Task SearchFindsTheDocumentsMatchingATagCondition()
+		{
+			await SeedCases();
+			var criteria = new SearchCriteria
+			{
+				Scope = D("/Contents/"),
+				Type = SearchType.All,
+				ObjectType = SearchedObjectType.Files,
+				Columns = await Get<IFoldersService>().DefaultColumnDescriptors(),
+				Conditions = new List<ISearchCondition> { new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Begins, Value = "acme" } },
+			};
+			var result = await Get<ISearchService>().Search(criteria);
+			Assert.Equal("/Contents/A/acme.txt", Assert.Single(result.SearchResults.Items).Path.ToString());
+			criteria.Conditions = new List<ISearchCondition> { new QuickSearchCondition { Text = "other" } };
+			Assert.Equal("/Contents/A/other.txt", Assert.Single((await Get<ISearchService>().Search(criteria)).SearchResults.Items).Path.ToString());
+		}
+
+		[Fact]
+		public async Task SavedViewComesBackWithItsCriteria()
+		{
+			await SeedCases();
+			var views = Get<IViewsService>();
+			var view = new View
+			{
+				Id = "cases",
+				Name = "ACME cases",
+				ViewType = ViewType.Personal,
+				SearchCriteria = new SearchCriteria
+				{
+					Scope = D("/Contents/"),
+					Type = SearchType.Any,
+					Columns = new List<ITagDescriptor> { await Tag("DAV:displayname"), await Tag("BRASARIO:Client") },
+					Conditions = new List<ISearchCondition> { new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Contains, Value = "ACME" } },
+				},
+			};
+			await views.Save(view);
+			var item = Assert.Single(await views.List(), v => v.Name == "ACME cases");
+			Assert.Equal(ViewType.Personal, item.ViewType);
+			var loaded = await views.Load(item.Path.ToString());
+			Assert.Equal(SearchType.Any, loaded.SearchCriteria.Type);
+			Assert.Equal(new[] { "DAV:displayname", "BRASARIO:Client" }, loaded.SearchCriteria.Columns.Select(c => c.Id));
+			var condition = Assert.IsType<StringSearchCondition>(Assert.Single(loaded.SearchCriteria.Conditions));
+			Assert.Equal(StringSearchOperator.Contains, condition.Operator);
+			Assert.Equal("ACME", condition.Value);
+			loaded.SearchCriteria.Scope = D("/Contents/");
+			Assert.Single((await Get<ISearchService>().Search(loaded.SearchCriteria)).SearchResults.Items);
+			await views.Remove(item);
+			Assert.DoesNotContain(await views.List(), v => v.Name == "ACME cases");
+		}
+	}
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Concrete;
+using BrasaRio.Services.Models;
+using Xunit;
+
+namespace BrasaRio.Services.Tests
+{
+	public class TrashTests : ServiceTestBase
+	{
+		[Fact]
+		public async Task TrashMovesRestoresDeletesAndEmpties()
+		{
+			Seed("/Contents/A/x.txt", "x");
+			Seed("/Contents/A/y.txt", "y");
+			Seed("/Contents/A/z.txt", "z");
+			await Connect();
+			var trash = Get<ITrashService>();
+			var progress = new Progress();
+			var moved = await trash.MoveTo(new List<ObjectDescriptor> { D("/Contents/A/x.txt"), D("/Contents/A/y.txt"), D("/Contents/A/z.txt") }, progress, progress);
+			Assert.Equal("/Trash/admin/Contents/A/x.txt", moved[0].NewPath);
+			Assert.Null(Server.Store.Get("/Contents/A/x.txt"));
+			var check = await trash.CheckRestoringDocuments(new[] { D("/Trash/admin/Contents/A/x.txt") }, progress);
+			Assert.Single(check.RestorableObjects);
+			await trash.RestoreFrom(new List<ObjectDescriptor> { D("/Trash/admin/Contents/A/x.txt") }, progress, progress);
+			Assert.NotNull(Server.Store.Get("/Contents/A/x.txt"));
+			var deleted = await trash.Delete(new[] { D("/Trash/admin/Contents/A/y.txt") }, progress);
+			Assert.Single(deleted.DeletedObjects);
+			Assert.Null(Server.Store.Get("/Trash/admin/Contents/A/y.txt"));
+			await trash.EmptyTrashcan(progress);
+			Assert.Empty(Server.Store.Children(Server.Store.Get("/Trash/admin/"), true));
+			Assert.Empty(progress.Errors);
+		}
+
+		[Fact]
+		public async Task TrashPathsMapBackToTheirPlaceAndTheSystemFoldersStay()
+		{
+			await Connect();
+			var trash = (TrashService)Get<ITrashService>();
+			Assert.Equal("/Contents/A/x.txt", trash.RestoredPath("/Trash/admin/Contents/A/x.txt"));
+			Assert.Equal("/Trash/admin", trash.UserTrashPrefix);
+			Assert.True(trash.CanBeRemoved(D("/Contents/A/x.txt")));
+			Assert.False(trash.CanBeRemoved(D("/BrasaRioConfig/MetaTags/")));
+			Assert.False(trash.CanBeRemoved(D("/Home/admin/")));
+			Assert.False(trash.CanBeRemoved(D("/")));
+		}
+	}
+}
