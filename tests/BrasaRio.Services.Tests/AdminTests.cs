@@ -55,6 +55,27 @@ namespace BrasaRio.Services.Tests
 		}
 
 		[Fact]
+		public async Task TemplateIsCreatedEditedCheckedInAndOfferedForFolders()
+		{
+			await Connect();
+			var templates = Get<ITemplateService>();
+			await templates.Create("Matter", null);
+			Assert.Equal("admin", Server.Store.Get("/BrasaRioConfig/Templates/Matter.template.xml").CheckedOutBy);
+			Assert.Contains(await templates.List(), t => t.Title == "Matter");
+			var template = await templates.Load("Matter");
+			template.Columns = (await Get<IFoldersService>().DefaultColumnDescriptors()).Take(2).ToList();
+			template.RequestedTags = new List<Models.Tags.FileMetatag> { new Models.Tags.FileMetatag { Namespace = "BRASARIO:", Name = "Client", IsRequired = true } };
+			Assert.True((await templates.Save(template)).Success);
+			var progress = new Tests.Progress();
+			await Get<IVersionService>().CheckIn(new[] { D("/BrasaRioConfig/Templates/Matter.template.xml") }, false, progress, progress, new List<Models.Version.UpdateObjectTags>());
+			await Get<IVersionService>().SyncDocument(D("/BrasaRioConfig/Templates/Matter.template.xml"));
+			var loaded = await templates.Load("Matter");
+			Assert.Equal(new[] { "DAV:displayname", "DAV:getcontentlength" }, loaded.Columns.Select(c => c.Id));
+			Assert.True(Assert.Single(loaded.RequestedTags).IsRequired);
+			Assert.Contains(await Get<IFoldersService>().TemplatesForFolder(D("/Contents/")), t => t.DisplayName == "Matter");
+		}
+
+		[Fact]
 		public async Task EmailConfigurationIsSavedAndTheLicenceStaysRefused()
 		{
 			await Connect();
