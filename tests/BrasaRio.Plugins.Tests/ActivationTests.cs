@@ -3,6 +3,7 @@ using System.AddIn.Hosting;
 using System.Collections.Generic;
 using System.Linq;
 using BrasaRio.Pipeline.HostViews;
+using BrasaRio.Pipeline.HostViews.Models;
 using Xunit;
 
 namespace BrasaRio.Plugins.Tests
@@ -19,40 +20,26 @@ namespace BrasaRio.Plugins.Tests
 			{ "Compare plugin", PluginType.Compare },
 		};
 
-		/// <summary>
-		/// Under Mono there is no PresentationFramework: a plug-in class whose options return WPF
-		/// elements cannot be loaded there, so only the windowless ones are required to activate.
-		/// </summary>
-		static readonly bool WpfPresent = Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") != null;
-
 		[Fact]
 		public void All_six_are_found_and_activate_through_the_adapters()
 		{
 			var tokens = PluginHost.Tokens();
 			Assert.Equal(Expected.Keys.OrderBy(x => x), tokens.Select(t => t.Name).OrderBy(x => x));
 
-			var activated = new List<string>();
+			// Settings view models read their settings, Matter Manager's folder tree its root.
+			var api = PluginHost.Api(new Dictionary<string, Func<object[], object>>
+			{
+				{ "GetSetting", args => null },
+				{ "GetChildren", args => new List<NamedDescriptor>() },
+			});
 			foreach (var token in tokens)
 			{
-				IPluginHostView view;
-				try
-				{
-					view = token.Activate<IPluginHostView>(AddInSecurityLevel.FullTrust);
-				}
-				catch (TypeLoadException) when (!WpfPresent)
-				{
-					continue;
-				}
-
-				view.Initialize(null);
+				var view = token.Activate<IPluginHostView>(AddInSecurityLevel.FullTrust);
+				view.Initialize(api);
 				Assert.Equal(Expected[token.Name], view.Type);
 				view.Unload();
 				AddInController.GetAddInController(view).Shutdown();
-				activated.Add(token.Name);
 			}
-
-			Assert.Contains("Unpack mail plugin", activated);
-			Assert.Contains("Compare plugin", activated);
 		}
 	}
 }

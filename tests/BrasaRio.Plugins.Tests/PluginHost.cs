@@ -1,7 +1,10 @@
 using System;
 using System.AddIn.Hosting;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using BrasaRio.Pipeline.HostViews;
 
 namespace BrasaRio.Plugins.Tests
@@ -23,11 +26,34 @@ namespace BrasaRio.Plugins.Tests
 
 		public static AddInToken[] Tokens() => AddInStore.FindAddIns(typeof(IPluginHostView), Pipeline).ToArray();
 
-		public static IPluginHostView Activate(string name)
+		public static IPluginHostView Activate(string name, IPluginApi api = null)
 		{
 			var view = Tokens().Single(t => t.Name == name).Activate<IPluginHostView>(AddInSecurityLevel.FullTrust);
-			view.Initialize(null);
+			view.Initialize(api);
 			return view;
+		}
+
+		/// <summary>
+		/// A host API answering only the calls named, by method name; any other call throws.
+		/// </summary>
+		public static IPluginApi Api(Dictionary<string, Func<object[], object>> answers) => (IPluginApi)new ApiProxy(answers).GetTransparentProxy();
+
+		class ApiProxy : RealProxy
+		{
+			readonly Dictionary<string, Func<object[], object>> answers;
+
+			public ApiProxy(Dictionary<string, Func<object[], object>> answers) : base(typeof(IPluginApi))
+			{
+				this.answers = answers;
+			}
+
+			public override IMessage Invoke(IMessage message)
+			{
+				var call = (IMethodCallMessage)message;
+				return answers.TryGetValue(call.MethodName, out var answer)
+					? new ReturnMessage(answer(call.Args), null, 0, call.LogicalCallContext, call)
+					: new ReturnMessage(new NotSupportedException(call.MethodName), call);
+			}
 		}
 
 		public static string TempFolder()
