@@ -24,6 +24,16 @@ namespace BrasaRio.Services.Tests
 		}
 
 		[Fact]
+		public async Task ChangedPasswordSignsTheSessionInAgain()
+		{
+			await Get<IConnectionsService>().Save(Options());
+			await Connect();
+			await Get<IClientService>().ChangePassword("n3w");
+			Assert.Equal("n3w", Server.Store.FindUser("admin").Password);
+			Assert.True(await Get<IClientService>().CheckIfConnected());
+		}
+
+		[Fact]
 		public async Task SavedConnectionKeepsItsPasswordOutOfTheFileAndInTheCredentialStore()
 		{
 			var connections = Get<IConnectionsService>();

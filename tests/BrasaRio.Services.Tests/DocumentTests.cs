@@ -56,6 +56,26 @@ namespace BrasaRio.Services.Tests
 			Assert.Equal("dear sir", File.ReadAllText(Server.Store.ContentFile(node, null)));
 			var history = await Get<IHistoryService>().List(new BrowseCriteria { Path = letter.Path, Columns = new List<Abstracts.Tags.ITagDescriptor>() });
 			Assert.Equal(2, history.Items.Count);
+			Assert.Equal("dear sir", new StreamReader(await versions.DownloadFileAsStream(letter)).ReadToEnd());
+		}
+
+		[Fact]
+		public async Task DocumentFromAMasterAndDownloadAndUndoCheckOut()
+		{
+			Seed("/BrasaRioConfig/MasterDocuments/Letter.txt", "Dear client");
+			await Connect();
+			var master = (await Get<IMasterDocumentsService>().List()).Documents.Single().DocumentDescriptor;
+			var created = await Get<IDocumentsService>().CreateFromMaster(master, "To ACME.txt", D("/Contents/"), new List<TagValue> { new TagValue { Id = "BRASARIO:Client", Value = "ACME" } }, null);
+			Assert.Equal("Dear client", File.ReadAllText(Server.Store.ContentFile(Server.Store.Get(created.Path.ToString()), null)));
+			var versions = Get<IVersionService>();
+			var progress = new Progress();
+			await versions.Download(new[] { created }, progress, progress, progress);
+			Assert.Equal("Dear client", File.ReadAllText(Local("/Contents/To ACME.txt")));
+			await versions.CheckOut(new[] { created }, progress, progress, progress);
+			File.WriteAllText(Local("/Contents/To ACME.txt"), "changed");
+			await versions.UndoCheckOut(new[] { created }, progress, progress);
+			Assert.Null(Server.Store.Get("/Contents/To ACME.txt").CheckedOutBy);
+			Assert.Equal("Dear client", File.ReadAllText(Server.Store.ContentFile(Server.Store.Get("/Contents/To ACME.txt"), null)));
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Models;
+using BrasaRio.Services.Models.Tags;
 using Xunit;
 
 namespace BrasaRio.Services.Tests
@@ -46,6 +47,28 @@ namespace BrasaRio.Services.Tests
 			await folders.Duplicate(new List<NamedObjectDescriptor> { new NamedObjectDescriptor { Path = P("/Contents/C/x.txt"), Name = "x.txt" } });
 			Assert.NotNull(Server.Store.Get("/Contents/C/x copy.txt"));
 			Assert.NotNull(Server.Store.Get("/Contents/C/x copy 2.txt"));
+			Assert.True(await folders.FolderIsAccessible(D("/Contents/C/")));
+			Assert.False(await folders.FolderIsAccessible(D("/Contents/Z/")));
+		}
+
+		[Fact]
+		public async Task FolderPropertiesSetItsTagsColumnsAndDocumentTags()
+		{
+			Seed("/Contents/A/x.txt", "x");
+			await Connect();
+			var folders = Get<IFoldersService>();
+			await folders.Save(new FolderProperties
+			{
+				ObjectToUpdate = D("/Contents/A/"),
+				SetTags = new List<TagValue> { new TagValue { Id = "BRASARIO:Client", Value = "ACME" } },
+				ColumnIds = new List<string> { "DAV:displayname", "BRASARIO:Client" },
+				DocumentTags = new List<FileMetatag> { new FileMetatag { Namespace = "BRASARIO:", Name = "Client", IsRequired = true } },
+			});
+			Assert.Equal("ACME", (await folders.FolderTagValues(D("/Contents/A/"))).Single(t => t.Id == "BRASARIO:Client").Value);
+			Assert.Equal(new[] { "DAV:displayname", "BRASARIO:Client" }, (await folders.Columns(D("/Contents/A/"))).Select(c => c.Id));
+			Assert.True(Assert.Single(await folders.DocumentTags(D("/Contents/A/"))).IsRequired);
+			Assert.True(await folders.FolderIsAdmin(D("/BrasaRioConfig/Reports/")));
+			Assert.False(await folders.FolderIsAdmin(D("/Contents/A/")));
 		}
 	}
 }

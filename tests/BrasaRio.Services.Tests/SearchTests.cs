@@ -38,6 +38,7 @@ namespace BrasaRio.Services.Tests
 			Assert.Equal("/Contents/A/acme.txt", Assert.Single(result.SearchResults.Items).Path.ToString());
 			criteria.Conditions = new List<ISearchCondition> { new QuickSearchCondition { Text = "other" } };
 			Assert.Equal("/Contents/A/other.txt", Assert.Single((await Get<ISearchService>().Search(criteria)).SearchResults.Items).Path.ToString());
+			Assert.Contains(await Get<ISearchService>().GetSearchColumns(), c => c?.Id == "DAV:displayname");
 		}
 
 		[Fact]

@@ -55,6 +55,7 @@ namespace BrasaRio.Services.Tests
 <metatag tag=""BRASARIO:/Pages"" displayname=""Pages"" parentgroups=""Case""><integer/></metatag>
 <metatag tag=""BRASARIO:/Due"" displayname=""Due"" parentgroups=""Case""><date/></metatag>
 <metatag tag=""BRASARIO:/Status"" displayname=""Status"" type=""Status"" parentgroups=""Case""/>
+<metatag tag=""BRASARIO:/filemetatags"" displayname=""Document tags"" viewable=""false""><string/></metatag>
 </metatags>";
 
 		/// <summary>Puts a file straight into the server's store (the set-up of a case).</summary>

@@ -148,8 +148,10 @@ namespace BrasaRio.Services.Concrete
             }
 
             newOptions.Password = newPassword;
-            // Reconnecting with the new password keeps the session valid; no sync is run and this
-            // step cannot be cancelled.
+            // The old password no longer signs requests, so the session is dropped without a
+            // logout. Reconnecting with the new password keeps the session valid; no sync is run
+            // and this step cannot be cancelled.
+            await Disconnect(false);
             await DoConnect(newOptions, false, new CancellationToken());
         }
 

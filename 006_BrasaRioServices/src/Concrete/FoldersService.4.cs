@@ -510,7 +510,8 @@ namespace BrasaRio.Services.Concrete
         }
         public async Task<bool> FolderIsAccessible(ObjectDescriptor folder)
         {
-            return await this.FolderAlreadyExists(folder);
+            // FolderAlreadyExists leaves the folder itself out, so the folder is asked for directly.
+            return (await this.webDavHelper.Client.PropertyFind(folder.Path, Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.DisplayName })).Success;
         }
     }
 }

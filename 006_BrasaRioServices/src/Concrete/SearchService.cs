@@ -68,6 +68,7 @@ namespace BrasaRio.Services.Concrete
             this.usersAndGroupsHelper = usersAndGroupsHelper;
             this.cacheHelper = cacheHelper;
             this.xmlDocumentHelper = xmlDocumentHelper;
+            this.xmlDocumentHelper.RootElementName = "search";
             this.xmlParseHelper = xmlParseHelper;
         }
 

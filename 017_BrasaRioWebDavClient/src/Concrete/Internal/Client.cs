@@ -437,8 +437,8 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
                         }
                     }
 
-                    // After the copy the stream position sits at the end of the data. A consumer
-                    // has to rewind it before reading.
+                    // Rewound after the copy, so the consumer reads the body from its start.
+                    rms.Position = 0;
                     getResult.Body = rms;
                 }
                 else
