@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -15,8 +16,8 @@ namespace BrasaRio.Services.Tests
 
 		private async Task SeedCases()
 		{
-			Seed("/Contents/A/acme.txt", "a");
-			Seed("/Contents/A/other.txt", "b");
+			Seed("/Contents/A/acme.txt", "alpha");
+			Seed("/Contents/A/other.txt", "beta");
 			Server.Store.Get("/Contents/A/acme.txt").Props["{BRASARIO:}Client"] = "ACME Ltd";
 			Server.Store.Get("/Contents/A/other.txt").Props["{BRASARIO:}Client"] = "Globex";
 			await Connect();
@@ -39,6 +40,28 @@ namespace BrasaRio.Services.Tests
 			criteria.Conditions = new List<ISearchCondition> { new QuickSearchCondition { Text = "other" } };
 			Assert.Equal("/Contents/A/other.txt", Assert.Single((await Get<ISearchService>().Search(criteria)).SearchResults.Items).Path.ToString());
 			Assert.Contains(await Get<ISearchService>().GetSearchColumns(), c => c?.Id == "DAV:displayname");
+		}
+
+		[Fact]
+		public async Task EachKindOfConditionBecomesAServerConditionThatSelects()
+		{
+			Seed("/Contents/A/big.txt", new string('x', 2048));
+			Server.Store.Get("/Contents/A/big.txt").Props["{BRASARIO:}Pages"] = "12";
+			Server.Store.Get("/Contents/A/big.txt").Props["{BRASARIO:}Status"] = "C";
+			Server.Store.Get("/Contents/A/big.txt").Props["{BRASARIO:}Due"] = "2024-01-10T00:00:00Z";
+			Server.Store.Get("/Contents/A/big.txt").CheckedOutBy = "admin";
+			await SeedCases();
+			async Task<string> Find(ISearchCondition condition) => string.Join(",", (await Get<ISearchService>().Search(new SearchCriteria
+			{
+				Scope = D("/Contents/"), Type = SearchType.All, ObjectType = SearchedObjectType.Files, Columns = new List<ITagDescriptor>(), Conditions = new List<ISearchCondition> { condition },
+			})).SearchResults.Items.Select(i => i.Path.ToString().Substring(12)));
+			Assert.Equal("big.txt", await Find(new IntegerSearchCondition { Tag = await Tag("BRASARIO:Pages"), Operator = IntegerSearchOperator.GreaterOrEquals, Value = 10 }));
+			Assert.Equal("big.txt", await Find(new PicklistSearchCondition { Tag = await Tag("BRASARIO:Status"), Value = "C" }));
+			Assert.Equal("big.txt", await Find(new DateSearchCondition { Tag = await Tag("BRASARIO:Due"), Operator = DateSearchOperator.Before, Value = new DateTime(2024, 2, 1) }));
+			Assert.Equal("big.txt", await Find(new FileSizeSearchCondition { Tag = await Tag("DAV:getcontentlength"), Operator = FileSizeSearchOperator.GreaterOrEquals, Value = 2, Unit = FileSizeUnit.KB }));
+			Assert.Equal("acme.txt", await Find(new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Ends, Value = "ltd" }));
+			Assert.Equal("acme.txt,other.txt", await Find(new ContentSearchCondition { Operator = ContentSearchOperator.AnyWord, Value = "alpha beta" }));
+			Assert.Equal("big.txt", await Find(new UserSearchCondition { Tag = new Models.Administration.Tags.TagDescriptor { Id = "BRASARIO:/checked-out-user" }, Value = "<ANY>" }));
 		}
 
 		[Fact]
