@@ -366,8 +366,8 @@ namespace BrasaRio.Services.Concrete
 
 				preferences = await preferencesHelper.Load();
 
-				// An explicit Cleanup setting always wins; the user preference is consulted only
-				// when the setting is Unknown.
+				// An explicit Yes setting always wins; the user preference is consulted only
+				// when the setting is User.
 				cleanAfterUpload = context.CleanOnUploadSetting == CleanOnUploadSetting.Yes ||
 					(context.CleanOnUploadSetting == CleanOnUploadSetting.User && preferences.IsOnInitialUpload);
 			}

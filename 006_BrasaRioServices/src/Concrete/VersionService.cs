@@ -437,7 +437,7 @@ namespace BrasaRio.Services.Concrete
 
     /// <summary>
     /// Gets last-modified and length for every path in one batch request. A path missing from the
-    /// reply is treated as Forbidden and throws.
+    /// reply is treated as an error and throws.
     /// </summary>
     private async Task<Dictionary<string, DownloadingFileInfo>> GetDownloadingFilesInfo(List<DavPath> paths, IProgress progress)
     {
@@ -623,7 +623,7 @@ namespace BrasaRio.Services.Concrete
           stopwatch = TraceServiceCallStart(scope, "Undo Check Out of " + string.Join(",", pathsToUndoCheckout));
         }
 
-        // An explicit Clean setting wins. ApplicationPreferences defers to the saved user
+        // An explicit Yes setting wins. User defers to the saved user
         // preference, and any other value means no cleaning.
         bool cleanAfterUndoLock = context.CleanOnUploadSetting == CleanOnUploadSetting.Yes;
         if (context.CleanOnUploadSetting == CleanOnUploadSetting.User)
@@ -1759,8 +1759,8 @@ namespace BrasaRio.Services.Concrete
                                 bool doDownload = checkFileResult.Result != CheckFileResultKind.CheckLocalFile;
                                 if (doDownload)
                                 {
-                                  // The file is saved to the temporary location, so `tempFolder`
-                                  // decides where it goes.
+                                  // Without `tempFolder` the file goes to its local copy, otherwise
+                                  // into `tempFolder`.
                                   string tempLocalName = tempFolder == null ? fileSystemHelper.LocalName(downloadDocument) : Path.Combine(tempFolder, Path.GetFileName(fileSystemHelper.LocalName(downloadDocument)));
                                   GetResult downloadResult = await webDavHelper.Client.Get(downloadDocument.Path, new FileProgressHelper(progress));
                                   if (!downloadResult.Success)

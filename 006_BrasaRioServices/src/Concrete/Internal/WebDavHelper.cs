@@ -459,7 +459,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 PropertiesToFind.LastModified,
                 PropertiesToFind.CheckedOut
             });
-            // Only Forbidden throws. Any other failure, including NotFound, leaves the local copy
+            // Only Error throws. Any other failure, including NotFound, leaves the local copy
             // untouched and returns quietly.
             if (!propertyFindResult.Success && propertyFindResult.ErrorCode is PropertyFindErrorCode.Error)
             {
@@ -533,7 +533,7 @@ namespace BrasaRio.Services.Concrete.Internal
             else if (result.ErrorCode is PropertyFindErrorCode.NotFound)
             {
                 // A document unknown to the server is created as a new one. Error codes other than
-                // NotFound and Forbidden fall through without any action.
+                // NotFound and Error fall through without any action.
                 await CreateAndUploadDocument(document, newContent);
             }
             else if (result.ErrorCode is PropertyFindErrorCode.Error)
