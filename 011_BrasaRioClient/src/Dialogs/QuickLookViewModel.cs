@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using BrasaRio.Client.Core.Concrete.Components;
 using BrasaRio.Client.Core.Concrete.Dialogs;
@@ -22,11 +24,11 @@ public class QuickLookViewModel(
     public event EventHandler<DeactivationEventArgs>? AttemptingDeactivation;
 
     /// <inheritdoc />
-    public event EventHandler<DeactivationEventArgs>? Deactivated;
+    public event AsyncEventHandler<DeactivationEventArgs>? Deactivated;
 
 
     /// <inheritdoc />
-    public void Deactivate(bool close)
+    public async Task DeactivateAsync(bool close, CancellationToken cancellationToken = default)
     {
         IsActive = false;
         // Dropping the preview model lets the previewed document's resources be freed once the
@@ -34,7 +36,8 @@ public class QuickLookViewModel(
         PreviewModel = null;
         // Deactivated is raised on every call, whatever the close argument, and
         // AttemptingDeactivation is never raised here.
-        Deactivated?.Invoke(this, new DeactivationEventArgs());
+        if (Deactivated != null)
+            await Deactivated(this, new DeactivationEventArgs());
 
         // Only attachments publish a request, and they do so after the Deactivated subscribers
         // have run.

@@ -25,6 +25,8 @@ public class DriveHelper
     private readonly AppWindowHelper appWindowHelper;
     private readonly INotificationHelper notificationHelper;
     private IDokanOperations? dokanOperations;
+    private Dokan? dokan;
+    private DokanInstance? dokanInstance;
 
     public DriveHelper(IContext context, ILogger logger, IMessageHub messageHub, IFileSystemHelper fileSystemHelper,
         IFoldersService foldersService, AppWindowHelper appWindowHelper, INotificationHelper notificationHelper,
@@ -64,18 +66,17 @@ public class DriveHelper
                 {
                     dokanOperations = new DokanOperations(context, logger, foldersService, versionService,
                         appWindowHelper, notificationHelper, fileSystemHelper);
-                    Dokan.RemoveMountPoint(fileSystemHelper.DriveFolder);
+                    dokan ??= new Dokan(new DokanNet.Logging.NullLogger());
+                    dokan.RemoveMountPoint(fileSystemHelper.DriveFolder);
                     EnableDrive();
-                    Dokan.Mount
-                    (
-                        dokanOperations,
-                        fileSystemHelper.DriveFolder,
-                        DokanOptions.FixedDrive,
-                        8,
-                        1301,
-                        TimeSpan.FromSeconds(200),
-                        new DokanNet.Logging.NullLogger()
-                    );
+                    dokanInstance = new DokanInstanceBuilder(dokan)
+                        .ConfigureOptions(options =>
+                        {
+                            options.MountPoint = fileSystemHelper.DriveFolder;
+                            options.Options = DokanOptions.FixedDrive;
+                            options.TimeOut = TimeSpan.FromSeconds(200);
+                        })
+                        .Build(dokanOperations);
                 }
                 catch (Exception ex)
                 {
@@ -92,7 +93,9 @@ public class DriveHelper
                 try
                 {
                     dokanOperations = null;
-                    Dokan.RemoveMountPoint(fileSystemHelper.DriveFolder);
+                    dokan?.RemoveMountPoint(fileSystemHelper.DriveFolder);
+                    dokanInstance?.Dispose();
+                    dokanInstance = null;
                     DisableDrive();
                 }
                 catch (Exception ex)

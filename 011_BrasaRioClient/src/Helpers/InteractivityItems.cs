@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Interactivity;
+using TriggerBase = System.Windows.Interactivity.TriggerBase;
+using TriggerCollection = System.Windows.Interactivity.TriggerCollection;
 
 namespace BrasaRio.Client.Helpers;
 

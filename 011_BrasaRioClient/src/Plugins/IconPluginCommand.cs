@@ -1,4 +1,3 @@
-using BrasaRio.Pipeline.HostViews.Menus;
 using System;
 using System.Windows;
 

@@ -198,12 +198,14 @@ namespace BrasaRio.Client.Plugins
         }
 
         /// <summary>
-        /// The path is built from pluginId but the folder is not created here. For plugin "p1" it
+        /// The path is built from pluginId, and the folder is made if missing. For plugin "p1" it
         /// is "&lt;ConnectionDataFolder&gt;\Plugins\Temp\p1".
         /// </summary>
         public string GetTempFolderPath()
         {
-            return Path.Combine(fileSystemHelper.ConnectionDataFolder, @"Plugins\Temp", pluginId);
+            var path = Path.Combine(fileSystemHelper.ConnectionDataFolder, @"Plugins\Temp", pluginId);
+            Directory.CreateDirectory(path);
+            return path;
         }
 
         public void ShowMessage(string title, string message)

@@ -5,7 +5,6 @@ using BrasaRio.Client.Core.Abstracts;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Pipeline.HostViews.PluginResults;
 using BrasaRio.Services.Abstracts;
-using BrasaRio.Services.Concrete.Messages.Shared;
 using Serilog;
 using Localization = BrasaRio.Localizations.Properties.Client;
 

@@ -164,7 +164,7 @@ namespace BrasaRio.Client.Plugins
                     if (Directory.Exists(unpackPath))
                     {
                         ObjectDescriptor pluginServerPath
-                            = new ObjectDescriptor { Path = new DavPath(Path.Combine(ObjectDescriptors.Plugins.Path.ToString()!, Path.GetFileNameWithoutExtension(unpackPath))) };
+                            = new ObjectDescriptor { Path = new DavPath(Path.Combine(ObjectDescriptors.Plugins.Path.ToString()!, Path.GetFileNameWithoutExtension(unpackPath)) + "/") };
 
                         var destinationLocalFolder = fileSystemHelper.LocalName(pluginServerPath);
                         if (Directory.Exists(destinationLocalFolder))
@@ -173,12 +173,14 @@ namespace BrasaRio.Client.Plugins
                         }
                         
                         await foldersService.Create(pluginServerPath);
+                        // The config keeps the package's url, from which LatestVersion and UpdatePlugin read it.
+                        XmlSerializerHelper.Serialize(new PluginConfig { IsEnabled = true, Url = url }, Path.Combine(unpackPath, "plugin_config.xml"));
                         await AddFiles(unpackPath, pluginServerPath);
 
                         var subfolders = fileSystemHelper.ListSubFolders(unpackPath).ToList();
                         foreach (var folder in subfolders)
                         {
-                            var folderToAdd = new ObjectDescriptor { Path = new DavPath($"{pluginServerPath.Path}{fileSystemHelper.FolderName(folder)}") };
+                            var folderToAdd = new ObjectDescriptor { Path = new DavPath($"{pluginServerPath.Path}{fileSystemHelper.FolderName(folder)}/") };
                             await foldersService.Create(folderToAdd);
                             await AddFiles(folder, folderToAdd);
                         }
@@ -366,7 +368,7 @@ namespace BrasaRio.Client.Plugins
                         var subfolders = fileSystemHelper.ListSubFolders(unpackPath).ToList();
                         foreach (var folder in subfolders)
                         {
-                            var folderToAdd = new ObjectDescriptor { Path = new DavPath($"{destinationDescriptor.Path}{fileSystemHelper.FolderName(folder)}") };
+                            var folderToAdd = new ObjectDescriptor { Path = new DavPath($"{destinationDescriptor.Path}{fileSystemHelper.FolderName(folder)}/") };
                             await foldersService.Create(folderToAdd);
                             await AddFiles(folder, folderToAdd);
                         }

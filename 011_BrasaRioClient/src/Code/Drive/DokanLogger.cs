@@ -20,6 +20,8 @@ internal class DokanLogger : DokanNet.Logging.ILogger
       this.traceEnabled = traceEnabled;
       }
 
+   public bool DebugEnabled => traceEnabled;
+
    /// <summary>
    /// Debug and Info are dropped unless trace is enabled, while Warn, Error and Fatal are always
    /// written.

@@ -135,7 +135,7 @@ internal class DokanOperations : IDokanOperations
     /// </summary>
     public NtStatus CreateFile(
         string fileName, FileAccess access, FileShare share, FileMode mode,
-        FileOptions options, FileAttributes attributes, DokanFileInfo info)
+        FileOptions options, FileAttributes attributes, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(CreateFile);
@@ -494,7 +494,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.GetFileInformation</cref>
     /// </see>
     /// </summary>
-    public NtStatus GetFileInformation(string fileName, out FileInformation fileInfo, DokanFileInfo info)
+    public NtStatus GetFileInformation(string fileName, out FileInformation fileInfo, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(GetFileInformation);
@@ -587,7 +587,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.SetFileAttributes</cref>
     /// </see>
     /// </summary>
-    public NtStatus SetFileAttributes(string fileName, FileAttributes attributes, DokanFileInfo info)
+    public NtStatus SetFileAttributes(string fileName, FileAttributes attributes, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(SetFileAttributes);
@@ -640,7 +640,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.SetFileTime</cref>
     /// </see>
     /// </summary>
-    public NtStatus SetFileTime(string fileName, DateTime? creationTime, DateTime? lastAccessTime, DateTime? lastWriteTime, DokanFileInfo info)
+    public NtStatus SetFileTime(string fileName, DateTime? creationTime, DateTime? lastAccessTime, DateTime? lastWriteTime, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(SetFileTime);
@@ -739,7 +739,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.MoveFile</cref>
     /// </see>
     /// </summary>
-    public NtStatus MoveFile(string oldName, string newName, bool replace, DokanFileInfo info)
+    public NtStatus MoveFile(string oldName, string newName, bool replace, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(MoveFile);
@@ -834,7 +834,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.ReadFile</cref>
     /// </see>
     /// </summary>
-    public NtStatus ReadFile(string fileName, byte[] buffer, out int bytesRead, long offset, DokanFileInfo info)
+    public NtStatus ReadFile(string fileName, byte[] buffer, out int bytesRead, long offset, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(ReadFile);
@@ -909,7 +909,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.WriteFile</cref>
     /// </see>
     /// </summary>
-    public NtStatus WriteFile(string fileName, byte[] buffer, out int bytesWritten, long offset, DokanFileInfo info)
+    public NtStatus WriteFile(string fileName, byte[] buffer, out int bytesWritten, long offset, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(WriteFile);
@@ -982,7 +982,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.CloseFile</cref>
     /// </see>
     /// </summary>
-    public void CloseFile(string fileName, DokanFileInfo info)
+    public void CloseFile(string fileName, IDokanFileInfo info)
     {
         const string name = nameof(CloseFile);
         Stopwatch watch = null;
@@ -1020,7 +1020,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.DeleteFile</cref>
     /// </see>
     /// </summary>
-    public NtStatus DeleteFile(string fileName, DokanFileInfo info)
+    public NtStatus DeleteFile(string fileName, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(DeleteFile);
@@ -1073,7 +1073,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.DeleteDirectory</cref>
     /// </see>
     /// </summary>
-    public NtStatus DeleteDirectory(string fileName, DokanFileInfo info)
+    public NtStatus DeleteDirectory(string fileName, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(DeleteDirectory);
@@ -1124,7 +1124,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.FindFiles</cref>
     /// </see>
     /// </summary>
-    public NtStatus FindFiles(string fileName, out IList<FileInformation> files, DokanFileInfo info)
+    public NtStatus FindFiles(string fileName, out IList<FileInformation> files, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(FindFiles);
@@ -1160,7 +1160,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.FindFilesWithPattern</cref>
     /// </see>
     /// </summary>
-    public NtStatus FindFilesWithPattern(string fileName, string searchPattern, out IList<FileInformation> files, DokanFileInfo info)
+    public NtStatus FindFilesWithPattern(string fileName, string searchPattern, out IList<FileInformation> files, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         const string name = nameof(FindFilesWithPattern);
@@ -1198,7 +1198,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.Cleanup</cref>
     /// </see>
     /// </summary>
-    public void Cleanup(string fileName, DokanFileInfo info)
+    public void Cleanup(string fileName, IDokanFileInfo info)
     {
         const string name = nameof(Cleanup);
         Stopwatch watch = null;
@@ -1264,7 +1264,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.FlushFileBuffers</cref>
     /// </see>
     /// </summary>
-    public NtStatus FlushFileBuffers(string fileName, DokanFileInfo info)
+    public NtStatus FlushFileBuffers(string fileName, IDokanFileInfo info)
     {
         const string name = nameof(FlushFileBuffers);
         NtStatus result = DokanResult.Success;
@@ -1315,7 +1315,7 @@ internal class DokanOperations : IDokanOperations
     /// There is no explanation of this method in Dokany wiki for now
     /// https://github.com/dokan-dev/dokany/wiki/FileSystems
     /// </remarks>
-    public NtStatus SetEndOfFile(string fileName, long length, DokanFileInfo info)
+    public NtStatus SetEndOfFile(string fileName, long length, IDokanFileInfo info)
     {
         const string name = nameof(SetEndOfFile);
         NtStatus result = DokanResult.Success;
@@ -1367,7 +1367,7 @@ internal class DokanOperations : IDokanOperations
     /// There is no explanation of this method in Dokany wiki for now
     /// https://github.com/dokan-dev/dokany/wiki/FileSystems
     /// </remarks>
-    public NtStatus SetAllocationSize(string fileName, long length, DokanFileInfo info)
+    public NtStatus SetAllocationSize(string fileName, long length, IDokanFileInfo info)
     {
         const string name = nameof(SetAllocationSize);
         NtStatus result = DokanResult.Success;
@@ -1414,7 +1414,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.GetDiskFreeSpace</cref>
     /// </see>
     /// </summary>
-    public NtStatus GetDiskFreeSpace(out long freeBytesAvailable, out long totalNumberOfBytes, out long totalNumberOfFreeBytes, DokanFileInfo info)
+    public NtStatus GetDiskFreeSpace(out long freeBytesAvailable, out long totalNumberOfBytes, out long totalNumberOfFreeBytes, IDokanFileInfo info)
     {
         const string name = nameof(GetDiskFreeSpace);
         NtStatus result = DokanResult.Success;
@@ -1467,7 +1467,7 @@ internal class DokanOperations : IDokanOperations
     /// </summary>
     public NtStatus GetVolumeInformation(
         out string volumeLabel, out FileSystemFeatures features, out string fileSystemName,
-        out uint maximumComponentLength, DokanFileInfo info)
+        out uint maximumComponentLength, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
 
@@ -1498,7 +1498,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.GetFileSecurity</cref>
     /// </see>
     /// </summary>
-    public NtStatus GetFileSecurity(string fileName, out FileSystemSecurity security, AccessControlSections sections, DokanFileInfo info)
+    public NtStatus GetFileSecurity(string fileName, out FileSystemSecurity security, AccessControlSections sections, IDokanFileInfo info)
     {
         const string name = nameof(GetFileSecurity);
         NtStatus result = DokanResult.Success;
@@ -1568,7 +1568,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.SetFileSecurity</cref>
     /// </see>
     /// </summary>
-    public NtStatus SetFileSecurity(string fileName, FileSystemSecurity security, AccessControlSections sections, DokanFileInfo info)
+    public NtStatus SetFileSecurity(string fileName, FileSystemSecurity security, AccessControlSections sections, IDokanFileInfo info)
     {
         const string name = nameof(SetFileSecurity);
         NtStatus result = DokanResult.Success;
@@ -1633,7 +1633,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.FindStreams</cref>
     /// </see>
     /// </summary>
-    public NtStatus FindStreams(string fileName, out IList<FileInformation> streams, DokanFileInfo info)
+    public NtStatus FindStreams(string fileName, out IList<FileInformation> streams, IDokanFileInfo info)
     {
         const string name = nameof(FindStreams);
         NtStatus result = DokanResult.NotImplemented;
@@ -1656,7 +1656,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.LockFile</cref>
     /// </see>
     /// </summary>
-    public NtStatus LockFile(string fileName, long offset, long length, DokanFileInfo info)
+    public NtStatus LockFile(string fileName, long offset, long length, IDokanFileInfo info)
     {
         const string name = nameof(LockFile);
         NtStatus result = DokanResult.NotImplemented;
@@ -1706,7 +1706,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.UnlockFile</cref>
     /// </see>
     /// </summary>
-    public NtStatus UnlockFile(string fileName, long offset, long length, DokanFileInfo info)
+    public NtStatus UnlockFile(string fileName, long offset, long length, IDokanFileInfo info)
     {
         const string name = nameof(UnlockFile);
         NtStatus result = DokanResult.NotImplemented;
@@ -1756,7 +1756,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.Mounted</cref>
     /// </see>
     /// </summary>
-    public NtStatus Mounted(DokanFileInfo info)
+    public NtStatus Mounted(string mountPoint, IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         if (traceEnabled)
@@ -1773,7 +1773,7 @@ internal class DokanOperations : IDokanOperations
     ///     <cref>IDokanOperations.Unmounted</cref>
     /// </see>
     /// </summary>
-    public NtStatus Unmounted(DokanFileInfo info)
+    public NtStatus Unmounted(IDokanFileInfo info)
     {
         NtStatus result = DokanResult.Success;
         if (traceEnabled)
@@ -2274,7 +2274,7 @@ internal class DokanOperations : IDokanOperations
     /// <summary>
     /// Trace information from dokan
     /// </summary>
-    private void TraceFileInfo(StringBuilder messageBuilder, DokanFileInfo info)
+    private void TraceFileInfo(StringBuilder messageBuilder, IDokanFileInfo info)
     {
         messageBuilder.Append($" Info: {info}");
     }

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using BrasaRio.Client.Components.Main;
 using BrasaRio.Client.Core.Concrete.Base;
 using BrasaRio.Client.Core.Concrete.Components.Tab;
@@ -66,23 +68,25 @@ namespace BrasaRio.Client.Components.Tab
 			RegisterForDispose(d2);
 		}
 
-		public override void CanClose(Action<bool> callback)
+		public override Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
 		{
-			// The callback is only invoked when the parent is a MainViewModel; otherwise the close
-			// never completes.
+			// The close is agreed only when the parent is a MainViewModel; otherwise it is
+			// refused.
 			if (Parent is MainViewModel mvm)
 			{
 				// Computed before this tab is removed: two children now means one will remain.
 				mvm.SingleTab = mvm.GetChildren().Count() == 2;
-				callback(true);
+				return Task.FromResult(true);
 			}
+
+			return Task.FromResult(false);
 		}
 
-		public override void TryClose(bool? dialogResult = null)
+		public override async Task TryCloseAsync(bool? dialogResult = null)
 		{
 			// Always closes without a dialog result, then disposes the tab view model and both
 			// subscriptions.
-			base.TryClose(null);
+			await base.TryCloseAsync(null);
 			Dispose();
 		}
 	}

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using BrasaRio.Client.Annotations;
 using BrasaRio.Client.Code;
 using BrasaRio.Client.Core.Abstracts;
 

@@ -153,8 +153,8 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
                 // Puts the window's top-left corner at the cursor in screen coordinates and keeps
                 // its current size; fractional coordinates are truncated to whole pixels.
                 var mousePos = MouseHelper.MousePosition;
-                var p = WindowHelper.GetWindowPlacement(dragdropWindow);
-                WindowHelper.SetWindowPosition(dragdropWindow, (int)mousePos.X, (int)mousePos.Y, (int)p.Width, (int)p.Height);
+                var p = WpfScreenHelper.WindowHelper.GetWindowPlacement(dragdropWindow);
+                WpfScreenHelper.WindowHelper.SetWindowPosition(dragdropWindow, (int)mousePos.X, (int)mousePos.Y, (int)p.Width, (int)p.Height);
             }
         }
  

@@ -17,7 +17,7 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
     /// <summary>
     ///     Virtual data object for Shell file group drags
     /// </summary>
-    public sealed class VirtualFileDataObject : IDataObject, IAsyncOperation
+    public sealed partial class VirtualFileDataObject : IDataObject, IAsyncOperation
     {
         /// <summary>
         /// HRESULT returned by all three advisory-connection members, which reject every request

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Runtime.InteropServices.ComTypes;
 using Autofac;
 using BrasaRio.Client.Code;
-using BrasaRio.Client.Code.Extensions;
 using BrasaRio.Client.Core.Concrete.Components.Tab;
 using BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar;
 using BrasaRio.Client.Core.Concrete.Dialogs;
