@@ -91,6 +91,7 @@ namespace BrasaRio.Client
 			ViewLocator.AddNamespaceMapping("BrasaRio.Client.Core.Concrete.Components.Tab", "BrasaRio.Client.Components.Tab", "View");
 			ViewLocator.AddNamespaceMapping("BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar", "BrasaRio.Client.Components.Tab.LeftBar", "View");
 			ViewLocator.AddNamespaceMapping("BrasaRio.Client.Core.Concrete.Dialogs", "BrasaRio.Client.Dialogs", "View");
+			ViewLocator.AddNamespaceMapping("BrasaRio.Client.Core.Concrete.DialogsControls", "BrasaRio.Client.DialogsControls", "View");
 			ViewLocator.AddNamespaceMapping("BrasaRio.Client.Core.Concrete.Components.FolderViewer", "BrasaRio.Client.Components.FolderViewer", "View");
 			ViewLocator.AddNamespaceMapping("BrasaRio.Client.Core.Concrete.Components.MediaViewer", "BrasaRio.Client.Components.MediaViewer", "View");
 			ViewLocator.AddNamespaceMapping("BrasaRio.Client.Core.Concrete.Components.PDFViewer", "BrasaRio.Client.Components.PDFViewer", "View");

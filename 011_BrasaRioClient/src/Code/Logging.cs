@@ -17,8 +17,9 @@ namespace BrasaRio.Client.Code
                 MinimumLevel = LogEventLevel.Warning
             };
 
-            // define file path
-            var fileSystemHelper = new FileSystemHelper();
+            // define file path (the logger comes before the container: the data folder needs no
+            // context nor hub)
+            var fileSystemHelper = new FileSystemHelper(null, null);
             fileSystemHelper.CreateApplicationDataFolder();
 
             var path = Path.Combine(fileSystemHelper.ApplicationDataFolder, @"Logs\brasario-.log");

@@ -5,11 +5,11 @@ namespace BrasaRio.Client.DialogsControls
 	/// <summary>
 	/// SecondaryBreadcrumbsView.xaml 的交互逻辑
 	/// </summary>
-	public partial class SecondaryBreadcrumbsView : UserControl
+	public partial class SecondaryBreadCrumbsView : UserControl
 	{
 		/// <summary>
 		/// Only loads the XAML; this view has no code-behind logic of its own.
 		/// </summary>
-		public SecondaryBreadcrumbsView() => InitializeComponent();
+		public SecondaryBreadCrumbsView() => InitializeComponent();
 	}
 }

@@ -3,7 +3,7 @@ namespace BrasaRio.Client.DialogsControls
     /// <summary>
     /// Logic for UpdateTagValuesView.xaml
     /// </summary>
-    public partial class UpdateTagValues
+    public partial class UpdateTagValuesView
     {
         #region members
 
@@ -15,7 +15,7 @@ namespace BrasaRio.Client.DialogsControls
 
         #endregion members
 
-        public UpdateTagValues()
+        public UpdateTagValuesView()
         {
             InitializeComponent();
             // The template column takes all width left over after the text column.

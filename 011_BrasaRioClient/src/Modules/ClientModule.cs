@@ -41,7 +41,6 @@ namespace BrasaRio.Client.Modules
             builder.RegisterType<AdministrationHelper>().SingleInstance();
             builder.RegisterType<HistoryHelper>().SingleInstance();
             builder.RegisterType<ClipboardHelper>().SingleInstance();
-            builder.RegisterType<FileSystemHelper>().As<IFileSystemHelper>().SingleInstance();
             builder.RegisterType<MailHelper>().As<IMailHelper>();
             builder.RegisterType<PrintHelper>().As<IPrintHelper>();
             builder.RegisterType<FileSystemWatcher>().SingleInstance();

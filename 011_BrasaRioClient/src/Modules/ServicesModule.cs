@@ -98,7 +98,8 @@ namespace BrasaRio.Client.Modules
                 .As<ICacheHelper>();
 
             builder.RegisterType<FileSystemHelper>()
-                .As<IFileSystemHelper>();
+                .As<IFileSystemHelper>()
+                .SingleInstance();
 
             // IContext is per-resolve, so each consumer gets its own Context instance.
             builder.RegisterType<Context>()
@@ -159,7 +160,7 @@ namespace BrasaRio.Client.Modules
             builder.RegisterType<PermissionsService>()
                 .As<IPermissionsService>();
 
-            builder.RegisterType<PreferencesHelper>();
+            builder.RegisterType<BrasaRio.Services.Concrete.Internal.PreferencesHelper>();
             // Written with its full name to separate it from the UI-layer RecentDocumentsHelper
             // singleton registered in CoreModule.
             builder.RegisterType<BrasaRio.Services.Concrete.Internal.RecentDocumentsHelper>();
