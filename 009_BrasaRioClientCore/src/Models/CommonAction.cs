@@ -26,6 +26,15 @@ namespace BrasaRio.Client.Core.Models
         CheckAvailableUpdates,
         DisableDisconnectButton,
         EnableDisconnectButton,
-        ToolbarChanged
+        ToolbarChanged,
+        StartedWork,
+        FinishedWork,
+        ApplyTheme,
+        SplashScreenDone,
+        RootFolderChanged,
+        ReloadRackspace,
+        CollapsePluginExpander,
+        PluginsLoadingStarted,
+        PluginsLoadingFinished
     }
 }

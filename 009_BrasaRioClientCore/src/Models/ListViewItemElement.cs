@@ -157,7 +157,7 @@ namespace BrasaRio.Client.Core.Models
             }
         }
 
-        public override List<TagValue> Tags
+        public new List<TagValue> Tags
         {
             get
             {

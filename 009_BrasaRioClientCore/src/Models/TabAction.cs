@@ -18,6 +18,7 @@ namespace BrasaRio.Client.Core.Models
         RefreshDetailsRequested,
         ShadeTabRequested,
         RemoveShadeTabRequested,
-        SetSelectedTabRequested
+        SetSelectedTabRequested,
+        ClearSearch
     }
 }

@@ -247,7 +247,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         private void SetTitle(AddTagsActionType actionType)
         {
             // AddMergeTags matches no case here, so Title stays null for it.
-            if (actionType == AddTagsActionType.AddTags)
+            if (actionType == AddTagsActionType.AddDocumentTags)
             {
                 Title = CoreTerms.AddTag_Title_AddTags;
             }

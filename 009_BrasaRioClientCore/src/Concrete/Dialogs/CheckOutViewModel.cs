@@ -194,7 +194,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                 if (filesPath != null)
                     {
-                    result = filesPath.Path.Contains(folderPath.Path) ? folderPath : filesPath;
+                    result = filesPath.Path.ToString().Contains(folderPath.Path.ToString()) ? folderPath : filesPath;
                     }
                 else
                     {
@@ -222,7 +222,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 var fatherDesc = objectDescriptors[0].Parent;
                 foreach (var desc in objectDescriptors)
                     {
-                    if (!desc.Parent.Path.Contains(fatherDesc.Path) && !fatherDesc.Path.Contains(desc.Parent.Path))
+                    if (!desc.Parent.Path.ToString().Contains(fatherDesc.Path.ToString()) && !fatherDesc.Path.ToString().Contains(desc.Parent.Path.ToString()))
                         {
                         fatherDesc = desc.Parent.Parent;
                         }
@@ -243,7 +243,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 var fatherDesc = objectDescriptors[0];
                 foreach (var desc in objectDescriptors)
                     {
-                    if (!desc.Path.Contains(fatherDesc.Path) && !fatherDesc.Path.Contains(desc.Path))
+                    if (!desc.Path.ToString().Contains(fatherDesc.Path.ToString()) && !fatherDesc.Path.ToString().Contains(desc.Path.ToString()))
                         {
                         fatherDesc = desc.Parent;
                         }

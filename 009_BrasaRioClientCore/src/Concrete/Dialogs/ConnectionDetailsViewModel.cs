@@ -305,7 +305,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 this.SaveConnection();
             }));
 
-            this.NavigatedEvent = commandProvider.CreateRelayCommand(c => { return true; }, async (a =>
+            this.NavigatedEvent = commandProvider.CreateRelayCommand(c => { return true; }, async a =>
             {
                 // Handles each page the embedded browser navigates to. The URI is decoded before
                 // its query is read, and the value after the last '?' is parsed. Pages with no
@@ -327,11 +327,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     Connection.State = state;
                     // The password is cleared and validation is skipped, because single sign-on
                     // logins authenticate with Code and State rather than a password. Validate
-                    // would flag a missing password for WindowsBasic.
+                    // would flag a missing password for Digest.
                     Connection.Password = null;
                     await DoConnect(false);
                 }
-            }));
+            });
 
             this.Cancel = commandProvider.CreateRelayCommand((a => { return isCancelEnabled; }), (a =>
             {
@@ -434,22 +434,22 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
         /// <summary>
         /// Changing the login type clears the fields the new type does not use. Single sign-on
-        /// types drop the password, the remember flag, the username and the one-time code. Windows
+        /// types drop the password, the remember flag, the username and the one-time code. Password
         /// types drop Code and State. Other types keep every field.
         /// </summary>
         private void ChangedType()
         {
             switch (Connection.Type)
             {
-                case AuthenticationType.AdfsOauth2:
-                case AuthenticationType.AdfsImplicit:
+                case AuthenticationType.ActiveDirectory:
+                case AuthenticationType.OKTA:
                     Connection.Password = string.Empty;
                     Connection.RememberPassword = false;
                     Connection.Username = string.Empty;
                     Connection.OneTimeCode = string.Empty;
                     break;
-                case AuthenticationType.WindowsBasic:
-                case AuthenticationType.WindowsNtlm:
+                case AuthenticationType.Digest:
+                case AuthenticationType.MultiFactor:
                     Connection.Code = string.Empty;
                     Connection.State = string.Empty;
                     break;
@@ -474,8 +474,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 Connection.Name = Connection.Host;
             }
 
-            if (Connection.Type == AuthenticationType.AdfsImplicit ||
-                Connection.Type == AuthenticationType.AdfsOauth2)
+            if (Connection.Type == AuthenticationType.OKTA ||
+                Connection.Type == AuthenticationType.ActiveDirectory)
             {
                 // Single sign-on types first ask the server for its settings through getinfo. An
                 // error message from the server stops the flow. A warning is shown, but the
@@ -529,7 +529,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     // The OAuth2 type builds an authorize URL that requests a code and forces a
                     // logout prompt. The other single sign-on type passes the username and a fresh
                     // random GUID as state. Neither URL encodes its values.
-                    this.Url = Connection.Type == AuthenticationType.AdfsOauth2
+                    this.Url = Connection.Type == AuthenticationType.ActiveDirectory
                         ? result.adfs.authority + "/oauth2/authorize?response_type=code&client_id=" +
                           result.adfs.clientid +
                           "&resource=" + result.adfs.resource + "&redirect_uri=" + result.adfs.redirectURI +
@@ -665,8 +665,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         /// </summary>
         private async Task<bool> Validate()
         {
-            // A password is required only for WindowsBasic. An empty string counts as missing.
-            if (Connection.Type == AuthenticationType.WindowsBasic &&
+            // A password is required only for Digest. An empty string counts as missing.
+            if (Connection.Type == AuthenticationType.Digest &&
                 string.IsNullOrEmpty(Connection.Password))
             {
                 this._validationErrors["ConnectionPassword"] = new List<string>

@@ -665,8 +665,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         // closed.
         if (document != null)
         {
-          if (actionUpdateTags.ActionAfterCreate == ActionAfterCreateDocumentType.CheckOut)
-            await this.commandHelper.CheckOut(new List<ObjectDescriptor>()
+          if (actionUpdateTags.ActionAfterCreate == ActionAfterCreateDocumentType.CheckOutAndOpen)
+            await this.commandHelper.CheckOutAsync(new List<ObjectDescriptor>()
             {
               document
             });

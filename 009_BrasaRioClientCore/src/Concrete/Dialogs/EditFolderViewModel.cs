@@ -391,7 +391,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             var objectTagValues = new ObservableCollection<ObjectTagValue>();
 
             tagValueHelper.MapTagValues(tagValues, AllTags, TemplatesPicklistValues, objectTagValues,
-                useMultiLineText: false, expandedView: true);
+                isRequired: false, isNotEmpty: true);
 
             FolderTagValuesControl.Tags = objectTagValues;
             FolderTagValuesControl.SetMaxHeight();

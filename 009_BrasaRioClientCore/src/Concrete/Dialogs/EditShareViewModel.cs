@@ -428,7 +428,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
             var preferences = await preferencesService.Load();
 
-            IsLocal = preferences.DateFormat == DateFormatType.Regional;
+            IsLocal = preferences.DateFormat == DateFormatType.Local;
 
             Language = IsLocal ? CoreTerms.EditShare_Label_Language : CoreTerms.EditShare_Label_IntLanguage;
 

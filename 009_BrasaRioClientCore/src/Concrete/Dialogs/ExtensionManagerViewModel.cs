@@ -242,7 +242,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             model.Permissions = new List<PluginPermission>();
             var objectPermissions = await permissionsService.GetPermissions(pluginServerPath.Path.ToString());
             model.DefaultPermission = objectPermissions.DefaultPermission;
-            var defPermission = objectPermissions.DefaultPermission != Services.Models.Permissions.Permission.None;
+            var defPermission = objectPermissions.DefaultPermission != Services.Models.Permissions.DefaultPermission.NoAccess;
 
             foreach (var groupPermission in objectPermissions.GroupPermissions)
             {
@@ -251,7 +251,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 model.Permissions.Add(new PluginPermission(
                     groupPermission.Name,
                     groupPermission.IsAdmin,
-                    (groupPermission.Permissions == (Services.Models.Permissions.Permission.Read | Services.Models.Permissions.Permission.Write)) ? defPermission : groupPermission.Permissions != Services.Models.Permissions.Permission.None));
+                    (groupPermission.Permissions == (Services.Models.Permissions.Permission.ReadWrite)) ? defPermission : groupPermission.Permissions != Services.Models.Permissions.Permission.NoAccess));
             }
 
             // The tri-state header is true when every group has access, false when none do, and
@@ -308,7 +308,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     {
                         IsAdmin = permission.IsAdmin,
                         Name = permission.GroupName,
-                        Permissions = (permission.HasAccess.Value) ? Services.Models.Permissions.Permission.Read | Services.Models.Permissions.Permission.Write : Services.Models.Permissions.Permission.None
+                        Permissions = (permission.HasAccess.Value) ? Services.Models.Permissions.Permission.ReadWrite : Services.Models.Permissions.Permission.NoAccess
                     });
                 }
 

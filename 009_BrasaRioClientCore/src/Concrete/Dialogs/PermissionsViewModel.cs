@@ -59,9 +59,9 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                     // Inherited rights are stored as the default value rather than as the
                     // inherited marker.
-                    p.Permissions = (groupPermission.Permissions == DisplayPermission.InheritedFromParent)
+                    p.Permissions = (Services.Models.Permissions.Permission)((groupPermission.Permissions == DisplayPermission.InheritedFromParent)
                         ? DisplayPermission.Default
-                        : groupPermission.Permissions;
+                        : groupPermission.Permissions);
                 }
             }
 

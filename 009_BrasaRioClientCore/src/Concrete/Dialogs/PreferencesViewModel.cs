@@ -271,12 +271,12 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                      if (IsDateFormatLocal)
                          preferences.DateFormat = DateFormatType.Local;
                      if (IsDateFormatRow)
-                         preferences.DateFormat = DateFormatType.Row;
+                         preferences.DateFormat = DateFormatType.Raw;
 
                      if (IsFormatRichText)
                          preferences.FormatText = FormatTextType.RichText;
                      if (IsFormatSimple)
-                         preferences.FormatText = FormatTextType.Simple;
+                         preferences.FormatText = FormatTextType.Simplpe;
                      if (IsFormatChoose)
                          preferences.FormatText = FormatTextType.Choose;
                      // A null list leaves the loaded exclude list untouched. An empty string
@@ -490,12 +490,12 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
             if (preferences.DateFormat == DateFormatType.Local)
                 IsDateFormatLocal = true;
-            if (preferences.DateFormat == DateFormatType.Row)
+            if (preferences.DateFormat == DateFormatType.Raw)
                 IsDateFormatRow = true;
 
             if (preferences.FormatText == FormatTextType.RichText)
                 IsFormatRichText = true;
-            if (preferences.FormatText == FormatTextType.Simple)
+            if (preferences.FormatText == FormatTextType.Simplpe)
                 IsFormatSimple = true;
             if (preferences.FormatText == FormatTextType.Choose)
                 IsFormatChoose = true;
@@ -528,11 +528,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         /// </summary>
         private void ChangedType()
         {
-            if (preferences.OptionMonitorContents == OptionMonitorContentsType.ChangesNewFiles)
+            if (preferences.OptionMonitorContents == OptionMonitorContentsType.ChangesAndNewFiles)
             {
                 IsChangesNewFiles = true;
 
-                if (preferences.OptionMonitorContents == OptionMonitorContentsType.ChangesNewFiles)
+                if (preferences.OptionMonitorContents == OptionMonitorContentsType.ChangesAndNewFiles)
                 {
                     FileExtensionListTitle = CoreTerms.Preferences_Title_ExcludeList;
                     IsExcludeList = true;

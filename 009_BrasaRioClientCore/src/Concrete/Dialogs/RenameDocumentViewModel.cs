@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using BrasaRio.Services.Models;
-using BrasaRio.WebDavClient.Extensions;
 using BrasaRio.WebDavClient.Models;
 
 namespace BrasaRio.Client.Core.Concrete.Dialogs
@@ -132,7 +131,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                     // The new path is the parent path with the new name appended, so the refresh
                     // can select the item under its new location.
-                    DavPath newPath = parameters.Parent.Path + Name;
+                    DavPath newPath = new DavPath(parameters.Parent.Path + Name);
 
                     if (parameters.Type == ObjectType.Document)
                     {
@@ -144,7 +143,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                         await foldersService.Rename(parameters, Name, null);
                         // Folder paths end with a slash, so for a folder named "Reports" the
                         // selected path becomes parent path + "Reports/".
-                        newPath = newPath + '/';
+                        newPath = new DavPath(newPath.ToString() + '/');
                     }
 
                     // The dialog closes before the refresh is published; if a rename throws,

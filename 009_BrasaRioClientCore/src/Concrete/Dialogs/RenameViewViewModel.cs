@@ -4,7 +4,9 @@ using BrasaRio.Client.Core.Concrete.Components.Tab;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Models;
 using System.Windows.Input;
+using ViewListItem = BrasaRio.Client.Core.Models.ViewListItem;
 
 namespace BrasaRio.Client.Core.Concrete.Dialogs
 {

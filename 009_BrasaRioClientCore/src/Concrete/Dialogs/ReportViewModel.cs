@@ -196,7 +196,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
             // The report name is the path with the reports folder and the ".dmReport.xml" suffix
             // removed. It is the key passed to reportsService.Run.
-            reportName = parameters.Report.Path.Replace("/BrasaRioConfig/Reports/", string.Empty).Replace(".dmReport.xml", string.Empty);
+            reportName = parameters.Report.Path.ToString().Replace("/BrasaRioConfig/Reports/", string.Empty).Replace(".dmReport.xml", string.Empty);
             path = parameters.Report.Path.ToString();
             reportTitle = parameters.Report.Name;
             dynamicParameter = parameters.Report.DynamicParameter;
@@ -370,7 +370,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                         : p.DefaultValue;
                     // Only Dynamic parameters with a value get their "@{...}" placeholder
                     // resolved. Other types keep their value as it is.
-                    if (value != null && p.Type == BrasaRio.Services.Models.Tags.TagType.Dynamic)
+                    if (value != null && p.Type == BrasaRio.Services.Models.Tags.TagType.String)
                     {
                         value = GetDynamicValue(value.ToString());
                     }
@@ -524,7 +524,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                                 resultColumns.Add(new ReportGridColumn
                                 {
                                     Name = resultColumn.Name,
-                                    Type = resultColumn.Type
+                                    Type = (ReportGridColumnType)resultColumn.Type
                                 });
                             }
                         }
@@ -594,7 +594,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     var value = string.Empty;
                     if (parameter?.Value != null)
                     {
-                        if (parameter.Type == BrasaRio.Services.Models.Tags.TagType.DateTime && parameter.Value is DateTime)
+                        if (parameter.Type == BrasaRio.Services.Models.Tags.TagType.Date && parameter.Value is DateTime)
                         {
                             var time = (DateTime)parameter.Value;
                             // Dates are shown as, for example, "2020-03-05", with the time
@@ -619,7 +619,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             var reportParameterValues = nestedReport.Parameters.Select(p =>
             {
                 object value = null;
-                if (p.SourceType == ParameterType.Field)
+                if (p.SourceType == ParameterType.Column)
                 {
                     var column = columns.FirstOrDefault(c => c.Name == p.SourceId);
                     if (column != null)

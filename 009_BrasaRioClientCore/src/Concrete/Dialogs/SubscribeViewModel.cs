@@ -77,14 +77,14 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                     IsSelected = false,
                     Description = CoreTerms.Subscribe_Decription_NotifyNewFolders,
-                    SubscriptionType = SubscriptionType.FolderCreated
+                    SubscriptionType = SubscriptionType.FolderAdded
                 },
 
                 new SubscriptionSetting
                 {
                     IsSelected = false,
                     Description = CoreTerms.Subscribe_Decription_NotifyNewFiles,
-                    SubscriptionType = SubscriptionType.DocumentCreated
+                    SubscriptionType = SubscriptionType.DocumentAdded
                 },
 
                 new SubscriptionSetting
@@ -105,7 +105,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                     IsSelected = false,
                     Description = CoreTerms.Subscribe_Decription_ApplySettings,
-                    SubscriptionType = SubscriptionType.Recursive
+                    SubscriptionType = SubscriptionType.NotifyRecursively
                 }
             };
 

@@ -1342,7 +1342,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     case TemplateItemType.Template:
                         await SelectTemplate(item);
                         break;
-                    case TemplateItemType.File:
+                    case TemplateItemType.Document:
                         await SelectDocument(item);
                         break;
                     default:
@@ -1491,7 +1491,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                         case TemplateItemType.Template:
                             await SelectTemplate(item);
                             break;
-                        case TemplateItemType.File:
+                        case TemplateItemType.Document:
                             await SelectDocument(item);
                             break;
                         default:
@@ -1524,9 +1524,9 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                     // InheritedFromParent is a display-only state. It is written back as Default,
                     // and every other value is stored unchanged.
-                    permission.Permissions = groupPermission.Permissions == DisplayPermission.InheritedFromParent
+                    permission.Permissions = (Services.Models.Permissions.Permission)(groupPermission.Permissions == DisplayPermission.InheritedFromParent
                         ? DisplayPermission.Default
-                        : groupPermission.Permissions;
+                        : groupPermission.Permissions);
                 }
             }
 
@@ -1581,7 +1581,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 case TemplateItemType.Folder:
                     await CopyFolder(source, target);
                     break;
-                case TemplateItemType.File:
+                case TemplateItemType.Document:
                     await CopyFile(source, target);
                     break;
                 // Whole templates are not copied. The Template case is a no-op, but Copy still
@@ -1628,7 +1628,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             var duplikate = target.Children.Any(child => child.Title.Equals(item.Name));
             var name = item.Name;
             var extension = string.Empty;
-            if (item.Type == TemplateItemType.File)
+            if (item.Type == TemplateItemType.Document)
             {
                 try
                 {

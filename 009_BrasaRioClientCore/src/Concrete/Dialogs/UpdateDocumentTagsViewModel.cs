@@ -37,7 +37,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         /// </summary>
         private void SetTitle(UpdateTagsParameters updateParameters)
         {
-            if (updateParameters.UpdateTagsAction == UpdateTagsActionType.DocumentProperties)
+            if (updateParameters.UpdateTagsAction == UpdateTagsActionType.UpdateDocument)
             {
                 Title = CoreTerms.UpdateDocumentTags_Title_UpdateDocumentTags;
             }

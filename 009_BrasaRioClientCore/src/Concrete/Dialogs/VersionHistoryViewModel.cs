@@ -15,7 +15,6 @@ using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Localizations.Properties.Core;
 using BrasaRio.Pipeline.HostViews;
 using BrasaRio.Pipeline.HostViews.Extensions;
-using BrasaRio.Pipeline.HostViews.Helpers;
 using BrasaRio.Pipeline.HostViews.Models;
 using BrasaRio.Pipeline.HostViews.PluginResults;
 using BrasaRio.Services.Abstracts;
@@ -25,6 +24,7 @@ using BrasaRio.Services.Models.Mails;
 using BrasaRio.Services.Models.Preferences;
 using BrasaRio.WebDavClient.Models;
 using ListViewItem = BrasaRio.Client.Core.Models.ListViewItem;
+using DavPath = BrasaRio.WebDavClient.Models.DavPath;
 
 namespace BrasaRio.Client.Core.Concrete.Dialogs
 {
@@ -79,7 +79,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             this.progressHelper = progressHelper;
             this.mailHelper = mailHelper;
             this.preferencesService = preferencesService;
-            customFooterPlugin = pluginManager.FindPlugin(Pipeline.HostViews.PluginType.Custom);
+            customFooterPlugin = pluginManager.FindPlugin(Pipeline.HostViews.PluginType.CustomFooter);
             compareExtension = pluginManager.FindPluginExtension<ICompareExtension>();
 
             DetailsPanel = detailsPanel;
@@ -169,7 +169,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                     if (x.IsLoaded)
                     {
-                        customFooterPlugin = pluginManager.FindPlugin(Pipeline.HostViews.PluginType.Custom);
+                        customFooterPlugin = pluginManager.FindPlugin(Pipeline.HostViews.PluginType.CustomFooter);
                         compareExtension = pluginManager.FindPluginExtension<ICompareExtension>();
                     }
                     else
@@ -292,7 +292,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             if (column == null) return;
 
             var comparer = new ItemComparer<ListViewItemElement>(column.Id,
-                sortDirection ?? column.SortDirection);
+                sortDirection ?? column.SortDirection, false);
 
             // This snapshot is taken before the toggle below, so it records the direction the
             // items are actually sorted in.

@@ -122,7 +122,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         private void ChangeSelection(object param)
         {
             // Only files can be chosen; clicking a folder leaves the current choice unchanged.
-            if (param is TreeViewItemElement el && el.Type == ObjectType.File)
+            if (param is TreeViewItemElement el && el.Type == ObjectType.Document)
             {
                 FileName = el.Name;
                 // Shortens the path for display using the arguments 70 and 20.

@@ -16,6 +16,7 @@ using BrasaRio.Services.Exceptions;
 using BrasaRio.Services.Models.UsersAndGroups;
 
 using BrasaRio.WebDavClient.Models.Administration.Users;
+using User = BrasaRio.WebDavClient.Models.Administration.Users.User;
 
 namespace BrasaRio.Client.Core.Concrete.DialogsControls
 {
@@ -292,7 +293,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 {
                     // Only conflicts are shown to the user; other service errors are swallowed
                     // after the state reset, and other exception types propagate.
-                    if (e.Kind == ServiceExceptionKind.Conflict)
+                    if (e.Kind == ServiceExceptionKind.Error)
                     {
                         dialogsService.Information(new InformationParameters()
                         {

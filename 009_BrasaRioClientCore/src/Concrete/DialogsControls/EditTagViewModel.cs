@@ -175,7 +175,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             IsText = true;
             break;
           case DescriptionTagType.Date:
-            TagType = TagType.DateTime;
+            TagType = TagType.Date;
             IsNumber = false;
             IsPickList = false;
             break;
@@ -915,7 +915,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
           case TagType.Integer:
             newType = DescriptionTagType.Integer;
             break;
-          case TagType.DateTime:
+          case TagType.Date:
             newType = DescriptionTagType.Date;
             break;
           case TagType.FileSize:

@@ -149,7 +149,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
             // Admin groups are left out of the editable list.
             foreach (var permission in document.Permissions.GroupPermissions.Where(p=> !p.IsAdmin)
-                .Select(p=> new DisplayGroupPermission{Name = p.Name, Permissions = p.Permissions})
+                .Select(p=> new DisplayGroupPermission{Name = p.Name, Permissions = (DisplayPermission)p.Permissions})
                 .ToList())
             {
                 UpdatePermissionsViewModel.GroupPermissions.Add(permission);

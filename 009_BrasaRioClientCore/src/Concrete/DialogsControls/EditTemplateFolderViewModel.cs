@@ -214,7 +214,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             // Admin groups are excluded, as in the document dialog.
             foreach (var permission in value.Permissions.GroupPermissions
                 .Where(p => !p.IsAdmin)
-                .Select(p => new DisplayGroupPermission{Name = p.Name, Permissions = p.Permissions})
+                .Select(p => new DisplayGroupPermission{Name = p.Name, Permissions = (DisplayPermission)p.Permissions})
                 .ToList())
             {
                 UpdatePermissionsViewModel.GroupPermissions.Add(permission);

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using BrasaRio.Client.Core.Abstracts;
 using BrasaRio.Client.Core.Concrete.Base;
 using BrasaRio.Client.Core.Concrete.Components.Tab;
+using BrasaRio.Client.Core.Concrete.Helpers;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Localizations.Properties.Client;
@@ -829,7 +830,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             this.SaveButtonTitle = CoreTerms.EditUser_Button_SaveUser;
             this.DeleteButtonTitle = CoreTerms.EditUser_Button_DeleteUser;
             this.ResetButtonTitle = CoreTerms.EditUser_Button_ResetUserRestrictions;
-            IsShareAvailable = context.AllowedFeatures.HasFlag(WebDavClient.Models.Features.SharingFeature);
+            IsShareAvailable = context.AllowedFeatures.HasFlag(WebDavClient.Models.Features.Shares);
         }
 
         /// <summary>
@@ -1075,7 +1076,6 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                     if (IsNewUser || !string.IsNullOrEmpty(NewPassword))
                     {
                         SelectedUser.Password = NewPassword;
-                        SelectedUser.Level = LevelType.Uncalculated;
                     }
 
                     await usersAndGroupsService.SaveUser(SelectedUser);
@@ -1104,7 +1104,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             {
                 // Only service-kind errors are shown to the user; other kinds are swallowed and
                 // reported as a failed save.
-                if (ex.Kind == ServiceExceptionKind.ServiceException)
+                if (ex.Kind == ServiceExceptionKind.Error)
                 {
                     dialogsService.Information(new InformationParameters
                     {

@@ -206,9 +206,9 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 Namespace = tag.Descriptor.Namespace,
                 DisplayName = tag.Descriptor.DisplayName,
                 IsPickList = (tag.TypeDefinition?.IsPicklist ?? tag.TypeDefinition.Type ==
-                    TagType.ImageList),
-                IsDate = tag.TypeDefinition.Type == TagType.DateTime,
-                IsTextField = !(tag.TypeDefinition.Type == TagType.DateTime),
+                    TagType.Template),
+                IsDate = tag.TypeDefinition.Type == TagType.Date,
+                IsTextField = !(tag.TypeDefinition.Type == TagType.Date),
                 PossibleValues = tagValueHelper.GetPickValues(tag.TypeDefinition.Values),
                 IsMultiline = tag.TypeDefinition.IsMultiline,
                 DefaultValue = folderDocumentTags?.FirstOrDefault(v => v.Id == tag.Descriptor.Id)?.Value ?? tag.TypeDefinition.DefaultValue,
@@ -267,7 +267,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             foreach (var objectTag in UpdateTagValuesControl.Tags)
             {
                 if (string.IsNullOrEmpty(objectTag.Value?.ToString()) &&
-                    objectTag.TagType == TagType.WholeNumber)
+                    objectTag.TagType == TagType.Integer)
                 {
                     // Blank whole-number input becomes null, so an empty string is not saved as a
                     // number.

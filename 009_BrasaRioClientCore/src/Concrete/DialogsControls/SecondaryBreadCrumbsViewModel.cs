@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using BrasaRio.Client.Core.Concrete.Base;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Services.Models;
+using ListViewItem = BrasaRio.Client.Core.Models.ListViewItem;
 
 #pragma warning disable 67
 

@@ -124,7 +124,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             // parameter is neither a list item nor a Folder, so this line needs one of those two
             // types.
             var cpElements = Permissions.GroupPermissions.Where(p => !p.IsAdmin)
-                                                         .Select(p => new DisplayGroupPermission { Name = p.Name, Permissions = p.Permissions }).ToList();
+                                                         .Select(p => new DisplayGroupPermission { Name = p.Name, Permissions = (DisplayPermission)p.Permissions }).ToList();
             // Existing groups are not cleared first, so a second load appends to the list already
             // shown.
             foreach (var cp in cpElements)
@@ -185,7 +185,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
         /// <summary>
         /// Sets the permissions to all GroupPermissions
-        /// Default or Inherited => selected perm Default (granted or deny)
+        /// Default or Inherited => selected perm Default (its level, or inherited)
         /// other - as is
         /// </summary>
 
@@ -193,13 +193,13 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         {
             foreach (var permission in GroupPermissions)
             {
-                // Only groups shown as Default or InheritedFromParent follow the default rule;
-                // explicit Granted or Denied entries stay as they are.
+                // Only groups shown as Default or InheritedFromParent follow the default rule and
+                // take the default's level; explicit levels stay as they are.
                 if (permission.Permissions == DisplayPermission.Default || permission.Permissions == DisplayPermission.InheritedFromParent)
                     permission.Permissions = DefaultPermission ==
-                        DefaultPermission.AllowMembers
-                        ? DisplayPermission.Granted
-                        : DisplayPermission.Denied;
+                        DefaultPermission.InheritedFromParent
+                        ? DisplayPermission.InheritedFromParent
+                        : (DisplayPermission)DefaultPermission;
             }
             // Recomputed because changing the groups above can change what the selection has in
             // common.

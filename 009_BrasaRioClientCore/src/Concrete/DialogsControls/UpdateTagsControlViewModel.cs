@@ -363,7 +363,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             // OnUpdate leaves them set.
             switch (_parameters.UpdateTagsAction)
             {
-                case UpdateTagsActionType.UpdateTags:
+                case UpdateTagsActionType.UpdateDocument:
                     await UpdateDocumentTags();
                     break;
                 default:
@@ -391,7 +391,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         {
             switch (updateParameters.UpdateTagsAction)
             {
-                case UpdateTagsActionType.UpdateTags:
+                case UpdateTagsActionType.UpdateDocument:
                     SaveButtonTitle = CoreTerms.Common_Button_Save;
                     break;
                 case UpdateTagsActionType.CheckingIn:
@@ -741,8 +741,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 IsRequired = ((FolderDocumentTag) tag).IsRequired,
                 IsNotEmpty = ((FolderDocumentTag) tag).IsRequired,
                 IsPickList = tag.IsPicklist,
-                IsDate = tag.Type == TagType.DateTime,
-                IsTextField = tag.Type != TagType.DateTime,
+                IsDate = tag.Type == TagType.Date,
+                IsTextField = tag.Type != TagType.Date,
                 PossibleValues = _TagValueHelper.GetPickValues(tag.PossibleValues),
                 IsMultiline = tag.IsMultiline,
             };
@@ -792,9 +792,9 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 Name = tag.Descriptor.Name,
                 Namespace = tag.Descriptor.Namespace,
                 DisplayName = tag.Descriptor.DisplayName,
-                IsPickList = tag.TypeDefinition?.IsPicklist ?? tag.TypeDefinition.Type == TagType.PickList,
-                IsDate = tag.TypeDefinition.Type == TagType.DateTime,
-                IsTextField = tag.TypeDefinition.Type != TagType.DateTime,
+                IsPickList = tag.TypeDefinition?.IsPicklist ?? tag.TypeDefinition.Type == TagType.Template,
+                IsDate = tag.TypeDefinition.Type == TagType.Date,
+                IsTextField = tag.TypeDefinition.Type != TagType.Date,
                 PossibleValues = _TagValueHelper.GetPickValues(tag.TypeDefinition.Values),
                 IsMultiline = tag.TypeDefinition.IsMultiline,
                 DefaultValue = folderDocumentTags?.FirstOrDefault(v => v.Id == tag.Descriptor.Id)?.Value ?? tag.TypeDefinition.DefaultValue,

@@ -77,7 +77,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             // left alone.
             var filesToCheckout = filesCollection
                 .Items
-                .Where(i => i.Type == ObjectType.COLLECTIONFILE && fileSystemHelper.FileExtension(i.Name) == ".xml")
+                .Where(i => i.Type == ObjectType.Document && fileSystemHelper.FileExtension(i.Name) == ".xml")
                 .ToList();
 
             if (managerDialog == Dialog.TagManager)

@@ -10,11 +10,9 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
     using BrasaRio.Client.Core.Models;
     using BrasaRio.Client.Core.Models.Tags;
     using BrasaRio.Localizations.Properties.Core;
-    using BrasaRio.Pipeline.HostViews.Concrete.Commands;
     using BrasaRio.Services.Abstracts;
     using BrasaRio.Services.Models;
     using BrasaRio.Services.Models.Preferences;
-    using BrasaRio.Utils.ExtensionMethods;
     using BrasaRio.WebDavClient.Models;
 
     public partial class CommandHelper
@@ -321,7 +319,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             // Creating a share also requires the Sharing feature flag; editing an existing share
             // does not.
             CreateShareCommand = commandProvider.CreateRelayCommand(
-                o => context.AllowedFeatures.HasFlag(Features.Sharing) &&
+                o => context.AllowedFeatures.HasFlag(Features.Shares) &&
                     IsConnected && !IsReadOnly && ActiveSelection.Count == 1,
                 o =>
                 {

@@ -22,6 +22,7 @@ using BrasaRio.Services.Models.Preferences;
 using BrasaRio.Services.Models.Reports;
 using BrasaRio.Services.Models.Tags;
 using BrasaRio.WebDavClient.Models;
+using DavPath = BrasaRio.WebDavClient.Models.DavPath;
 
 namespace BrasaRio.Client.Core.Concrete.Helpers
 {
@@ -111,7 +112,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             var downloadResult = await Task.Run(async () => await versionService.Download(
                 new List<ObjectDescriptor> { ComparedObject, documentToCompare }, progressHelper.StartProgress(),
                 new DownloadHelper(dialogsService.Value, fileSystemHelper,
-                    preferences.AskOnFileOverwrite == AskOnFileOverwriteType.Yes),
+                    preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnlyIfWritable),
                 new FileOperationHelper(dialogsService.Value, fileSystemHelper,
                     ClientTerms.FileOperationHelper_DownloadOperationName)
                 {

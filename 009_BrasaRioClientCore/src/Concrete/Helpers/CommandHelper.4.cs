@@ -24,7 +24,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             // Only non-file objects can be tab roots, so files are dropped; nothing is published
             // when no folders were removed.
             var paths = removedObjects
-                .Where(o => o.Type != ObjectType.File)
+                .Where(o => o.Type != ObjectType.Document)
                 .Select(o => new MovedObjectDescriptor { Path = o.Path })
                 .ToList();
 
@@ -50,7 +50,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
         private bool CanPrint()
         {
             return IsConnected && ActiveSelection.Any(
-                o => o.Type == ObjectType.File);
+                o => o.Type == ObjectType.Document);
         }
 
         private async Task Print()
@@ -59,7 +59,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             try
             {
                 // Folders in the selection are skipped; only files are sent to print.
-                var activeDocuments = ActiveSelection.Where(o => o.Type == ObjectType.File).Select(d => (ObjectDescriptor)d).ToList();
+                var activeDocuments = ActiveSelection.Where(o => o.Type == ObjectType.Document).Select(d => (ObjectDescriptor)d).ToList();
 
                 await printService.Print(activeDocuments, progress);
             }
@@ -79,7 +79,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 // Reset before opening so a cancel flag from an earlier session cannot trigger an
                 // undo here.
                 TemplateChangesCanceled = false;
-                await administrationHelper.LockDocumentsAndOpenManager(folderPath, managerDialog, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnExecute);
+                await administrationHelper.LockDocumentsAndOpenManager(folderPath, managerDialog, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnlyIfWritable);
             }
             finally
             {
@@ -101,7 +101,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             var folder = new ObjectDescriptor { Path = new DavPath(folderPath) };
             try
             {
-                await administrationHelper.LockDocumentsAndOpenManager(folderPath, managerDialog, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnExecute);
+                await administrationHelper.LockDocumentsAndOpenManager(folderPath, managerDialog, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnlyIfWritable);
             }
             finally
             {
@@ -176,13 +176,13 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
         {
             // Needs at least one file that is not checked out; folders alone never qualify.
             return ActiveSelection != null
-                   && ActiveSelection.Any(a => !a.IsCheckedOut && a.Type == ObjectType.File);
+                   && ActiveSelection.Any(a => !a.IsCheckedOut && a.Type == ObjectType.Document);
         }
 
         private bool CanEditFolder()
         {
             return IsConnected
-                   && ActiveSelection.Any(o => o.Type != ObjectType.File)
+                   && ActiveSelection.Any(o => o.Type != ObjectType.Document)
                    && (context.IsAdmin || ActiveSelection.All(f => f.HasAdminPrivilege));
         }
 
@@ -319,7 +319,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
         {
             // Top-level files map straight to the destination, so a name clash is detected by
             // path.
-            var filesToAdd = moveDestination.Items.Where(f => f.Type == ObjectType.File)
+            var filesToAdd = moveDestination.Items.Where(f => f.Type == ObjectType.Document)
                                             .Select(
                                                 file => new ObjectDescriptor
                                                         {

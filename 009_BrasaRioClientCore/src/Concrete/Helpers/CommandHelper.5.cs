@@ -6,12 +6,12 @@ using System.Threading.Tasks;
 using BrasaRio.Client.Core.Abstracts;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Client.Core.Models.Dialog;
 using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Localizations.Properties.Core;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Exceptions;
 using BrasaRio.Services.Models;
+using BrasaRio.WebDavClient.Models;
 using BrasaRio.Services.Models.Tags;
 using BrasaRio.Services.Models.Version;
 
@@ -39,7 +39,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             messageHub.Publish(new MonitoringCheckRequested
             {
                 ChangedObjects = addedObjects
-                    .Where(o => o.Type == ObjectType.File)
+                    .Where(o => o.Type == ObjectType.Document)
                     .ToList()
             });
         }
@@ -60,7 +60,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             foreach (var documentTag in documentTags)
             {
                 var latestFilesToAdd = folderContent
-                    .Where(x => documentTag.Objects.Contains(x.Value) && x.Value.Type == ObjectType.File).Select(x => x.Key).ToList();
+                    .Where(x => documentTag.Objects.Contains(x.Value) && x.Value.Type == ObjectType.Document).Select(x => x.Key).ToList();
                 // Files are uploaded before subfolders are created, so a cancellation during the
                 // folder loop leaves this level's files already added.
                 var newlyAddedDocuments = await documentsService.AddExistingFiles(latestFilesToAdd,
@@ -71,7 +71,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 }
             }
 
-            foreach (var objectPair in folderContent.Where(x => x.Value.Type != ObjectType.File))
+            foreach (var objectPair in folderContent.Where(x => x.Value.Type != ObjectType.Document))
             {
                 if (progress.CancellationToken.IsCancellationRequested)
                 {
@@ -114,7 +114,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
             // Document tag values are loaded first and replace the empty dictionary set above;
             // only entries typed as File are passed.
-            Task.Run(async () => { updateTagsParams.DocumentsTagValues = await documentsService.DocumentsTagValues(objects.Where(ob => ob is { Type: ObjectType.File })); }).GetAwaiter().GetResult();
+            Task.Run(async () => { updateTagsParams.DocumentsTagValues = await documentsService.DocumentsTagValues(objects.Where(ob => ob is { Type: ObjectType.Document })); }).GetAwaiter().GetResult();
 
             foreach (var document in objects)
             {
@@ -149,7 +149,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 {
                     // A parent the user cannot reach, such as the root, is skipped; any other
                     // service error stops the whole preparation.
-                    if (ex.Kind != ServiceExceptionKind.UserCantAccessRootObject)
+                    if (ex.Kind != ServiceExceptionKind.GeneralWebDavError)
                     {
                         throw;
                     }
@@ -180,7 +180,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                     {
                         // The new name is appended directly to the parent path, so the parent path
                         // is expected to end with its separator.
-                        objects[0].Path = objects[0].Parent.Path + updateObjectTags[0].NewName;
+                        objects[0].Path = new DavPath(objects[0].Parent.Path + updateObjectTags[0].NewName);
                     }
 
                     canceled = false;
@@ -338,7 +338,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             {
                 // False is passed as the second argument. The UploadHelper lets the version
                 // service show dialogs and reach the local file system during the upload.
-                var changesResult = await versionService.CheckIn(objectsToCheckIn, false, progress, new UploadHelper(dialogsService.Value, fileSystemHelper));
+                var changesResult = await versionService.CheckIn(objectsToCheckIn, false, progress, new UploadHelper(dialogsService.Value, fileSystemHelper), null);
 
                 // With no changed objects, no refresh messages are sent and only the tag values
                 // are returned.
@@ -363,7 +363,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
         private async Task CheckOut()
         {
-            await CheckOut(ActiveSelection);
+            await CheckOutAsync(ActiveSelection);
             messageHub.Publish(new LeftBarUpdateRequest { Collection = LeftBarCollection.CheckedOut });
         }
 
@@ -373,7 +373,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             var objectsToUndo = undoLockObjects.ToList();
             // Undoing a checkout on anything other than a file asks for confirmation first; a list
             // made only of files skips the dialog.
-            if (objectsToUndo.Any(o => o.Type != ObjectType.File))
+            if (objectsToUndo.Any(o => o.Type != ObjectType.Document))
             {
                 dialogsService.Value.Confirmation(new ConfirmationParameters
                 {
@@ -414,7 +414,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             // A single downloaded file opens directly, but only when the preference to run the
             // default application is set.
             if (changedItems.ChangedObjects.Count == 1 &&
-                changedItems.ChangedObjects[0].Type == ObjectType.File &&
+                changedItems.ChangedObjects[0].Type == ObjectType.Document &&
                 preferences.IsRunDefaultApplicationOnFileDownload)
             {
                 OpenFile(changedItems.ChangedObjects[0]);
@@ -438,7 +438,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
         private async Task OpenFileOrFolder(ObjectDescriptor objectToOpen, bool editMode)
         {
-            if (objectToOpen.Type == ObjectType.File)
+            if (objectToOpen.Type == ObjectType.Document)
             {
                 var filePath = fileSystemHelper.LocalName(objectToOpen);
                 var checkFileResult = fileSystemHelper.CheckFile(filePath);

@@ -3,18 +3,11 @@ using BrasaRio.Localizations.Properties.Core;
 using BrasaRio.Client.Core.Abstracts;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Client.Core.Models.Subscriptions;
 using BrasaRio.Client.Core.Models.Tags;
-using BrasaRio.Client.Core.StateMachines;
-using BrasaRio.Pipeline.HostViews.Abstracts;
 using BrasaRio.Services;
 using BrasaRio.Services.Models;
-using BrasaRio.Services.Models.Context;
-using BrasaRio.Services.Models.ListView;
 using BrasaRio.Services.Models.Mails;
-using BrasaRio.Services.Models.PersonalFolders;
 using BrasaRio.Services.Models.Preferences;
-using BrasaRio.Services.Models.Security;
 using BrasaRio.Services.Models.Tags;
 using BrasaRio.Services.Models.Version;
 using BrasaRio.Utils;
@@ -48,7 +41,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
                 // Anything that is not a file, folders included, is looked up by the folder id
                 // tag.
-                string tag = item.Type != ObjectType.File
+                string tag = item.Type != ObjectType.Document
                     ? "folderid"
                     : "documentid";
 
@@ -96,7 +89,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             };
 
             VersionResult changedItems = await Task.Run(async () =>
-                 await versionService.Download(ActiveSelection, progressHelper.StartProgress(), new DownloadHelper(dialogsService.Value, fileSystemHelper, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.Prompt), downloadHelper, true, null));
+                 await versionService.Download(ActiveSelection, progressHelper.StartProgress(), new DownloadHelper(dialogsService.Value, fileSystemHelper, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnlyIfWritable), downloadHelper, true, null));
 
             bool isChangedObjects = changedItems.ChangedObjects?.Any() ?? false;
 
@@ -139,7 +132,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 : ActiveSelection.OfType<ObjectDescriptor>().ToList();
 
             VersionResult changedItems = await Task.Run(async () =>
-                await versionService.Download(downloadDocuments, progressHelper.StartProgress(), new DownloadHelper(dialogsService.Value, fileSystemHelper, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.Prompt), downloadHelper, true, null));
+                await versionService.Download(downloadDocuments, progressHelper.StartProgress(), new DownloadHelper(dialogsService.Value, fileSystemHelper, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnlyIfWritable), downloadHelper, true, null));
 
             downloadHelper.FinalizeOperation();
 
@@ -210,7 +203,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
             if (preferences.IsDoNotPromptForCommentsOnInitialUploadIfOtherTags)
             {
-                ObjectTag[] documentTags = await foldersService.DocumentTags(destinationFolder);
+                List<ObjectTag> documentTags = await foldersService.DocumentTags(destinationFolder);
 
                 // Any tag other than the comment tag, or a comment tag marked as required, still
                 // forces the prompt; the cast assumes every comment tag returned here is a

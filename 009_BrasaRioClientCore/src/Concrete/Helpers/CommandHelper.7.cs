@@ -4,19 +4,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using BrasaRio.Client.Core.Abstracts;
-using BrasaRio.Client.Core.Concrete.Commands;
-using BrasaRio.Client.Core.Extensions;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Client.Core.Models.Results;
 using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Localizations.Properties.Client;
 using BrasaRio.Localizations.Properties.Core;
 using BrasaRio.Services.Abstracts;
-using BrasaRio.Services.Extensions;
 using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Preferences;
 using BrasaRio.Services.Models.Version;
-using BrasaRio.Utils.Extensions;
 using BrasaRio.WebDavClient.Models;
 
 namespace BrasaRio.Client.Core.Concrete.Helpers
@@ -35,7 +30,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 				var operationCallback = new FileOperationHelper(dialogsService.Value, fileSystemHelper, ClientTerms.FileOperationHelper_CheckOutOperationName);
 				// Overwrite prompts are asked only when the preference is Yes. The final true
 				// argument is passed to the version service as given.
-				var result = await versionService.CheckOut(objectsToCheckOut.ToList(), operationProgress, new DownloadHelper(dialogsService.Value, fileSystemHelper, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.Yes), operationCallback, true);
+				var result = await versionService.CheckOut(objectsToCheckOut.ToList(), operationProgress, new DownloadHelper(dialogsService.Value, fileSystemHelper, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnlyIfWritable), operationCallback, true);
 				var changed = result != null && result.ChangedObjects.Any();
 				// Runs before the refresh so that the error log and result dialog come out even
 				// when nothing changed.
@@ -72,13 +67,13 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 			}
 			// Needs a non-empty tagValues. If no folder tag is required, All is true over the
 			// empty set, so any supplied values skip the dialog.
-			if (tagValues != null && tagValues.Count > 0 && folderDocumentTags.Where(t => t.IsRequired).All(t => tagValues.Any(v => v.Value.Id == t.Id && !string.IsNullOrEmpty(v.Value.Value))))
+			if (tagValues != null && tagValues.Count > 0 && folderDocumentTags.Where(t => t.IsRequired).All(t => tagValues.Any(v => v.Value.Id == t.Id && !string.IsNullOrEmpty(v.Value.Value?.ToString()))))
 			{
 				promptForComments = false;
 				updateResult.ObjectsTags.Add(new Models.Tags.ObjectsTags
 				{
 					Objects = documentsToAdd,
-					TagValues = tagValues.Values.Where((Services.Models.Tags.TagValue v) => !string.IsNullOrWhiteSpace(v.Value)).ToList()
+					TagValues = tagValues.Values.Where((Services.Models.Tags.TagValue v) => !string.IsNullOrWhiteSpace(v.Value?.ToString())).ToList()
 				});
 				if (!updateResult.ApplyToAllTagValues.ContainsKey("DAV:comment") && tagValues.ContainsKey("DAV:comment"))
 				{

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using BrasaRio.Client.Core.Concrete.Helpers.AddHelpers;
-using BrasaRio.Client.Core.Helpers.AddHelpers;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Client.Core.Models.Tags;
@@ -47,12 +45,12 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             var alreadyExistingObjectsPaths = alreadyExistingObjects.Select(o => o.Path).ToList();
 
             //--create new Files/Folders
-            var newFiles = objectsToAdd.Where(f => !alreadyExistingObjectsPaths.Contains(f.Value.Path) && f.Value.Type == ObjectType.File).ToDictionary(f => f.Key, f => f.Value);
+            var newFiles = objectsToAdd.Where(f => !alreadyExistingObjectsPaths.Contains(f.Value.Path) && f.Value.Type == ObjectType.Document).ToDictionary(f => f.Key, f => f.Value);
             var newFolders = objectsToAdd.Where(f => !alreadyExistingObjectsPaths.Contains(f.Value.Path) && f.Value.Type == ObjectType.Folder).ToDictionary(f => f.Key, f => f.Value);
 
             //--update existing Files/Folders - create new version if changed
             var existingFilesAndFolders = objectsToAdd.Where(f =>
-                f.Value.Type == ObjectType.File && alreadyExistingObjectsPaths.Contains(f.Value.Path))
+                f.Value.Type == ObjectType.Document && alreadyExistingObjectsPaths.Contains(f.Value.Path))
                 .ToDictionary(f => f.Key, f => f.Value);
             // Only files are considered here. Existing folders are neither recreated nor
             // versioned.
@@ -176,6 +174,48 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             }
         }
 
+        /// <summary>
+        /// True when any of the objects already exists on the server; the user is then told which
+        /// ones, and the caller adds nothing.
+        /// </summary>
+        public async Task<bool> CheckExistingObjects(List<ObjectDescriptor> objectsToCheck, IProgress progress)
+        {
+            var existingObjects = await documentsService.ExistingDocuments(objectsToCheck) ?? new List<CheckoutableObject>();
+            if (existingObjects.Count == 0 || progress.CancellationToken.IsCancellationRequested)
+            {
+                return existingObjects.Count > 0;
+            }
+
+            InformAboutExistingObjects(existingObjects, existingObjects.Count == objectsToCheck.Count);
+            return true;
+        }
+
+        /// <summary>
+        /// Tags are asked for the documents that go straight into the destination, whose tag rules
+        /// are known there. Documents left in no group (inside new subfolders, or when no prompt
+        /// was needed) get the values applied to all, else the values given, so every document is
+        /// uploaded. Throws TaskCanceledException when the tag dialog is cancelled.
+        /// </summary>
+        private async Task<UpdateTagsResult> GetDocumentTagsIfNeeded(ObjectDescriptor destination, List<ObjectDescriptor> objectsToAdd, Dictionary<string, TagValue> tagValues)
+        {
+            var documents = objectsToAdd.Where(o => o.Type == ObjectType.Document).ToList();
+            var topDocuments = documents.Where(d => d.Parent.IsEqualsTo(destination.Path)).ToList();
+            var result = topDocuments.Any() ? await ShowUpdateTagsDialog(topDocuments, tagValues) : new UpdateTagsResult();
+
+            var ungrouped = documents.Where(d => result.ObjectsTags.All(g => !g.Objects.Contains(d))).ToList();
+            if (ungrouped.Any())
+            {
+                var values = result.ApplyToAll ? result.ApplyToAllTagValues : tagValues;
+                result.ObjectsTags.Add(new ObjectsTags
+                {
+                    Objects = ungrouped,
+                    TagValues = values?.Values.Where(v => !string.IsNullOrWhiteSpace(v.Value?.ToString())).ToList() ?? new List<TagValue>()
+                });
+            }
+
+            return result;
+        }
+
         private void InformAboutExistingObjects(List<CheckoutableObject> alreadyExistingObjects, bool allExists)
         {
             var message = new StringBuilder();
@@ -183,7 +223,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             {
                 foreach (var obj in alreadyExistingObjects)
                 {
-                    if (obj.Type == ObjectType.File)
+                    if (obj.Type == ObjectType.Document)
                         message.AppendLine(fileSystemHelper.DocumentName(obj.Path.ToString()));
                     else if (obj.Type == ObjectType.Folder)
                         message.AppendLine(fileSystemHelper.FolderName(obj.Path.ToString()));
@@ -227,7 +267,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             {
                 foreach (var iObj in illegalObjectsToAdd)
                 {
-                    var text = iObj.Value.Type == ObjectType.File
+                    var text = iObj.Value.Type == ObjectType.Document
                         ? ClientTerms.InformationDialog_IllegalCharactersUploadInSingleFile
                         : ClientTerms.InformationDialog_IllegalCharactersUploadInSingleFolder;
                     var result = uploadHelper.HandleException(new IllegalCharactersException(text), iObj.Value);
@@ -319,7 +359,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 // Files that are not on disk contribute no size here. Their bytes are counted from
                 // the in-memory streams instead, so the progress total matches what is uploaded.
                 // For example, one 10-byte disk file and one 5-byte stream give a total of 15.
-                var size = objectsToAdd.Where(x => x.Value.Type == ObjectType.File && File.Exists(x.Key))
+                var size = objectsToAdd.Where(x => x.Value.Type == ObjectType.Document && File.Exists(x.Key))
                     .Sum(x => fileSystemHelper.FileSize(x.Key));
 
                 if (fileContents != null)

@@ -5,20 +5,15 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
 using BrasaRio.Client.Core.Abstracts;
-using BrasaRio.Client.Core.ApplicationConstants;
 using BrasaRio.Client.Core.Concrete.Helpers.Updater;
-using BrasaRio.Client.Core.Extensions;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Client.Core.Properties;
 using BrasaRio.Localizations.Properties.Core;
 using BrasaRio.Pipeline.HostViews;
 using BrasaRio.Pipeline.HostViews.Extensions;
 using BrasaRio.Services.Abstracts;
-using BrasaRio.Services.Enums;
 using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Preferences;
-using BrasaRio.Services.Utils;
 
 namespace BrasaRio.Client.Core.Concrete.Helpers
 {
@@ -299,8 +294,8 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                      // Each lookup may still find nothing even when plugins are loaded, so users
                      // of these properties must allow null.
                      ComparePlugin = pluginManager.FindPluginExtension<ICompareExtension>();
-                     UnpackEmailPluginCommand = pluginManager.FindPluginCommand(PluginType.KnownFileTypeExtension);
-                     CustomFooterPlugin = pluginManager.FindPlugin(PluginType.DocumentFooter);
+                     UnpackEmailPluginCommand = pluginManager.FindPluginCommand(PluginType.UnpackEmail);
+                     CustomFooterPlugin = pluginManager.FindPlugin(PluginType.CustomFooter);
                    }
                    else
                    {

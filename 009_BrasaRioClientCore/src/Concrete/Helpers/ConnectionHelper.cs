@@ -44,7 +44,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 				await LoadPreferences();
 			}
 			currentOptions.TimeoutSeconds = preferences.TimeoutSeconds;
-			currentOptions.IsTracingEnabled = preferences.Logging == LoggingType.Trace;
+			currentOptions.IsTracingEnabled = preferences.Logging == LoggingType.Full;
 			await clientService.Connect(currentOptions, cancellationToken);
 			// A cancellation seen after the connect completes undoes the connection without a
 			// server logout, and no connection messages are published.
@@ -74,7 +74,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 		{
 			string serviceName = "ADFS";
 			// Any authentication type other than Okta uses the ADFS endpoint.
-			if (currentOptions.Type == AuthenticationType.Okta)
+			if (currentOptions.Type == AuthenticationType.OKTA)
 			{
 				serviceName = "OKTA";
 			}

@@ -1,7 +1,6 @@
 using System.IO;
 using BrasaRio.Client.Core.Abstracts;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Client.Core.Models.Results;
 using BrasaRio.Localizations.Properties.Core;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Models;
@@ -36,7 +35,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 		/// </summary>
 		public ActionOnOverwrite ShowDialog(Services.Models.OverwriteFileParameters parameters)
 		{
-			var action = ActionOnOverwrite.Nothing;
+			var action = ActionOnOverwrite.None;
 			var clientParameters = new Models.OverwriteFileParameters
 			{
 				FileName = parameters.FileName,
@@ -76,7 +75,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
 		public void ClearAppliedToAll()
 		{
-			ActionToAll = ActionOnOverwrite.Nothing;
+			ActionToAll = ActionOnOverwrite.None;
 		}
 
 		/// <summary>

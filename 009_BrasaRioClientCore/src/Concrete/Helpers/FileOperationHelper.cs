@@ -5,8 +5,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using BrasaRio.Client.Core.Abstracts;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Client.Core.Models.Results;
-using BrasaRio.Client.Core.RxHelpers;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Exceptions;
 using BrasaRio.Services.Models;

@@ -66,7 +66,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
       // Selection and highlight changes go to PropertyChangedHandler alone, to avoid a full Reset
       // on each click.
       if (e.PropertyName == nameof(ListViewItemElement.IsSelected) ||
-          e.PropertyName == nameof(ListViewItemElement.IsHighlighted))
+          e.PropertyName == nameof(ListViewItemElement.HighlightAppended))
       {
         PropertyChangedHandler?.Invoke(sender as T);
       }

@@ -22,7 +22,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                     return new ContentSearchCondition
                     {
                         Tag = tag.Descriptor,
-                        Operator = ContentSearchOperator.ContainsAll
+                        Operator = ContentSearchOperator.AllWords
                     };
                 }
 
@@ -65,7 +65,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                             {
                                 Tag = tag.Descriptor
                             };
-                        case TagType.User:
+                        case TagType.UserName:
                             return new UserSearchCondition
                             {
                                 Tag = tag.Descriptor

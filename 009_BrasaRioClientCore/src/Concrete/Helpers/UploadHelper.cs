@@ -67,14 +67,14 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 {
                     if (toAll)
                     {
-                        ActionToAll = ActionOnUncheckout.KeepCheckout;
+                        ActionToAll = ActionOnUncheckout.Skip;
                     }
                 },
                 UndoCheckout = (toAll) =>
                 {
                     if (toAll)
                     {
-                        ActionToAll = ActionOnUncheckout.UndoCheckout;
+                        ActionToAll = ActionOnUncheckout.DiscardChanges;
                     }
                     discardChanges = true;
                 },
@@ -98,7 +98,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 {
                     if (forAll)
                     {
-                        ActionToAll = ActionOnUncheckout.TagSetAbort;
+                        ActionToAll = ActionOnUncheckout.SetTags;
                     }
 
                     setTags = true;
@@ -107,7 +107,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 {
                     if (forAll)
                     {
-                        ActionToAll = ActionOnUncheckout.UndoCheckout;
+                        ActionToAll = ActionOnUncheckout.DiscardChanges;
                     }
                 }
             });
@@ -125,16 +125,16 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             if (preparedResult != null && initialDocuments != null)
                 documentsDiff.AddRange(initialDocuments.Where(item => !preparedResult.IsTagUpdatedForObject(item)));
 
-            if (ActionToAll == ActionOnUncheckout.TagSetAbort)
+            if (ActionToAll == ActionOnUncheckout.SetTags)
             {
                 tmpApplyToAll = true;
 
-                dialogsService.Open(Dialog.UpdateTags, new UpdateTagsParameters
+                dialogsService.Open(Dialog.UpdateDocumentTags, new UpdateTagsParameters
                 {
                     Documents = documents,
                     AllDocuments = documentsDiff,
                     ApplyToFilesNumber = documentsDiff.Count(),
-                    UpdateTagsAction = firstCheckIn ? UpdateTagsActionType.OverwriteAll : UpdateTagsActionType.ProvideNewValue,
+                    UpdateTagsAction = firstCheckIn ? UpdateTagsActionType.NewFiles : UpdateTagsActionType.CheckingIn,
                     DisplayApplyToAll = tmpApplyToAll,
                     TagValues = preparedResult?.TagValues?.Values.ToList(),
                     OnUpdate = (actionUpdateTags, applyDlg) =>
@@ -150,10 +150,10 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             }
             else
             {
-                dialogsService.Open(Dialog.UpdateTags, new UpdateTagsParameters
+                dialogsService.Open(Dialog.UpdateDocumentTags, new UpdateTagsParameters
                 {
                     Documents = documents,
-                    UpdateTagsAction = firstCheckIn ? UpdateTagsActionType.OverwriteAll : UpdateTagsActionType.ProvideNewValue,
+                    UpdateTagsAction = firstCheckIn ? UpdateTagsActionType.NewFiles : UpdateTagsActionType.CheckingIn,
                     DisplayApplyToAll = false,
                     TagValues = preparedResult?.TagValues?.Values.ToList(),
                     OnUpdate = (actionUpdateTags, applyDlg) =>

@@ -9,6 +9,7 @@ using BrasaRio.Client.Core.Models;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Models;
 using BrasaRio.WebDavClient.Models;
+using ListViewItem = BrasaRio.Client.Core.Models.ListViewItem;
 
 namespace BrasaRio.Client.Core.Concrete.Components.Tab
 {
@@ -151,7 +152,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                 UpEnabled = tabsService.CanMoveUp;
                 DownEnabled = tabsService.CanMoveDown;
                 // Enter is allowed only when something is selected and it is not a file.
-                EnterEnabled = tabsService.SelectedPath is not null && tabsService.SelectedPath.Type != ObjectType.File;
+                EnterEnabled = tabsService.SelectedPath is not null && tabsService.SelectedPath.Type != ObjectType.Document;
                 OutsideEnabled = tabsService.CanMoveOutside;
             }
         }

@@ -170,7 +170,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
 
             var t = messageHub.Messages<TabChangeRequest>()
                 .Where(e => e.TabId == TabId
-                && (e.Action == TabAction.ToggleDetails 
+                && (e.Action == TabAction.DetailsToggled 
                 || e.Action == TabAction.OpenDetailsRequested 
                 || e.Action == TabAction.OpenEditDetailsRequested 
                 || e.Action == TabAction.OpenViewDetailsRequested))

@@ -49,7 +49,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             RegisterForDispose(BrasaRioTab);
             RegisterForDispose(SharesTab);
 
-            SharesAllowed = context.AllowedFeatures.HasFlag(Features.Share);
+            SharesAllowed = context.AllowedFeatures.HasFlag(Features.Shares);
 
             // TabId is read inside the filter each time a message arrives, so only requests for
             // this tab switch panels. A ViewsTabActivate request goes through the setter and so

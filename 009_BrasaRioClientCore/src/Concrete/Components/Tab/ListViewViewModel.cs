@@ -16,7 +16,6 @@ using BrasaRio.Client.Core.Concrete.DialogsControls;
 using BrasaRio.Client.Core.Concrete.Helpers;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Client.Core.Models.Brushes;
 using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Localizations.Properties.Client;
 using BrasaRio.Localizations.Properties.Core;
@@ -29,6 +28,9 @@ using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Preferences;
 using static System.String;
 using BrasaRio.WebDavClient.Models;
+using ListViewItem = BrasaRio.Services.Models.ListViewItem;
+using CommandBinding = BrasaRio.Client.Core.Models.CommandBinding;
+using ApplicationCommands = BrasaRio.Client.Core.Models.ApplicationCommands;
 
 
 namespace BrasaRio.Client.Core.Concrete.Components.Tab
@@ -523,9 +525,9 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
         private void AddPluginsContextMenuItems()
         {
             var pluginContextMenuItems = pluginManager.PluginsContextMenuItems;
-            var pluginCommand = pluginManager.FindPluginCommand(PluginType.PdfTools);
+            var pluginCommand = pluginManager.FindPluginCommand(PluginType.UnpackEmail);
             var pluginExtension = pluginManager.FindPluginExtension<ICompareExtension>();
-            var printPlugin = pluginManager.FindPlugin(PluginType.PrintAssistant);
+            var printPlugin = pluginManager.FindPlugin(PluginType.CustomFooter);
 
             if (pluginContextMenuItems != null && pluginContextMenuItems.Any() || pluginCommand != null)
             {
@@ -605,9 +607,9 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                 else
                 {
                     result &= tabsService.ActiveSelection.Count == 1 && (((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.Folder ||
-                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.Favourites ||
-                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.Mount ||
-                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.Trash);
+                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.HomeFolder ||
+                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.ContentsFolder ||
+                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.TrashFolder);
                 }
             }
             return result;
@@ -789,16 +791,16 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             {
                 switch (action)
                 {
-                    case ActionOnFileDoubleClickType.OpenEditDetails:
+                    case ActionOnFileDoubleClickType.InfoDefaultCheckout:
                         messageHub.Publish(new TabChangeRequest { TabId = TabId, Action = TabAction.OpenEditDetailsRequested});
                         break;
-                    case ActionOnFileDoubleClickType.OpenViewDetails:
+                    case ActionOnFileDoubleClickType.InfoDefaultDownload:
                         messageHub.Publish(new TabChangeRequest { TabId = TabId, Action = TabAction.OpenViewDetailsRequested });
                         break;
-                    case ActionOnFileDoubleClickType.Open:
+                    case ActionOnFileDoubleClickType.AskDefaultCheckout:
                         OpenFile();
                         break;
-                    case ActionOnFileDoubleClickType.OpenWithCompare:
+                    case ActionOnFileDoubleClickType.AskDefaultDownload:
                         dialogsService.Open(Dialog.OpenFileConfirmation, new OpenFileParameters
                         {
                             Action = TabAction.OpenViewDetailsRequested,
@@ -811,7 +813,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                         break;
                     // Check-out only runs when no selected item is locked by someone else and
                     // local copies of your own locks exist.
-                    case ActionOnFileDoubleClickType.CheckOut:
+                    case ActionOnFileDoubleClickType.Checkout:
                         if (CanCheckoutObject())
                         {
                             commandHelper.CheckOutCommand.Execute(null);
@@ -820,7 +822,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                     case ActionOnFileDoubleClickType.Download:
                         commandHelper.DownloadFilesCommand.Execute(null);
                         break;
-                    case ActionOnFileDoubleClickType.DoNothing:
+                    case ActionOnFileDoubleClickType.Ignore:
                         break;
                     default:
                         // Unknown action values throw, so a new enum member must get its own case
@@ -1078,7 +1080,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             ActionLinkClick = preferences.ActionLinkClick;
             HighlightCheckout = preferences.IsHighlightCheckout;
             PreferredDateFormat = preferences.DateFormat;
-            foldersFirstPreference = preferences.FolderFileListingStyle == ListingType.FoldersFirst;
+            foldersFirstPreference = preferences.FolderFileListingStyle == ListingType.Separated;
 
             var subscriptionTab = messageHub
                 .Messages<TabChangeRequest>()
@@ -1479,7 +1481,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
 
             // The share entry goes after the link entry in both menus, at index 4 for files and 5
             // for folders. Index 2 stays the copy-link slot.
-            if (context.AllowedFeatures.HasFlag(Features.FileShare))
+            if (context.AllowedFeatures.HasFlag(Features.Shares))
             {
                 fileMenuItem.Insert(4, createShare);
                 fileFolderMenuItem.Insert(5, createShare);
@@ -2176,7 +2178,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             // Moving outside needs all of the following: no search view, a folder root, a parent
             // that is not a mount, and permission to see admin folders or dot-named folders when
             // the root is one.
-            CanMoveOutside = AdvancedSearch.SearchView == null && RootPath.Type == ObjectType.Folder && RootPath.Parent.Type != ObjectType.Mount && (!rootIsAdminFolder || shownFoldersPreferences.ShowAdmin) &&
+            CanMoveOutside = AdvancedSearch.SearchView == null && RootPath.Type == ObjectType.Folder && RootPath.Parent.Type != ObjectType.ContentsFolder && (!rootIsAdminFolder || shownFoldersPreferences.ShowAdmin) &&
                 ((tabsService.ActiveTabName.StartsWith(".")) ? shownFoldersPreferences.ShowEvery : true);
 
             // A new folder always starts sorted ascending by its first column, whatever sort was
@@ -2430,7 +2432,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                 {
                     Action = TabAction.OpenEditDetailsRequested,
                     CheckedOutBy = SelectedItems?.FirstOrDefault()?.CheckedOutBy,
-                    DoubleClickType = ActionOnFileDoubleClickType.Open
+                    DoubleClickType = ActionOnFileDoubleClickType.AskDefaultCheckout
                 });
             }
         }

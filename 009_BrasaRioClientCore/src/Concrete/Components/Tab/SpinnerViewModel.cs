@@ -1,6 +1,5 @@
 using System.Reactive.Linq;
 using BrasaRio.Client.Core.Concrete.Base;
-using BrasaRio.Client.Core.Concrete.Components.List;
 using BrasaRio.Services.Abstracts;
 
 namespace BrasaRio.Client.Core.Concrete.Components.Tab

@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Linq;
 using BrasaRio.Client.Core.Concrete.Base;
-using BrasaRio.Client.Core.Concrete.Components.List;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Services.Abstracts;
@@ -94,7 +93,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
 
             var openDetailsRequested = messageHub.Messages<TabChangeRequest>()
                 .Where(e => e.TabId == TabId && (
-                                e.Action == TabAction.OpenDetailsButtonPressed ||
+                                e.Action == TabAction.DetailsToggled ||
                                 e.Action == TabAction.OpenDetailsRequested ||
                                 e.Action == TabAction.OpenViewDetailsRequested ||
                                 e.Action == TabAction.OpenEditDetailsRequested

@@ -222,7 +222,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
 
         private void CheckIfSharingIsEnabled()
         {
-            if (context.AllowedFeatures.HasFlag(Features.Sharing))
+            if (context.AllowedFeatures.HasFlag(Features.Shares))
             {
                 // The Contains checks stop a second connect from adding Share twice. The same
                 // shareMenuItem instance is placed in both menus, so removal below can go by
@@ -242,7 +242,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                     fileFolderMenuItem.MenuItems.Insert(5, shareMenuItem);
                 }
             }
-            if (!context.AllowedFeatures.HasFlag(Features.Sharing))
+            if (!context.AllowedFeatures.HasFlag(Features.Shares))
             {
                 fileMenuItem.MenuItems.Remove(shareMenuItem);
                 fileFolderMenuItem.MenuItems.Remove(shareMenuItem);
@@ -933,7 +933,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
             // Only a single selected file shows the file menu. No selection, several items, or a
             // folder shows the folder menu. The swap happens after the Delete change, so that
             // change goes into the menu that is being replaced.
-            if (activeSelection.Count == 1 && activeSelection[0].Type == ObjectType.File)
+            if (activeSelection.Count == 1 && activeSelection[0].Type == ObjectType.Document)
             {
                 MenuItems[0] = fileMenuItem;
                 return;
@@ -962,7 +962,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                     if (activeSelection.Count == 1)
                     {
                         var selectedItem = activeSelection[0];
-                        if (selectedItem.Type == ObjectType.File)
+                        if (selectedItem.Type == ObjectType.Document)
                         {
                             // For a file, the folder placeholder shows the file's parent folder,
                             // not the tab root.

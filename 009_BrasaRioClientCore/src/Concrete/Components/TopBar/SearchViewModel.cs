@@ -16,6 +16,7 @@ using BrasaRio.Services.Abstracts.Tags;
 using BrasaRio.Services.Models;
 using BrasaRio.Services.Models.Preferences;
 using BrasaRio.Services.Models.Search;
+using ListViewItem = BrasaRio.Services.Models.ListViewItem;
 
 namespace BrasaRio.Client.Core.Concrete.Components.TopBar
 {
@@ -93,7 +94,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
             set
             {
                 this.searchText = value;
-                if (this.DropdownSearchType == DropdownSearchType.NoSuggestions)
+                if (this.DropdownSearchType == DropdownSearchType.None)
                 {
                     this.PopupOpened = false;
                 }
@@ -500,7 +501,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                 this.SearchText = string.Empty;
                 // A file is matched by its file-name tag and anything else by its folder-name tag.
                 // When the tag is not found, Tag is set to null.
-                ITag tag = documentsResult.Type == ObjectType.File
+                ITag tag = documentsResult.Type == ObjectType.Document
                     ? this.AllTags.FirstOrDefault(t => t.Descriptor.Id == "BRASARIO:file-name")
                     : this.AllTags.FirstOrDefault(t => t.Descriptor.Id == "BRASARIO:folder-name");
 
@@ -520,7 +521,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                             {
                                 Tag = tag?.Descriptor,
                                 Value = documentsResult.Name,
-                                Operator =StringSearchOperator.Equal
+                                Operator =StringSearchOperator.Is
                             }
                         }
                     },
@@ -592,7 +593,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                             {
                                 Tag = this.AllTags.FirstOrDefault(t=> t.Descriptor.Id == "BRASARIO:content-search")?.Descriptor,
                                 Value = searchListItem.Value,
-                                Operator = ContentSearchOperator.Like
+                                Operator = ContentSearchOperator.Phrase
                             }
                         };
                 case PredefinedSearchType.NameOrContentInclude:

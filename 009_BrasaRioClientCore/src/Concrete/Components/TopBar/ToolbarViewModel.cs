@@ -3,6 +3,7 @@ using BrasaRio.Client.Core.Concrete.Base;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Services.Abstracts;
+using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 

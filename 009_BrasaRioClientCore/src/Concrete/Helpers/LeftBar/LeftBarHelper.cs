@@ -13,6 +13,7 @@ using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Abstracts.Tags;
 using BrasaRio.Services.Constants;
 using BrasaRio.Services.Models;
+using DavPath = BrasaRio.WebDavClient.Models.DavPath;
 using BrasaRio.Services.Models.Administration.Tags;
 using BrasaRio.Services.Models.Preferences;
 using BrasaRio.Services.Models.Search;
@@ -206,7 +207,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                 });
 
             messageHub.Messages<RefreshRequested>()
-                .Where(e => e.RefreshTarget == RefreshPanels.LeftBar || e.RefreshTarget == RefreshPanels.Both)
+                .Where(e => e.RefreshTarget == RefreshPanels.LeftBarPanel || e.RefreshTarget == RefreshPanels.Both)
                 .ObserveOnDispatcher().Subscribe(async e =>
                 {
                     // A manual refresh clears the lists first but keeps awaiting-add documents,
@@ -335,7 +336,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
         private async Task LoadPreferences()
         {
             var preferences = await preferencesService.Load();
-            firstFoldersPreference = preferences.FolderFileListingStyle == ListingType.FirstFolders;
+            firstFoldersPreference = preferences.FolderFileListingStyle == ListingType.Separated;
             monitorPreference = preferences.OptionMonitorContents;
             monitorExcludeList = preferences.FileExtensionExcludeList;
         }
@@ -348,21 +349,21 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             {
                 // The old mode is captured before overwriting, because leaving MonitorNone needs a
                 // fresh checked-out load to get checksum columns.
-                var wasMonitorNone = monitorPreference == OptionMonitorContentsType.MonitorNone;
+                var wasMonitorNone = monitorPreference == OptionMonitorContentsType.DoNotMonitor;
                 monitorPreference = preferences.OptionMonitorContents;
                 switch (preferences.OptionMonitorContents)
                 {
-                    case OptionMonitorContentsType.MonitorNone:
+                    case OptionMonitorContentsType.DoNotMonitor:
                         ClearLocallyChangedMarks();
                         ClearAwaitingAddCollection();
                         break;
-                    case OptionMonitorContentsType.MonitorCheckedOut:
+                    case OptionMonitorContentsType.ChangesToCheckedOutFilesOnly:
                         // Moving from MonitorAll to MonitorCheckedOut drops the awaiting-add list,
                         // since new files are then not tracked.
                         if (wasMonitorNone) await LoadCheckedOutFromServer();
                         else ClearAwaitingAddCollection();
                         break;
-                    case OptionMonitorContentsType.MonitorAll:
+                    case OptionMonitorContentsType.ChangesAndNewFiles:
                         if (wasMonitorNone) await LoadCheckedOutFromServer();
                         await LoadAwaitingAddDocumentsFromServer();
                         break;
@@ -414,7 +415,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
 
         private void ReorderListsIfNeeded(Preferences preferences)
         {
-            var firstFolders = preferences.FolderFileListingStyle == ListingType.FirstFolders;
+            var firstFolders = preferences.FolderFileListingStyle == ListingType.Separated;
             if (firstFoldersPreference != firstFolders)
             {
                 firstFoldersPreference = firstFolders;
@@ -557,7 +558,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
         private async Task LoadFavouritesFromServer()
         {
             LoadingTree?.Invoke(this, new LoadingTreeEventArgs(LeftBarCollection.Favourites, true));
-            var favouritesResult = await favoritesService.Browse();
+            var favouritesResult = await favoritesService.List();
             FavoritesListLoaded?.Invoke(this, new UpdateEventArgs<List<Favorite>>(favouritesResult));
         }
 
@@ -672,7 +673,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             foreach (ListViewItem item in listToUpdate)
             {
                 var actual = changedItems.FirstOrDefault(c =>
-                    c.Path == item.Path || (item.Path.StartsWith(c.Path) && !string.IsNullOrEmpty(c.NewPath)));
+                    c.Path == item.Path || (item.Path.StartsWith(c.Path.ToString()) && !string.IsNullOrEmpty(c.NewPath)));
                 if (actual != null)
                 {
                     ChangeItemPath(actual, item);
@@ -685,7 +686,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             if (!string.IsNullOrEmpty(change.NewPath))
             {
                 // Replace swaps every occurrence of the old path text, not only the prefix.
-                item.Path = item.Path.Replace(change.Path, change.NewPath);
+                item.Path = new DavPath(item.Path.ToString().Replace(change.Path.ToString(), change.NewPath));
             }
             if (!string.IsNullOrEmpty(change.NewName))
             {
@@ -698,7 +699,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
 
         private async Task LoadRecentDocumentsFromServer()
         {
-            var recentResult = await recentDocumentsService.Browse();
+            var recentResult = await recentDocumentsService.List();
             RecentsListLoaded?.Invoke(this, new UpdateEventArgs<List<ObjectListItem>>(recentResult));
         }
 
@@ -730,7 +731,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             SearchCriteria searchCriteria = new SearchCriteria
             {
                 Scope = ObjectDescriptors.Contents,
-                Type = SearchType.Deep,
+                Type = SearchType.All,
                 Conditions = new List<ISearchCondition>
                 {
                     new UserSearchCondition
@@ -746,7 +747,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             };
             // Checksum and modification date are requested only when monitoring is on, because
             // only then are files compared with local copies.
-            if (monitorPreference != OptionMonitorContentsType.MonitorNone)
+            if (monitorPreference != OptionMonitorContentsType.DoNotMonitor)
             {
                 searchCriteria.Columns.AddRange(new List<TagDescriptor> {
                     new TagDescriptor {Namespace = "BRASARIO:", Name = "checksum"},
@@ -769,15 +770,15 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
 
             if (searchResult?.SearchResults?.Items != null)
             {
-                List<BrasaRio.Services.Models.ListViewItem> checkedOutFolders = searchResult.SearchResults.Items.Where(i => i.Type != ObjectType.File).ToList();
+                List<BrasaRio.Services.Models.ListViewItem> checkedOutFolders = searchResult.SearchResults.Items.Where(i => i.Type != ObjectType.Document).ToList();
                 // Only top-level checked-out folders are kept; a folder inside another checked-out
                 // folder is dropped so file grouping goes to the outermost one.
                 CheckedOutFoldersList.AddRange(checkedOutFolders.Where(folder =>
                     !checkedOutFolders.Any(folder.IsChildOf)));
                 var changedFiles = new List<BrasaRio.Services.Models.ListViewItem>();
-                if (monitorPreference != OptionMonitorContentsType.MonitorNone)
+                if (monitorPreference != OptionMonitorContentsType.DoNotMonitor)
                 {
-                    foreach (var item in searchResult.SearchResults.Items.Where(x => x.Type == ObjectType.File))
+                    foreach (var item in searchResult.SearchResults.Items.Where(x => x.Type == ObjectType.Document))
                     {
                         var localName = fileSystemHelper.LocalName(item);
                         var fileCheck = fileSystemHelper.CheckFile(localName);
@@ -801,7 +802,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                         Name = item.Name,
                         IsCheckedOut = true
                     };
-                    if (item.Type == ObjectType.File)
+                    if (item.Type == ObjectType.Document)
                     {
                         listItem.IsChangedLocally = changedFiles.Contains(item);
                     }
@@ -809,7 +810,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                     {
                         // A folder's own counters count all files under it in the full result,
                         // including ones that were skipped from the list or fell past the cap.
-                        listItem.CheckedOutCounter = searchResult.SearchResults.Items.Count(x => x.Type == ObjectType.File && x.IsChildOf(item));
+                        listItem.CheckedOutCounter = searchResult.SearchResults.Items.Count(x => x.Type == ObjectType.Document && x.IsChildOf(item));
                         listItem.ChangedCounter = changedFiles.Count(x => x.IsChildOf(item));
                     }
 
@@ -825,7 +826,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                 CheckedOutList.ForEach(i => CheckedOutCollection.Add(i));
 
                 ChangedCounter = changedFiles.Count;
-                CheckedOutCounter = searchResult.SearchResults.Items.Count(x => x.Type == ObjectType.File);
+                CheckedOutCounter = searchResult.SearchResults.Items.Count(x => x.Type == ObjectType.Document);
             }
 
             LoadingTree?.Invoke(this, new LoadingTreeEventArgs(LeftBarCollection.CheckedOut, false));
@@ -837,7 +838,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             if (!context.IsConnected) return;
             // Awaiting-add documents exist only in MonitorAll mode; in other modes the current
             // list is left unchanged.
-            if (monitorPreference == OptionMonitorContentsType.MonitorAll)
+            if (monitorPreference == OptionMonitorContentsType.ChangesAndNewFiles)
             {
                 LoadingTree?.Invoke(this, new LoadingTreeEventArgs(LeftBarCollection.AwaitingAdd, true));
                 var awaitingDocuments = await Task.Run(() => monitoredDocumentsService.ListAwaitingAddDocuments());
@@ -974,7 +975,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                     addedItem = true;
                     continue;
                 }
-                if (checkedOutDocument.Type == ObjectType.File)
+                if (checkedOutDocument.Type == ObjectType.Document)
                 {
                     checkedOutDocument.IsChangedLocally = document.IsLocallyChanged;
                 }
@@ -1007,7 +1008,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
         {
             // Files count 1 when changed locally; folders add their own ChangedCounter. Example:
             // one changed file plus a folder with 3 gives 4.
-            ChangedCounter = CheckedOutList?.OfType<CheckedOutListViewItem>().Sum(item => item.Type == ObjectType.File ? item.IsChangedLocally ? 1 : 0 : item.ChangedCounter) ?? 0;
+            ChangedCounter = CheckedOutList?.OfType<CheckedOutListViewItem>().Sum(item => item.Type == ObjectType.Document ? item.IsChangedLocally ? 1 : 0 : item.ChangedCounter) ?? 0;
             UpdateFileCounterIndicatorIfNeeded();
         }
 
@@ -1047,7 +1048,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
 
         private void UpdateFileCounterIndicatorIfNeeded()
         {
-            if (monitorPreference != OptionMonitorContentsType.MonitorNone)
+            if (monitorPreference != OptionMonitorContentsType.DoNotMonitor)
             {
                 UpdateFileCounterIndicator();
             }
@@ -1055,7 +1056,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
 
         private async Task LoadSubscriptionsFromServer()
         {
-            var subscriptions = await subscriptionsService.Browse();
+            var subscriptions = await subscriptionsService.List();
             SubscriptionsLoaded?.Invoke(this, new UpdateEventArgs<List<NamedObjectDescriptor>>(subscriptions));
         }
 

@@ -1,6 +1,7 @@
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Services.Models;
 using System.Collections.Generic;
+using ListViewItem = BrasaRio.Client.Core.Models.ListViewItem;
 
 namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
 {

@@ -469,7 +469,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
             {
                 var aItem = GetSingleSelectedItem(e);
                 // A file reveals its parent folder on disk; a folder reveals itself.
-                Process.Start(fileSystemHelper.LocalName(aItem.Type == ObjectType.File ? aItem.Parent : aItem));
+                Process.Start(fileSystemHelper.LocalName(aItem.Type == ObjectType.Document ? aItem.Parent : aItem));
             });
 
             TreeviewSubscriptionsSelectedItemChanged = commandProvider.CreateRelayCommand(async o =>
@@ -496,7 +496,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
                 // Every selected item is unsubscribed as a manual subscription.
                 objectDescriptorList?.ForEach(od => subscriptionList.Add(new Subscription
                 {
-                    SubscriptionType = SubscriptionType.Manual,
+                    SubscriptionType = SubscriptionType.None,
                     ObjectDescriptor = od
                 }));
                 await commandHelper.Unsubscribe(subscriptionList);
@@ -595,7 +595,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
                 // Unlock and Get Tags
                 var tags = new Dictionary<string, BrasaRio.Services.Models.Tags.TagValue>();
                 var filesOnly = objectDescriptors
-                    .Where(x => !(x is AwaitingAddNewFolderItem) && x.Type != ObjectType.File)
+                    .Where(x => !(x is AwaitingAddNewFolderItem) && x.Type != ObjectType.Document)
                     .ToList();
                 if (filesOnly.Count > 0)
                 {
@@ -624,7 +624,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
                 }
 
                 foreach (var m in objectDescriptors.Concat(fileFromNewFolders)
-                             .Where(x => x.Type == ObjectType.File)
+                             .Where(x => x.Type == ObjectType.Document)
                              .ToList())
                 {
                     //check if the file is being written to
@@ -811,7 +811,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
                 {
                     // IsAdmin is sent only when opening a non-file item from the root tree.
                     // Otherwise it is null, which leaves the decision to the receiver.
-                    messageHub.Publish(new ShowFolderRequested {TabId = TabId, Folder = new ObjectDescriptor {Path = value.Path}, IsAdmin = value.Type != ObjectType.File && root != false ? value.IsAdminFolder : (bool?)null});
+                    messageHub.Publish(new ShowFolderRequested {TabId = TabId, Folder = new ObjectDescriptor {Path = value.Path}, IsAdmin = value.Type != ObjectType.Document && root != false ? value.IsAdminFolder : (bool?)null});
                 }
             }
             else

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ViewListItem = BrasaRio.Client.Core.Models.ViewListItem;
 
 namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
 {

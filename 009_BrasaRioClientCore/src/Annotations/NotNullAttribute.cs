@@ -1,0 +1,13 @@
+using System;
+
+namespace BrasaRio.Client.Core.Annotations
+{
+    /// <summary>
+    /// Marks a value that is never null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+                    AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+}
