@@ -65,10 +65,10 @@ public class DialogsService : IDialogsService
          switch (dialog)
             {
             case Dialog.About: vm = scope.Resolve<AboutViewModel>(); break;
-            case Dialog.CreateDocument: vm = scope.Resolve<CreateDocumentViewModel>(); break;
+            case Dialog.CreateDocumentView: vm = scope.Resolve<CreateDocumentViewModel>(); break;
             // NotifyMeByEmail is also handled by the parameterised overload, so the view model can
             // be resolved either with or without parameters.
-            case Dialog.NotifyMeByEmail: vm = scope.Resolve<Core.Concrete.Dialogs.SubscribeViewModel>(); break;
+            case Dialog.Subscribe: vm = scope.Resolve<Core.Concrete.Dialogs.SubscribeViewModel>(); break;
             case Dialog.ChangeMyPassword: vm = scope.Resolve<ChangeMyPasswordViewModel>(); break;
             case Dialog.LicenceManager: vm = scope.Resolve<Core.Concrete.Dialogs.LicenceManagerViewModel>(); break;
             case Dialog.EmailServerConfiguration: vm = scope.Resolve<EmailServerConfigurationViewModel>(); break;
@@ -95,20 +95,20 @@ public class DialogsService : IDialogsService
          BaseDialogViewModel vm;
          switch (dialog)
             {
-            case Dialog.ConnectionDetails: vm = scope.Resolve<ConnectionDetailsViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.InProgress: vm = scope.Resolve<ProgressUIViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.Connect: vm = scope.Resolve<ConnectionDetailsViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.ProgressUI: vm = scope.Resolve<ProgressUIViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.UpdateDocumentTags: vm = scope.Resolve<UpdateDocumentTagsViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.UpdateAllDocumentsTags: vm = scope.Resolve<UpdateAllDocumentsTagsViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.OpenFileConfirmation: vm = scope.Resolve<OpenFileConfirmationViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.CheckOut: vm = scope.Resolve<CheckOutViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.CheckoutOpen: vm = scope.Resolve<CheckOutViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.RenameFavourites: vm = scope.Resolve<RenameFavouritesViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.NotifyMeByEmail: vm = scope.Resolve<Core.Concrete.Dialogs.SubscribeViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.Subscribe: vm = scope.Resolve<Core.Concrete.Dialogs.SubscribeViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.Preferences: vm = scope.Resolve<PreferencesViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.AddTags: vm = scope.Resolve<AddTagsViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.Confirmation: vm = scope.Resolve<ConfirmationViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.RepromptPassword: vm = scope.Resolve<RepromptPasswordViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.Logo_Confirmation: vm = scope.Resolve<LogoConfirmationViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.Logo_Information: vm = scope.Resolve<LogoInformationViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.RepromptPasswordViewModel: vm = scope.Resolve<RepromptPasswordViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.LogoConfirmation: vm = scope.Resolve<LogoConfirmationViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.LogoInformation: vm = scope.Resolve<LogoInformationViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.Information: vm = scope.Resolve<InformationViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.CheckInUnchanged: vm = scope.Resolve<CheckInUnchangedViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.UndoLockOfChanged: vm = scope.Resolve<UndoLockOfChangedViewModel>(new NamedParameter("parameters", parameters)); break;
@@ -123,7 +123,7 @@ public class DialogsService : IDialogsService
             case Dialog.Permissions: vm = scope.Resolve<PermissionsViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.FileInUseWarning: vm = scope.Resolve<FileInUseWarningViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.OverwriteFile: vm = scope.Resolve<OverwriteFileViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.FileSearch: vm = scope.Resolve<SearchFileViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.SearchFile: vm = scope.Resolve<SearchFileViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.SaveAs: vm = scope.Resolve<SaveAsViewModel>(new NamedParameter("parameters", parameters)); break;
             // QuickLook returns early and skips ShowDialog: it opens a non-modal window and does
             // not clear the search.
@@ -134,7 +134,7 @@ public class DialogsService : IDialogsService
                return;
             case Dialog.Report: vm = scope.Resolve<ReportViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.ReportParameters: vm = scope.Resolve<ReportParametersViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.Notification: vm = scope.Resolve<NotificationViewModel>(new NamedParameter("parameters", parameters)); break;
+            case Dialog.GeneralNotification: vm = scope.Resolve<NotificationViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.LoadError: vm = scope.Resolve<LoadErrorViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.LoadResult: vm = scope.Resolve<LoadResultViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.ExtensionManager: vm = scope.Resolve<ExtensionManagerViewModel>(new NamedParameter("parameters", parameters)); break;
@@ -244,7 +244,7 @@ public class DialogsService : IDialogsService
 
    public void Notification(NotificationParameters parameters)
       {
-      Open(Dialog.Notification, parameters);
+      Open(Dialog.GeneralNotification, parameters);
       }
 
    public void Confirmation(ConfirmationParameters parameters)

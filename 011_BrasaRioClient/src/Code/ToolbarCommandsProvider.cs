@@ -167,7 +167,7 @@ namespace BrasaRio.Client.Code
 
             // subscribe for preferences updated
             messageHub.Messages<CommonChangeRequest>()
-                .Where(x => x.Action == CommonAction.UpdatePreferences)
+                .Where(x => x.Action == CommonAction.PreferencesChangeRequested)
                 .Subscribe(async x =>
                 {
                     // Reloading also refilters, so saved changes reach the toolbars at once.
@@ -242,7 +242,7 @@ namespace BrasaRio.Client.Code
             }
 
             // notify provider has changed
-            messageHub.Publish(new CommonChangeRequest(CommonAction.UpdateToolbarCommands));
+            messageHub.Publish(new CommonChangeRequest(CommonAction.ToolbarChanged));
         }
 
         #endregion

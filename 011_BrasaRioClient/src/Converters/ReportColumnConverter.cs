@@ -25,7 +25,7 @@ namespace BrasaRio.Client.Converters
                 {
                     var column = tags[i];
                     // Hyperlink columns skip the value converter and receive the raw value.
-                    if (column.Type == ReportGridColumnType.Hyperlink)
+                    if (column.Type == ReportGridColumnType.Link)
                     {
                         returnValue.Add(new CustomBoundColumn
                         {

@@ -22,12 +22,12 @@ namespace BrasaRio.Client.Converters
             switch (columnType)
             {
                 case ReportGridColumnType.Text:
-                case ReportGridColumnType.Number:
+                case ReportGridColumnType.Integer:
                 case ReportGridColumnType.Image:
                     return value;
                 case ReportGridColumnType.Date:
                     return ConvertDateTime(value);
-                case ReportGridColumnType.Checkbox:
+                case ReportGridColumnType.Boolean:
                     // Non-bool values in a checkbox column show as an empty cell. The leading
                     // spaces indent the mark within the cell.
                     if (value is bool val)

@@ -154,7 +154,7 @@ public class FileSystemWatcher : IDisposable
         });
         compositeDisposable.Add(subscription);
         IDisposable subscription2 = (from e in messageHub.Messages<Core.Messages.CommonChangeRequest>()
-                                     where e.Action == Core.Models.CommonAction.ChangeFolder
+                                     where e.Action == Core.Models.CommonAction.PreferencesChangeRequested
                                      select e).Subscribe(async delegate(Core.Messages.CommonChangeRequest e)
         {
             if ((await preferencesService.Load()).OptionMonitorContents != 0)

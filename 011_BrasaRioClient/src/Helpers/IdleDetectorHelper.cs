@@ -83,7 +83,7 @@ public class IdleDetectorHelper
 					// The timer is stopped while the prompt is open and restarted by the prompt's
 					// callback, so only one prompt is raised at a time.
 					StopTimer();
-					dialogsService.Open<Action>(Dialog.PasswordPrompt, StartTimer);
+					dialogsService.Open<Action>(Dialog.RepromptPasswordViewModel, StartTimer);
 				});
 			}
 		});

@@ -35,7 +35,7 @@ public class MailHelper : IMailHelper
         this.dialogsService = dialogsService;
         this.metadataHelper = metadataHelper;
         this.preferencesService = preferencesService;
-        messageHub.Messages<CommonChangeRequest>().Where((CommonChangeRequest x) => x.Action == CommonAction.SavePreferences).Subscribe(async delegate
+        messageHub.Messages<CommonChangeRequest>().Where((CommonChangeRequest x) => x.Action == CommonAction.PreferencesChangeRequested).Subscribe(async delegate
         {
             await UpdatePreferences();
         });

@@ -59,7 +59,7 @@ namespace BrasaRio.Client.Helpers
             Task.Run(async () => { await LoadPreferences(); });
 
             messageHub.Messages<CommonChangeRequest>()
-                .Where(m => m.Action == CommonAction.PreferencesChanged).Subscribe(async (e) =>
+                .Where(m => m.Action == CommonAction.PreferencesChangeRequested).Subscribe(async (e) =>
                 {
                     await LoadPreferences();
                 });
@@ -131,7 +131,7 @@ namespace BrasaRio.Client.Helpers
                                     await connectionHelper.Disconnect();
                                     messageHub.Publish(new ConnectionChangeRequested()
                                     {
-                                        Action = ConnectionAction.MakeConnection,
+                                        Action = ConnectionAction.SilentConnect,
                                         ConnectionId = connectionId.Value
                                     });
                                 },
@@ -140,7 +140,7 @@ namespace BrasaRio.Client.Helpers
                         }else
                             messageHub.Publish(new ConnectionChangeRequested()
                             {
-                                Action = ConnectionAction.MakeConnection,
+                                Action = ConnectionAction.SilentConnect,
                                 ConnectionId = connectionId.Value
                             });
                     }
@@ -166,7 +166,7 @@ namespace BrasaRio.Client.Helpers
                                         Path = startUpPath,
                                         Name = startUpPath,
                                         IsAdmin = isAdminFolder,
-                                        Action = OpenTabAction.LeaveDepartmentFilterNotChanged
+                                        Action = OpenTabAction.OpenLink
                                     });
                                 });
                             else if (tabsService.ActiveTabId != null)
@@ -178,7 +178,7 @@ namespace BrasaRio.Client.Helpers
                                         TabId = tabsService.ActiveTabId.Value,
                                         Folder = new ObjectDescriptor() { Path = new DavPath(startUpPath) },
                                         IsAdmin = isAdminFolder,
-                                        Action = OpenTabAction.LeaveDepartmentFilterNotChanged
+                                        Action = OpenTabAction.OpenLink
                                     });
                                 });
                         }

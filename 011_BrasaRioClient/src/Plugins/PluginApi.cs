@@ -995,7 +995,7 @@ namespace BrasaRio.Client.Plugins
                     // A null ChangedObjects asks the bar to reload the whole collection.
                     messageHub.Publish(new LeftBarUpdateRequest
                     {
-                        Collection = LeftBarCollection.Recent,
+                        Collection = LeftBarCollection.RecentDocuments,
                         ChangedObjects = allItemsRefresh ? null : changedItems
                     });
                 }
@@ -1025,7 +1025,7 @@ namespace BrasaRio.Client.Plugins
                     {
                         TabId = tabsService.ActiveTabId ?? Guid.Empty,
                         SelectedItems = allItemsRefresh ? null : changedObjects,
-                        RefreshTarget = RefreshPanels.List
+                        RefreshTarget = RefreshPanels.ListView
                     });
                 }
                 if (refreshDetails)
@@ -1033,7 +1033,7 @@ namespace BrasaRio.Client.Plugins
                     messageHub.Publish(new TabChangeRequest
                     {
                         TabId = tabsService.ActiveTabId ?? Guid.Empty,
-                        Action = TabAction.RefreshDetailsPanel
+                        Action = TabAction.RefreshDetailsRequested
                     });
                 }
 
@@ -1253,14 +1253,14 @@ namespace BrasaRio.Client.Plugins
             switch (selectionType)
             {
                 case TagSelectionType.Add:
-                    return AddTagsActionType.AddOrEdit;
+                    return AddTagsActionType.AddDocumentTags;
 
                 case TagSelectionType.Remove:
-                    return AddTagsActionType.Remove;
+                    return AddTagsActionType.AddDocumentTags;
 
                 case TagSelectionType.BulkEdit:
                     // Bulk edit maps to the folder-or-inheritance editing mode of the tag dialog.
-                    return AddTagsActionType.BulkEditFolderOrWithInheritance;
+                    return AddTagsActionType.AddFolderTags;
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(selectionType), selectionType, null);
@@ -1474,9 +1474,9 @@ namespace BrasaRio.Client.Plugins
         {
             return type switch
             {
-                BrasaRio.Pipeline.HostViews.Messages.NotificationType.Success => NotificationType.Success,
+                BrasaRio.Pipeline.HostViews.Messages.NotificationType.Success => NotificationType.General,
                 BrasaRio.Pipeline.HostViews.Messages.NotificationType.Warning => NotificationType.Warning,
-                BrasaRio.Pipeline.HostViews.Messages.NotificationType.Information => NotificationType.Information,
+                BrasaRio.Pipeline.HostViews.Messages.NotificationType.Information => NotificationType.General,
                 _ => throw new ArgumentOutOfRangeException(nameof(type), type, null),
             };
         }

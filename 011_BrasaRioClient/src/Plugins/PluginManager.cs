@@ -156,7 +156,7 @@ namespace BrasaRio.Client.Plugins
                 {
                     messageHub.Publish(new ShowNotificationRequested
                     {
-                        Type = NotificationType.Notification,
+                        Type = NotificationType.General,
                         Title = ClientTerms.ExtensionManager_Title_ExtensionManager,
                         Message = ClientTerms.PluginManager_FiledToUnload + ": " + string.Join(", ", unloadFailedPlugins)
                     });

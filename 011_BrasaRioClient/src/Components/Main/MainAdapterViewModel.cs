@@ -300,7 +300,7 @@ namespace BrasaRio.Client.Components.Main
                                   {
                                       messageHub.Publish(new ConnectionChangeRequested
                                       {
-                                          Action         = ConnectionAction.Reconnect,
+                                          Action         = ConnectionAction.ConnectionWasDisconnected,
                                           ConnectionName = context.ConnectionName
                                       });
                                       return;
@@ -332,7 +332,7 @@ namespace BrasaRio.Client.Components.Main
             };
 
             messageHub.Messages<CommonChangeRequest>()
-                .Where(e => e.Action == CommonAction.Disconnect)
+                .Where(e => e.Action == CommonAction.ConnectionDetailsClosed)
                 .Subscribe(e =>
                 {
                     ConnectionDetailsOpened = false;
@@ -346,7 +346,7 @@ namespace BrasaRio.Client.Components.Main
                               // A reconnect starts only if the client is still marked connected.
                               // Tabs are closed before the retry loop so none of them stays bound
                               // to the lost session.
-                              case ConnectionAction.Reconnect:
+                              case ConnectionAction.ConnectionWasDisconnected:
                               {
                                   if (IsConnected)
                                   {
@@ -356,7 +356,7 @@ namespace BrasaRio.Client.Components.Main
 
                                   break;
                               }
-                              case ConnectionAction.CancelReconnect:
+                              case ConnectionAction.CancelReconnecting:
                                   IsReconnecting = false;
                                   break;
                           }
@@ -398,7 +398,7 @@ namespace BrasaRio.Client.Components.Main
         {
             IsShaded = true;
             ConnectionDetailsOpened = true;
-            dialogsService.Open(Dialog.ConnectionDetails, new ConnectionDialogParameters
+            dialogsService.Open(Dialog.Connect, new ConnectionDialogParameters
             {
                 ConnectionId = id,
                 AutoConnect  = doConnect
@@ -796,7 +796,7 @@ namespace BrasaRio.Client.Components.Main
         {
             messageHub.Publish(new TabChangeRequest
             {
-                Action = TabAction.RemoveShade
+                Action = TabAction.RemoveShadeTabRequested
             });
         }
 

@@ -184,14 +184,14 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
             {
                 messageHub.Publish(new LeftBarChangeRequest
                 {
-                    TabId = ActiveTabId ?? Guid.Empty, Action = LeftBarAction.BindActiveTabLeftBarViewModel
+                    TabId = ActiveTabId ?? Guid.Empty, Action = LeftBarAction.BrasaRioTabActivate
                 });
             }
             else
             {
                 messageHub.Publish(new LeftBarChangeRequest
                 {
-                    TabId = ActiveTabId ?? Guid.Empty, Action = LeftBarAction.BindListLeftBarViewModel
+                    TabId = ActiveTabId ?? Guid.Empty, Action = LeftBarAction.ViewsTabActivate
                 });
                 messageHub.Publish(new ViewsChangeRequest { TabId = ActiveTabId ?? Guid.Empty, ViewId = e.ViewId });
             }
@@ -263,7 +263,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                                 IsAdmin = tab.IsAdmin,
                                 IsReadOnly = tab.IsReadOnly,
                                 NavigationHistory = tab.NavigationHistory,
-                                Action = tab.Search != null ? OpenTabAction.OpenSearch : null,
+                                Action = tab.Search != null ? OpenTabAction.RunSearch : null,
                                 SearchView = tab.Search,
                                 ViewId = tab.ViewId,
                                 DoLoad = tab.TabId == uiPreferences.SelectedTabId,
@@ -281,7 +281,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                         {
                             messageHub.Publish(new TabChangeRequest
                             {
-                                Action = TabAction.TabSelectionChanged,
+                                Action = TabAction.SetSelectedTabRequested,
                                 TabIndex = selectedIndex
                             });
                         }
@@ -307,7 +307,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                         messageHub.Publish(new OpenTabRequested
                         {
                             Path = startUpPath, Name = startUpPath, IsAdmin = isAdmin,
-                            Action = OpenTabAction.OpenNewTabAndOpenFolder
+                            Action = OpenTabAction.OpenLink
                         });
                     }
                 }
@@ -324,10 +324,10 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
         });
 
         // Only selection changes move SelectedTab; its setter also saves the selected tab id.
-        messageHub.Messages<TabChangeRequest>().Where(m => m.Action == TabAction.TabSelectionChanged)
+        messageHub.Messages<TabChangeRequest>().Where(m => m.Action == TabAction.SetSelectedTabRequested)
             .Subscribe((e) => SelectedTab = e.TabIndex);
 
-        messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.ConfigurationChanged)
+        messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.CloseAdminTabs)
             .Subscribe(e =>
             {
                 // A configuration change closes every admin tab; if that leaves none,
@@ -337,7 +337,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                 uiPreferencesService.SaveTabs(OpenedTabs);
             });
 
-        messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.FilterChanged)
+        messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.CloseHiddenTabs)
             .Subscribe(e =>
             {
                 // A filter change closes every tab whose name starts with a dot.
@@ -346,7 +346,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                 uiPreferencesService.SaveTabs(OpenedTabs);
             });
 
-        messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.KeyTabPressed)
+        messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.CloseEveryFolderTabs)
             .Subscribe(e =>
             {
                 // Tabs are matched by their localized display names for the home and trash
@@ -459,7 +459,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                             ViewId = openedTab.ViewId,
                             IsAdmin = openedTab.IsAdmin,
                             SearchView = openedTab.Search,
-                            Action = openedTab.Search != null ? OpenTabAction.OpenSearch : null
+                            Action = openedTab.Search != null ? OpenTabAction.RunSearch : null
                         }
                     );
                     openedTab.Loaded = true;
@@ -476,7 +476,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                 messageHub.Publish(new TabChangeRequest
                 {
                     TabId = newTab.TabViewModel.TabId,
-                    Action = TabAction.BreadcrumbsCreate,
+                    Action = TabAction.SelectionChanged,
                     BreadcrumbObject = newTab.TabViewModel.ListView.SearchView == null
                         ? newTab.TabViewModel.ListView.RootPath
                         : new ObjectDescriptor { Path = newTab.TabViewModel.ListView.RootPath.Path + newTab.DisplayName }
@@ -494,7 +494,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
         {
             messageHub.Publish(new CommonChangeRequest { Action = CommonAction.TabChanged });
             messageHub.Publish(new CommonChangeRequest { Action = CommonAction.RootFolderChanged });
-            messageHub.Publish(new LeftBarUpdateRequest(LeftBarCollection.Recents));
+            messageHub.Publish(new LeftBarUpdateRequest(LeftBarCollection.RecentDocuments));
             messageHub.Publish(new LeftBarUpdateRequest(LeftBarCollection.Favourites));
             messageHub.Publish(new LeftBarUpdateRequest(LeftBarCollection.Subscriptions));
         }

@@ -27,12 +27,12 @@ namespace BrasaRio.Client.Components.NonRenderableViewer
                 // Only this case is shown in orange, and only this case sets a short message. The
                 // red cases set ShortErrorMessage to null so an earlier short text does not
                 // remain.
-                case ErrorType.FormatNotSupported:
+                case ErrorType.NotSupported:
                     CancelIcon.Foreground = new SolidColorBrush(Colors.Orange);
                     ShortErrorMessage.Text = MainResources.NonRenderableViewer_FileFormatNotSupported_Short;
                     FullErrorMessage.Text = MainResources.NonRenderableViewer_FileFormatNotSupported_Full;
                     break;
-                case ErrorType.ProblemDisplay:
+                case ErrorType.BadFile:
                     CancelIcon.Foreground = new SolidColorBrush(Colors.Red);
                     ShortErrorMessage.Text = null;
                     FullErrorMessage.Text = MainResources.NonRenderableViewer_ProblemDisplayingFile_Full;

@@ -127,7 +127,7 @@ public class ShellViewModel : PropertyChangedBase
                         manager.Show(content, NotificationAreaName, m.ExpirationTime);
                     }
                     break;
-                case NotificationType.Information:
+                case NotificationType.General:
                     {
                         NotificationGeneralViewModel content = new NotificationGeneralViewModel { Title = m.Title, Message = m.Message };
                         manager.Show(content, NotificationAreaName, m.ExpirationTime);
@@ -140,7 +140,7 @@ public class ShellViewModel : PropertyChangedBase
         // Compares the old and new monitoring options so the timer starts or stops only when
         // monitoring is switched on or off. A change between two monitoring modes leaves it
         // running.
-        this.messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.ReloadPreferences).Subscribe(async e =>
+        this.messageHub.Messages<CommonChangeRequest>().Where(e => e.Action == CommonAction.PreferencesChangeRequested).Subscribe(async e =>
         {
             OptionMonitorContentsType currentMonitorContentsType = monitorContentsType;
             await LoadPreferences();
@@ -174,7 +174,7 @@ public class ShellViewModel : PropertyChangedBase
             Guid? connectionId = await linkParseHelper.ConnectionFromLink(Bootstrapper.StartUpArg);
             if (connectionId != null)
             {
-                messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.On, ConnectionId = connectionId });
+                messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.SilentConnect, ConnectionId = connectionId });
                 // When the link resolves to a connection, it is used and the start-up preference
                 // is skipped. An unresolved link is cleared instead.
                 return;
@@ -185,14 +185,14 @@ public class ShellViewModel : PropertyChangedBase
 
         if (startUpType == OnStartUpType.LastUsed)
         {
-            messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.On, ConnectionId = preferences.ConnectionId });
+            messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.SilentConnect, ConnectionId = preferences.ConnectionId });
         }
         else if (startUpType == OnStartUpType.Empty)
         {
             // Despite the name, Empty also connects, using the service's last connection. Other
             // start-up types publish nothing.
             Guid connectionId = await connectionService.GetLastConnection();
-            messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.On, ConnectionId = connectionId });
+            messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.SilentConnect, ConnectionId = connectionId });
         }
     }
 
