@@ -118,7 +118,7 @@ namespace BrasaRio.Client
 				// preferences are needed before logging begins.
 				var p = container.Resolve<IPreferencesService>().Load().GetAwaiter().GetResult();
 				// The level is raised only so the startup details below get written.
-				if ( p.Logging == LoggingType.Normal || p.Logging == LoggingType.Info )
+				if ( p.Logging == LoggingType.Simple || p.Logging == LoggingType.Full )
 					Logging.Switch.MinimumLevel = LogEventLevel.Information; // To log start-up details
 				ApplicationStartedUpLog(p.Logging);
 			}
@@ -140,13 +140,13 @@ namespace BrasaRio.Client
 		}
 
 		/// <summary>
-		/// For the None setting, the level is raised around these entries and then lowered to
+		/// For the WarningsAndErrors setting, the level is raised around these entries and then lowered to
 		/// Warning again.
 		/// </summary>
 		private void ApplicationStartedUpLog(LoggingType logging)
 		{
 			// Version       
-			if (logging == LoggingType.None)
+			if (logging == LoggingType.WarningsAndErrors)
 				Logging.Switch.MinimumLevel = LogEventLevel.Information; // To log start-up details
 
 			var version   = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
@@ -167,7 +167,7 @@ namespace BrasaRio.Client
 			Log.Logger.Information($"User directory: {{userDirectory}}", user);
 			Log.Logger.Information($"Data directory: {{dataDirectory}}", appdata);
 			Log.Logger.Information($"Application directory: {{applicationDirectory}}", app);
-			if (logging == LoggingType.None)
+			if (logging == LoggingType.WarningsAndErrors)
 				Logging.Switch.MinimumLevel =
 					LogEventLevel.Warning;
 		}

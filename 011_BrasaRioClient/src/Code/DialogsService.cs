@@ -134,7 +134,12 @@ public class DialogsService : IDialogsService
                return;
             case Dialog.Report: vm = scope.Resolve<ReportViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.ReportParameters: vm = scope.Resolve<ReportParametersViewModel>(new NamedParameter("parameters", parameters)); break;
-            case Dialog.GeneralNotification: vm = scope.Resolve<NotificationViewModel>(new NamedParameter("parameters", parameters)); break;
+            // Notifications show in the shell's notification area (NotificationGeneralViewModel),
+            // not as a dialog.
+            case Dialog.GeneralNotification:
+               var notification = parameters as NotificationParameters;
+               messageHub.Publish(new ShowNotificationRequested { Type = NotificationType.General, Title = notification?.Title, Message = notification?.Message });
+               return;
             case Dialog.LoadError: vm = scope.Resolve<LoadErrorViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.LoadResult: vm = scope.Resolve<LoadResultViewModel>(new NamedParameter("parameters", parameters)); break;
             case Dialog.ExtensionManager: vm = scope.Resolve<ExtensionManagerViewModel>(new NamedParameter("parameters", parameters)); break;
@@ -188,9 +193,10 @@ public class DialogsService : IDialogsService
       return new WindowBounds { Height = 900, Width = 695 };
       }
 
-   private void QuickLookViewModel_Deactivated(object sender, DeactivationEventArgs e)
+   private Task QuickLookViewModel_Deactivated(object sender, DeactivationEventArgs e)
       {
       quickLookViewModel = null;
+      return Task.CompletedTask;
       }
 
    /// <summary>

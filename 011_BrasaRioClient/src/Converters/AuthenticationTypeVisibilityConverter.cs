@@ -7,8 +7,8 @@ using BrasaRio.Services.Models;
 namespace BrasaRio.Client.Converters
 {
     /// <summary>
-    /// Hides sign-in fields by parameter name: Microsoft and IdentityProvider hide "password" and
-    /// "code"; MFA hides only "code"; other types show everything.
+    /// Hides sign-in fields by parameter name: ActiveDirectory and OKTA hide "password" and
+    /// "code"; MultiFactor hides only "code"; other types show everything.
     /// </summary>
     public class AuthenticationTypeVisibilityConverter : IValueConverter
     {
@@ -19,12 +19,12 @@ namespace BrasaRio.Client.Converters
             var valueName = parameter != null ? parameter.ToString() : null;
             switch (type)
             {
-                case AuthenticationType.Microsoft:
-                case AuthenticationType.IdentityProvider:
+                case AuthenticationType.ActiveDirectory:
+                case AuthenticationType.OKTA:
                   return valueName == "password" || valueName == "code" ? Visibility.Collapsed : Visibility.Visible;
-                case AuthenticationType.MFA:
+                case AuthenticationType.MultiFactor:
                     return valueName == "code" ? Visibility.Collapsed : Visibility.Visible;
-                case AuthenticationType.Token:
+                case AuthenticationType.Digest:
                     return Visibility.Visible;
                 default:
                     return Visibility.Visible;

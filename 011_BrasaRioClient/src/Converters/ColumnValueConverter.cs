@@ -44,9 +44,9 @@ namespace BrasaRio.Client.Converters
             {
                 switch (dataType)
                 {
-                    case TagType.Text:
+                    case TagType.String:
                     case TagType.Integer:
-                    case TagType.User:
+                    case TagType.UserName:
                         return source;
                     case TagType.Date:
                         return ConvertDateTime(source);
@@ -63,14 +63,14 @@ namespace BrasaRio.Client.Converters
         }
 
         /// <summary>
-        /// Human format shows "Today, 3:05 PM" or "Yesterday, ..." relative to local date,
+        /// Local format shows "Today, 3:05 PM" or "Yesterday, ..." relative to local date,
         /// otherwise "March 4, 2024 3:05 PM". Other formats convert to UTC with a GMT suffix.
         /// </summary>
         private object ConvertDateTime(object value)
         {
             if (value is DateTime dateTime)
             {
-                if (PreferencesHelper.PreferredDateFormatValue == DateFormatType.Human)
+                if (PreferencesHelper.PreferredDateFormatValue == DateFormatType.Local)
                 {
                     if (dateTime.Date == DateTime.Today)
                     {

@@ -17,6 +17,7 @@ using BrasaRio.Client.Helpers;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Models.Tags;
 
+using ServiceProviders = BrasaRio.Client.Code.ServiceProviders;
 namespace BrasaRio.Client.Converters;
 
 public class DataGridColumnsConverter : MarkupExtension, IValueConverter

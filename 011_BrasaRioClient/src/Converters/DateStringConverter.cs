@@ -28,9 +28,9 @@ namespace BrasaRio.Client.Converters
         {
             if (value is DateTime dateTime)
             {
-                // Only ShortDateLongTime gets relative wording; every other preference falls
+                // Only Local gets relative wording; every other preference falls
                 // through to the GMT form.
-                if (PreferencesHelper.PreferredDateFormatValue == DateFormatType.ShortDateLongTime)
+                if (PreferencesHelper.PreferredDateFormatValue == DateFormatType.Local)
                 {
                     if (dateTime.Date == DateTime.Today)
                     {
@@ -87,7 +87,7 @@ namespace BrasaRio.Client.Converters
                     return System.Windows.Data.Binding.DoNothing;
             }
 
-            var format = (bool)values[1] || PreferencesHelper.PreferredDateFormatValue == DateFormatType.International
+            var format = (bool)values[1] || PreferencesHelper.PreferredDateFormatValue == DateFormatType.Raw
                              ? InternationalFormat
                              : CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern
                                       .Replace(CultureInfo.CurrentCulture.DateTimeFormat.DateSeparator, "-");

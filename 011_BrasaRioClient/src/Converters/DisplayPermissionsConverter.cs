@@ -23,7 +23,7 @@ namespace BrasaRio.Client.Converters
                 {
                     Permission = permission,
                     Name = permission.GetDisplayName(),
-                    IsChildValue = permission == DisplayPermission.Download || permission == DisplayPermission.Upload
+                    IsChildValue = permission == DisplayPermission.ReadOnly || permission == DisplayPermission.ReadWrite
                 });
             }
             return Enum.GetValues(typeof(DefaultPermission)).Cast<DefaultPermission>().Select(operators =>

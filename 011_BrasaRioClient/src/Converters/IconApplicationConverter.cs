@@ -12,6 +12,7 @@ using BrasaRio.Client.Core.Models;
 using BrasaRio.Client.Helpers;
 using BrasaRio.Services.Abstracts;
 
+using ServiceProviders = BrasaRio.Client.Code.ServiceProviders;
 namespace BrasaRio.Client.Converters
 {
     /// <summary>

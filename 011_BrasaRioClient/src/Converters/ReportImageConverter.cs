@@ -11,6 +11,7 @@ namespace BrasaRio.Client.Converters
     using Autofac;
 
     using BrasaRio.Client.Code;
+    using ServiceProviders = BrasaRio.Client.Code.ServiceProviders;
     using BrasaRio.Services.Abstracts;
     using BrasaRio.Services.Models;
     using BrasaRio.WebDavClient.Models;

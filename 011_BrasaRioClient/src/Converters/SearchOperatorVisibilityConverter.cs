@@ -24,7 +24,7 @@ namespace BrasaRio.Client.Converters
             }
 
             // Users
-            if (search?.TypeDefinition.Type == TagType.User)
+            if (search?.TypeDefinition.Type == TagType.UserName)
             {
                 return (parameter != null ? parameter.ToString() : null) == "users" ? Visibility.Visible : Visibility.Hidden;
             }

@@ -30,11 +30,11 @@ namespace BrasaRio.Client.Converters
                 }
                 switch (tag.TypeDefinition.Type)
                 {
-                    case TagType.User:
+                    case TagType.UserName:
                         // Breaks out of the switch, so user tags get the raw StringSearchOperator
                         // array at the end, not named pairs.
                         break;
-                    case TagType.Text:
+                    case TagType.String:
                         return Enum.GetValues(typeof(StringSearchOperator)).Cast<StringSearchOperator>().Select(operators =>
                           new
                           {

@@ -18,15 +18,15 @@ namespace BrasaRio.Client.Converters
             {
                 if (search is DateSearchCondition dateSearch)
                 {
-                    // Date conditions show only the "date" editor, and only for Equal, Between or
-                    // Greater; other operators fall through to the final rule.
+                    // Date conditions show only the "date" editor, and only for Exactly, Before or
+                    // After; other operators fall through to the final rule.
                     if ((parameter != null ? parameter.ToString() : null) != "date")
                     {
                         return Visibility.Hidden;
                     }
-                    if (dateSearch.Operator == DateSearchOperator.Equal
-                        || dateSearch.Operator == DateSearchOperator.Between
-                        || dateSearch.Operator == DateSearchOperator.Greater)
+                    if (dateSearch.Operator == DateSearchOperator.Exactly
+                        || dateSearch.Operator == DateSearchOperator.Before
+                        || dateSearch.Operator == DateSearchOperator.After)
                     {
                         return Visibility.Visible;
                     }

@@ -31,8 +31,8 @@ namespace BrasaRio.Client.Converters
             var toShow = (bool)values[2];
             switch (tag)
             {
-                case TagType.Text:
-                case TagType.User:
+                case TagType.String:
+                case TagType.UserName:
                     validData = !string.IsNullOrEmpty(tagValue);
                     break;
                 case TagType.Integer:

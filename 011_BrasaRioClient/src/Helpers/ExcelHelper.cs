@@ -55,7 +55,7 @@ namespace BrasaRio.Client.Helpers
                             cell.Value = name;
                             cell.Style.Fill.PatternType = ExcelFillStyle.Solid;
                             cell.Style.Fill.BackgroundColor.SetColor(Color.Gainsboro);
-                            if (column.Type == Services.Models.Reports.ReportColumnType.Int)
+                            if (column.Type == Services.Models.Reports.ReportColumnType.Integer)
                             {
                                 // The format is set on the whole sheet column at the header's
                                 // position, so data cells under that header inherit it.

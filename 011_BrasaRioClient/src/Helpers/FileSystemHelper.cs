@@ -255,7 +255,7 @@ namespace BrasaRio.Client.Helpers
             if (!Directory.Exists(TempApplicationDataFolder))
                 Directory.CreateDirectory(TempApplicationDataFolder);
 
-            var path = objectToMap.Path.Replace("/", "\\");
+            var path = objectToMap.Path.ToString().Replace("/", "\\");
             // Contains matches case-sensitively while IndexOf ignores case. The substring runs
             // only after an exact-case match, so IndexOf cannot return -1 here.
             if (path.Contains("?version="))
@@ -605,7 +605,7 @@ namespace BrasaRio.Client.Helpers
         public void RemoveReadonlyFiles(List<ObjectDescriptor> checkoutObjects, List<string> excludedPaths)
         {
             var checkedOutFiles = checkoutObjects
-                .Where(o => o.Type == ObjectType.File)
+                .Where(o => o.Type == ObjectType.Document)
                 .Select(LocalName)
                 .ToList();
 
@@ -1011,8 +1011,8 @@ namespace BrasaRio.Client.Helpers
 
         public void RemoveObject(ObjectDescriptor fileDescriptor, bool notify)
         {
-           // Types other than File and Folder are ignored.
-           if (fileDescriptor.Type == ObjectType.File)
+           // Types other than Document and Folder are ignored.
+           if (fileDescriptor.Type == ObjectType.Document)
                 RemoveFile(fileDescriptor, notify);
 
             if (fileDescriptor.Type == ObjectType.Folder)

@@ -43,16 +43,16 @@ namespace BrasaRio.Client.Helpers
     }
 
     /// <summary>
-    /// Collections get the blue folder glyph and files get their checked-out file image. Any other
+    /// Folders get the blue folder glyph and documents get their checked-out file image. Any other
     /// type returns null.
     /// </summary>
     public static ImageSource CheckedOutIcon(ListViewItem item)
     {
       return item.Type switch
       {
-        Services.Models.ObjectType.Collection
+        Services.Models.ObjectType.Folder
           => CreateImageSource(PackIconMaterialLightKind.Folder, true),
-        Services.Models.ObjectType.File
+        Services.Models.ObjectType.Document
           => GetCheckedoutImage(item),
         _
           => null
@@ -60,7 +60,7 @@ namespace BrasaRio.Client.Helpers
     }
 
     /// <summary>
-    /// A TemplateItem Collection always gets the checked-out colour, while a Folder gets the normal
+    /// A TemplateItem Template always gets the checked-out colour, while a Folder gets the normal
     /// one.
     /// </summary>
     public static ImageSource ConvertIcon(TemplateItem item)
@@ -73,8 +73,8 @@ namespace BrasaRio.Client.Helpers
       return item.Type switch
       {
         TemplateItemType.Folder => CreateImageSource(PackIconMaterialLightKind.Folder, false),
-        TemplateItemType.Collection => CreateImageSource(PackIconMaterialLightKind.Folder, true),
-        TemplateItemType.File => GetImage(item),
+        TemplateItemType.Template => CreateImageSource(PackIconMaterialLightKind.Folder, true),
+        TemplateItemType.Document => GetImage(item),
         _ => null
       };
     }
@@ -96,28 +96,22 @@ namespace BrasaRio.Client.Helpers
 
       return row.Type switch
       {
-        Services.Models.ObjectType.Workspace
+        Services.Models.ObjectType.RootFolder
           => CreateImageSource(PackIconMaterialLightKind.Monitor, false),
 
-        Services.Models.ObjectType.Property
+        Services.Models.ObjectType.HomeFolder
           => CreateImageSource(PackIconMaterialLightKind.Star, false),
 
         Services.Models.ObjectType.Folder
           => CreateImageSource(PackIconMaterialLightKind.Folder, false),
 
-        Services.Models.ObjectType.Link
-          => CreateImageSource(PackIconMaterialLightKind.Link, false),
-
-        Services.Models.ObjectType.VersionFolder
-          => CreateImageSource(PackIconMaterialLightKind.MessageText, false),
-
-        Services.Models.ObjectType.Collection
+        Services.Models.ObjectType.ContentsFolder
           => CreateImageSource(PackIconMaterialLightKind.Folder, row.IsCheckedOut),
 
-        Services.Models.ObjectType.File
+        Services.Models.ObjectType.Document
           => GetImage(row),
 
-        Services.Models.ObjectType.None
+        Services.Models.ObjectType.Invalid
           => null,
 
         _
@@ -608,7 +602,7 @@ namespace BrasaRio.Client.Helpers
     private static ImageSource GetCheckedoutImage(Services.Models.ListViewItem item)
     {
       // Same extension rule as GetImage: "x.pdf" gives "pdf_chkdout.png".
-      string extension = item.Path.Substring(item.Path.LastIndexOf('.') + 1);
+      string extension = item.Path.Substring(item.Path.ToString().LastIndexOf('.') + 1);
       string checkedOut = "_chkdout";
 
       return GetIconImage(extension + $"{checkedOut}.png", checkedOut, item.Path.ToString());
@@ -616,7 +610,7 @@ namespace BrasaRio.Client.Helpers
 
     private static ImageSource GetImage(Services.Models.ListViewItem row)
     {
-      string extension = row.Path.Substring(row.Path.LastIndexOf('.') + 1);
+      string extension = row.Path.Substring(row.Path.ToString().LastIndexOf('.') + 1);
       string checkedOut = string.Empty;
 
       if (row.IsCheckedOut)

@@ -14,7 +14,7 @@ public static class PreferencesHelper
 	/// <summary>
 	/// The US format is the default until a value is set.
 	/// </summary>
-	public static readonly DependencyProperty PreferredDateFormatProperty = DependencyProperty.RegisterAttached("PreferredDateFormat", typeof(DateFormatType), typeof(PreferencesHelper), new PropertyMetadata(DateFormatType.UsFormat, PreferredDateFormatChanged));
+	public static readonly DependencyProperty PreferredDateFormatProperty = DependencyProperty.RegisterAttached("PreferredDateFormat", typeof(DateFormatType), typeof(PreferencesHelper), new PropertyMetadata(DateFormatType.Local, PreferredDateFormatChanged));
 
 	/// <summary>
 	/// Holds the most recent value set on any element.

@@ -22,6 +22,7 @@ using BrasaRio.Pipeline.HostViews.Models;
 using BrasaRio.Pipeline.HostViews.Models.Search;
 using BrasaRio.Pipeline.HostViews.Operation;
 using BrasaRio.Pipeline.HostViews.PluginResults;
+using BrasaRio.Services;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Abstracts.Administration;
 using BrasaRio.Services.Abstracts.Tags;
@@ -36,13 +37,13 @@ using BrasaRio.Services.Models.Version;
 using BrasaRio.Utils;
 using BrasaRio.WebDavClient.Models;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Notification = BrasaRio.Client.Core.Concrete.Notification;
 using NotificationType = BrasaRio.Client.Core.Models.NotificationType;
 using PluginResult = BrasaRio.Pipeline.HostViews.PluginResults.PluginResult;
 using ReportResult = BrasaRio.Pipeline.HostViews.PluginResults.ReportResult;
 using SearchCriteria = BrasaRio.Services.Models.Search.SearchCriteria;
 using TagType = BrasaRio.Pipeline.HostViews.Models.TagType;
 using Serilog;
+using DavPath = BrasaRio.WebDavClient.Models.DavPath;
 using System.Reactive.Linq;
 using System.Reactive;
 using Patagames.Pdf.Enums;
@@ -219,10 +220,10 @@ namespace BrasaRio.Client.Plugins
                 return Services.Models.Tags.TagType.Date;
 
             if (obj is int)
-                return Services.Models.Tags.TagType.Int;
+                return Services.Models.Tags.TagType.Integer;
 
             if (obj is double)
-                return Services.Models.Tags.TagType.Double;
+                return Services.Models.Tags.TagType.Decimal;
 
             return Services.Models.Tags.TagType.String;
         }
@@ -270,30 +271,30 @@ namespace BrasaRio.Client.Plugins
         private TagType GetTagType(bool isMultiline, Services.Models.Tags.TagType tagType)
         {
             if (isMultiline)
-                return TagType.MultiLine;
+                return TagType.StringMultiline;
 
             switch (tagType)
             {
                 case Services.Models.Tags.TagType.String:
                     return TagType.String;
 
-                case Services.Models.Tags.TagType.Int:
-                    return TagType.Int;
+                case Services.Models.Tags.TagType.Integer:
+                    return TagType.Integer;
 
-                case Services.Models.Tags.TagType.Double:
-                    return TagType.Double;
+                case Services.Models.Tags.TagType.Decimal:
+                    return TagType.Decimal;
 
                 case Services.Models.Tags.TagType.Date:
-                    return TagType.DateTime;
+                    return TagType.Date;
 
-                case Services.Models.Tags.TagType.Bool:
-                    return TagType.Bool;
+                case Services.Models.Tags.TagType.UserName:
+                    return TagType.UserName;
 
-                case Services.Models.Tags.TagType.Location:
-                    return TagType.Location;
+                case Services.Models.Tags.TagType.FileSize:
+                    return TagType.FileSize;
 
-                case Services.Models.Tags.TagType.Reference:
-                    return TagType.Reference;
+                case Services.Models.Tags.TagType.Template:
+                    return TagType.Template;
                 
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -451,7 +452,7 @@ namespace BrasaRio.Client.Plugins
 
         public Dictionary<string, object> GetDetails(ItemDescriptor item)
         {
-            Services.Models.Tags.TagValues details = documentsService.Details(new ObjectDescriptor
+            DocumentDetails details = documentsService.Details(new ObjectDescriptor
                 {
                     Path = new DavPath(item.Path)
                 }).GetAwaiter().GetResult();
@@ -502,10 +503,10 @@ namespace BrasaRio.Client.Plugins
                 }
             };
 
-            // Depth.One lists the folder together with its direct children; the entry for the
+            // Depth.Children lists the folder together with its direct children; the entry for the
             // folder itself is skipped below. The name is the displayname property, and it is null
             // when the server returns none.
-            var items = propertiesFinder.PropertyFind(item.Path, Depth.One, properties).GetAwaiter().GetResult();
+            var items = propertiesFinder.PropertyFind(item.Path, Depth.Children, properties).GetAwaiter().GetResult();
 
             var result = new List<NamedDescriptor>();
             foreach (FoundObject file in items)
@@ -659,7 +660,7 @@ namespace BrasaRio.Client.Plugins
                 result.Success = true;
                 result.FilePath = path;
             }
-            catch (ServiceException e) when (e.Kind == ServiceExceptionKind.DownloadRestrictionExceeded)
+            catch (ServiceException e) when (e.Kind == ServiceExceptionKind.Forbidden)
             {
                 result.ErrorMessage = ClientTerms.PluginApi_DownloadRestrictionsExceeded;
             }
@@ -796,7 +797,7 @@ namespace BrasaRio.Client.Plugins
 
                     try
                     {
-                        VersionResult versionResult = RunAsync(versionService.CheckIn(new[] {descriptor}, false, progress, helper));
+                        VersionResult versionResult = RunAsync(versionService.CheckIn(new[] {descriptor}, false, progress, helper, null));
 
                         if (parameters.RefreshView)
                         {
@@ -1055,7 +1056,7 @@ namespace BrasaRio.Client.Plugins
 
         private async Task<bool> IsDocumentCheckedOut(ObjectDescriptor descriptor)
         {
-            TagValues details = await documentsService.Details(descriptor);
+            DocumentDetails details = await documentsService.Details(descriptor);
             return details.IsCheckedOut;
         }
 
@@ -1252,15 +1253,14 @@ namespace BrasaRio.Client.Plugins
         {
             switch (selectionType)
             {
-                case TagSelectionType.Add:
+                case TagSelectionType.DocumentTags:
                     return AddTagsActionType.AddDocumentTags;
 
-                case TagSelectionType.Remove:
-                    return AddTagsActionType.AddDocumentTags;
-
-                case TagSelectionType.BulkEdit:
-                    // Bulk edit maps to the folder-or-inheritance editing mode of the tag dialog.
+                case TagSelectionType.FolderTags:
                     return AddTagsActionType.AddFolderTags;
+
+                case TagSelectionType.MergeTags:
+                    return AddTagsActionType.AddMergeTags;
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(selectionType), selectionType, null);
@@ -1281,7 +1281,7 @@ namespace BrasaRio.Client.Plugins
                 {
                     string viewId = tab.Search.Id;
 
-                    ViewListItem view = viewsService.List().GetAwaiter().GetResult().FirstOrDefault(x => x.Id == viewId);
+                    Services.Models.ViewListItem view = viewsService.List().GetAwaiter().GetResult().FirstOrDefault(x => x.Id == viewId);
 
                     if(view != null)
                     {
@@ -1433,7 +1433,7 @@ namespace BrasaRio.Client.Plugins
                     Items = new List<SearchItem>()
                 };
 
-            foreach (ListViewItem item in listView.Items)
+            foreach (Services.Models.ListViewItem item in listView.Items)
             {
                 var searchItem = new SearchItem
                     {
@@ -1474,9 +1474,9 @@ namespace BrasaRio.Client.Plugins
         {
             return type switch
             {
-                BrasaRio.Pipeline.HostViews.Messages.NotificationType.Success => NotificationType.General,
                 BrasaRio.Pipeline.HostViews.Messages.NotificationType.Warning => NotificationType.Warning,
-                BrasaRio.Pipeline.HostViews.Messages.NotificationType.Information => NotificationType.General,
+                BrasaRio.Pipeline.HostViews.Messages.NotificationType.Error => NotificationType.Error,
+                BrasaRio.Pipeline.HostViews.Messages.NotificationType.General => NotificationType.General,
                 _ => throw new ArgumentOutOfRangeException(nameof(type), type, null),
             };
         }

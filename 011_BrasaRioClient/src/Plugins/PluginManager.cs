@@ -20,7 +20,6 @@ using BrasaRio.Pipeline.HostViews.Extensions;
 using BrasaRio.Pipeline.HostViews.PluginResults;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Concrete.Messages;
-using BrasaRio.Services.Concrete.Messages.Shared;
 using Serilog;
 using Constants = BrasaRio.Services.Constants.ObjectDescriptors;
 
@@ -350,9 +349,9 @@ namespace BrasaRio.Client.Plugins
         private Action<object> CreateRunPluginAction(IPluginHostView plugin)
         {
             // Plugins with a panel open the side panel instead of running.
-            if (plugin.Type == PluginType.Plugin && plugin.DisplayOptions.HasFlag(DisplayOptions.PanelView))
+            if (plugin.Type == PluginType.UI && plugin.DisplayOptions.HasFlag(DisplayOptions.Panel))
             {
-                var panel = (IPanelOption)plugin.FindDisplayOption(DisplayOptions.PanelView);
+                var panel = (IPanelOption)plugin.FindDisplayOption(DisplayOptions.Panel);
 
                 if (panel != null)
                 {

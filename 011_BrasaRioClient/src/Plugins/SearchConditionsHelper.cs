@@ -149,16 +149,16 @@ namespace BrasaRio.Client.Plugins
     {
       switch (hostOperator)
       {
-        case model.ContentSearchOperator.Contains:
-          return services.ContentSearchOperator.Contains;
-        case model.ContentSearchOperator.NotContains:
-          return services.ContentSearchOperator.NotContains;
-        case model.ContentSearchOperator.Equal:
-          return services.ContentSearchOperator.Equal;
-        case model.ContentSearchOperator.NotEqual:
-          return services.ContentSearchOperator.NotEqual;
-        case model.ContentSearchOperator.Wildcard:
-          return services.ContentSearchOperator.Wildcard;
+        case model.ContentSearchOperator.AnyWord:
+          return services.ContentSearchOperator.AnyWord;
+        case model.ContentSearchOperator.AllWords:
+          return services.ContentSearchOperator.AllWords;
+        case model.ContentSearchOperator.Phrase:
+          return services.ContentSearchOperator.Phrase;
+        case model.ContentSearchOperator.Advanced:
+          return services.ContentSearchOperator.Advanced;
+        case model.ContentSearchOperator.QuickSearch:
+          return services.ContentSearchOperator.QuickSearch;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostOperator), hostOperator, null);
       }
@@ -168,20 +168,20 @@ namespace BrasaRio.Client.Plugins
     {
       switch (hostOperator)
       {
+        case model.DateSearchOperator.Exactly:
+          return services.DateSearchOperator.Exactly;
         case model.DateSearchOperator.Before:
           return services.DateSearchOperator.Before;
         case model.DateSearchOperator.After:
           return services.DateSearchOperator.After;
-        case model.DateSearchOperator.On:
-          return services.DateSearchOperator.On;
-        case model.DateSearchOperator.Clear:
-          return services.DateSearchOperator.Clear;
-        case model.DateSearchOperator.WeekBeginning:
-          return services.DateSearchOperator.WeekBeginning;
-        case model.DateSearchOperator.MonthBeginning:
-          return services.DateSearchOperator.MonthBeginning;
-        case model.DateSearchOperator.YearBeginning:
-          return services.DateSearchOperator.YearBeginning;
+        case model.DateSearchOperator.ThisWeek:
+          return services.DateSearchOperator.ThisWeek;
+        case model.DateSearchOperator.LastWeek:
+          return services.DateSearchOperator.LastWeek;
+        case model.DateSearchOperator.ThisMonth:
+          return services.DateSearchOperator.ThisMonth;
+        case model.DateSearchOperator.LastMonth:
+          return services.DateSearchOperator.LastMonth;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostOperator), hostOperator, null);
       }
@@ -191,31 +191,30 @@ namespace BrasaRio.Client.Plugins
     {
       switch (hostOperator)
       {
-        case model.FileSizeSearchOperator.LessThan:
-          return services.FileSizeSearchOperator.LessThan;
-        // MoreThen is the member name on both sides and is used as it stands.
-        case model.FileSizeSearchOperator.MoreThen:
-          return services.FileSizeSearchOperator.MoreThen;
+        case model.FileSizeSearchOperator.GreaterOrEquals:
+          return services.FileSizeSearchOperator.GreaterOrEquals;
+        case model.FileSizeSearchOperator.Less:
+          return services.FileSizeSearchOperator.Less;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostOperator), hostOperator, null);
       }
     }
 
     /// <summary>
-    /// Converts a file size unit. Any value outside KB, MB, GB and TB throws.
+    /// Converts a file size unit. Any value outside Bytes, KB, MB and GB throws.
     /// </summary>
     private static service.Search.FileSizeUnit Convert(model.FileSizeUnit hostOperator)
     {
       switch (hostOperator)
       {
+        case model.FileSizeUnit.Bytes:
+          return service.Search.FileSizeUnit.Bytes;
         case model.FileSizeUnit.KB:
           return service.Search.FileSizeUnit.KB;
         case model.FileSizeUnit.MB:
           return service.Search.FileSizeUnit.MB;
         case model.FileSizeUnit.GB:
           return service.Search.FileSizeUnit.GB;
-        case model.FileSizeUnit.TB:
-          return service.Search.FileSizeUnit.TB;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostOperator), hostOperator, null);
       }
@@ -225,12 +224,12 @@ namespace BrasaRio.Client.Plugins
     {
       switch (hostOperator)
       {
-        case model.IntegerSearchOperator.LessThan:
-          return services.IntegerSearchOperator.LessThan;
-        case model.IntegerSearchOperator.MoreThen:
-          return services.IntegerSearchOperator.MoreThen;
-        case model.IntegerSearchOperator.Equal:
-          return services.IntegerSearchOperator.Equal;
+        case model.IntegerSearchOperator.Equals:
+          return services.IntegerSearchOperator.Equals;
+        case model.IntegerSearchOperator.GreaterOrEquals:
+          return services.IntegerSearchOperator.GreaterOrEquals;
+        case model.IntegerSearchOperator.LessOrEquals:
+          return services.IntegerSearchOperator.LessOrEquals;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostOperator), hostOperator, null);
       }
@@ -244,12 +243,12 @@ namespace BrasaRio.Client.Plugins
     {
       switch (hostType)
       {
-        case model.SearchedObjectType.Document:
-          return service.Search.SearchedObjectType.Document;
-        case model.SearchedObjectType.Folder:
-          return service.Search.SearchedObjectType.Folder;
-        case model.SearchedObjectType.Email:
-          return service.Search.SearchedObjectType.Email;
+        case model.SearchedObjectType.Both:
+          return service.Search.SearchedObjectType.Both;
+        case model.SearchedObjectType.Files:
+          return service.Search.SearchedObjectType.Files;
+        case model.SearchedObjectType.Folders:
+          return service.Search.SearchedObjectType.Folders;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostType), hostType, null);
       }
@@ -263,10 +262,10 @@ namespace BrasaRio.Client.Plugins
     {
       switch (hostType)
       {
-        case model.SearchType.Advance:
-          return service.Search.SearchType.Advance;
-        case model.SearchType.Quick:
-          return service.Search.SearchType.Quick;
+        case model.SearchType.All:
+          return service.Search.SearchType.All;
+        case model.SearchType.Any:
+          return service.Search.SearchType.Any;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostType), hostType, null);
       }
@@ -278,12 +277,12 @@ namespace BrasaRio.Client.Plugins
       {
         case model.StringSearchOperator.Contains:
           return services.StringSearchOperator.Contains;
-        case model.StringSearchOperator.Starts:
-          return services.StringSearchOperator.Starts;
+        case model.StringSearchOperator.Begins:
+          return services.StringSearchOperator.Begins;
         case model.StringSearchOperator.Ends:
           return services.StringSearchOperator.Ends;
-        case model.StringSearchOperator.Equal:
-          return services.StringSearchOperator.Equal;
+        case model.StringSearchOperator.Is:
+          return services.StringSearchOperator.Is;
         default:
           throw new ArgumentOutOfRangeException(nameof(hostOperator), hostOperator, null);
       }

@@ -26,14 +26,14 @@ namespace BrasaRio.Client.ValidationRules
         }
 
         /// <summary>
-        /// Defaults to TagType.Text when nothing is bound.
+        /// Defaults to TagType.String when nothing is bound.
         /// </summary>
         public static readonly DependencyProperty TagTypeProperty =
             DependencyProperty.Register(
                 "TagType",
                 typeof(TagType),
                 typeof(InternalWrapper),
-                new FrameworkPropertyMetadata(TagType.Text));
+                new FrameworkPropertyMetadata(TagType.String));
 
         public TagType TagType
         {

@@ -26,13 +26,11 @@ namespace BrasaRio.Client.ValidationRules
 
             switch (Wrapper.TagType)
             {
-                case TagType.TextLine:
-                case TagType.Choice:
-                    // Text-line and choice tags accept any text. They fail only when the field is
+                case TagType.String:
+                    // Text tags (pick-list ones too) accept any text. They fail only when the field is
                     // required and empty.
                     return new ValidationResult(!Wrapper.IsNotEmpty || !string.IsNullOrEmpty(s), "Field is required.");
                 case TagType.Integer:
-                case TagType.DDChoice:
                     if (Wrapper.IsNotEmpty && string.IsNullOrEmpty(s))
                     {
                         return new ValidationResult(false, "Field is required.");

@@ -104,7 +104,7 @@ internal class DokanOperations : IDokanOperations
         AppWindowHelper appWindowHelper, INotificationHelper notificationHelper, IFileSystemHelper fileSystemHelper)
     {
         // Read once, so changing LoggingType later has no effect on this instance.
-        traceEnabled = (context.LoggingType == LoggingType.OneLineTrace);
+        traceEnabled = (context.LoggingType == LoggingType.Full);
         this.context = context;
         this.logger = logger;
         this.folderService = folderService;
@@ -1220,7 +1220,7 @@ internal class DokanOperations : IDokanOperations
                 info.Context = null;
             }
 
-            if (info.DeleteOnClose)
+            if (info.DeletePending)
             {
                 string fullPath = GetFullPath(fileName);
                 if (info.IsDirectory)

@@ -38,6 +38,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shell;
 using Clipboard=System.Windows.Clipboard;
+using ApplicationCommands = BrasaRio.Client.Core.Models.ApplicationCommands;
+using CommandBinding = BrasaRio.Client.Core.Models.CommandBinding;
 
 namespace BrasaRio.Client.Components.Main
 {
@@ -752,7 +754,7 @@ namespace BrasaRio.Client.Components.Main
                 }
                 catch (Exception)
                 {
-                    var outlookDataObject = new DragDropFrameworkData.OutlookDataObject(dataObject);
+                    var outlookDataObject = new Helpers.DragDropFrameworkData.OutlookDataObject(dataObject);
 
                     return outlookDataObject.GetFileNames();
                 }
@@ -771,7 +773,7 @@ namespace BrasaRio.Client.Components.Main
 
             if (dataObject != null)
             {
-                var outlookDataObject = new DragDropFrameworkData.OutlookDataObject(dataObject);
+                var outlookDataObject = new Helpers.DragDropFrameworkData.OutlookDataObject(dataObject);
                 var dataFormat        = outlookDataObject.GetData("FileContents");
 
                 if (dataFormat is MemoryStream[] result)

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Autofac;
@@ -370,7 +372,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
         {
             var tabs = GetChildren().ToList();
             var first = tabs.First() as IClose;
-            first?.TryClose();
+            first?.TryCloseAsync();
         }
     }
 
@@ -400,7 +402,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
             newTab.LeftBar.BrasaRioTab.SubscriptionsTreeCollapsed = activeTab.LeftBar.BrasaRioTab.SubscriptionsTreeCollapsed;
         }
 
-        ActivateItem(newTab);
+        ActivateItemAsync(newTab);
 
         // SingleTab is true only while exactly one tab is open.
         SingleTab = Items.Count == 1;
@@ -441,7 +443,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
         });
     }
 
-    protected override void ChangeActiveItem(IScreen newItem, bool closePrevious)
+    protected override async Task ChangeActiveItemAsync(IScreen newItem, bool closePrevious, CancellationToken cancellationToken)
     {
         if (newItem is TabAdapterViewModel newTab)
         {
@@ -467,7 +469,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                 }
             }
 
-            // Called before base.ChangeActiveItem, so ActiveTabId still refers to the tab being
+            // Called before base.ChangeActiveItemAsync, so ActiveTabId still refers to the tab being
             // left.
             historyHelper.ChangeTab(newTab.TabViewModel.TabId, ActiveTabId);
 
@@ -479,14 +481,14 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                     Action = TabAction.SelectionChanged,
                     BreadcrumbObject = newTab.TabViewModel.ListView.SearchView == null
                         ? newTab.TabViewModel.ListView.RootPath
-                        : new ObjectDescriptor { Path = newTab.TabViewModel.ListView.RootPath.Path + newTab.DisplayName }
+                        : new ObjectDescriptor { Path = new DavPath(newTab.TabViewModel.ListView.RootPath.Path + newTab.DisplayName) }
                 });
             }
         }
 
         // The base conductor switches the active item here; the notices below use the state after
         // the switch.
-        base.ChangeActiveItem(newItem, closePrevious);
+        await base.ChangeActiveItemAsync(newItem, closePrevious, cancellationToken);
 
         // This compares the new item with ActiveItem after the switch, so the messages are only
         // published when those two differ.
@@ -544,7 +546,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
             // longer lists the tab when the close runs.
             OpenedTabs.Remove(tabToOpen);
             uiPreferencesService.SaveTabs(OpenedTabs);
-            tabToClose.TryClose();
+            tabToClose.TryCloseAsync();
         }
     }
 
@@ -560,7 +562,7 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
                 OpenedTabs.Remove(removedTab);
                 (Items.Select(i => i as TabAdapterViewModel)
                     .FirstOrDefault(tab => tab?.TabViewModel.TabId == removedTab.TabId))
-                    ?.TryClose();
+                    ?.TryCloseAsync();
             }
 
             uiPreferencesService.SaveTabs(OpenedTabs);

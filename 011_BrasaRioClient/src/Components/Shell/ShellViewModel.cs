@@ -98,7 +98,7 @@ public class ShellViewModel : PropertyChangedBase
             // disconnect came first.
             if (e.IsConnected)
             {
-                if (monitorContentsType != OptionMonitorContentsType.NotMonitoring)
+                if (monitorContentsType != OptionMonitorContentsType.DoNotMonitor)
                 {
                     folderMonitoringTimer = monitoringHelper.RunFolderMonitoringTimer();
                 }
@@ -147,12 +147,12 @@ public class ShellViewModel : PropertyChangedBase
 
             if (currentMonitorContentsType != monitorContentsType)
             {
-                if (currentMonitorContentsType == OptionMonitorContentsType.NotMonitoring)
+                if (currentMonitorContentsType == OptionMonitorContentsType.DoNotMonitor)
                 {
                     folderMonitoringTimer = monitoringHelper.RunFolderMonitoringTimer();
                 }
 
-                if (monitorContentsType == OptionMonitorContentsType.NotMonitoring)
+                if (monitorContentsType == OptionMonitorContentsType.DoNotMonitor)
                 {
                     folderMonitoringTimer?.Dispose();
                 }
@@ -183,13 +183,13 @@ public class ShellViewModel : PropertyChangedBase
             Bootstrapper.StartUpArg = null;
         }
 
-        if (startUpType == OnStartUpType.LastUsed)
+        if (startUpType == OnStartUpType.OpenSpecificConnection)
         {
             messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.SilentConnect, ConnectionId = preferences.ConnectionId });
         }
-        else if (startUpType == OnStartUpType.Empty)
+        else if (startUpType == OnStartUpType.OpenLastConnection)
         {
-            // Despite the name, Empty also connects, using the service's last connection. Other
+            // OpenLastConnection connects, using the service's last connection. Other
             // start-up types publish nothing.
             Guid connectionId = await connectionService.GetLastConnection();
             messageHub.Publish(new ConnectionChangeRequested { Action = ConnectionAction.SilentConnect, ConnectionId = connectionId });

@@ -9,6 +9,7 @@ using BrasaRio.Client.Code;
 using BrasaRio.Client.Core.Concrete.Components.Tab;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Localizations.Properties.Client;
+using MenuItem = System.Windows.Controls.MenuItem;
 
 namespace BrasaRio.Client.Helpers.DragDropFramework
 {

@@ -353,7 +353,7 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
             // the enumeration.
             foreach (ListViewItemElement item in sourceContext.SelectedItems.ToList())
             {
-                if (item.Type == Services.Models.ObjectType.File)
+                if (item.Type == Services.Models.ObjectType.Document)
                     fileDescriptorList.Add(new FileDescriptor
                                            {
                                                Name = item.Name,
@@ -367,16 +367,16 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
                     // resumed on the calling thread while it waits.
                     foreach (Services.Models.ObjectDescriptor child in Task.Run(async () => { return await sourceContext.LoadFolderChildren(item); })
                                                                           .Result)
-                        if (child.Type == Services.Models.ObjectType.File)
+                        if (child.Type == Services.Models.ObjectType.Document)
                             fileDescriptorList.Add(new FileDescriptor
                                                    {
-                                                       Name = child.Path.Substring(child.Path.IndexOf(item.Name, StringComparison.Ordinal)), StreamContents = async () => { return await sourceContext.LoadFile(child); }
+                                                       Name = child.Path.Substring(child.Path.ToString().IndexOf(item.Name, StringComparison.Ordinal)), StreamContents = async () => { return await sourceContext.LoadFile(child); }
                                                    });
 
                         else
                             fileDescriptorList.Add(new FileDescriptor
                                                    {
-                                                       Name = child.Path.Substring(child.Path.IndexOf(item.Name, StringComparison.Ordinal)), IsFolder = true, StreamContents = async () => { return await Task.FromResult(Stream.Null); }
+                                                       Name = child.Path.Substring(child.Path.ToString().IndexOf(item.Name, StringComparison.Ordinal)), IsFolder = true, StreamContents = async () => { return await Task.FromResult(Stream.Null); }
                                                    });
                 }
             }

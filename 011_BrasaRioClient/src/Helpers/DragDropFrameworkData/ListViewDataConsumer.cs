@@ -100,7 +100,7 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
                             
                             // Trash is detected by path only. The drop has to land on an item
                             // inside a "/Trash/" path for the selected items to be trashed.
-                            if (descriptor !=null && descriptor.Path.Contains("/Trash/"))
+                            if (descriptor !=null && descriptor.Path.ToString().Contains("/Trash/"))
                                 workSpace?.MoveToTrash.Execute(dragViewModel?.SelectedItems);
                         }
 

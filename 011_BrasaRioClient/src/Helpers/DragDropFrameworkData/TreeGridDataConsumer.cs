@@ -258,12 +258,10 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
 
             switch(treeItem.Type)
             {
-                case ObjectType.Root:
+                case ObjectType.RootFolder:
+                case ObjectType.ContentsFolder:
+                case ObjectType.HomeFolder:
                 case ObjectType.Folder:
-                case ObjectType.Dossier:
-                case ObjectType.Project:
-                case ObjectType.HistoricFolder:
-                case ObjectType.Review:
                     DropExternalFilesToFolderOrExpand(bDrop, false, viewModel, fileNames.ToList(), treeItem,
                             fileStreams != null ? fileStreams.ToList() : null);
                     break;
@@ -347,7 +345,7 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
             // A pending DoubleClicked skips the menu once, and it is always reset at the end.
             if (bDrop && !dataContext.DoubleClicked)
             {
-                ObjectDescriptor targetFolder = (element?.Type == ObjectType.Document ? element.Parent : element) ?? (dataContext.IsArchive ? dataContext.RootPath : dataContext.ShownRootPath);
+                ObjectDescriptor targetFolder = (element?.Type == ObjectType.Document ? element.Parent : element) ?? dataContext.RootPath;
                 if (IsParentOf(sourceContextSelectedItems, targetFolder.Path.ToString()))
                 {
                     e.Effects = DragDropEffects.None;
@@ -511,7 +509,7 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
             ListViewItemElement? element = (dropTarget.DataContext as ListViewItemElement);
             foreach (var item in sourceContextSelectedItems)
             {
-                if (element != null && element.Path.Contains(item.Path))
+                if (element != null && element.Path.ToString().Contains(item.Path.ToString()))
                 {
                     return true;
                 }

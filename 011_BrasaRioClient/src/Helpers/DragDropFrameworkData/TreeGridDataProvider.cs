@@ -145,7 +145,7 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
                         {
                             new ListViewItemElement()
                             {
-                                Name = (dataGridRow.DataContext as Models.Tags.IconPickListValue)?.Title?.ToString() ?? (dataGridRow.DataContext as Models.Tags.ObjectTagValue)?.Name,                                
+                                Name = (dataGridRow.DataContext as Core.Models.Tags.IconPickListValue)?.Title?.ToString() ?? (dataGridRow.DataContext as Core.Models.Tags.ObjectTagValue)?.Name,                                
                             }
                         };
                     }

@@ -15,6 +15,7 @@ using BrasaRio.Client.Core.Models;
 using BrasaRio.Client.Helpers.DragDropFramework;
 using BrasaRio.Localizations.Properties.Client;
 using Newtonsoft.Json;
+using MenuItem = System.Windows.Controls.MenuItem;
 
 namespace BrasaRio.Client.Helpers.DragDropFrameworkData
 {

@@ -95,7 +95,7 @@ public class TreeViewDataConsumer<TContainer, TObject> : DataConsumerBase
                     {
                         // Trash is detected by a case-sensitive "/Trash/" segment in the target
                         // node's path. That check takes precedence over the Favourites tree.
-                        if (listViewItem.Path.Contains("/Trash/"))
+                        if (listViewItem.Path.ToString().Contains("/Trash/"))
                         {
                             context?.MoveToTrash.Execute(dragData?.SelectedItems);                           
                         }
