@@ -523,7 +523,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         }
 
         /// <summary>
-        /// Syncs the monitor flags with preferences.OptionMonitorContents. Only ChangesNewFiles
+        /// Syncs the monitor flags with preferences.OptionMonitorContents. Only ChangesAndNewFiles
         /// turns on the exclude list and sets its title.
         /// </summary>
         private void ChangedType()

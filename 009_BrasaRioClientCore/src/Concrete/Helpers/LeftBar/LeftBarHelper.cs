@@ -347,7 +347,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             // checked separately afterwards.
             if (preferences.OptionMonitorContents != monitorPreference)
             {
-                // The old mode is captured before overwriting, because leaving MonitorNone needs a
+                // The old mode is captured before overwriting, because leaving DoNotMonitor needs a
                 // fresh checked-out load to get checksum columns.
                 var wasMonitorNone = monitorPreference == OptionMonitorContentsType.DoNotMonitor;
                 monitorPreference = preferences.OptionMonitorContents;
@@ -358,8 +358,8 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                         ClearAwaitingAddCollection();
                         break;
                     case OptionMonitorContentsType.ChangesToCheckedOutFilesOnly:
-                        // Moving from MonitorAll to MonitorCheckedOut drops the awaiting-add list,
-                        // since new files are then not tracked.
+                        // Moving from ChangesAndNewFiles to ChangesToCheckedOutFilesOnly drops the
+                        // awaiting-add list, since new files are then not tracked.
                         if (wasMonitorNone) await LoadCheckedOutFromServer();
                         else ClearAwaitingAddCollection();
                         break;
@@ -836,7 +836,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
         private async Task LoadAwaitingAddDocumentsFromServer()
         {
             if (!context.IsConnected) return;
-            // Awaiting-add documents exist only in MonitorAll mode; in other modes the current
+            // Awaiting-add documents exist only in ChangesAndNewFiles mode; in other modes the current
             // list is left unchanged.
             if (monitorPreference == OptionMonitorContentsType.ChangesAndNewFiles)
             {
