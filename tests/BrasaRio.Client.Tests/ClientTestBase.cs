@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autofac;
+using Autofac.Core;
+using Autofac.Core.Registration;
+using Autofac.Core.Resolving.Pipeline;
+using BrasaRio.Client.Modules;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BrasaRio.Client.Tests
+{
+	/// <summary>
+	/// The container as the Bootstrapper builds it (the three modules and the logger), in a user data
+	/// folder of its own. Components whose classes name WPF types cannot load where WPF is missing
+	/// (Mono): they are left out and listed.
+	/// </summary>
+	public abstract class ClientTestBase : IDisposable
+	{
+		protected readonly string Dir = Path.Combine(Path.GetTempPath(), "brasario-client-" + Guid.NewGuid().ToString("N"));
+		protected readonly IContainer Container;
+		protected readonly HashSet<Type> LeftOut = new HashSet<Type>();
+
+		protected ClientTestBase()
+		{
+			// The application data folder (FileSystemHelper.ApplicationDataFolder, the saved connections) under Mono.
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
+			var builder = new ContainerBuilder();
+			builder.RegisterInstance<Serilog.ILogger>(Serilog.Core.Logger.None);
+			builder.RegisterModule(new WithoutUnloadable(new ServicesModule(), LeftOut));
+			builder.RegisterModule(new WithoutUnloadable(new CoreModule(), LeftOut));
+			builder.RegisterModule(new WithoutUnloadable(new ClientModule(), LeftOut));
+			Container = builder.Build();
+		}
+
+		protected T Get<T>() => Container.Resolve<T>();
+
+		public void Dispose()
+		{
+			Container.Dispose();
+			try
+			{
+				Directory.Delete(Dir, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		/// <summary>Registers a module's components except those whose class, or a constructor parameter's, cannot load.</summary>
+		private sealed class WithoutUnloadable : IModule
+		{
+			private readonly IModule module;
+			private readonly HashSet<Type> leftOut;
+
+			public WithoutUnloadable(IModule module, HashSet<Type> leftOut)
+			{
+				this.module = module;
+				this.leftOut = leftOut;
+			}
+
+			public void Configure(IComponentRegistryBuilder registry) => module.Configure(new Filter(registry, leftOut));
+		}
+
+		private sealed class Filter : IComponentRegistryBuilder
+		{
+			private readonly IComponentRegistryBuilder inner;
+			private readonly HashSet<Type> leftOut;
+
+			public Filter(IComponentRegistryBuilder inner, HashSet<Type> leftOut)
+			{
+				this.inner = inner;
+				this.leftOut = leftOut;
+			}
+
+			private bool Loads(IComponentRegistration registration)
+			{
+				var type = registration.Activator.LimitType;
+				try
+				{
+					// What the container does with each type when it is built.
+					foreach (var t in type.GetConstructors().SelectMany(c => c.GetParameters()).Select(p => p.ParameterType).Append(type))
+						t.IsAssignableFrom(typeof(object));
+					return true;
+				}
+				catch (Exception e) when (e is TypeLoadException || e is FileNotFoundException)
+				{
+					leftOut.UnionWith(registration.Services.OfType<TypedService>().Select(s => s.ServiceType));
+					return false;
+				}
+			}
+
+			public void Register(IComponentRegistration registration)
+			{
+				if (Loads(registration))
+					inner.Register(registration);
+			}
+
+			public void Register(IComponentRegistration registration, bool preserveDefaults)
+			{
+				if (Loads(registration))
+					inner.Register(registration, preserveDefaults);
+			}
+
+			public IDictionary<string, object> Properties => inner.Properties;
+			public IComponentRegistry Build() => inner.Build();
+			public bool IsRegistered(Service service) => inner.IsRegistered(service);
+			public void AddRegistrationSource(IRegistrationSource source) => inner.AddRegistrationSource(source);
+			public void AddServiceMiddlewareSource(IServiceMiddlewareSource source) => inner.AddServiceMiddlewareSource(source);
+			public void RegisterServiceMiddleware(Service service, IResolveMiddleware middleware, MiddlewareInsertionMode insertionMode) => inner.RegisterServiceMiddleware(service, middleware, insertionMode);
+			public event EventHandler<ComponentRegisteredEventArgs> Registered { add => inner.Registered += value; remove => inner.Registered -= value; }
+			public event EventHandler<RegistrationSourceAddedEventArgs> RegistrationSourceAdded { add => inner.RegistrationSourceAdded += value; remove => inner.RegistrationSourceAdded -= value; }
+			public void Dispose() => inner.Dispose();
+			public System.Threading.Tasks.ValueTask DisposeAsync() => inner.DisposeAsync();
+		}
+	}
+}
