@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Caching;
 using Autofac;
 using Autofac.Core;
 using Autofac.Core.Registration;
@@ -28,6 +29,8 @@ namespace BrasaRio.Client.Tests
 		{
 			// The application data folder (FileSystemHelper.ApplicationDataFolder, the saved connections) under Mono.
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
+			foreach (var key in MemoryCache.Default.Select(e => e.Key).ToList())
+				MemoryCache.Default.Remove(key);
 			var builder = new ContainerBuilder();
 			builder.RegisterInstance<Serilog.ILogger>(Serilog.Core.Logger.None);
 			builder.RegisterModule(new WithoutUnloadable(new ServicesModule(), LeftOut));
