@@ -1,4 +1,7 @@
 using System;
+using System.Windows.Controls;
+using BrasaRio.Client.Helpers.DragDropFramework;
+using BrasaRio.Client.Helpers.DragDropFrameworkData;
 using BrasaRio.Client.Core.Annotations;
 
 namespace BrasaRio.Client.Dialogs;
@@ -17,6 +20,9 @@ public partial class TemplateManagerView
         InitializeComponent();
         // Set after InitializeComponent so a resize grip is always shown, whatever the XAML says.
         ResizeMode = System.Windows.ResizeMode.CanResizeWithGrip;
+        // A template item dropped on another is copied into it.
+        DragDropHelper.AddDataProvider(TemplateTree, new TreeViewIDataProvider<TreeView, TreeViewItem>("TemplateTreeItem"));
+        DragDropHelper.AddDataConsumer(TemplateTree, new TreeViewDataConsumer<TreeView, TreeViewItem>(new[] { "TemplateTreeItem" }));
     }
 
     private void TemplateManagerView_OnSourceInitialized(object sender, EventArgs e)

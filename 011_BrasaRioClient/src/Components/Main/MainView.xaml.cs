@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using BrasaRio.Client.Helpers.DragDropFramework;
+using BrasaRio.Client.Helpers.DragDropFrameworkData;
 
 namespace BrasaRio.Client.Components.Main
 {
@@ -12,6 +14,10 @@ namespace BrasaRio.Client.Components.Main
         public MainView()
         {
             InitializeComponent();
+            // A tab's header drags it to another place; list rows dropped on a tab offer a move or copy into its folder.
+            DragDropHelper.AddDataProvider(Items, new TabControlDataProvider<TabControl, TabItem>("TabItemObject"));
+            DragDropHelper.AddDataConsumer(Items, new TabControlDataConsumer<TabControl, TabItem>(new[] { "TabItemObject" }));
+            DragDropHelper.AddDataConsumer(Items, new TreeGridItemToTabItem<DataGrid, DataGridRow>(new[] { "PersistentObject" }));
         }
     }
 }

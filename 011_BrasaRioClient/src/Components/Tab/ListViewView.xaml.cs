@@ -4,6 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using BrasaRio.Client.Helpers;
+using BrasaRio.Client.Helpers.DragDropFramework;
+using BrasaRio.Client.Helpers.DragDropFrameworkData;
 
 namespace BrasaRio.Client.Components.Tab
 {
@@ -12,6 +14,9 @@ namespace BrasaRio.Client.Components.Tab
         public ListViewView()
         {
             InitializeComponent();
+            // Rows drag out under "PersistentObject"; rows of any list and files from Explorer drop in.
+            DragDropHelper.AddDataProvider(treeGrid, new TreeGridDataProvider<DataGrid, DataGridRow>("PersistentObject"));
+            DragDropHelper.AddDataConsumer(treeGrid, new TreeGridDataConsumer<DataGrid, DataGridRow>(new[] { "PersistentObject", DataFormats.FileDrop }));
         }
 
         /// <summary>

@@ -20,6 +20,15 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
         public override DataProviderActions DataProviderActions => DataProviderActions.QueryContinueDrag | DataProviderActions.GiveFeedback;
 
         /// <summary>
+        /// Only a tab of this TabControl, not one of a TabControl shown inside it.
+        /// </summary>
+        public override bool IsSupportedContainerAndObject(bool initFlag, object dragSourceContainer, object dragSourceObject, object dragOriginalSourceObject)
+        {
+            return base.IsSupportedContainerAndObject(initFlag, dragSourceContainer, dragSourceObject, dragOriginalSourceObject)
+                && ItemsControl.ItemsControlFromItemContainer(dragSourceObject as TabItem) == dragSourceContainer;
+        }
+
+        /// <summary>
         /// The consumer has already moved the tab in its list.
         /// </summary>
         public override void Unparent()

@@ -115,21 +115,21 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
 
                             // Each open tab's Index is rewritten to its new list position before
                             // saving. Tabs without a match in OpenedTabs keep their Index.
-                            if (dropTarget.DataContext is MainAdapterViewModel mainData)
+                            if (dropTarget.DataContext is MainViewModel main)
                             {
                                 for (int i = 0; i < sourceList.Count; i++)
                                 {
                                     var item = sourceList[i];
                                     if (item is TabAdapterViewModel tabItem)
                                     {
-                                        var tab = mainData.Main.OpenedTabs.FirstOrDefault(t => t.TabId == tabItem.TabViewModel.TabId);
+                                        var tab = main.OpenedTabs.FirstOrDefault(t => t.TabId == tabItem.TabViewModel.TabId);
                                         if (tab != null)
                                         {
                                             tab.Index = i;
                                         }
                                     }
                                 }
-                                mainData.Main.SaveTabs();
+                                main.SaveTabs();
                             }
                         }
                     }

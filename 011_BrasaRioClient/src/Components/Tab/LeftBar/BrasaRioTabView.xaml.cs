@@ -1,5 +1,7 @@
 using System.Windows.Controls;
 using System.Windows.Input;
+using BrasaRio.Client.Helpers.DragDropFramework;
+using BrasaRio.Client.Helpers.DragDropFrameworkData;
 
 namespace BrasaRio.Client.Components.Tab.LeftBar
 {
@@ -8,6 +10,10 @@ namespace BrasaRio.Client.Components.Tab.LeftBar
 		public BrasaRioTabView()
 		{
 			InitializeComponent();
+			// List rows dropped on Trash go to the trash, dropped on the favourites become favourites.
+			var consumer = new ListViewDataConsumer<ListView, ListViewItem>(new[] { "PersistentObject" });
+			DragDropHelper.AddDataConsumer(RootFolders, consumer);
+			DragDropHelper.AddDataConsumer(Favourites, consumer);
 		}
 
 		private void Scroller_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
