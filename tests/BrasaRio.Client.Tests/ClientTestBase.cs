@@ -24,6 +24,8 @@ namespace BrasaRio.Client.Tests
 		protected readonly string Dir = Path.Combine(Path.GetTempPath(), "brasario-client-" + Guid.NewGuid().ToString("N"));
 		protected readonly IContainer Container;
 		protected readonly HashSet<Type> LeftOut = new HashSet<Type>();
+		/// <summary>What the left-out components' constructors ask for (where their signatures load).</summary>
+		protected readonly HashSet<Type> LeftOutNeeds = new HashSet<Type>();
 
 		protected ClientTestBase()
 		{
@@ -33,9 +35,9 @@ namespace BrasaRio.Client.Tests
 				MemoryCache.Default.Remove(key);
 			var builder = new ContainerBuilder();
 			builder.RegisterInstance<Serilog.ILogger>(Serilog.Core.Logger.None);
-			builder.RegisterModule(new WithoutUnloadable(new ServicesModule(), LeftOut));
-			builder.RegisterModule(new WithoutUnloadable(new CoreModule(), LeftOut));
-			builder.RegisterModule(new WithoutUnloadable(new ClientModule(), LeftOut));
+			builder.RegisterModule(new WithoutUnloadable(new ServicesModule(), this));
+			builder.RegisterModule(new WithoutUnloadable(new CoreModule(), this));
+			builder.RegisterModule(new WithoutUnloadable(new ClientModule(), this));
 			Container = builder.Build();
 		}
 
@@ -57,41 +59,44 @@ namespace BrasaRio.Client.Tests
 		private sealed class WithoutUnloadable : IModule
 		{
 			private readonly IModule module;
-			private readonly HashSet<Type> leftOut;
+			private readonly ClientTestBase test;
 
-			public WithoutUnloadable(IModule module, HashSet<Type> leftOut)
+			public WithoutUnloadable(IModule module, ClientTestBase test)
 			{
 				this.module = module;
-				this.leftOut = leftOut;
+				this.test = test;
 			}
 
-			public void Configure(IComponentRegistryBuilder registry) => module.Configure(new Filter(registry, leftOut));
+			public void Configure(IComponentRegistryBuilder registry) => module.Configure(new Filter(registry, test));
 		}
 
 		private sealed class Filter : IComponentRegistryBuilder
 		{
 			private readonly IComponentRegistryBuilder inner;
-			private readonly HashSet<Type> leftOut;
+			private readonly ClientTestBase test;
 
-			public Filter(IComponentRegistryBuilder inner, HashSet<Type> leftOut)
+			public Filter(IComponentRegistryBuilder inner, ClientTestBase test)
 			{
 				this.inner = inner;
-				this.leftOut = leftOut;
+				this.test = test;
 			}
 
 			private bool Loads(IComponentRegistration registration)
 			{
 				var type = registration.Activator.LimitType;
+				var needs = new List<Type>();
 				try
 				{
 					// What the container does with each type when it is built.
-					foreach (var t in type.GetConstructors().SelectMany(c => c.GetParameters()).Select(p => p.ParameterType).Append(type))
+					needs.AddRange(type.GetConstructors().SelectMany(c => c.GetParameters()).Select(p => p.ParameterType));
+					foreach (var t in needs.Append(type))
 						t.IsAssignableFrom(typeof(object));
 					return true;
 				}
 				catch (Exception e) when (e is TypeLoadException || e is FileNotFoundException)
 				{
-					leftOut.UnionWith(registration.Services.OfType<TypedService>().Select(s => s.ServiceType));
+					test.LeftOut.UnionWith(registration.Services.OfType<TypedService>().Select(s => s.ServiceType));
+					test.LeftOutNeeds.UnionWith(needs);
 					return false;
 				}
 			}

@@ -41,6 +41,7 @@ namespace BrasaRio.Client.Tests
 				}
 			}
 
+			unregistered.AddRange(LeftOutNeeds.Where(t => !Container.IsRegistered(t) && !LeftOut.Contains(t)).Select(t => "a left-out component needs " + t.Name));
 			Assert.Empty(unregistered.Distinct());
 			// Only what names WPF types is left out here.
 			Assert.Equal(new[] { "ColorsHelper", "IPluginManager", "MainAdapterViewModel", "PluginApi", "PluginExpanderViewModel", "ShellViewModel" },
