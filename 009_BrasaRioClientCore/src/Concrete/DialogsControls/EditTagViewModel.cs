@@ -1121,7 +1121,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
     }
 
     /// <summary>
-    /// Rows are compared by position. Reordering the rows, or changing a title, selectability or
+    /// Rows are compared by position. Reordering the rows, or changing a value, selectability or
     /// icon, counts as a change. A different row count returns early, before indexing.
     /// </summary>
     private bool ValuesChanged()
@@ -1139,7 +1139,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
           var plValue = PickListValues[i];
           var updatePlValue = values[i];
 
-          if (plValue.Title != updatePlValue.Value || plValue.IsSelectable != updatePlValue.Allow || plValue.Icon != updatePlValue.Icon)
+          if (plValue.Value != updatePlValue.Value || plValue.IsSelectable != updatePlValue.Allow || plValue.Icon != updatePlValue.Icon)
           {
             return true;
           }
