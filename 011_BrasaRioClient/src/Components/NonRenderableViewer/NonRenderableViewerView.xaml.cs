@@ -17,7 +17,7 @@ namespace BrasaRio.Client.Components.NonRenderableViewer
         }
 
         /// <summary>
-        /// Tag is bound to ErrorType with NotifyOnTargetUpdated, so this runs every time the value
+        /// Tag is bound to RenderErrorType with NotifyOnTargetUpdated, so this runs every time the value
         /// changes. Values not listed keep the previous texts and icon colour.
         /// </summary>
         private void NonRenderableViewerView_OnTargetUpdated(object sender, DataTransferEventArgs e)
