@@ -82,7 +82,7 @@ namespace BrasaRio.Utils
 
 			// Splits on '/' only, so a backslash stays inside a segment and, being an invalid file
 			// name character on Windows, makes the path fail.
-			var subpaths = path.Split(Path.AltDirectorySeparatorChar);
+			var subpaths = path.Split('/');
 
 			foreach (var subpath in subpaths)
 			{
