@@ -20,7 +20,8 @@ namespace BrasaRio.Client.Core.Tests
 		{
 			await Connect();
 			var dialog = Get<UsersAndGroupsViewModel>();
-			await WaitFor(() => dialog.Groups.Any(g => g.Children.Any(u => u.Name == "admin")));
+			// "New user" is enabled (IsAddUserEnabled) once the first group's details have loaded into the group editor.
+			await WaitFor(() => dialog.Groups.Any(g => g.Children.Any(u => u.Name == "admin")) && dialog.IsAddUserEnabled);
 
 			dialog.AddUser.Execute(null);
 			var editor = dialog.EditUserControl;
@@ -50,6 +51,7 @@ namespace BrasaRio.Client.Core.Tests
 				+ "<sql autorun=\"no\">SELECT name, size FROM documents WHERE size >= @{min} AND path LIKE '/Contents/%' ORDER BY name</sql>"
 				+ "<parameters><parameter id=\"min\" prompt=\"Smallest size\" default=\"5\"/></parameters></dmReport>");
 			await Connect();
+			await WaitFor(() => Synced("/BrasaRioConfig/Reports/Big files.dmReport.xml"));
 			var report = (await Get<IReportsService>().List()).Single();
 			var dialog = Get<ReportViewModel>(new NamedParameter("parameters", new ReportDialogParameters { Report = report }));
 			await WaitFor(() => dialog.OpenParameters.CanExecute(null));

@@ -106,6 +106,19 @@ namespace BrasaRio.Client.Core.Tests
 
 		protected string Local(string serverPath) => Get<IFileSystemHelper>().LocalName(D(serverPath));
 
+		/// <summary>Whether the sync that Connect runs in the background has written the whole local copy of a server file.</summary>
+		protected bool Synced(string serverPath)
+		{
+			try
+			{
+				return File.ReadAllText(Local(serverPath)) == File.ReadAllText(Server.Store.ContentFile(Server.Store.Get(serverPath), null));
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+		}
+
 		public void Dispose()
 		{
 			container.Dispose();

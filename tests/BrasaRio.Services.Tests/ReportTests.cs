@@ -22,7 +22,7 @@ namespace BrasaRio.Services.Tests
 			Seed("/BrasaRioConfig/Reports/Broken.dmReport.xml", "<dmReport><sql>SELECT nothing FROM nowhere</sql></dmReport>");
 			await Connect();
 			var reports = Get<IReportsService>();
-			await WaitFor(() => File.Exists(Local("/BrasaRioConfig/Reports/Broken.dmReport.xml")));
+			await WaitFor(() => Synced("/BrasaRioConfig/Reports/Big files.dmReport.xml") && Synced("/BrasaRioConfig/Reports/Broken.dmReport.xml"));
 			Assert.Equal(new[] { "Big files", "Broken" }, (await reports.List()).Select(r => r.Name));
 			var report = await reports.Load("/BrasaRioConfig/Reports/Big files.dmReport.xml");
 			Assert.Equal("Files at least this big", report.Description);
