@@ -38,6 +38,7 @@ namespace BrasaRio.Services.Tests
 			builder.RegisterModule<ServicesModule>();
 			builder.RegisterInstance(Serilog.Core.Logger.None).As<ILogger>();
 			builder.RegisterType<MetadataHelper>().As<IMetadataHelper>();
+			Register(builder);
 			container = builder.Build();
 			Seed("/BrasaRioConfig/MetaTags/_Test.xml", MetaTags);
 		}
@@ -68,12 +69,17 @@ namespace BrasaRio.Services.Tests
 
 		protected static string FileSystemHelperRoot => FileSystemHelper.Root;
 
-		protected T Get<T>() => container.Resolve<T>();
+		/// <summary>What a test project registers beside the services (the client core's view models and doubles).</summary>
+		protected virtual void Register(ContainerBuilder builder)
+		{
+		}
+
+		protected T Get<T>(params Autofac.Core.Parameter[] parameters) => container.Resolve<T>(parameters);
 
 		/// <summary>Waits for the background sync that Connect starts.</summary>
-		protected static async Task WaitFor(Func<bool> done)
+		protected static async Task WaitFor(Func<bool> done, int tries = 100)
 		{
-			for (int i = 0; i < 100 && !done(); i++)
+			for (int i = 0; i < tries && !done(); i++)
 			{
 				await Task.Delay(50);
 			}
