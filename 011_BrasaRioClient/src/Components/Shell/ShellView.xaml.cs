@@ -36,6 +36,16 @@ public partial class ShellView
         HwndSource.FromHwnd(helper.Handle)?.AddHook(WindowProc);
     }
 
+    private void ShellView_OnActivated(object sender, EventArgs e)
+    {
+        // The first activation runs the start-up (preferences, link, drive, connection); each one
+        // applies the theme.
+        if (DataContext is ShellViewModel shell)
+        {
+            shell.Activated = true;
+        }
+    }
+
     private IntPtr WindowProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
     {
         switch (msg)
