@@ -53,6 +53,8 @@ public class ShellViewModel : PropertyChangedBase
                     // only on the first activation. The splash screen is closed only after this.
                     Started().GetAwaiter().GetResult();
                     messageHub.Publish(new CommonChangeRequest { Action = CommonAction.SplashScreenDone });
+                    // Once per run: CommandHelper checks AutoUpdateLink (an empty one turns the check off).
+                    messageHub.Publish(new CommonChangeRequest { Action = CommonAction.CheckAvailableUpdates });
                 }
             }
         }
