@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Caching;
 using Autofac;
+using Autofac.Builder;
 using Autofac.Core;
 using Autofac.Core.Registration;
 using Autofac.Core.Resolving.Pipeline;
@@ -17,7 +18,8 @@ namespace BrasaRio.Client.Tests
 	/// <summary>
 	/// The container as the Bootstrapper builds it (the three modules and the logger), in a user data
 	/// folder of its own. Components whose classes name WPF types cannot load where WPF is missing
-	/// (Mono): they are left out and listed.
+	/// (Mono): they are left out and listed. What the container creates when built (AutoActivate) is
+	/// not created here: the idle detector listens to WPF's input.
 	/// </summary>
 	public abstract class ClientTestBase : IDisposable
 	{
@@ -38,7 +40,7 @@ namespace BrasaRio.Client.Tests
 			builder.RegisterModule(new WithoutUnloadable(new ServicesModule(), this));
 			builder.RegisterModule(new WithoutUnloadable(new CoreModule(), this));
 			builder.RegisterModule(new WithoutUnloadable(new ClientModule(), this));
-			Container = builder.Build();
+			Container = builder.Build(ContainerBuildOptions.IgnoreStartableComponents);
 		}
 
 		protected T Get<T>() => Container.Resolve<T>();

@@ -63,6 +63,14 @@ namespace BrasaRio.Client.Tests
 		}
 
 		[Fact]
+		public void TheIdleDetectorIsCreatedWhenTheProgramBuildsItsContainer()
+		{
+			// Autofac's service of the components it creates on Build (AutoActivate).
+			var createdAtBuild = Container.ComponentRegistry.Registrations.Where(r => r.Services.Any(s => s.Description == "AutoActivate")).Select(r => r.Activator.LimitType);
+			Assert.Equal(new[] { typeof(IdleDetectorHelper) }, createdAtBuild);
+		}
+
+		[Fact]
 		public void TheServicesAndTheHelpersWithoutWpfResolve()
 		{
 			Get<IFoldersService>();

@@ -46,7 +46,8 @@ namespace BrasaRio.Client.Modules
             builder.RegisterType<FileSystemWatcher>().SingleInstance();
             builder.RegisterType<MonitoringHelper>().SingleInstance();
             builder.RegisterType<RegexFilterHelper>().As<IRegexFilterHelper>();
-            builder.RegisterType<IdleDetectorHelper>().SingleInstance();
+            // Created when the container is built, so the idle re-prompt listens from the start.
+            builder.RegisterType<IdleDetectorHelper>().SingleInstance().AutoActivate();
             builder.RegisterType<LeftBarHelper>().SingleInstance();
             // One shared helper instance holds the single-instance state that the bootstrapper
             // checks at startup.
