@@ -5,9 +5,9 @@ namespace BrasaRio.WebDavClient.Models
 {
     /// <summary>
     /// An absolute server path, kept as given. Folders end in "/". Two paths are equal when their
-    /// values are equal, ordinally.
+    /// values are equal, ordinally, and they sort ordinally on their values.
     /// </summary>
-    public class DavPath : IEquatable<DavPath>
+    public class DavPath : IEquatable<DavPath>, IComparable<DavPath>, IComparable
     {
         private const string Root = "/";
         private readonly string path;
@@ -47,6 +47,10 @@ namespace BrasaRio.WebDavClient.Models
         public override bool Equals(object obj) => Equals(obj as DavPath);
 
         public override int GetHashCode() => path == null ? 0 : StringComparer.Ordinal.GetHashCode(path);
+
+        public int CompareTo(DavPath other) => ReferenceEquals(other, null) ? 1 : string.CompareOrdinal(path, other.path);
+
+        int IComparable.CompareTo(object obj) => CompareTo(obj as DavPath);
 
         public static bool operator ==(DavPath left, DavPath right) => ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
 
