@@ -1,7 +1,12 @@
+using System;
+using System.AddIn.Hosting;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BrasaRio.Pipeline.HostViews;
 using BrasaRio.Services.Abstracts;
+using BrasaRioServer;
 using Xunit;
 
 namespace BrasaRio.Services.Tests
@@ -21,6 +26,28 @@ namespace BrasaRio.Services.Tests
 			Assert.True(await Get<IClientService>().CheckIfConnected());
 			await Get<IClientService>().Disconnect();
 			Assert.False(context.IsConnected);
+		}
+
+		[Fact]
+		public async Task APluginFolderWithASubfolderSyncsWholeAndTheAddInStoreFindsIt()
+		{
+			// What the extensions manager of another client uploaded: a plug-in and its satellite folder.
+			const string plugins = "/BrasaRioConfig/Client Extensions/Windows/";
+			var pipeline = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pipeline");
+			foreach (var file in new[] { "BrasaRio.Plugin.UnpackEmail.dll", "de/MsgReader.resources.dll" })
+			{
+				Server.Store.EnsureFolder(Store.Parent(plugins + "UnpackEmail/" + file), "admin");
+				Server.Store.WriteContent(Server.Store.Add(plugins + "UnpackEmail/" + file, false, "admin"), File.ReadAllBytes(Path.Combine(pipeline, "AddIns", "UnpackEmail", file)));
+			}
+
+			await Connect();
+			await WaitFor(() => Synced(plugins + "UnpackEmail/de/MsgReader.resources.dll") && Synced(plugins + "UnpackEmail/BrasaRio.Plugin.UnpackEmail.dll"));
+			// As the client's PluginManager finds them.
+			var local = Local(plugins);
+			AddInStore.Update(pipeline);
+			AddInStore.UpdateAddIns(local);
+			var found = AddInStore.FindAddIns(typeof(IPluginHostView), pipeline, local).Where(t => new Uri(t.AssemblyName.CodeBase).LocalPath.StartsWith(Path.GetFullPath(local)));
+			Assert.Equal("Unpack mail plugin", Assert.Single(found).Name);
 		}
 
 		[Fact]

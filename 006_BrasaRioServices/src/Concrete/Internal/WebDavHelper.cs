@@ -326,9 +326,9 @@ namespace BrasaRio.Services.Concrete.Internal
             // unlisted items are removed.
             string localFolderName = fileSystemHelper.LocalName(folder);
             bool exists = fileSystemHelper.CheckFolder(localFolderName);
-            // Depth.Children asks for this collection and its direct children only. Subfolders are
-            // created locally but not filled.
-            PropertyFindResult properties = await Client.PropertyFind(folder.Path, Depth.Children, new List<PropertyToFind>
+            // Depth.Infinity lists the whole tree under this collection, so subfolders are created
+            // and filled too.
+            PropertyFindResult properties = await Client.PropertyFind(folder.Path, Depth.Infinity, new List<PropertyToFind>
             {
                 PropertiesToFind.LastModified
             });
