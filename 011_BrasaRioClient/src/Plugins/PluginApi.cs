@@ -625,10 +625,10 @@ namespace BrasaRio.Client.Plugins
                 result.Success = versionResult.ChangedObjects.Any();
 
                 // With no temp folder the files land in the local working copy, so local paths are
-                // returned. With a temp folder the repository paths are returned instead.
+                // returned. With a temp folder the paths of the files written into it are returned.
                 result.FilesPaths = string.IsNullOrEmpty(tempFolder) 
                     ? versionResult.ChangedObjects.Select(x => fileSystemHelper.LocalName(x)).ToList()
-                    : versionResult.ChangedObjects.Select(x => x.Path.ToString()).ToList();
+                    : versionResult.ChangedObjects.Select(x => Path.Combine(tempFolder, Path.GetFileName(fileSystemHelper.LocalName(x)))).ToList();
 
                 // Finalize runs only on success. When Download throws, the log path stays unset.
                 operationHelper.FinalizeOperation();
