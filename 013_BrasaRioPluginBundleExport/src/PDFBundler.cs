@@ -248,8 +248,9 @@ namespace BrasaRio.Plugin.BundleExport
                 status.PageNumber = index + i + 1;
                 PublishProgress(status);
                                                           
-                pdfBatesNumbering.DrawBatesNumberPerPage(
-                    outputDocument.Pages[documentPagesCount + i], parameters, pageNumber, documentPagesCount + i + 1, partitionBundleNumber);
+                if (parameters != null)
+                    pdfBatesNumbering.DrawBatesNumberPerPage(
+                        outputDocument.Pages[documentPagesCount + i], parameters, pageNumber, documentPagesCount + i + 1, partitionBundleNumber);
             }
 
             outputStream.Position = 0;

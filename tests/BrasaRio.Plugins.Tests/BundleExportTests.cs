@@ -53,6 +53,19 @@ namespace BrasaRio.Plugins.Tests
 		}
 
 		[Fact]
+		public void With_numbering_off_the_bundle_is_made_without_bates_numbers()
+		{
+			var folder = PluginHost.TempFolder();
+			var output = Path.Combine(folder, "bundle.pdf");
+
+			// The panel passes no numbering parameters while "Apply numbering" is unchecked.
+			var summary = new PDFBundler().Bundle(new BundleParameters { Files = Documents(folder, 2), BatesNumbering = null, BundleMaxSize = 1L << 30, OutputFileName = output });
+
+			Assert.True(summary.Success, summary.ErrorMessage);
+			Assert.Equal(1 + 2, PageCount(output));
+		}
+
+		[Fact]
 		public void Over_the_size_limit_each_bundle_goes_on_with_the_next_bates_number()
 		{
 			var folder = PluginHost.TempFolder();
