@@ -85,7 +85,7 @@ namespace BrasaRio.Services.Concrete
         var listView = new ListView
         {
           Items = new List<ListViewItem>(),
-          Columns = allColumns.validColumnTags.Where(v => v.Descriptor.Name != TagNames.BrasaRio.Name).Select(t => new Column(t)).ToList()
+          Columns = allColumns.validColumnTags.Select(t => new Column(t)).ToList()
         };
 
         var addAdminFolderAndPreferredTemplateColumns = false;
