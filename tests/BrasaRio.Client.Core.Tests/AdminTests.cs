@@ -7,6 +7,9 @@ using BrasaRio.Client.Core.Concrete.Helpers;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models.Reports;
 using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Abstracts.Administration;
+using BrasaRio.Services.Models.Administration.Templates;
+using BrasaRio.Services.Models.Permissions;
 using BrasaRio.Services.Models.Reports;
 using BrasaRio.Services.Models.Tags;
 using Xunit;
@@ -65,5 +68,26 @@ namespace BrasaRio.Client.Core.Tests
 			Assert.Equal(new object[] { "big.txt", 10 }, Assert.Single(dialog.Items).Values);
 			Assert.Equal(ReportGridColumnType.Integer, dialog.Columns.Single(c => c.Name == "size").Type);
 		}
+
+		[Fact]
+		public async Task TemplateManagerShowsADocumentsTagValuesAndKeepsThemOnLeavingIt()
+		{
+			Seed("/Contents/c.txt", "c");
+			await Connect();
+			var templates = Get<ITemplateService>();
+			await templates.Create("Matter", null);
+			await templates.SaveDocument(new Document { Path = "Matter/c.txt", Name = "c.txt", Source = "/Contents/c.txt", TagValues = new List<TagValue> { new TagValue { Id = "BRASARIO:Client", Value = "ACME" } },
+				Permissions = new ObjectPermissions { GroupPermissions = new List<GroupPermission>() } }, "c.txt", false);
+			var manager = Get<TemplateManagerViewModel>();
+			await WaitFor(() => manager.TemplateTree != null && manager.EditTemplateFolderViewModel.FolderTagValuesControl.AllTags != null);
+
+			manager.ChangeCurrentSelection.Execute(manager.TemplateTree.Single().Children.Single());
+			await WaitFor(() => manager.IsDocumentSelected && !manager.SpinnerModel.IsBusy);
+			Assert.Equal("ACME", manager.EditTemplateDocumentViewModel.UpdateTagValuesViewModel.Tags.Single().Value);
+			manager.ChangeCurrentSelection.Execute(manager.TemplateTree.Single());
+			await WaitFor(() => manager.IsFolderSelected && !manager.SpinnerModel.IsBusy);
+			Assert.Equal("ACME", (await templates.LoadDocument("Matter/c.txt")).TagValues.Single().Value);
+		}
+
 	}
 }

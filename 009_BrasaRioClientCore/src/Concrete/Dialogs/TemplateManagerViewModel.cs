@@ -1193,6 +1193,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         private async Task LoadAllTags()
         {
             EditTemplateFolderViewModel.FolderTagValuesControl.AllTags = await tagsService.AllTags();
+            EditTemplateDocumentViewModel.UpdateTagValuesViewModel.AllTags = EditTemplateFolderViewModel.FolderTagValuesControl.AllTags;
         }
 
         private async Task SelectFolder(TemplateItem item)
