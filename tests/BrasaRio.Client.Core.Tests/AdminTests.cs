@@ -6,6 +6,7 @@ using BrasaRio.Client.Core.Concrete.Dialogs;
 using BrasaRio.Client.Core.Concrete.Helpers;
 using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models.Reports;
+using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Abstracts.Administration;
 using BrasaRio.Services.Models.Administration.Templates;
@@ -87,6 +88,25 @@ namespace BrasaRio.Client.Core.Tests
 			manager.ChangeCurrentSelection.Execute(manager.TemplateTree.Single());
 			await WaitFor(() => manager.IsFolderSelected && !manager.SpinnerModel.IsBusy);
 			Assert.Equal("ACME", (await templates.LoadDocument("Matter/c.txt")).TagValues.Single().Value);
+		}
+
+		[Fact]
+		public async Task ANewTopLevelTagGroupIsInTheTreeOnReopening()
+		{
+			Seed("/BrasaRioConfig/MetaTags/UserTags.xml", "<MetaTagDefinition/>");
+			await Connect();
+			await WaitFor(() => Synced("/BrasaRioConfig/MetaTags/UserTags.xml"));
+			var manager = Get<TagManagerViewModel>();
+			await WaitFor(() => manager.TagTree != null && manager.EditTagGroupControl.Groups != null);
+			manager.AddTagGroup.Execute(null);
+			var editor = manager.EditTagGroupControl;
+			editor.GroupName = "Billing";
+			editor.Save.Execute(null);
+			await WaitFor(() => editor.Groups.Contains("Billing"));
+
+			var reopened = Get<TagManagerViewModel>();
+			await WaitFor(() => reopened.TagTree != null);
+			Assert.Contains(((TagRootItem)reopened.TagTree.Single()).Children, c => c.TagDescriptor.DisplayName == "Billing");
 		}
 
 	}

@@ -281,7 +281,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             IsTagSelected = false;
             IsTagGroupSelected = true;
             NewTagGroupSelected = true;
-            EditTagGroupControl.ParentGroup = this.currentParentGroup;
+            EditTagGroupControl.ParentGroup = this.currentParentGroup ?? string.Empty;
             EditTagGroupControl.NewTagGroupSelected = true;
             EditTagGroupControl.TagGroupDescriptorNames = TagGroupDescriptorNames;
             this.EditTagGroupControl.FoundByName = false;
