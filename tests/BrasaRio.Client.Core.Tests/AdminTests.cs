@@ -5,6 +5,7 @@ using Autofac;
 using BrasaRio.Client.Core.Concrete.Dialogs;
 using BrasaRio.Client.Core.Concrete.Helpers;
 using BrasaRio.Client.Core.Messages;
+using BrasaRio.Client.Core.Models;
 using BrasaRio.Client.Core.Models.Reports;
 using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Services.Abstracts;
@@ -13,6 +14,7 @@ using BrasaRio.Services.Models.Administration.Templates;
 using BrasaRio.Services.Models.Permissions;
 using BrasaRio.Services.Models.Reports;
 using BrasaRio.Services.Models.Tags;
+using BrasaRio.Services.Models.UsersAndGroups;
 using Xunit;
 
 namespace BrasaRio.Client.Core.Tests
@@ -109,5 +111,27 @@ namespace BrasaRio.Client.Core.Tests
 			Assert.Contains(((TagRootItem)reopened.TagTree.Single()).Children, c => c.TagDescriptor.DisplayName == "Billing");
 		}
 
+		[Fact]
+		public async Task PermissionsRevertShowsTheSavedGroupsAlone()
+		{
+			Seed("/Contents/A/x.txt", "x");
+			await Connect();
+			await Get<IUsersAndGroupsService>().SaveGroup(new Group { Name = "Staff" });
+			var permissions = await Get<IPermissionsService>().GetPermissions("/Contents/A/");
+			permissions.GroupPermissions = new List<GroupPermission> { new GroupPermission { Name = "Staff", Permissions = Permission.ReadWriteDelete } };
+			await Get<IPermissionsService>().SetPermissions(permissions);
+			var dialog = Get<PermissionsViewModel>(new NamedParameter("parameters", new ListViewItemElement("/Contents/A/")));
+			var rows = dialog.UpdatePermissionsViewModel.GroupPermissions;
+			// A load ends by selecting the first row; its default permission is set once the rows are filled.
+			await WaitFor(() => rows.Count > 0 && rows[0].IsSelected);
+			var reverted = new TaskCompletionSource<bool>();
+			dialog.UpdatePermissionsViewModel.PropertyChanged += (_, e) => { if (e.PropertyName == "DefaultPermission") reverted.TrySetResult(true); };
+
+			rows.Single(g => g.Name == "Staff").Permissions = DisplayPermission.ReadOnly;
+			dialog.Revert.Execute(null);
+
+			await reverted.Task;
+			Assert.Equal(DisplayPermission.ReadWriteDelete, rows.Single(g => g.Name == "Staff").Permissions);
+		}
 	}
 }

@@ -125,8 +125,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             // types.
             var cpElements = Permissions.GroupPermissions.Where(p => !p.IsAdmin)
                                                          .Select(p => new DisplayGroupPermission { Name = p.Name, Permissions = (DisplayPermission)p.Permissions }).ToList();
-            // Existing groups are not cleared first, so a second load appends to the list already
-            // shown.
+            // The groups shown are replaced, so a second load (Revert) shows the saved ones alone.
+            GroupPermissions.Clear();
             foreach (var cp in cpElements)
                 GroupPermissions.Add(cp);
 
