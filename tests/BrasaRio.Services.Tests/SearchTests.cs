@@ -58,6 +58,10 @@ namespace BrasaRio.Services.Tests
 			Assert.Equal("big.txt", await Find(new IntegerSearchCondition { Tag = await Tag("BRASARIO:Pages"), Operator = IntegerSearchOperator.GreaterOrEquals, Value = 10 }));
 			Assert.Equal("big.txt", await Find(new PicklistSearchCondition { Tag = await Tag("BRASARIO:Status"), Value = "C" }));
 			Assert.Equal("big.txt", await Find(new DateSearchCondition { Tag = await Tag("BRASARIO:Due"), Operator = DateSearchOperator.Before, Value = new DateTime(2024, 2, 1) }));
+			// "This week" starts on Monday at midnight.
+			var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+			Server.Store.Get("/Contents/A/other.txt").Props["{BRASARIO:}Due"] = monday.AddMinutes(1).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+			Assert.Equal("other.txt", await Find(new DateSearchCondition { Tag = await Tag("BRASARIO:Due"), Operator = DateSearchOperator.ThisWeek }));
 			Assert.Equal("big.txt", await Find(new FileSizeSearchCondition { Tag = await Tag("DAV:getcontentlength"), Operator = FileSizeSearchOperator.GreaterOrEquals, Value = 2, Unit = FileSizeUnit.KB }));
 			Assert.Equal("acme.txt", await Find(new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Ends, Value = "ltd" }));
 			Assert.Equal("acme.txt,other.txt", await Find(new ContentSearchCondition { Operator = ContentSearchOperator.AnyWord, Value = "alpha beta" }));

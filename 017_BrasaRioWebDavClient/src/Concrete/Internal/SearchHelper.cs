@@ -253,7 +253,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 
 		/// <summary>
 		/// Week and month operators ignore condition.Value and compute an inclusive range from the
-		/// current local time.
+		/// current local date.
 		/// </summary>
 		private void WriteDateWeekMonthCondition(SearchCondition condition, XmlWriter xmlWriter)
 		{
@@ -277,7 +277,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 
 		private DateTime GetStartDate(SearchCondition condition)
 		{
-			var today = DateTime.Now;
+			var today = DateTime.Today;
 			// This shifts DayOfWeek so Monday is 0 and Sunday is 6. For example, Sunday (0) gives
 			// (0+6)%7 = 6, so this week starts six days back.
 			var nowDay = ((int)today.DayOfWeek + 6) % 7; // on rest api monday is 0
@@ -285,7 +285,6 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 			switch (condition.Operator)
 			{
 				case SearchOperator.DateThisWeek:
-					// This keeps the current time of day, so the start bound is not midnight.
 					return today.AddDays(-nowDay);
 				case SearchOperator.DateLastWeek:
 					// Starting from a Wednesday (nowDay 2): -2-1-6 = -9 days, which is the
