@@ -109,7 +109,7 @@ namespace BrasaRio.Client.Tests
 			Assert.Equal("name", sheet.Cells[1, 1].Value);
 			Assert.Equal("size", sheet.Cells[1, 2].Value);
 			Assert.Equal("big.txt", sheet.Cells[2, 1].Value);
-			Assert.Equal(10d, Convert.ToDouble(sheet.Cells[2, 3].Value));
+			Assert.Equal(10d, Convert.ToDouble(sheet.Cells[2, 2].Value));
 			Assert.Equal("FFFC0107", sheet.Row(2).Style.Fill.BackgroundColor.Rgb);
 			Assert.Equal("small.txt", sheet.Cells[3, 1].Value);
 		}

@@ -77,14 +77,15 @@ namespace BrasaRio.Client.Helpers
                         Color? font_color = null;
                         Color? bg_color = null;
                         // Assumes no row has more values than result.Columns has entries.
+                        var dataColumnIndex = 1;
                         for (var i = 0; i < row.Count; i++)
                         {
                             var column_name = result.Columns[i].Name;
                             if (!ColumnIsColor(column_name))
                             {
-                                // Placed at the column's position in result.Columns (i + 1),
-                                // counting any colour columns before it.
-                                worksheet.Cells[rowIndex, i + 1].Value = row[i];
+                                // Placed under its header: colour columns are not counted, as in
+                                // the header row.
+                                worksheet.Cells[rowIndex, dataColumnIndex++].Value = row[i];
                             }
                             else
                             {                               
