@@ -5,10 +5,16 @@ using Autofac;
 using BrasaRio.Client.Core.Concrete.Dialogs;
 using BrasaRio.Client.Core.Concrete.Helpers;
 using BrasaRio.Client.Core.Messages;
+using BrasaRio.Client.Core.Models;
 using BrasaRio.Client.Core.Models.Reports;
+using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Abstracts.Administration;
+using BrasaRio.Services.Models.Administration.Templates;
+using BrasaRio.Services.Models.Permissions;
 using BrasaRio.Services.Models.Reports;
 using BrasaRio.Services.Models.Tags;
+using BrasaRio.Services.Models.UsersAndGroups;
 using Xunit;
 
 namespace BrasaRio.Client.Core.Tests
@@ -64,6 +70,68 @@ namespace BrasaRio.Client.Core.Tests
 			await WaitFor(() => dialog.Items?.Count > 0 && dialog.Refresh.CanExecute(null));
 			Assert.Equal(new object[] { "big.txt", 10 }, Assert.Single(dialog.Items).Values);
 			Assert.Equal(ReportGridColumnType.Integer, dialog.Columns.Single(c => c.Name == "size").Type);
+		}
+
+		[Fact]
+		public async Task TemplateManagerShowsADocumentsTagValuesAndKeepsThemOnLeavingIt()
+		{
+			Seed("/Contents/c.txt", "c");
+			await Connect();
+			var templates = Get<ITemplateService>();
+			await templates.Create("Matter", null);
+			await templates.SaveDocument(new Document { Path = "Matter/c.txt", Name = "c.txt", Source = "/Contents/c.txt", TagValues = new List<TagValue> { new TagValue { Id = "BRASARIO:Client", Value = "ACME" } },
+				Permissions = new ObjectPermissions { GroupPermissions = new List<GroupPermission>() } }, "c.txt", false);
+			var manager = Get<TemplateManagerViewModel>();
+			await WaitFor(() => manager.TemplateTree != null && manager.EditTemplateFolderViewModel.FolderTagValuesControl.AllTags != null);
+
+			manager.ChangeCurrentSelection.Execute(manager.TemplateTree.Single().Children.Single());
+			await WaitFor(() => manager.IsDocumentSelected && !manager.SpinnerModel.IsBusy);
+			Assert.Equal("ACME", manager.EditTemplateDocumentViewModel.UpdateTagValuesViewModel.Tags.Single().Value);
+			manager.ChangeCurrentSelection.Execute(manager.TemplateTree.Single());
+			await WaitFor(() => manager.IsFolderSelected && !manager.SpinnerModel.IsBusy);
+			Assert.Equal("ACME", (await templates.LoadDocument("Matter/c.txt")).TagValues.Single().Value);
+		}
+
+		[Fact]
+		public async Task ANewTopLevelTagGroupIsInTheTreeOnReopening()
+		{
+			Seed("/BrasaRioConfig/MetaTags/UserTags.xml", "<MetaTagDefinition/>");
+			await Connect();
+			await WaitFor(() => Synced("/BrasaRioConfig/MetaTags/UserTags.xml"));
+			var manager = Get<TagManagerViewModel>();
+			await WaitFor(() => manager.TagTree != null && manager.EditTagGroupControl.Groups != null);
+			manager.AddTagGroup.Execute(null);
+			var editor = manager.EditTagGroupControl;
+			editor.GroupName = "Billing";
+			editor.Save.Execute(null);
+			await WaitFor(() => editor.Groups.Contains("Billing"));
+
+			var reopened = Get<TagManagerViewModel>();
+			await WaitFor(() => reopened.TagTree != null);
+			Assert.Contains(((TagRootItem)reopened.TagTree.Single()).Children, c => c.TagDescriptor.DisplayName == "Billing");
+		}
+
+		[Fact]
+		public async Task PermissionsRevertShowsTheSavedGroupsAlone()
+		{
+			Seed("/Contents/A/x.txt", "x");
+			await Connect();
+			await Get<IUsersAndGroupsService>().SaveGroup(new Group { Name = "Staff" });
+			var permissions = await Get<IPermissionsService>().GetPermissions("/Contents/A/");
+			permissions.GroupPermissions = new List<GroupPermission> { new GroupPermission { Name = "Staff", Permissions = Permission.ReadWriteDelete } };
+			await Get<IPermissionsService>().SetPermissions(permissions);
+			var dialog = Get<PermissionsViewModel>(new NamedParameter("parameters", new ListViewItemElement("/Contents/A/")));
+			var rows = dialog.UpdatePermissionsViewModel.GroupPermissions;
+			// A load ends by selecting the first row; its default permission is set once the rows are filled.
+			await WaitFor(() => rows.Count > 0 && rows[0].IsSelected);
+			var reverted = new TaskCompletionSource<bool>();
+			dialog.UpdatePermissionsViewModel.PropertyChanged += (_, e) => { if (e.PropertyName == "DefaultPermission") reverted.TrySetResult(true); };
+
+			rows.Single(g => g.Name == "Staff").Permissions = DisplayPermission.ReadOnly;
+			dialog.Revert.Execute(null);
+
+			await reverted.Task;
+			Assert.Equal(DisplayPermission.ReadWriteDelete, rows.Single(g => g.Name == "Staff").Permissions);
 		}
 	}
 }
