@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -102,6 +103,21 @@ namespace BrasaRioServer
 	public class Store
 	{
 		public const string AdminGroup = "Administrators";
+		/// <summary>The definitions of the properties this server computes (and the comment and document tags it keeps) that the client shows as columns and details.</summary>
+		private const string SystemTags = @"<MetaTagDefinition>
+<metatag tag=""DAV:/displayname"" displayname=""Name""><string/></metatag>
+<metatag tag=""DAV:/getcontentlength"" displayname=""Size"" editable=""false""><filesize/></metatag>
+<metatag tag=""DAV:/getlastmodified"" displayname=""Modified"" editable=""false""><date/></metatag>
+<metatag tag=""DAV:/creationdate"" displayname=""Created"" editable=""false""><date/></metatag>
+<metatag tag=""DAV:/creator-displayname"" displayname=""Creator"" editable=""false""><username/></metatag>
+<metatag tag=""DAV:/version-name"" displayname=""Version"" editable=""false""><integer/></metatag>
+<metatag tag=""DAV:/checked-in-user"" displayname=""Checked in by"" editable=""false""><username/></metatag>
+<metatag tag=""BRASARIO:/checked-out-user"" displayname=""Checked out by"" editable=""false""><username/></metatag>
+<metatag tag=""BRASARIO:/checked-out-date"" displayname=""Checked out"" editable=""false""><date/></metatag>
+<metatag tag=""BRASARIO:/documentid"" displayname=""Document ID"" editable=""false""><string/></metatag>
+<metatag tag=""DAV:/comment"" displayname=""Comment""><string/></metatag>
+<metatag tag=""BRASARIO:/filemetatags"" displayname=""Document tags"" viewable=""false""><string/></metatag>
+</MetaTagDefinition>";
 		private readonly string dataDir;
 		private readonly Dictionary<string, Node> nodes = new Dictionary<string, Node>(StringComparer.Ordinal);
 		public State State;
@@ -125,6 +141,9 @@ namespace BrasaRioServer
 				Add(folder, true, adminLogin);
 			}
 			Get("/BrasaRioConfig/").Props["{BRASARIO:}admin-folder"] = "1";
+			// "_" marks the system definitions as protected in the tag manager; it adds new tags to UserTags.xml.
+			WriteContent(Add("/BrasaRioConfig/MetaTags/_System.xml", false, adminLogin), Encoding.UTF8.GetBytes(SystemTags));
+			WriteContent(Add("/BrasaRioConfig/MetaTags/UserTags.xml", false, adminLogin), Encoding.UTF8.GetBytes("<MetaTagDefinition/>"));
 			State.Groups.Add(new Group { Name = AdminGroup, IsAdmin = true, IsProtected = true });
 			AddUser(new User { Login = adminLogin, Password = adminPassword, FullName = adminLogin, Named = true, AllowSharing = true, Groups = { AdminGroup } });
 			Save();

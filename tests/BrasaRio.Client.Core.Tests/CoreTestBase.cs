@@ -20,15 +20,6 @@ namespace BrasaRio.Client.Core.Tests
 		protected readonly Dialogs Dialogs = new Dialogs();
 		protected readonly Application Application = new Application();
 
-		protected CoreTestBase()
-		{
-			Seed("/BrasaRioConfig/MetaTags/_Test.xml", @"<metatags>
-<metatag tag=""DAV:/displayname"" displayname=""Name""><string/></metatag>
-<metatag tag=""DAV:/comment"" displayname=""Comment""><string/></metatag>
-<metatag tag=""BRASARIO:/Client"" displayname=""Client""><string/></metatag>
-</metatags>");
-		}
-
 		protected override void Register(ContainerBuilder builder)
 		{
 			builder.RegisterModule<CoreModule>();

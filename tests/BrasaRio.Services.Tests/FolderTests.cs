@@ -17,7 +17,7 @@ namespace BrasaRio.Services.Tests
 			await Connect();
 			var folders = Get<IFoldersService>();
 			var columns = await folders.Columns(D("/Contents/Case 1/"));
-			Assert.Equal(new[] { "DAV:displayname", "DAV:getcontentlength", "DAV:getlastmodified", "DAV:comment" }, columns.Select(c => c.Id));
+			Assert.Equal(new[] { "DAV:displayname", "DAV:getcontentlength", "DAV:getlastmodified", "DAV:creator-displayname", "DAV:comment" }, columns.Select(c => c.Id));
 			var view = await folders.Browse(new BrowseCriteria { Path = P("/Contents/"), Columns = columns });
 			Assert.Equal("Contents", view.DisplayName);
 			var item = Assert.Single(view.Items);
@@ -26,6 +26,21 @@ namespace BrasaRio.Services.Tests
 			Assert.Equal("Case 1", item.Tags.First(t => t.Id == "DAV:displayname").Value);
 			var files = await folders.Browse(new BrowseCriteria { Path = P("/Contents/Case 1/"), Columns = columns });
 			Assert.Equal(4, files.Items.Single().Tags.First(t => t.Id == "DAV:getcontentlength").Value);
+		}
+
+		[Fact]
+		public async Task ServerWithOnlyItsSeededDefinitionsBrowsesAndTakesANewTag()
+		{
+			Server.Store.Remove(Server.Store.Get("/BrasaRioConfig/MetaTags/_Test.xml"));
+			Seed("/Contents/A/letter.txt", "dear");
+			await Connect();
+			var folders = Get<IFoldersService>();
+			var view = await folders.Browse(new BrowseCriteria { Path = P("/Contents/A/"), Columns = await folders.Columns(D("/Contents/A/")) });
+			var tags = Assert.Single(view.Items).Tags;
+			Assert.Equal(4, tags.Single(t => t.Id == "DAV:getcontentlength").Value);
+			Assert.Equal("admin", tags.Single(t => t.Id == "DAV:creator-displayname").Value);
+			var tag = new Models.Administration.Tags.Tag { TagDescriptor = new Models.Administration.Tags.TagDescriptor { Id = "BRASARIO:/Matter", DisplayName = "Matter" } };
+			Assert.True((await Get<Abstracts.Administration.ITagsAdminService>().SaveTag(tag)).Success);
 		}
 
 		[Fact]

@@ -43,20 +43,15 @@ namespace BrasaRio.Services.Tests
 			Seed("/BrasaRioConfig/MetaTags/_Test.xml", MetaTags);
 		}
 
-		/// <summary>The tag definitions a test server carries in /BrasaRioConfig/MetaTags/.</summary>
+		/// <summary>The tag definitions a test server carries in /BrasaRioConfig/MetaTags/ beside those the server seeds.</summary>
 		protected const string MetaTags = @"<metatags>
 <group group=""BRASARIO:/Case"" displayname=""Case"" parentgroups=""""/>
 <picklist name=""Status""><value>Open</value><value realvalue=""C"">Closed</value></picklist>
-<metatag tag=""DAV:/displayname"" displayname=""Name""><string/></metatag>
-<metatag tag=""DAV:/getcontentlength"" displayname=""Size""><filesize/></metatag>
-<metatag tag=""DAV:/getlastmodified"" displayname=""Modified"" editable=""false""><date/></metatag>
-<metatag tag=""DAV:/comment"" displayname=""Comment""><string/></metatag>
 <metatag tag=""BRASARIO:/Client"" displayname=""Client"" parentgroups=""Case""><string/></metatag>
 <metatag tag=""BRASARIO:/Amount"" displayname=""Amount"" parentgroups=""Case""><decimal/></metatag>
 <metatag tag=""BRASARIO:/Pages"" displayname=""Pages"" parentgroups=""Case""><integer/></metatag>
 <metatag tag=""BRASARIO:/Due"" displayname=""Due"" parentgroups=""Case""><date/></metatag>
 <metatag tag=""BRASARIO:/Status"" displayname=""Status"" type=""Status"" parentgroups=""Case""/>
-<metatag tag=""BRASARIO:/filemetatags"" displayname=""Document tags"" viewable=""false""><string/></metatag>
 </metatags>";
 
 		/// <summary>Puts a file straight into the server's store (the set-up of a case).</summary>
