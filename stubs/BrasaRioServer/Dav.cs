@@ -400,7 +400,10 @@ namespace BrasaRioServer
 			}
 		}
 
-		/// <summary>Sets and removes dead properties in the body's order; live properties are refused, except each user's own EmailNotification.</summary>
+		/// <summary>
+		/// Sets and removes dead properties in the body's order. A live property set to the value it has, or removed, stays as it is;
+		/// set to another value it is refused, except each user's own EmailNotification.
+		/// </summary>
 		private void PropertyPatch(Request r, Response res, Node node)
 		{
 			var changes = r.Xml()?.Root?.Elements().Where(e => e.Name == D + "set" || e.Name == D + "remove")
@@ -410,7 +413,8 @@ namespace BrasaRioServer
 				res.Text(400, "Expected a propertyupdate");
 				return;
 			}
-			var refused = changes.FirstOrDefault(c => c.Prop.Name != B + "EmailNotification" && LiveNames.Contains(c.Prop.Name));
+			var refused = changes.FirstOrDefault(c => c.Prop.Name != B + "EmailNotification" && LiveNames.Contains(c.Prop.Name)
+				&& c.Set && Property(node, null, c.Prop.Name, r.User)?.Value != c.Prop.Value);
 			if (refused != null)
 			{
 				res.Text(403, refused.Prop.Name + " cannot be changed");
@@ -424,7 +428,7 @@ namespace BrasaRioServer
 				}
 				return;
 			}
-			foreach (var change in changes)
+			foreach (var change in changes.Where(c => c.Prop.Name == B + "EmailNotification" || !LiveNames.Contains(c.Prop.Name)))
 			{
 				if (change.Prop.Name == B + "EmailNotification")
 				{

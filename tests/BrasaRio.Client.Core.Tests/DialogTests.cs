@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using BrasaRio.Client.Core.Concrete.Dialogs;
+using BrasaRio.Client.Core.Models;
+using BrasaRio.Client.Core.Models.Tags;
+using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Models;
+using Xunit;
+
+namespace BrasaRio.Client.Core.Tests
+{
+	public class DialogTests : CoreTestBase
+	{
+		[Fact]
+		public async Task TagsSavedInTheUpdateTagsDialogGoOnEachDocument()
+		{
+			Seed("/Contents/A/a.txt", "a");
+			Seed("/Contents/A/b.txt", "b");
+			await Connect();
+			var parameters = new UpdateTagsParameters { Documents = new List<ObjectDescriptor> { D("/Contents/A/a.txt"), D("/Contents/A/b.txt") }, UpdateTagsAction = UpdateTagsActionType.UpdateDocument };
+			var dialog = View<UpdateDocumentTagsViewModel>(new NamedParameter("parameters", parameters));
+			var tags = dialog.UpdateTagsControlModel;
+			await WaitFor(() => !tags.SpinnerModel.IsBusy && tags.UpdateTagValuesControl.Tags.Any(t => t.Id == "DAV:comment"));
+
+			tags.UpdateTagValuesControl.Tags.Single(t => t.Id == "DAV:comment").Value = "signed";
+			// The view pushes its validity into IsViewValid.
+			tags.UpdateTagValuesControl.IsViewValid = true;
+			tags.Save.Execute(null);
+			await WaitFor(() => Dialogs.Closed.Contains(dialog));
+
+			var values = await Get<IDocumentsService>().DocumentsTagValues(parameters.Documents);
+			Assert.All(values.Values, v => Assert.Equal("signed", v.Single(t => t.Id == "DAV:comment").Value));
+		}
+
+		[Fact]
+		public async Task FolderColumnsChangedInTheFolderDialogAreSaved()
+		{
+			Seed("/Contents/A/x.txt", "x");
+			await Connect();
+			var folder = new NamedObjectDescriptor { Path = P("/Contents/A/"), Name = "A" };
+			var dialog = View<EditFolderViewModel>(new NamedParameter("parameters", new EditFolderParameters { Folders = new List<NamedObjectDescriptor> { folder } }));
+			await WaitFor(() => dialog.Save.CanExecute(null) && dialog.Columns.Any());
+
+			dialog.Columns.Remove(dialog.Columns.Single(c => c.Id == "DAV:getcontentlength"));
+			dialog.Save.Execute(null);
+			await WaitFor(() => Dialogs.Closed.Contains(dialog));
+
+			Assert.Equal(new[] { "DAV:displayname", "DAV:getlastmodified", "DAV:creator-displayname", "DAV:comment" }, (await Get<IFoldersService>().Columns(folder)).Select(c => c.Id));
+		}
+	}
+}
