@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace BrasaRioServer
@@ -402,7 +403,7 @@ namespace BrasaRioServer
 
 		/// <summary>
 		/// Sets and removes dead properties in the body's order. A live property set to the value it has, or removed, stays as it is;
-		/// set to another value it is refused, except each user's own EmailNotification.
+		/// set to another value it is refused, except each user's own EmailNotification. Template_Name set on a folder builds the template in it.
 		/// </summary>
 		private void PropertyPatch(Request r, Response res, Node node)
 		{
@@ -418,6 +419,13 @@ namespace BrasaRioServer
 			if (refused != null)
 			{
 				res.Text(403, refused.Prop.Name + " cannot be changed");
+				return;
+			}
+			var template = node.IsFolder ? changes.LastOrDefault(c => c.Set && c.Prop.Name == "Template_Name") : null;
+			var templateRoot = template == null ? null : TemplateRoot(r.User, template.Prop.Value);
+			if (template != null && templateRoot == null)
+			{
+				res.Text(409, "No readable template " + template.Prop.Value);
 				return;
 			}
 			if (changes.Any(c => c.Prop.Name != B + "EmailNotification") && (!Can(r.User, node.Path, Rights.Write) || LockedByOther(r, res, node)))
@@ -447,11 +455,66 @@ namespace BrasaRioServer
 					node.Props.Remove(change.Prop.Name.ToString());
 				}
 			}
+			if (templateRoot != null)
+			{
+				Expand(r.User, node, templateRoot);
+			}
 			res.Xml(207, Multistatus(new[]
 			{
 				new XElement(D + "response", new XElement(D + "href", Href(node, null)),
 					Propstat(changes.Select(c => Element(c.Prop.Name, null)), "HTTP/1.1 200 OK"))
 			}));
+		}
+
+		/// <summary>The root of a readable template file (the client sends its path escaped); null when there is none.</summary>
+		private XElement TemplateRoot(User user, string path)
+		{
+			var file = store.Get(Uri.UnescapeDataString(path));
+			if (file == null || file.IsFolder || !Can(user, file.Path, Rights.Read))
+			{
+				return null;
+			}
+			try
+			{
+				return XDocument.Load(store.ContentFile(file, null)).Root;
+			}
+			catch (XmlException)
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Gives a folder or document what a template element describes, as the client's template manager writes it: its non-empty
+		/// &lt;properties&gt;, its &lt;permissions&gt; (a principal and r, w, d, a letters per &lt;set&gt;), then each &lt;Collection&gt; as a new
+		/// folder and each &lt;Document&gt; as a copy of its source; a name that is taken is left as it is.
+		/// </summary>
+		private void Expand(User user, Node node, XElement element)
+		{
+			foreach (var property in element.Element("properties")?.Elements().Where(p => p.HasElements || p.Value.Length > 0) ?? Enumerable.Empty<XElement>())
+			{
+				node.Props[property.Name.ToString()] = string.Concat(property.Nodes().Select(n => n.ToString(SaveOptions.DisableFormatting)));
+			}
+			foreach (var set in element.Element("permissions")?.Elements("set") ?? Enumerable.Empty<XElement>())
+			{
+				string principal = set.Attribute("principal")?.Value, letters = set.Attribute("permission")?.Value ?? string.Empty;
+				if (principal == "*" || store.State.Groups.Any(g => g.Name == principal))
+				{
+					node.Permissions[principal] = (letters.Contains("r") ? Rights.Read : Rights.None) | (letters.Contains("w") ? Rights.Write : Rights.None)
+						| (letters.Contains("d") ? Rights.Remove : Rights.None) | (letters.Contains("a") ? Rights.Admin : Rights.None);
+				}
+			}
+			foreach (var child in element.Elements().Where(e => e.Name == "Collection" || e.Name == "Document"))
+			{
+				string name = child.Attribute("name")?.Value ?? string.Empty;
+				string path = node.Path + name + (child.Name == "Collection" ? "/" : string.Empty);
+				var source = child.Name == "Document" ? store.Get(Uri.UnescapeDataString(child.Attribute("source")?.Value ?? string.Empty)) : null;
+				if (name.Length == 0 || name.Contains("/") || store.Get(path) != null || child.Name == "Document" && (source == null || source.IsFolder || !Can(user, source.Path, Rights.Read)))
+				{
+					continue;
+				}
+				Expand(user, source == null ? store.Add(path, true, user.Login) : store.Copy(source, path, user.Login, false), child);
+			}
 		}
 
 		private void VersionControl(Request r, Response res, Node node)

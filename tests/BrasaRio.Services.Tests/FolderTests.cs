@@ -2,8 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.Services.Abstracts;
+using BrasaRio.Services.Abstracts.Administration;
 using BrasaRio.Services.Models;
+using BrasaRio.Services.Models.Administration.Templates;
+using BrasaRio.Services.Models.Permissions;
 using BrasaRio.Services.Models.Tags;
+using BrasaRio.Services.Models.Version;
 using Xunit;
 
 namespace BrasaRio.Services.Tests
@@ -64,6 +68,28 @@ namespace BrasaRio.Services.Tests
 			Assert.NotNull(Server.Store.Get("/Contents/C/x copy 2.txt"));
 			Assert.True(await folders.FolderIsAccessible(D("/Contents/C/")));
 			Assert.False(await folders.FolderIsAccessible(D("/Contents/Z/")));
+		}
+
+		[Fact]
+		public async Task FolderFromATemplateHoldsItsFoldersAndDocumentsWithTheirTagsAndPermissions()
+		{
+			Seed("/BrasaRioConfig/MasterDocuments/Letter.txt", "Dear client");
+			await Connect();
+			var templates = Get<ITemplateService>();
+			await templates.Create("Matter", null);
+			var readOnly = new ObjectPermissions { DefaultPermission = DefaultPermission.ReadOnly, GroupPermissions = new List<GroupPermission>() };
+			await templates.SaveFolder(new Folder { Path = "Matter/Mail/", Name = "Mail", TagValues = new List<TagValue> { new TagValue { Id = "BRASARIO:Client", Value = "ACME" } }, Permissions = readOnly }, "Mail");
+			await templates.SaveDocument(new Document { Path = "Matter/Mail/Letter.txt", Name = "Letter.txt", Source = "/BrasaRioConfig/MasterDocuments/Letter.txt" }, "Letter.txt", false);
+			var progress = new Progress();
+			await Get<IVersionService>().CheckIn(new[] { D("/BrasaRioConfig/Templates/Matter.template.xml") }, false, progress, progress, new List<UpdateObjectTags>());
+			var folders = Get<IFoldersService>();
+			await folders.Create(D("/Contents/Case/"));
+			await folders.Save(new FolderProperties { ObjectToUpdate = D("/Contents/Case/"), TemplatePath = "/BrasaRioConfig/Templates/Matter.template.xml" });
+
+			Assert.Equal("ACME", (await folders.FolderTagValues(D("/Contents/Case/Mail/"))).Single(t => t.Id == "BRASARIO:Client").Value);
+			Assert.Equal(DefaultPermission.ReadOnly, (await Get<IPermissionsService>().GetPermissions("/Contents/Case/Mail/")).DefaultPermission);
+			var mail = await folders.Browse(new BrowseCriteria { Path = P("/Contents/Case/Mail/"), Columns = await folders.DefaultColumnDescriptors() });
+			Assert.Equal(11, Assert.Single(mail.Items).Tags.Single(t => t.Id == "DAV:getcontentlength").Value);
 		}
 
 		[Fact]
