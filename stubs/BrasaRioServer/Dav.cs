@@ -83,7 +83,7 @@ namespace BrasaRioServer
 				res.Text(404, "No version " + version + " of " + node.Path);
 				return;
 			}
-			if (r.Method == "GET" && Store.OverLimit(r.User) is string reason)
+			if (r.Method == "GET" && store.OverLimit(r.User) is string reason)
 			{
 				res.Text(403, reason);
 				return;

@@ -250,9 +250,11 @@ namespace BrasaRioServer
 			{
 				response.Header("x-brasario-userIsAdmin", "1");
 			}
-			if (!string.IsNullOrEmpty(user.Restrictions) && user.Restrictions.Contains(":"))
+			// An administrator gets every profile to choose from; a user the limits of their own.
+			string restrictions = isAdmin ? settings.Restrictions : Store.Limits(user);
+			if (!string.IsNullOrEmpty(restrictions) && restrictions.Contains(":"))
 			{
-				response.Header("x-brasario-restrictions", user.Restrictions);
+				response.Header("x-brasario-restrictions", restrictions);
 			}
 			response.Header("x-brasario-sharing-allowed", settings.SharingAllowed && user.AllowSharing ? "1" : "0");
 			response.Header("x-brasario-share-expire-max", settings.ShareExpireMax.ToString());

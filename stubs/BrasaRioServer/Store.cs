@@ -85,6 +85,8 @@ namespace BrasaRioServer
 		public bool SharingAllowed = true, ShareRequirePassword, SuppressPackages;
 		public int ShareExpireMax = 90;
 		public string SharePasswordRegex, SharePasswordDescription, CleanOnUpload, PasswordRegex, PasswordRegexWarning, Warning;
+		/// <summary>The download restriction profiles an administrator gives users, by name.</summary>
+		public string Restrictions = "LICENSE:perday=100,perweek=500,permonth=2000;INSTANCE:perday=28,perweek=28,permonth=28";
 		public List<string> Messages = new List<string>();
 	}
 
@@ -198,13 +200,15 @@ namespace BrasaRioServer
 			return result;
 		}
 
-		/// <summary>
-		/// Restrictions such as "LICENSE:perday=100,perweek=500,permonth=2000;INSTANCE:perday=28" limit the downloads of the last
-		/// 1, 7 and 30 days; the reason when one is reached, else null.
-		/// </summary>
-		public static string OverLimit(User user)
+		/// <summary>The user's restrictions: the profile of Settings.Restrictions they name (such as "LICENSE:perday=100,perweek=500,permonth=2000"), else as written.</summary>
+		public string Limits(User user) =>
+			string.IsNullOrEmpty(user.Restrictions) ? user.Restrictions
+			: (State.Settings.Restrictions ?? string.Empty).Split(';').FirstOrDefault(p => p.StartsWith(user.Restrictions + ":")) ?? user.Restrictions;
+
+		/// <summary>The user's limits count the downloads of the last 1, 7 and 30 days; the reason when one is reached, else null.</summary>
+		public string OverLimit(User user)
 		{
-			foreach (Match limit in Regex.Matches(user.Restrictions ?? string.Empty, "(perday|perweek|permonth)=(\\d+)"))
+			foreach (Match limit in Regex.Matches(Limits(user) ?? string.Empty, "(perday|perweek|permonth)=(\\d+)"))
 			{
 				int days = limit.Groups[1].Value == "perday" ? 1 : limit.Groups[1].Value == "perweek" ? 7 : 30;
 				if (user.Downloads.Count(d => d > DateTime.UtcNow.AddDays(-days)) >= int.Parse(limit.Groups[2].Value))

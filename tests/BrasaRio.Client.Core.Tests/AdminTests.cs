@@ -43,6 +43,13 @@ namespace BrasaRio.Client.Core.Tests
 		}
 
 		[Fact]
+		public async Task UserEditorOffersTheServersRestrictionProfilesToAnAdministrator()
+		{
+			await Connect();
+			Assert.Equal(new[] { "LICENSE", "INSTANCE" }, Get<Concrete.DialogsControls.EditUserViewModel>().RestrictionsList);
+		}
+
+		[Fact]
 		public async Task ReportRunsWithTheValuesTheParametersDialogSends()
 		{
 			Seed("/Contents/big.txt", "0123456789");
