@@ -666,6 +666,8 @@ namespace BrasaRioServer
 				case "BRASARIO:checked-out-date": value = version == null && node.CheckedOutAt.HasValue ? Iso(node.CheckedOutAt.Value) : null; break;
 				case "BRASARIO:documentid": value = node.IsFolder ? null : node.Guid; break;
 				case "BRASARIO:folderid": value = node.IsFolder ? node.Guid : null; break;
+				case "BRASARIO:file-name": value = node.IsFolder ? null : Store.Name(node.Path); break;
+				case "BRASARIO:folder-name": value = node.IsFolder ? Store.Name(node.Path) : null; break;
 				case "BRASARIO:EmailNotification": value = node.Subscriptions.TryGetValue(user.Login, out var type) ? (object)type : null; break;
 				default:
 					if ((version?.Props ?? node.Props).TryGetValue(name.ToString(), out var inner))

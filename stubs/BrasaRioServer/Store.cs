@@ -117,6 +117,8 @@ namespace BrasaRioServer
 <metatag tag=""BRASARIO:/checked-out-user"" displayname=""Checked out by"" editable=""false""><username/></metatag>
 <metatag tag=""BRASARIO:/checked-out-date"" displayname=""Checked out"" editable=""false""><date/></metatag>
 <metatag tag=""BRASARIO:/documentid"" displayname=""Document ID"" editable=""false""><string/></metatag>
+<metatag tag=""BRASARIO:/file-name"" displayname=""Document name"" editable=""false""><string/></metatag>
+<metatag tag=""BRASARIO:/folder-name"" displayname=""Folder name"" editable=""false""><string/></metatag>
 <metatag tag=""DAV:/comment"" displayname=""Comment""><string/></metatag>
 <metatag tag=""BRASARIO:/filemetatags"" displayname=""Document tags"" viewable=""false""><string/></metatag>
 </MetaTagDefinition>";

@@ -43,6 +43,18 @@ namespace BrasaRio.Services.Tests
 		}
 
 		[Fact]
+		public async Task NameConditionsOfTheTopBarFindADocumentOrAFolderByItsName()
+		{
+			await SeedCases();
+			async Task<string> Find(string id, StringSearchOperator op, string value) => Assert.Single((await Get<ISearchService>().Search(new SearchCriteria
+			{
+				Scope = D("/Contents/"), Columns = new List<ITagDescriptor>(), Conditions = new List<ISearchCondition> { new StringSearchCondition { Tag = await Tag(id), Operator = op, Value = value } },
+			})).SearchResults.Items).Path.ToString();
+			Assert.Equal("/Contents/A/acme.txt", await Find("BRASARIO:file-name", StringSearchOperator.Contains, "acm"));
+			Assert.Equal("/Contents/A/", await Find("BRASARIO:folder-name", StringSearchOperator.Is, "A"));
+		}
+
+		[Fact]
 		public async Task EachKindOfConditionBecomesAServerConditionThatSelects()
 		{
 			Seed("/Contents/A/big.txt", new string('x', 2048));
