@@ -263,7 +263,7 @@ namespace BrasaRioServer
 			});
 		}
 
-		/// <summary>Every group and "*": its own entry on the folder, or (inherited="1") the rights it has there from above.</summary>
+		/// <summary>Every group and "*": its own entry on the folder or document, or (inherited="1") the rights it has there from above.</summary>
 		private string GetPermissions(User me, string path, XElement answer)
 		{
 			var node = path == null ? null : store.Get(Uri.UnescapeDataString(path));
@@ -275,15 +275,14 @@ namespace BrasaRioServer
 			{
 				return "403 No read permission on " + node.Path;
 			}
-			string folder = node.IsFolder ? node.Path : Store.Parent(node.Path);
 			var list = new XElement("GroupPermissions");
 			foreach (var group in store.State.Groups.Select(g => g.Name).Concat(new[] { "*" }))
 			{
 				var rights = Rights.None;
-				bool own = node.IsFolder && node.Permissions.TryGetValue(group, out rights);
+				bool own = node.Permissions.TryGetValue(group, out rights);
 				if (!own)
 				{
-					rights = store.RightsOf(new User { Login = "?", Groups = group == "*" ? new List<string>() : new List<string> { group } }, folder);
+					rights = store.RightsOf(new User { Login = "?", Groups = group == "*" ? new List<string>() : new List<string> { group } }, node.Path);
 				}
 				list.Add(new XElement("permissions", new XAttribute("name", group), new XAttribute("isAdmin", Flag(store.State.Groups.Any(g => g.Name == group && g.IsAdmin))),
 					new XAttribute("read", Flag(rights.HasFlag(Rights.Read))), new XAttribute("write", Flag(rights.HasFlag(Rights.Write))),
@@ -293,14 +292,14 @@ namespace BrasaRioServer
 			return null;
 		}
 
-		/// <summary>Sets or (inherited="1") clears the listed groups' entries on a folder; needs the admin right there.</summary>
+		/// <summary>Sets or (inherited="1") clears the listed groups' entries on a folder or document; needs the admin right there.</summary>
 		private string SetPermissions(User me, XElement command)
 		{
 			string path = Attr(command, "path");
 			var node = path == null ? null : store.Get(Uri.UnescapeDataString(path));
-			if (node == null || !node.IsFolder)
+			if (node == null)
 			{
-				return "404 No folder " + path;
+				return "404 No object " + path;
 			}
 			if (!dav.Can(me, node.Path, Rights.Admin))
 			{

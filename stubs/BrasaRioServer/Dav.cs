@@ -110,9 +110,9 @@ namespace BrasaRioServer
 				res.Text(409, "No folder " + parent);
 				return;
 			}
-			if (!Can(r.User, parent, Rights.Write))
+			if (!Can(r.User, node?.Path ?? parent, Rights.Write))
 			{
-				res.Text(403, "No write permission on " + parent);
+				res.Text(403, "No write permission on " + (node?.Path ?? parent));
 				return;
 			}
 			if (node != null && LockedByOther(r, res, node))
@@ -163,7 +163,7 @@ namespace BrasaRioServer
 		/// <summary>Removing needs the remove right, and system folders are never removed.</summary>
 		private bool MayRemove(Request r, Response res, Node node)
 		{
-			if (SystemFolders.Contains(node.Path) || !Can(r.User, node.IsFolder ? node.Path : Store.Parent(node.Path), Rights.Remove))
+			if (SystemFolders.Contains(node.Path) || !Can(r.User, node.Path, Rights.Remove))
 			{
 				res.Text(403, Uri.EscapeDataString("No permission to remove " + node.Path));
 				return false;

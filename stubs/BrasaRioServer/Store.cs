@@ -36,7 +36,7 @@ namespace BrasaRioServer
 		public DateTime? CheckedOutAt;
 		/// <summary>The EmailNotification value of each user who subscribed.</summary>
 		public Dictionary<string, int> Subscriptions = new Dictionary<string, int>();
-		/// <summary>Folders only: rights per group ("*" for everyone else); a group not listed inherits.</summary>
+		/// <summary>Rights per group ("*" for everyone else); a group not listed inherits from the folders above.</summary>
 		public Dictionary<string, Rights> Permissions = new Dictionary<string, Rights>();
 	}
 
@@ -224,7 +224,7 @@ namespace BrasaRioServer
 		public bool IsAdmin(User user) => GroupsOf(user).Any(g => State.Groups.Any(x => x.Name == g && x.IsAdmin));
 
 		/// <summary>
-		/// The nearest folder (the object's own, then upwards) with an entry for one of the user's groups decides;
+		/// The nearest object (the object itself, then its folders upwards) with an entry for one of the user's groups decides;
 		/// failing that, its "*" entry; with no entry anywhere everyone may read, write and remove.
 		/// </summary>
 		public Rights RightsOf(User user, string path)
@@ -234,10 +234,10 @@ namespace BrasaRioServer
 				return Rights.All;
 			}
 			var groups = GroupsOf(user);
-			string folder = path.EndsWith("/") ? path : Parent(path);
-			while (folder != null)
+			string at = path;
+			while (at != null)
 			{
-				var node = Get(folder);
+				var node = Get(at);
 				if (node != null)
 				{
 					var own = node.Permissions.Where(p => groups.Contains(p.Key)).ToList();
@@ -250,7 +250,7 @@ namespace BrasaRioServer
 						return Expand(everyone);
 					}
 				}
-				folder = Parent(folder);
+				at = Parent(at);
 			}
 			return Rights.Read | Rights.Write | Rights.Remove;
 		}
