@@ -485,13 +485,13 @@ namespace BrasaRioServer
 		}
 
 		/// <summary>
-		/// Gives a folder or document what a template element describes, as the client's template manager writes it: its non-empty
-		/// &lt;properties&gt;, its &lt;permissions&gt; (a principal and r, w, d, a letters per &lt;set&gt;), then each &lt;Collection&gt; as a new
-		/// folder and each &lt;Document&gt; as a copy of its source; a name that is taken is left as it is.
+		/// Gives a folder or document what a template element describes, as the client's template manager writes it: its &lt;properties&gt;
+		/// but the empty lists it writes for no columns, document tags or tag order, its &lt;permissions&gt; (a principal and r, w, d, a letters
+		/// per &lt;set&gt;), then each &lt;Collection&gt; as a new folder and each &lt;Document&gt; as a copy of its source; a name that is taken is left as it is.
 		/// </summary>
 		private void Expand(User user, Node node, XElement element)
 		{
-			foreach (var property in element.Element("properties")?.Elements().Where(p => p.HasElements || p.Value.Length > 0) ?? Enumerable.Empty<XElement>())
+			foreach (var property in element.Element("properties")?.Elements().Where(p => p.Value.Trim().Length > 0 || p.Descendants().Any(d => d.HasAttributes)) ?? Enumerable.Empty<XElement>())
 			{
 				node.Props[property.Name.ToString()] = string.Concat(property.Nodes().Select(n => n.ToString(SaveOptions.DisableFormatting)));
 			}
