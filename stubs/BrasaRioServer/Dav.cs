@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace BrasaRioServer
@@ -82,7 +83,7 @@ namespace BrasaRioServer
 				res.Text(404, "No version " + version + " of " + node.Path);
 				return;
 			}
-			if (r.Method == "GET" && Store.OverLimit(r.User) is string reason)
+			if (r.Method == "GET" && store.OverLimit(r.User) is string reason)
 			{
 				res.Text(403, reason);
 				return;
@@ -109,9 +110,9 @@ namespace BrasaRioServer
 				res.Text(409, "No folder " + parent);
 				return;
 			}
-			if (!Can(r.User, parent, Rights.Write))
+			if (!Can(r.User, node?.Path ?? parent, Rights.Write))
 			{
-				res.Text(403, "No write permission on " + parent);
+				res.Text(403, "No write permission on " + (node?.Path ?? parent));
 				return;
 			}
 			if (node != null && LockedByOther(r, res, node))
@@ -162,7 +163,7 @@ namespace BrasaRioServer
 		/// <summary>Removing needs the remove right, and system folders are never removed.</summary>
 		private bool MayRemove(Request r, Response res, Node node)
 		{
-			if (SystemFolders.Contains(node.Path) || !Can(r.User, node.IsFolder ? node.Path : Store.Parent(node.Path), Rights.Remove))
+			if (SystemFolders.Contains(node.Path) || !Can(r.User, node.Path, Rights.Remove))
 			{
 				res.Text(403, Uri.EscapeDataString("No permission to remove " + node.Path));
 				return false;
@@ -400,7 +401,10 @@ namespace BrasaRioServer
 			}
 		}
 
-		/// <summary>Sets and removes dead properties in the body's order; live properties are refused, except each user's own EmailNotification.</summary>
+		/// <summary>
+		/// Sets and removes dead properties in the body's order. A live property set to the value it has, or removed, stays as it is;
+		/// set to another value it is refused, except each user's own EmailNotification. Template_Name set on a folder builds the template in it.
+		/// </summary>
 		private void PropertyPatch(Request r, Response res, Node node)
 		{
 			var changes = r.Xml()?.Root?.Elements().Where(e => e.Name == D + "set" || e.Name == D + "remove")
@@ -410,10 +414,18 @@ namespace BrasaRioServer
 				res.Text(400, "Expected a propertyupdate");
 				return;
 			}
-			var refused = changes.FirstOrDefault(c => c.Prop.Name != B + "EmailNotification" && LiveNames.Contains(c.Prop.Name));
+			var refused = changes.FirstOrDefault(c => c.Prop.Name != B + "EmailNotification" && LiveNames.Contains(c.Prop.Name)
+				&& c.Set && Property(node, null, c.Prop.Name, r.User)?.Value != c.Prop.Value);
 			if (refused != null)
 			{
 				res.Text(403, refused.Prop.Name + " cannot be changed");
+				return;
+			}
+			var template = node.IsFolder ? changes.LastOrDefault(c => c.Set && c.Prop.Name == "Template_Name") : null;
+			var templateRoot = template == null ? null : TemplateRoot(r.User, template.Prop.Value);
+			if (template != null && templateRoot == null)
+			{
+				res.Text(409, "No readable template " + template.Prop.Value);
 				return;
 			}
 			if (changes.Any(c => c.Prop.Name != B + "EmailNotification") && (!Can(r.User, node.Path, Rights.Write) || LockedByOther(r, res, node)))
@@ -424,7 +436,7 @@ namespace BrasaRioServer
 				}
 				return;
 			}
-			foreach (var change in changes)
+			foreach (var change in changes.Where(c => c.Prop.Name == B + "EmailNotification" || !LiveNames.Contains(c.Prop.Name)))
 			{
 				if (change.Prop.Name == B + "EmailNotification")
 				{
@@ -443,11 +455,66 @@ namespace BrasaRioServer
 					node.Props.Remove(change.Prop.Name.ToString());
 				}
 			}
+			if (templateRoot != null)
+			{
+				Expand(r.User, node, templateRoot);
+			}
 			res.Xml(207, Multistatus(new[]
 			{
 				new XElement(D + "response", new XElement(D + "href", Href(node, null)),
 					Propstat(changes.Select(c => Element(c.Prop.Name, null)), "HTTP/1.1 200 OK"))
 			}));
+		}
+
+		/// <summary>The root of a readable template file (the client sends its path escaped); null when there is none.</summary>
+		private XElement TemplateRoot(User user, string path)
+		{
+			var file = store.Get(Uri.UnescapeDataString(path));
+			if (file == null || file.IsFolder || !Can(user, file.Path, Rights.Read))
+			{
+				return null;
+			}
+			try
+			{
+				return XDocument.Load(store.ContentFile(file, null)).Root;
+			}
+			catch (XmlException)
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Gives a folder or document what a template element describes, as the client's template manager writes it: its &lt;properties&gt;
+		/// but the empty lists it writes for no columns, document tags or tag order, its &lt;permissions&gt; (a principal and r, w, d, a letters
+		/// per &lt;set&gt;), then each &lt;Collection&gt; as a new folder and each &lt;Document&gt; as a copy of its source; a name that is taken is left as it is.
+		/// </summary>
+		private void Expand(User user, Node node, XElement element)
+		{
+			foreach (var property in element.Element("properties")?.Elements().Where(p => p.Value.Trim().Length > 0 || p.Descendants().Any(d => d.HasAttributes)) ?? Enumerable.Empty<XElement>())
+			{
+				node.Props[property.Name.ToString()] = string.Concat(property.Nodes().Select(n => n.ToString(SaveOptions.DisableFormatting)));
+			}
+			foreach (var set in element.Element("permissions")?.Elements("set") ?? Enumerable.Empty<XElement>())
+			{
+				string principal = set.Attribute("principal")?.Value, letters = set.Attribute("permission")?.Value ?? string.Empty;
+				if (principal == "*" || store.State.Groups.Any(g => g.Name == principal))
+				{
+					node.Permissions[principal] = (letters.Contains("r") ? Rights.Read : Rights.None) | (letters.Contains("w") ? Rights.Write : Rights.None)
+						| (letters.Contains("d") ? Rights.Remove : Rights.None) | (letters.Contains("a") ? Rights.Admin : Rights.None);
+				}
+			}
+			foreach (var child in element.Elements().Where(e => e.Name == "Collection" || e.Name == "Document"))
+			{
+				string name = child.Attribute("name")?.Value ?? string.Empty;
+				string path = node.Path + name + (child.Name == "Collection" ? "/" : string.Empty);
+				var source = child.Name == "Document" ? store.Get(Uri.UnescapeDataString(child.Attribute("source")?.Value ?? string.Empty)) : null;
+				if (name.Length == 0 || name.Contains("/") || store.Get(path) != null || child.Name == "Document" && (source == null || source.IsFolder || !Can(user, source.Path, Rights.Read)))
+				{
+					continue;
+				}
+				Expand(user, source == null ? store.Add(path, true, user.Login) : store.Copy(source, path, user.Login, false), child);
+			}
 		}
 
 		private void VersionControl(Request r, Response res, Node node)
@@ -599,6 +666,8 @@ namespace BrasaRioServer
 				case "BRASARIO:checked-out-date": value = version == null && node.CheckedOutAt.HasValue ? Iso(node.CheckedOutAt.Value) : null; break;
 				case "BRASARIO:documentid": value = node.IsFolder ? null : node.Guid; break;
 				case "BRASARIO:folderid": value = node.IsFolder ? node.Guid : null; break;
+				case "BRASARIO:file-name": value = node.IsFolder ? null : Store.Name(node.Path); break;
+				case "BRASARIO:folder-name": value = node.IsFolder ? Store.Name(node.Path) : null; break;
 				case "BRASARIO:EmailNotification": value = node.Subscriptions.TryGetValue(user.Login, out var type) ? (object)type : null; break;
 				default:
 					if ((version?.Props ?? node.Props).TryGetValue(name.ToString(), out var inner))

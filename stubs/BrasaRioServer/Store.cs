@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -35,7 +36,7 @@ namespace BrasaRioServer
 		public DateTime? CheckedOutAt;
 		/// <summary>The EmailNotification value of each user who subscribed.</summary>
 		public Dictionary<string, int> Subscriptions = new Dictionary<string, int>();
-		/// <summary>Folders only: rights per group ("*" for everyone else); a group not listed inherits.</summary>
+		/// <summary>Rights per group ("*" for everyone else); a group not listed inherits from the folders above.</summary>
 		public Dictionary<string, Rights> Permissions = new Dictionary<string, Rights>();
 	}
 
@@ -84,6 +85,8 @@ namespace BrasaRioServer
 		public bool SharingAllowed = true, ShareRequirePassword, SuppressPackages;
 		public int ShareExpireMax = 90;
 		public string SharePasswordRegex, SharePasswordDescription, CleanOnUpload, PasswordRegex, PasswordRegexWarning, Warning;
+		/// <summary>The download restriction profiles an administrator gives users, by name.</summary>
+		public string Restrictions = "LICENSE:perday=100,perweek=500,permonth=2000;INSTANCE:perday=28,perweek=28,permonth=28";
 		public List<string> Messages = new List<string>();
 	}
 
@@ -102,6 +105,23 @@ namespace BrasaRioServer
 	public class Store
 	{
 		public const string AdminGroup = "Administrators";
+		/// <summary>The definitions of the properties this server computes (and the comment and document tags it keeps) that the client shows as columns and details.</summary>
+		private const string SystemTags = @"<MetaTagDefinition>
+<metatag tag=""DAV:/displayname"" displayname=""Name""><string/></metatag>
+<metatag tag=""DAV:/getcontentlength"" displayname=""Size"" editable=""false""><filesize/></metatag>
+<metatag tag=""DAV:/getlastmodified"" displayname=""Modified"" editable=""false""><date/></metatag>
+<metatag tag=""DAV:/creationdate"" displayname=""Created"" editable=""false""><date/></metatag>
+<metatag tag=""DAV:/creator-displayname"" displayname=""Creator"" editable=""false""><username/></metatag>
+<metatag tag=""DAV:/version-name"" displayname=""Version"" editable=""false""><integer/></metatag>
+<metatag tag=""DAV:/checked-in-user"" displayname=""Checked in by"" editable=""false""><username/></metatag>
+<metatag tag=""BRASARIO:/checked-out-user"" displayname=""Checked out by"" editable=""false""><username/></metatag>
+<metatag tag=""BRASARIO:/checked-out-date"" displayname=""Checked out"" editable=""false""><date/></metatag>
+<metatag tag=""BRASARIO:/documentid"" displayname=""Document ID"" editable=""false""><string/></metatag>
+<metatag tag=""BRASARIO:/file-name"" displayname=""Document name"" editable=""false""><string/></metatag>
+<metatag tag=""BRASARIO:/folder-name"" displayname=""Folder name"" editable=""false""><string/></metatag>
+<metatag tag=""DAV:/comment"" displayname=""Comment""><string/></metatag>
+<metatag tag=""BRASARIO:/filemetatags"" displayname=""Document tags"" viewable=""false""><string/></metatag>
+</MetaTagDefinition>";
 		private readonly string dataDir;
 		private readonly Dictionary<string, Node> nodes = new Dictionary<string, Node>(StringComparer.Ordinal);
 		public State State;
@@ -125,6 +145,9 @@ namespace BrasaRioServer
 				Add(folder, true, adminLogin);
 			}
 			Get("/BrasaRioConfig/").Props["{BRASARIO:}admin-folder"] = "1";
+			// "_" marks the system definitions as protected in the tag manager; it adds new tags to UserTags.xml.
+			WriteContent(Add("/BrasaRioConfig/MetaTags/_System.xml", false, adminLogin), Encoding.UTF8.GetBytes(SystemTags));
+			WriteContent(Add("/BrasaRioConfig/MetaTags/UserTags.xml", false, adminLogin), Encoding.UTF8.GetBytes("<MetaTagDefinition/>"));
 			State.Groups.Add(new Group { Name = AdminGroup, IsAdmin = true, IsProtected = true });
 			AddUser(new User { Login = adminLogin, Password = adminPassword, FullName = adminLogin, Named = true, AllowSharing = true, Groups = { AdminGroup } });
 			Save();
@@ -179,13 +202,15 @@ namespace BrasaRioServer
 			return result;
 		}
 
-		/// <summary>
-		/// Restrictions such as "LICENSE:perday=100,perweek=500,permonth=2000;INSTANCE:perday=28" limit the downloads of the last
-		/// 1, 7 and 30 days; the reason when one is reached, else null.
-		/// </summary>
-		public static string OverLimit(User user)
+		/// <summary>The user's restrictions: the profile of Settings.Restrictions they name (such as "LICENSE:perday=100,perweek=500,permonth=2000"), else as written.</summary>
+		public string Limits(User user) =>
+			string.IsNullOrEmpty(user.Restrictions) ? user.Restrictions
+			: (State.Settings.Restrictions ?? string.Empty).Split(';').FirstOrDefault(p => p.StartsWith(user.Restrictions + ":")) ?? user.Restrictions;
+
+		/// <summary>The user's limits count the downloads of the last 1, 7 and 30 days; the reason when one is reached, else null.</summary>
+		public string OverLimit(User user)
 		{
-			foreach (Match limit in Regex.Matches(user.Restrictions ?? string.Empty, "(perday|perweek|permonth)=(\\d+)"))
+			foreach (Match limit in Regex.Matches(Limits(user) ?? string.Empty, "(perday|perweek|permonth)=(\\d+)"))
 			{
 				int days = limit.Groups[1].Value == "perday" ? 1 : limit.Groups[1].Value == "perweek" ? 7 : 30;
 				if (user.Downloads.Count(d => d > DateTime.UtcNow.AddDays(-days)) >= int.Parse(limit.Groups[2].Value))
@@ -199,7 +224,7 @@ namespace BrasaRioServer
 		public bool IsAdmin(User user) => GroupsOf(user).Any(g => State.Groups.Any(x => x.Name == g && x.IsAdmin));
 
 		/// <summary>
-		/// The nearest folder (the object's own, then upwards) with an entry for one of the user's groups decides;
+		/// The nearest object (the object itself, then its folders upwards) with an entry for one of the user's groups decides;
 		/// failing that, its "*" entry; with no entry anywhere everyone may read, write and remove.
 		/// </summary>
 		public Rights RightsOf(User user, string path)
@@ -209,10 +234,10 @@ namespace BrasaRioServer
 				return Rights.All;
 			}
 			var groups = GroupsOf(user);
-			string folder = path.EndsWith("/") ? path : Parent(path);
-			while (folder != null)
+			string at = path;
+			while (at != null)
 			{
-				var node = Get(folder);
+				var node = Get(at);
 				if (node != null)
 				{
 					var own = node.Permissions.Where(p => groups.Contains(p.Key)).ToList();
@@ -225,7 +250,7 @@ namespace BrasaRioServer
 						return Expand(everyone);
 					}
 				}
-				folder = Parent(folder);
+				at = Parent(at);
 			}
 			return Rights.Read | Rights.Write | Rights.Remove;
 		}
