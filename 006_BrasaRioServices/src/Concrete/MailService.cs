@@ -39,7 +39,7 @@ namespace BrasaRio.Services.Concrete
 
             var pathes = new List<string>();
 
-            // Anything neither a document nor Unknown counts as a folder, and Unknown items are
+            // Anything neither a document nor Invalid counts as a folder, and Invalid items are
             // never attached.
             var folders = mailAsAttachment.ItemsToSend.FindAll(d => d.Type != ObjectType.Document && d.Type != ObjectType.Invalid);
             var documents = mailAsAttachment.ItemsToSend.FindAll(d => d.Type == ObjectType.Document);

@@ -66,7 +66,7 @@ public class DialogsService : IDialogsService
             {
             case Dialog.About: vm = scope.Resolve<AboutViewModel>(); break;
             case Dialog.CreateDocumentView: vm = scope.Resolve<CreateDocumentViewModel>(); break;
-            // NotifyMeByEmail is also handled by the parameterised overload, so the view model can
+            // Subscribe is also handled by the parameterised overload, so the view model can
             // be resolved either with or without parameters.
             case Dialog.Subscribe: vm = scope.Resolve<Core.Concrete.Dialogs.SubscribeViewModel>(); break;
             case Dialog.ChangeMyPassword: vm = scope.Resolve<ChangeMyPasswordViewModel>(); break;

@@ -24,7 +24,7 @@ namespace BrasaRio.Client.Converters
                 for (int i = 0; i < tags.Count; ++i)
                 {
                     var column = tags[i];
-                    // Hyperlink columns skip the value converter and receive the raw value.
+                    // Link columns skip the value converter and receive the raw value.
                     if (column.Type == ReportGridColumnType.Link)
                     {
                         returnValue.Add(new CustomBoundColumn

@@ -453,7 +453,7 @@ namespace BrasaRio.Services.Concrete.Internal
 		}
 
 		/// <summary>
-		/// Both Advanced and QuickSearch are content operators; Advanced maps to Freetext.
+		/// Both Advanced and QuickSearch are content operators; Advanced maps to ContentAdvanced.
 		/// </summary>
 		private SearchOperator GetSearchOperator(ContentSearchOperator searchOperator)
 		{

@@ -31,7 +31,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
 		/// <summary>
 		/// The dialog is expected to call one of the delegates before Open returns. If it calls
-		/// none, the result is Nothing.
+		/// none, the result is None.
 		/// </summary>
 		public ActionOnOverwrite ShowDialog(Services.Models.OverwriteFileParameters parameters)
 		{

@@ -286,14 +286,14 @@ namespace BrasaRio.Client.Components.Main
                               {
                                   // While a reconnect loop is running, network failures are
                                   // expected. They are dropped here, so no notification is shown
-                                  // and no new Reconnect request is published.
+                                  // and no new ConnectionWasDisconnected request is published.
                                   if (IsReconnecting)
                                   {
                                       return;
                                   }
 
                                   // A failure alone does not prove the link is gone. Only when the
-                                  // server check fails is a Reconnect published, which closes all
+                                  // server check fails is a ConnectionWasDisconnected published, which closes all
                                   // tabs and starts the retry loop. Otherwise the error falls
                                   // through to a normal notification.
                                   var isConnected = await clientService.CheckIfConnected();
@@ -804,7 +804,7 @@ namespace BrasaRio.Client.Components.Main
 
         public async Task Reconnecting(string connectionName)
         {
-            // This guard keeps a second Reconnect request from starting a parallel retry loop
+            // This guard keeps a second ConnectionWasDisconnected request from starting a parallel retry loop
             // while one is running.
             if (IsReconnecting)
             {
@@ -823,7 +823,7 @@ namespace BrasaRio.Client.Components.Main
             var success = false;
 
             // Retries at most once a second for about three minutes, and stops early once
-            // IsReconnecting is cleared, for example by a CancelReconnect message. Thread.Sleep
+            // IsReconnecting is cleared, for example by a CancelReconnecting message. Thread.Sleep
             // blocks the calling thread between attempts.
             while ((DateTime.Now - startReconnecting).TotalMinutes < 3 && IsReconnecting)
             {

@@ -176,8 +176,8 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                 || e.Action == TabAction.OpenViewDetailsRequested))
                 .Subscribe(async e =>
                 {
-                    // An open request of any kind always shows the panel. ToggleDetails flips the
-                    // current state. Example: the panel is hidden and ToggleDetails arrives, so it
+                    // An open request of any kind always shows the panel. DetailsToggled flips the
+                    // current state. Example: the panel is hidden and DetailsToggled arrives, so it
                     // becomes shown.
                     ShowDetails = e.Action == TabAction.OpenDetailsRequested
                         || e.Action == TabAction.OpenEditDetailsRequested

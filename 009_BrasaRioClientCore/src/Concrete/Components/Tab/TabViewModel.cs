@@ -102,7 +102,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                 )
                 .Subscribe(e =>
                 {
-                    // Explicit open requests always show details; only OpenDetailsButtonPressed
+                    // Explicit open requests always show details; only DetailsToggled
                     // toggles the current state.
                     ShowDetails = e.Action == TabAction.OpenDetailsRequested ||
                                   e.Action == TabAction.OpenEditDetailsRequested ||
