@@ -148,9 +148,8 @@ namespace BrasaRio.Services.Concrete
             }
 
             newOptions.Password = newPassword;
-            // The old password no longer signs requests, so the session is dropped without a
-            // logout. Reconnecting with the new password keeps the session valid; no sync is run
-            // and this step cannot be cancelled.
+            // The session of the old password is dropped without a logout, then the client
+            // reconnects with the new password; no sync is run and this step cannot be cancelled.
             await Disconnect(false);
             await DoConnect(newOptions, false, new CancellationToken());
         }

@@ -510,7 +510,6 @@ namespace BrasaRio.Services.Concrete
         }
         public async Task<bool> FolderIsAccessible(ObjectDescriptor folder)
         {
-            // FolderAlreadyExists leaves the folder itself out, so the folder is asked for directly.
             return (await this.webDavHelper.Client.PropertyFind(folder.Path, Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.DisplayName })).Success;
         }
     }

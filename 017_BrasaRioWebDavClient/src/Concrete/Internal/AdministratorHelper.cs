@@ -10,33 +10,8 @@ using BrasaRio.WebDavClient.Models.ErrorCodes;
 
 namespace BrasaRio.WebDavClient.Concrete.Internal
 {
-    // Admin requests (method ADMIN on "/") for the user list and for permissions, and the parsing
-    // of their answers. Flags are "1"/"0"; level and authentication are the enums' integer values.
-    // The command element of an answer carries ok="1" when the server did the work; without it
-    // the result fails with ResponseIsNotOk.
-    //
-    // Users and groups. Request (built by UserManagementHelper):
-    //   <BRASARIOADMIN-2.0><getGroupsAndUsers/></BRASARIOADMIN-2.0>
-    // Answer:
-    //   <AdminResponse><getGroupsAndUsers ok="1">
-    //     <Group name="Staff" isAdmin="0" isProtected="0"/>
-    //     <User login="ann" fullName="Ann" emailAddress="ann@x" folder="/Home/ann/" inactive="0"
-    //           totpEnabled="0" named="1" allowSharing="1" restrictions="" level="0" authentication="3">
-    //       <groups><group name="Staff"/></groups>
-    //     </User>
-    //   </getGroupsAndUsers></AdminResponse>
-    //
-    // Permissions of a path (URL-encoded, a folder ends in "/"; the group "*" is everyone else).
-    // Requests:
-    //   <BRASARIOADMIN-2.0><getPermissions path="/Contents/a%20b/"/></BRASARIOADMIN-2.0>
-    //   <BRASARIOADMIN-2.0><setPermissions path="/Contents/a%20b/"><GroupPermissions>
-    //     <permissions name="Staff" isAdmin="0" read="1" write="1" remove="0" admin="0" inherited="0"/>
-    //   </GroupPermissions></setPermissions></BRASARIOADMIN-2.0>
-    // setPermissions lists only the groups that change. Answers:
-    //   <AdminResponse><getPermissions ok="1"><GroupPermissions>
-    //     <permissions name="*" isAdmin="0" read="1" write="0" remove="0" admin="0" inherited="1"/> ...
-    //   </GroupPermissions></getPermissions></AdminResponse>
-    //   <AdminResponse><setPermissions ok="1"/></AdminResponse>   (the client reads only the status)
+    // Admin requests (method ADMIN on "/") for users, groups and permissions, and the parsing of
+    // their answers: a command element without ok="1" fails with ResponseIsNotOk.
     public class AdministratorHelper : XmlHelper
     {
         internal void ParseUserAndGroupsResponseToResult(string xmlResponseString, UsersAndGroupsResult result)
