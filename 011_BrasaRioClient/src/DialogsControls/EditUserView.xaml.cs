@@ -12,14 +12,5 @@ namespace BrasaRio.Client.DialogsControls
 		/// Only loads the XAML; this view has no code-behind logic of its own.
 		/// </summary>
 		public EditUserView() => InitializeComponent();
-
-		/// <summary>
-		/// The secret's actions open under the button on a left click.
-		/// </summary>
-		private void MenuButton_OnClick(object sender, RoutedEventArgs e)
-		{
-			MainContextMenu.PlacementTarget = menuButton;
-			MainContextMenu.IsOpen = true;
-		}
 	}
 }
