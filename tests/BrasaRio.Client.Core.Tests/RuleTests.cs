@@ -60,12 +60,12 @@ namespace BrasaRio.Client.Core.Tests
 			{
 				typeof(AutoUpdateHelper).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, value);
 			}
-			helper.DownloadPath = Path.GetTempPath();
+			helper.DownloadPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 
 			var dialog = Get<DownloadUpdateViewModel>();
 			await WaitFor(() => Dialogs.Closed.Contains(dialog));
 
-			Assert.Null(dialog.InstallerPath);
+			Assert.Empty(Directory.GetFiles(helper.DownloadPath));
 			var told = (InformationParameters)Dialogs.Opened.Single(o => o.Dialog == Dialog.Information).Parameters;
 			Assert.Equal(CoreTerms.AutoUpdate_Message_FileIntegrityCheckFailed, told.Text);
 			File.Delete(installer);
