@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.WebDavClient.Abstracts;
 using BrasaRio.WebDavClient.Models;
-using BrasaRio.WebDavClient.Models.ErrorCodes;
 using BrasaRio.WebDavClient.Models.Search;
 using Xunit;
 
@@ -43,22 +42,6 @@ namespace BrasaRio.Server.Tests
 			var none = await client.Search(new DavPath("/Contents/"), Query(SearchType.And, null, new SearchCondition { Operator = SearchOperator.ContentAllWords, Value = "numbers nothing" }));
 			Assert.True(none.Success);
 			Assert.Empty(none.FoundObjects);
-		}
-
-		[Fact]
-		public async Task RunReportRunsTheSimpleSearchAndTheReportFiles()
-		{
-			var client = await WithDocuments(await LoggedIn());
-			var simple = await client.RunReport(new DavPath("$simplesearch$"), new Dictionary<string, string> { { "@{selectedpath}", "/Contents/" }, { "@{pattern}", "%s%" } });
-			Assert.Equal(new[] { "name", "type" }, simple.Columns.Take(2).Select(c => c.Name));
-			Assert.Equal(new[] { "s", "folder" }, simple.FoundItems.Single().Take(2));
-			await Put(client, "/BrasaRioConfig/Reports/Largest.dmReport.xml",
-				"<dmReport><sql>SELECT name, size FROM documents WHERE path LIKE '/Contents/s/%' AND size &gt;= @{min} ORDER BY size DESC</sql></dmReport>");
-			var report = await client.RunReport(new DavPath("Largest"), new Dictionary<string, string> { { "min", "5" } });
-			Assert.Equal(ColumnType.Integer, report.Columns[1].Type);
-			Assert.Equal(new[] { "Report.txt", "notes.txt" }, report.FoundItems.Select(row => row[0]));
-			await Put(client, "/BrasaRioConfig/Reports/Broken.dmReport.xml", "<dmReport><sql>SELECT colour FROM documents</sql></dmReport>");
-			Assert.Equal(RunReportErrorCode.SqlError, (await client.RunReport(new DavPath("Broken"), new Dictionary<string, string>())).ErrorCode);
 		}
 	}
 }

@@ -24,25 +24,6 @@ namespace BrasaRio.Services.Tests
 		}
 
 		[Fact]
-		public async Task SearchFindsTheDocumentsMatchingATagCondition()
-		{
-			await SeedCases();
-			var criteria = new SearchCriteria
-			{
-				Scope = D("/Contents/"),
-				Type = SearchType.All,
-				ObjectType = SearchedObjectType.Files,
-				Columns = await Get<IFoldersService>().DefaultColumnDescriptors(),
-				Conditions = new List<ISearchCondition> { new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Begins, Value = "acme" } },
-			};
-			var result = await Get<ISearchService>().Search(criteria);
-			Assert.Equal("/Contents/A/acme.txt", Assert.Single(result.SearchResults.Items).Path.ToString());
-			criteria.Conditions = new List<ISearchCondition> { new QuickSearchCondition { Text = "other" } };
-			Assert.Equal("/Contents/A/other.txt", Assert.Single((await Get<ISearchService>().Search(criteria)).SearchResults.Items).Path.ToString());
-			Assert.Contains(await Get<ISearchService>().GetSearchColumns(), c => c?.Id == "DAV:displayname");
-		}
-
-		[Fact]
 		public async Task EachKindOfConditionBecomesAServerConditionThatSelects()
 		{
 			Seed("/Contents/A/big.txt", new string('x', 2048));
@@ -62,6 +43,8 @@ namespace BrasaRio.Services.Tests
 			Assert.Equal("acme.txt", await Find(new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Ends, Value = "ltd" }));
 			Assert.Equal("acme.txt,other.txt", await Find(new ContentSearchCondition { Operator = ContentSearchOperator.AnyWord, Value = "alpha beta" }));
 			Assert.Equal("big.txt", await Find(new UserSearchCondition { Tag = new Models.Administration.Tags.TagDescriptor { Id = "BRASARIO:/checked-out-user" }, Value = "<ANY>" }));
+			Assert.Equal("other.txt", await Find(new QuickSearchCondition { Text = "other" }));
+			Assert.Contains(await Get<ISearchService>().GetSearchColumns(), c => c?.Id == "DAV:displayname");
 		}
 
 		[Fact]

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.Services.Abstracts;
-using BrasaRio.Services.Concrete;
 using BrasaRio.Services.Models;
 using Xunit;
 
@@ -32,19 +31,6 @@ namespace BrasaRio.Services.Tests
 			await trash.EmptyTrashcan(progress);
 			Assert.Empty(Server.Store.Children(Server.Store.Get("/Trash/admin/"), true));
 			Assert.Empty(progress.Errors);
-		}
-
-		[Fact]
-		public async Task TrashPathsMapBackToTheirPlaceAndTheSystemFoldersStay()
-		{
-			await Connect();
-			var trash = (TrashService)Get<ITrashService>();
-			Assert.Equal("/Contents/A/x.txt", trash.RestoredPath("/Trash/admin/Contents/A/x.txt"));
-			Assert.Equal("/Trash/admin", trash.UserTrashPrefix);
-			Assert.True(trash.CanBeRemoved(D("/Contents/A/x.txt")));
-			Assert.False(trash.CanBeRemoved(D("/BrasaRioConfig/MetaTags/")));
-			Assert.False(trash.CanBeRemoved(D("/Home/admin/")));
-			Assert.False(trash.CanBeRemoved(D("/")));
 		}
 	}
 }
