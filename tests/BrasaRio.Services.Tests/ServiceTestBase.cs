@@ -47,11 +47,11 @@ namespace BrasaRio.Services.Tests
 		protected const string MetaTags = @"<metatags>
 <group group=""BRASARIO:/Case"" displayname=""Case"" parentgroups=""""/>
 <picklist name=""Status""><value>Open</value><value realvalue=""C"">Closed</value></picklist>
-<metatag tag=""BRASARIO:/Client"" displayname=""Client"" parentgroups=""Case""><string/></metatag>
-<metatag tag=""BRASARIO:/Amount"" displayname=""Amount"" parentgroups=""Case""><decimal/></metatag>
-<metatag tag=""BRASARIO:/Pages"" displayname=""Pages"" parentgroups=""Case""><integer/></metatag>
-<metatag tag=""BRASARIO:/Due"" displayname=""Due"" parentgroups=""Case""><date/></metatag>
-<metatag tag=""BRASARIO:/Status"" displayname=""Status"" type=""Status"" parentgroups=""Case""/>
+<metatag tag=""BRASARIO:/Client"" displayname=""Client"" parentgroups=""BRASARIO:Case""><string/></metatag>
+<metatag tag=""BRASARIO:/Amount"" displayname=""Amount"" parentgroups=""BRASARIO:Case""><decimal/></metatag>
+<metatag tag=""BRASARIO:/Pages"" displayname=""Pages"" parentgroups=""BRASARIO:Case""><integer/></metatag>
+<metatag tag=""BRASARIO:/Due"" displayname=""Due"" parentgroups=""BRASARIO:Case""><date/></metatag>
+<metatag tag=""BRASARIO:/Status"" displayname=""Status"" type=""Status"" parentgroups=""BRASARIO:Case""/>
 </metatags>";
 
 		/// <summary>Puts a file straight into the server's store (the set-up of a case).</summary>
