@@ -98,10 +98,6 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             this.dialogsService = dialogsService;
             BlockingProgressModel = blockingProgressModel;
             SpinnerButtonModel = spinnerButtonModel;
-            // Loading runs on a thread-pool thread, so Loaded and its PluginsList assignment also
-            // run off the UI thread.
-            Task.Run(async () => { await LoadPluginsInfo(); });
-            
             Loaded += (sender, args) =>
             {
                 BlockingProgressModel.IsBusy = true;
@@ -110,6 +106,9 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 PluginsList = new ObservableCollection<PluginModel>(plugins);
                 BlockingProgressModel.IsBusy = false;
             };
+            // Loading runs on a thread-pool thread, so Loaded and its PluginsList assignment also
+            // run off the UI thread.
+            Task.Run(async () => { await LoadPluginsInfo(); });
             
             Add = commandProvider.CreateRelayCommand(a =>
             {
