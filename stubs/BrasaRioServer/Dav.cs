@@ -253,7 +253,16 @@ namespace BrasaRioServer
 
 		private void Rename(Request r, Response res, Node node)
 		{
-			string name = Uri.UnescapeDataString(r.Headers["x-brasario-rename_NewName"] ?? string.Empty).Trim('/');
+			if (RenameTo(r, res, node, Uri.UnescapeDataString(r.Headers["x-brasario-rename_NewName"] ?? string.Empty)))
+			{
+				res.Status = 200;
+			}
+		}
+
+		/// <summary>Renames the object in its folder, as the rename request and a PROPPATCH of DAV:displayname do; false when refused.</summary>
+		private bool RenameTo(Request r, Response res, Node node, string name)
+		{
+			name = name.Trim('/');
 			if (name.Length == 0 || name.Contains("/"))
 			{
 				res.Text(400, "Not a name: " + name);
@@ -261,8 +270,9 @@ namespace BrasaRioServer
 			else if (MayRemove(r, res, node) && TargetFree(r, res, node, Store.Parent(node.Path) + name + (node.IsFolder ? "/" : string.Empty), false))
 			{
 				store.Move(node, Store.Parent(node.Path) + name);
-				res.Status = 200;
+				return true;
 			}
+			return false;
 		}
 
 		/// <summary>Moves the object to /Trash/&lt;user&gt;/ under its whole former path, replacing what the trash holds there.</summary>
@@ -403,7 +413,8 @@ namespace BrasaRioServer
 
 		/// <summary>
 		/// Sets and removes dead properties in the body's order. A live property set to the value it has, or removed, stays as it is;
-		/// set to another value it is refused, except each user's own EmailNotification. Template_Name set on a folder builds the template in it.
+		/// set to another value it is refused, except each user's own EmailNotification and DAV:displayname, which renames the object.
+		/// Template_Name set on a folder builds the template in it.
 		/// </summary>
 		private void PropertyPatch(Request r, Response res, Node node)
 		{
@@ -414,7 +425,7 @@ namespace BrasaRioServer
 				res.Text(400, "Expected a propertyupdate");
 				return;
 			}
-			var refused = changes.FirstOrDefault(c => c.Prop.Name != B + "EmailNotification" && LiveNames.Contains(c.Prop.Name)
+			var refused = changes.FirstOrDefault(c => c.Prop.Name != B + "EmailNotification" && c.Prop.Name != D + "displayname" && LiveNames.Contains(c.Prop.Name)
 				&& c.Set && Property(node, null, c.Prop.Name, r.User)?.Value != c.Prop.Value);
 			if (refused != null)
 			{
@@ -434,6 +445,11 @@ namespace BrasaRioServer
 				{
 					res.Text(403, "No write permission on " + node.Path);
 				}
+				return;
+			}
+			var rename = changes.LastOrDefault(c => c.Set && c.Prop.Name == D + "displayname");
+			if (rename != null && rename.Prop.Value != Store.Name(node.Path) && !RenameTo(r, res, node, rename.Prop.Value))
+			{
 				return;
 			}
 			foreach (var change in changes.Where(c => c.Prop.Name == B + "EmailNotification" || !LiveNames.Contains(c.Prop.Name)))
