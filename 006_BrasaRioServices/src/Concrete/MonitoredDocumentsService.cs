@@ -356,7 +356,7 @@ namespace BrasaRio.Services.Concrete
             }
             else if (isDriveEnabled)
             {
-                if (Directory.Exists(folder.Path.ToString()))
+                if (Directory.Exists(fileSystemHelper.LocalName(folder)))
                 {
                     var addedDocuments = fileSystemHelper.ListFiles(fileSystemHelper.LocalName(folder));
                     var rootFolder = await FindNewFolderRoot(folder);
