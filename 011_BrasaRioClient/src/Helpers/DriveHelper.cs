@@ -66,7 +66,7 @@ public class DriveHelper
                 {
                     dokanOperations = new DokanOperations(context, logger, foldersService, versionService,
                         appWindowHelper, notificationHelper, fileSystemHelper);
-                    dokan ??= new Dokan(new DokanNet.Logging.NullLogger());
+                    dokan ??= new DriveDokan(new DokanNet.Logging.NullLogger());
                     dokan.RemoveMountPoint(fileSystemHelper.DriveFolder);
                     EnableDrive();
                     dokanInstance = new DokanInstanceBuilder(dokan)
@@ -240,6 +240,28 @@ public class DriveHelper
                     defaultIcon.SetValue(string.Empty, icon);
                     return;
                 }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Without the Dokan library the constructor's DokanInit throws, but the object is made: its finalizer's
+    /// shutdown would then throw too and end the client, so that shutdown is let go.
+    /// </summary>
+    private sealed class DriveDokan : Dokan
+    {
+        public DriveDokan(DokanNet.Logging.ILogger logger) : base(logger)
+        {
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            try
+            {
+                base.Dispose(disposing);
+            }
+            catch (DllNotFoundException)
+            {
             }
         }
     }
