@@ -35,19 +35,22 @@ namespace BrasaRio.Client.Core.Tests
 		}
 
 		[Fact]
-		public async Task FolderColumnsChangedInTheFolderDialogAreSaved()
+		public async Task FolderNameAndColumnsChangedInTheFolderDialogAreSaved()
 		{
 			Seed("/Contents/A/x.txt", "x");
 			await Connect();
 			var folder = new NamedObjectDescriptor { Path = P("/Contents/A/"), Name = "A" };
 			var dialog = View<EditFolderViewModel>(new NamedParameter("parameters", new EditFolderParameters { Folders = new List<NamedObjectDescriptor> { folder } }));
-			await WaitFor(() => dialog.Save.CanExecute(null) && dialog.Columns.Any());
+			await WaitFor(() => dialog.Save.CanExecute(null) && dialog.Columns.Any() && dialog.FolderTagValuesControl.Tags.Any(t => t.Id == "DAV:displayname"));
 
+			dialog.FolderTagValuesControl.Tags.Single(t => t.Id == "DAV:displayname").Value = "B";
 			dialog.Columns.Remove(dialog.Columns.Single(c => c.Id == "DAV:getcontentlength"));
 			dialog.Save.Execute(null);
 			await WaitFor(() => Dialogs.Closed.Contains(dialog));
 
-			Assert.Equal(new[] { "DAV:displayname", "DAV:getlastmodified", "DAV:creator-displayname", "DAV:comment" }, (await Get<IFoldersService>().Columns(folder)).Select(c => c.Id));
+			Assert.Null(Server.Store.Get("/Contents/A/"));
+			Assert.NotNull(Server.Store.Get("/Contents/B/x.txt"));
+			Assert.Equal(new[] { "DAV:displayname", "DAV:getlastmodified", "DAV:creator-displayname", "DAV:comment" }, (await Get<IFoldersService>().Columns(D("/Contents/B/"))).Select(c => c.Id));
 		}
 	}
 }
