@@ -60,6 +60,22 @@ namespace BrasaRio.Services.Tests
 		}
 
 		[Fact]
+		public async Task ADocumentWrittenIntoANewFolderOnTheDriveAwaitsAdding()
+		{
+			await Connect();
+			var file = Local("/Contents/New Folder/inside.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "inside");
+
+			var checkResult = await Get<IMonitoredDocumentsService>().CheckDocumentsForCheckIn(new List<MonitoredPath> { new MonitoredPath { NewPath = file } }, true);
+
+			var added = Assert.Single(checkResult.AddedDocuments);
+			Assert.Equal("/Contents/New Folder/inside.txt", added.Path.ToString());
+			Assert.Equal("/Contents/New Folder/", added.NewFolderParent.Path.ToString());
+			Assert.Equal(added.Path, Assert.Single(await Get<IMonitoredDocumentsService>().ListAwaitingAddDocuments()).Path);
+		}
+
+		[Fact]
 		public async Task DocumentFromAMasterAndDownloadAndUndoCheckOut()
 		{
 			Seed("/BrasaRioConfig/MasterDocuments/Letter.txt", "Dear client");
