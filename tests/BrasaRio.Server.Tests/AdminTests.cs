@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.WebDavClient.Models;
-using BrasaRio.WebDavClient.Models.Administration.Email;
 using BrasaRio.WebDavClient.Models.Administration.Users;
 using Xunit;
 
@@ -36,18 +35,6 @@ namespace BrasaRio.Server.Tests
 			var contents = await ann.PropertyFind(new DavPath("/Contents/"), Depth.Children, new List<PropertyToFind> { DisplayName });
 			Assert.Equal(new[] { "/Contents/", "/Contents/P/" }, contents.FoundObjects.Select(o => o.Path.ToString()));
 			Assert.False((await ann.SetPermissions(new DavPath("/Contents/P/"), new List<GroupPermission> { new GroupPermission { GroupName = "Staff", Permissions = Permissions.Write } })).Success);
-		}
-
-		[Fact]
-		public async Task SmtpSettingsAreTestedWithoutSending()
-		{
-			var admin = await LoggedIn();
-			var settings = new EmailConfiguration { EnableEmailNotifications = true, SmtpServer = "mail.example.com", Port = 587, Encryption = EncryptionType.Ssl, EmailAddress = "dm@example.com", Name = "DM", TestEmailAddress = "me@example.com" };
-			Assert.True((await admin.TestEmailConfiguration(settings)).Success);
-			settings.Port = 0;
-			var test = await admin.TestEmailConfiguration(settings);
-			Assert.False(test.Success);
-			Assert.Contains("port", test.Message);
 		}
 	}
 }

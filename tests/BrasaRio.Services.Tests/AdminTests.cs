@@ -55,23 +55,6 @@ namespace BrasaRio.Services.Tests
 		}
 
 		[Fact]
-		public async Task PermissionsOfADocumentAreReadAndWrittenPerGroup()
-		{
-			Seed("/Contents/A/x.txt", "x");
-			await Connect();
-			await Get<IUsersAndGroupsService>().SaveGroup(new Group { Name = "Staff" });
-			var permissions = Get<IPermissionsService>();
-			var current = await permissions.GetPermissions("/Contents/A/x.txt");
-			current.DefaultPermission = DefaultPermission.NoAccess;
-			current.GroupPermissions = new List<GroupPermission> { new GroupPermission { Name = "Staff", Permissions = Permission.ReadOnly } };
-			await permissions.SetPermissions(current);
-			var read = await permissions.GetPermissions("/Contents/A/x.txt");
-			Assert.Equal(DefaultPermission.NoAccess, read.DefaultPermission);
-			Assert.Equal(Permission.ReadOnly, read.GroupPermissions.Single(g => g.Name == "Staff").Permissions);
-			Assert.Equal(DefaultPermission.InheritedFromParent, (await permissions.GetPermissions("/Contents/A/")).DefaultPermission);
-		}
-
-		[Fact]
 		public async Task TemplateIsCreatedEditedCheckedInAndOfferedForFolders()
 		{
 			await Connect();

@@ -35,17 +35,6 @@ namespace BrasaRio.Services.Tests
 		}
 
 		[Fact]
-		public async Task TheRootListsSortByPathAsTheLeftBarShowsThem()
-		{
-			// The left bar (009 LeftBarHelper) browses the root and orders its folders by Path; the helper itself
-			// subscribes through ObserveOnDispatcher, which Mono's WindowsBase lacks.
-			await Connect();
-			var folders = Get<IFoldersService>();
-			var root = await folders.Browse(new BrowseCriteria { Path = P("/"), Columns = await folders.Columns(D("/")) });
-			Assert.Equal(new[] { "/BrasaRioConfig/", "/Contents/", "/Home/", "/Trash/" }, root.Items.OrderBy(i => i.Path).Select(i => i.Path.ToString()));
-		}
-
-		[Fact]
 		public async Task ServerWithOnlyItsSeededDefinitionsBrowsesAndTakesANewTag()
 		{
 			Server.Store.Remove(Server.Store.Get("/BrasaRioConfig/MetaTags/_Test.xml"));

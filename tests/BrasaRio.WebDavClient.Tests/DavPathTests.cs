@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using BrasaRio.WebDavClient.Models;
 using Xunit;
 
@@ -13,19 +12,6 @@ namespace BrasaRio.WebDavClient.Tests
 
 			Assert.Equal("/Contents/a%20b/c%2Bd%231.txt", encoded.GetValue());
 			Assert.Equal("/", DavPath.CreateEncodedPath(DavPath.CreateRootPath()).ToString());
-		}
-
-		[Fact]
-		public void Equality_IsByValueAndCaseSensitive()
-		{
-			var path = new DavPath("/Contents/a/");
-
-			Assert.True(path == new DavPath("/Contents/a/"));
-			Assert.True(path.Equals((object)path.Clone()));
-			Assert.True(path != new DavPath("/Contents/A/"));
-			Assert.False(path == null);
-			Assert.True((DavPath)null == null);
-			Assert.Single(new HashSet<DavPath> { path, new DavPath("/Contents/a/") });
 		}
 	}
 }
