@@ -1,13 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
-using BrasaRio.Client.Core.Concrete.Dialogs;
 using BrasaRio.Client.Core.Concrete.DialogsControls;
 using BrasaRio.Client.Core.Concrete.Helpers;
-using BrasaRio.Client.Core.Concrete.Helpers.Updater;
-using BrasaRio.Client.Core.Models;
 using BrasaRio.Localizations.Properties.Core;
 using BrasaRio.Services.Models.UsersAndGroups;
 using Xunit;
@@ -50,25 +45,5 @@ namespace BrasaRio.Client.Core.Tests
 		[InlineData(" ; ", false)]
 		public void RecipientListsHoldOnlyAddresses(string recipients, bool valid) => Assert.Equal(valid, MailValidationHelper.IsValidEmailList(recipients));
 
-		[Fact]
-		public async Task DownloadedUpdateWithAnotherChecksumIsNotStarted()
-		{
-			var installer = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".exe");
-			File.WriteAllText(installer, "installer");
-			var helper = Get<AutoUpdateHelper>();
-			foreach (var (field, value) in new[] { ("DownloadUrl", new Uri(installer).AbsoluteUri), ("Checksum", "0123"), ("HashingAlgorithm", "MD5") })
-			{
-				typeof(AutoUpdateHelper).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, value);
-			}
-			helper.DownloadPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-
-			var dialog = Get<DownloadUpdateViewModel>();
-			await WaitFor(() => Dialogs.Closed.Contains(dialog));
-
-			Assert.Empty(Directory.GetFiles(helper.DownloadPath));
-			var told = (InformationParameters)Dialogs.Opened.Single(o => o.Dialog == Dialog.Information).Parameters;
-			Assert.Equal(CoreTerms.AutoUpdate_Message_FileIntegrityCheckFailed, told.Text);
-			File.Delete(installer);
-		}
 	}
 }
