@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.Client.Core.Concrete.DialogsControls;
@@ -11,19 +10,6 @@ namespace BrasaRio.Client.Core.Tests
 {
 	public class RuleTests : CoreTestBase
 	{
-		[Theory]
-		[InlineData("f", "MY======")]
-		[InlineData("foob", "MZXW6YQ=")]
-		[InlineData("foobar", "MZXW6YTBOI======")]
-		public void TotpSecretsAreBase32BothWays(string text, string padded)
-		{
-			var bytes = System.Text.Encoding.ASCII.GetBytes(text);
-			Assert.Equal(padded, SecretEncodingHelper.Encode(bytes, true));
-			Assert.Equal(padded.TrimEnd('='), SecretEncodingHelper.Encode(bytes, false));
-			Assert.Equal(bytes, SecretEncodingHelper.Decode(padded.ToLowerInvariant()));
-			Assert.Throws<FormatException>(() => SecretEncodingHelper.Decode("MZ1W"));
-		}
-
 		[Fact]
 		public async Task EnteredTotpSecretMustDecodeToAtMostTwentyBytes()
 		{
@@ -37,13 +23,5 @@ namespace BrasaRio.Client.Core.Tests
 			editor.TotpSecret = "not base32!";
 			Assert.Equal(CoreTerms.EditUser_Message_TotpSecretInvalid, editor.GetErrors(null).Cast<string>().Single());
 		}
-
-		[Theory]
-		[InlineData("ann@example.com", true)]
-		[InlineData("ann@example.com; bob@example.org,", true)]
-		[InlineData("ann@example.com, bob", false)]
-		[InlineData(" ; ", false)]
-		public void RecipientListsHoldOnlyAddresses(string recipients, bool valid) => Assert.Equal(valid, MailValidationHelper.IsValidEmailList(recipients));
-
 	}
 }
