@@ -43,7 +43,7 @@ namespace BrasaRio.Client.Tests
 			Container = builder.Build(ContainerBuildOptions.IgnoreStartableComponents);
 		}
 
-		protected T Get<T>() => Container.Resolve<T>();
+		protected T Get<T>(params Parameter[] parameters) => Container.Resolve<T>(parameters);
 
 		public void Dispose()
 		{
