@@ -45,7 +45,7 @@ namespace BrasaRio.Client.Tests
 
 		protected T Get<T>(params Parameter[] parameters) => Container.Resolve<T>(parameters);
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			Container.Dispose();
 			try
