@@ -43,9 +43,9 @@ namespace BrasaRio.Client.Tests
 			Container = builder.Build(ContainerBuildOptions.IgnoreStartableComponents);
 		}
 
-		protected T Get<T>() => Container.Resolve<T>();
+		protected T Get<T>(params Parameter[] parameters) => Container.Resolve<T>(parameters);
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			Container.Dispose();
 			try
