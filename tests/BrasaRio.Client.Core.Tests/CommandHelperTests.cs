@@ -71,6 +71,21 @@ namespace BrasaRio.Client.Core.Tests
 		}
 
 		[Fact]
+		public async Task MailAsAttachmentHandsTheDocumentsLocalCopyToTheMailProgram()
+		{
+			Seed("/Contents/letter.txt", "dear");
+			var commands = await Commands();
+			Select(new ListViewItemElement("/Contents/letter.txt"));
+			commands.MailAsAttachmentCommand.Execute(null);
+			var mailed = (Plugins)Get<IMailHelper>();
+			await WaitFor(() => mailed.Mailed.Any());
+
+			var attachment = Assert.Single(Assert.Single(mailed.Mailed).Attachments);
+			Assert.Equal(Local("/Contents/letter.txt"), attachment);
+			Assert.Equal("dear", File.ReadAllText(attachment));
+		}
+
+		[Fact]
 		public async Task AddedFolderUploadsItsNestedFilesWithTheValuesGiven()
 		{
 			var commands = await Commands();

@@ -126,13 +126,12 @@ namespace BrasaRio.Client.Core.Tests
 		public Task Reconnecting(string connectionName) => Task.CompletedTask;
 	}
 
-	/// <summary>No plug-ins loaded; printer, mail program and spreadsheet export absent.</summary>
+	/// <summary>No plug-ins loaded; printer and spreadsheet export absent; the mails handed to the mail program are recorded.</summary>
 	public class Plugins : IPluginManager, IPrintHelper, IMailHelper, IExcelHelper
 	{
+		public readonly ConcurrentQueue<Services.Models.Mails.Mail> Mailed = new ConcurrentQueue<Services.Models.Mails.Mail>();
 		public string ExportToExcel(string reportName, Services.Models.Reports.ReportResult result) => null;
-		public void SendMail(Services.Models.Mails.Mail mail)
-		{
-		}
+		public void SendMail(Services.Models.Mails.Mail mail) => Mailed.Enqueue(mail);
 		public void ExtractAttachments(string localName, Dictionary<string, string> cachepathes)
 		{
 		}
