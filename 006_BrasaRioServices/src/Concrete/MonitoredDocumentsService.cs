@@ -356,9 +356,10 @@ namespace BrasaRio.Services.Concrete
             }
             else if (isDriveEnabled)
             {
-                if (Directory.Exists(fileSystemHelper.LocalName(folder)))
+                var localFolder = fileSystemHelper.LocalName(folder);
+                if (Directory.Exists(localFolder))
                 {
-                    var addedDocuments = fileSystemHelper.ListFiles(fileSystemHelper.LocalName(folder));
+                    var addedDocuments = fileSystemHelper.ListFiles(localFolder);
                     var rootFolder = await FindNewFolderRoot(folder);
                     addedDocuments.ForEach(path =>
                         checkResult.AddedDocuments.Add(new MonitoredDocumentDescriptor
