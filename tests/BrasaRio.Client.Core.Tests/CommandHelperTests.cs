@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.Client.Core.Concrete.Helpers;
-using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
 using BrasaRio.Client.Core.Models.Tags;
 using BrasaRio.Services.Abstracts;
@@ -21,14 +20,6 @@ namespace BrasaRio.Client.Core.Tests
 			var commands = Get<CommandHelper>();
 			await Connect();
 			return commands;
-		}
-
-		/// <summary>The tab's selection changes, as the list view announces it.</summary>
-		private void Select(params ListViewItemElement[] items)
-		{
-			Tabs.ActiveSelection.Clear();
-			items.ToList().ForEach(Tabs.ActiveSelection.Add);
-			Get<IMessageHub>().Publish(new TabChangeRequest { Action = TabAction.SelectionChanged });
 		}
 
 		/// <summary>The tags dialog answers with the given values for every document it is shown.</summary>

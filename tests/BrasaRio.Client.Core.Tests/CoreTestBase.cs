@@ -1,10 +1,13 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using BrasaRio.Client.Components.Main;
 using BrasaRio.Client.Core.Abstracts;
 using BrasaRio.Client.Core.Concrete.Helpers;
 using BrasaRio.Client.Core.Concrete.Helpers.Updater;
+using BrasaRio.Client.Core.Messages;
+using BrasaRio.Client.Core.Models;
 using BrasaRio.Client.Modules;
 using BrasaRio.Services.Abstracts;
 using BrasaRio.Services.Tests;
@@ -45,6 +48,14 @@ namespace BrasaRio.Client.Core.Tests
 		}
 
 		protected MainViewModel Tabs => Get<MainViewModel>();
+
+		/// <summary>The tab's selection changes, as the list view announces it.</summary>
+		protected void Select(params ListViewItemElement[] items)
+		{
+			Tabs.ActiveSelection.Clear();
+			items.ToList().ForEach(Tabs.ActiveSelection.Add);
+			Get<IMessageHub>().Publish(new TabChangeRequest { Action = TabAction.SelectionChanged });
+		}
 
 		/// <summary>Waits for what an async command or message handler started.</summary>
 		protected static new Task WaitFor(Func<bool> done) => ServiceTestBase.WaitFor(done, 200);

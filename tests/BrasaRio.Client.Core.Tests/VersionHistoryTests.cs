@@ -5,9 +5,7 @@ using Autofac;
 using BrasaRio.Client.Core.Concrete.Components.Tab;
 using BrasaRio.Client.Core.Concrete.Dialogs;
 using BrasaRio.Client.Core.Concrete.Helpers;
-using BrasaRio.Client.Core.Messages;
 using BrasaRio.Client.Core.Models;
-using BrasaRio.Services.Abstracts;
 using Xunit;
 
 namespace BrasaRio.Client.Core.Tests
@@ -25,8 +23,7 @@ namespace BrasaRio.Client.Core.Tests
 			}
 			var commands = Get<CommandHelper>();
 			await Connect();
-			Tabs.ActiveSelection.Add(new ListViewItemElement(path));
-			Get<IMessageHub>().Publish(new TabChangeRequest { Action = TabAction.SelectionChanged });
+			Select(new ListViewItemElement(path));
 			commands.VersionHistoryCommand.Execute(null);
 			var parameters = (VersionHistoryParameters)Dialogs.Opened.Single(o => o.Dialog == Dialog.VersionHistory).Parameters;
 			// Its details panel subscribes through ObserveOnDispatcher, which Mono's WindowsBase does not implement: none here.
