@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Autofac;
 using BrasaRio.Client.Helpers;
+using BrasaRioServer;
 using DokanNet;
 using Xunit;
 using FileAccess = DokanNet.FileAccess;
@@ -21,28 +22,50 @@ namespace BrasaRio.Client.Tests
 			Seed("/Contents/Case 7/letter.pdf", letter);
 			Seed("/Contents/Case 7/memo.txt", Encoding.UTF8.GetBytes("call back"));
 			await Connect();
-			// DriveHelper creates it from its own services when it mounts the drive.
-			var operations = typeof(DriveHelper).Assembly.GetType("BrasaRio.Client.Code.Drive.DokanOperations", true);
-			using var scope = Container.BeginLifetimeScope(b => b.RegisterType(operations).As<IDokanOperations>());
-			var drive = scope.Resolve<IDokanOperations>();
+			var drive = Operations();
 
 			var folder = new Handle { IsDirectory = true };
 			Assert.Equal(DokanResult.Success, drive.CreateFile(@"\Contents\Case 7", FileAccess.ReadData, FileShare.ReadWrite, FileMode.Open, FileOptions.None, FileAttributes.Normal, folder));
 			Assert.Equal(DokanResult.Success, drive.FindFilesWithPattern(@"\Contents\Case 7", "*", out var files, folder));
 			Assert.Equal(new[] { "letter.pdf", "memo.txt" }, files.Select(f => f.FileName).OrderBy(n => n));
+			Assert.Equal(letter, Read(drive, @"\Contents\Case 7\letter.pdf"));
 
+			Assert.Equal(DokanResult.FileNotFound, drive.CreateFile(@"\Contents\Case 7\missing.pdf", FileAccess.GenericRead, FileShare.Read, FileMode.Open, FileOptions.None, FileAttributes.Normal, new Handle()));
+		}
+
+		[Fact]
+		public async Task AUserWhoIsNotAnAdministratorListsAndReadsTheirHome()
+		{
+			Server.Store.AddUser(new User { Login = "ann", Password = "pw" });
+			Seed("/Home/ann/notes.txt", Encoding.UTF8.GetBytes("my notes"));
+			Seed("/Home/ann/plan.pdf", new byte[] { 1, 2, 3 });
+			await Connect("ann", "pw");
+			var drive = Operations();
+
+			Assert.Equal(DokanResult.Success, drive.FindFilesWithPattern(@"\Home\ann", "*", out var files, new Handle { IsDirectory = true }));
+			Assert.Equal(new[] { "notes.txt", "plan.pdf" }, files.Select(f => f.FileName).Where(n => !n.StartsWith(".")).OrderBy(n => n));
+			Assert.Equal(Encoding.UTF8.GetBytes("my notes"), Read(drive, @"\Home\ann\notes.txt"));
+		}
+
+		private IDokanOperations Operations()
+		{
+			// DriveHelper creates it from its own services when it mounts the drive.
+			var operations = typeof(DriveHelper).Assembly.GetType("BrasaRio.Client.Code.Drive.DokanOperations", true);
+			return Container.BeginLifetimeScope(b => b.RegisterType(operations).As<IDokanOperations>()).Resolve<IDokanOperations>();
+		}
+
+		/// <summary>Opens, reads and closes a document as Dokan does; the size it reports must be what is read.</summary>
+		private static byte[] Read(IDokanOperations drive, string name)
+		{
 			var file = new Handle();
-			const string name = @"\Contents\Case 7\letter.pdf";
 			Assert.Equal(DokanResult.Success, drive.CreateFile(name, FileAccess.GenericRead, FileShare.Read, FileMode.Open, FileOptions.None, FileAttributes.Normal, file));
 			Assert.Equal(DokanResult.Success, drive.GetFileInformation(name, out var information, file));
 			var buffer = new byte[4096];
 			Assert.Equal(DokanResult.Success, drive.ReadFile(name, buffer, out var read, 0, file));
 			drive.Cleanup(name, file);
 			drive.CloseFile(name, file);
-			Assert.Equal(letter.Length, information.Length);
-			Assert.Equal(letter, buffer.Take(read));
-
-			Assert.Equal(DokanResult.FileNotFound, drive.CreateFile(@"\Contents\Case 7\missing.pdf", FileAccess.GenericRead, FileShare.Read, FileMode.Open, FileOptions.None, FileAttributes.Normal, new Handle()));
+			Assert.Equal(read, information.Length);
+			return buffer.Take(read).ToArray();
 		}
 
 		/// <summary>What Dokan tells of one open handle.</summary>

@@ -32,10 +32,10 @@ namespace BrasaRio.Client.Tests
 		/// it lists read "MetaTags\/x.xml" where LocalName's read "MetaTags\x.xml"), so the tag definitions it leaves
 		/// in the cache on Windows, from which the folders' columns are made, are put there as the server holds them.
 		/// </summary>
-		protected async Task Connect()
+		protected async Task Connect(string username = "admin", string password = AdminPassword)
 		{
 			await Get<IClientService>().Connect(
-				new ConnectionOptions { Name = "stand-in", Host = "127.0.0.1", Port = Server.Port, Username = "admin", Password = AdminPassword }, CancellationToken.None);
+				new ConnectionOptions { Name = "stand-in", Host = "127.0.0.1", Port = Server.Port, Username = username, Password = password }, CancellationToken.None);
 			var files = Get<IFileSystemHelper>();
 			foreach (var node in Server.Store.Children(Server.Store.Get("/BrasaRioConfig/MetaTags/"), false).Where(n => !n.IsFolder))
 			{

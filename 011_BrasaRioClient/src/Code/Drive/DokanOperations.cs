@@ -2054,7 +2054,7 @@ internal class DokanOperations : IDokanOperations
                     new ListViewItem
                     {
                         Name = context.UserName,
-                        Path = new DavPath($"{context.UserName}/"),
+                        Path = new DavPath($"/Home/{context.UserName}/"),
                         Tags = new ()
                         {
                             new ()
