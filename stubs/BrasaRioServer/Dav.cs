@@ -259,17 +259,29 @@ namespace BrasaRioServer
 			}
 		}
 
-		/// <summary>Renames the object in its folder, as the rename request and a PROPPATCH of DAV:displayname do; false when refused.</summary>
-		private bool RenameTo(Request r, Response res, Node node, string name)
+		/// <summary>
+		/// Renames the object in its folder, as the rename request and a PROPPATCH of DAV:displayname do, or, when not now,
+		/// keeps the checked name as the document's NewName for its CHECKIN; false when refused.
+		/// </summary>
+		private bool RenameTo(Request r, Response res, Node node, string name, bool now = true)
 		{
 			name = name.Trim('/');
+			if (!now && name == Store.Name(node.Path))
+			{
+				node.NewName = null;
+				return true;
+			}
 			if (name.Length == 0 || name.Contains("/"))
 			{
 				res.Text(400, "Not a name: " + name);
 			}
 			else if (MayRemove(r, res, node) && TargetFree(r, res, node, Store.Parent(node.Path) + name + (node.IsFolder ? "/" : string.Empty), false))
 			{
-				store.Move(node, Store.Parent(node.Path) + name);
+				if (now)
+				{
+					store.Move(node, Store.Parent(node.Path) + name);
+				}
+				node.NewName = now ? null : name;
 				return true;
 			}
 			return false;
@@ -413,7 +425,8 @@ namespace BrasaRioServer
 
 		/// <summary>
 		/// Sets and removes dead properties in the body's order. A live property set to the value it has, or removed, stays as it is;
-		/// set to another value it is refused, except each user's own EmailNotification and DAV:displayname, which renames the object.
+		/// set to another value it is refused, except each user's own EmailNotification and DAV:displayname, which renames the object
+		/// (a document checked out by the caller when it is checked in).
 		/// Template_Name set on a folder builds the template in it.
 		/// </summary>
 		private void PropertyPatch(Request r, Response res, Node node)
@@ -448,7 +461,8 @@ namespace BrasaRioServer
 				return;
 			}
 			var rename = changes.LastOrDefault(c => c.Set && c.Prop.Name == D + "displayname");
-			if (rename != null && rename.Prop.Value != Store.Name(node.Path) && !RenameTo(r, res, node, rename.Prop.Value))
+			bool atCheckIn = !node.IsFolder && node.CheckedOutBy == r.User.Login;
+			if (rename != null && (atCheckIn || rename.Prop.Value != Store.Name(node.Path)) && !RenameTo(r, res, node, rename.Prop.Value, !atCheckIn))
 			{
 				return;
 			}
@@ -602,11 +616,16 @@ namespace BrasaRioServer
 			{
 				if (!node.IsFolder && r.Method == "CHECKIN")
 				{
+					if (node.NewName != null && !RenameTo(r, res, node, node.NewName))
+					{
+						return;
+					}
 					store.NewVersion(node, r.User.Login);
 				}
 				else if (!node.IsFolder)
 				{
 					store.Revert(node);
+					node.NewName = null;
 				}
 				node.CheckedOutBy = null;
 				node.CheckedOutAt = null;

@@ -34,6 +34,8 @@ namespace BrasaRioServer
 		public List<Version> Versions = new List<Version>();
 		public string CheckedOutBy;
 		public DateTime? CheckedOutAt;
+		/// <summary>The name a PROPPATCH gave the document while checked out by its caller; taken at CHECKIN, dropped at UNCHECKOUT.</summary>
+		public string NewName;
 		/// <summary>The EmailNotification value of each user who subscribed.</summary>
 		public Dictionary<string, int> Subscriptions = new Dictionary<string, int>();
 		/// <summary>Rights per group ("*" for everyone else); a group not listed inherits from the folders above.</summary>

@@ -19,19 +19,30 @@ namespace BrasaRio.Client.Core.Tests
 			Seed("/Contents/A/a.txt", "a");
 			Seed("/Contents/A/b.txt", "b");
 			await Connect();
-			var parameters = new UpdateTagsParameters { Documents = new List<ObjectDescriptor> { D("/Contents/A/a.txt"), D("/Contents/A/b.txt") }, UpdateTagsAction = UpdateTagsActionType.UpdateDocument };
-			var dialog = View<UpdateDocumentTagsViewModel>(new NamedParameter("parameters", parameters));
-			var tags = dialog.UpdateTagsControlModel;
-			await WaitFor(() => !tags.SpinnerModel.IsBusy && tags.UpdateTagValuesControl.Tags.Any(t => t.Id == "DAV:comment"));
+			async Task<UpdateTagsParameters> Save(string tag, string value, params string[] paths)
+			{
+				var parameters = new UpdateTagsParameters { Documents = paths.Select(D).ToList(), UpdateTagsAction = UpdateTagsActionType.UpdateDocument };
+				var dialog = View<UpdateDocumentTagsViewModel>(new NamedParameter("parameters", parameters));
+				var tags = dialog.UpdateTagsControlModel;
+				await WaitFor(() => !tags.SpinnerModel.IsBusy && tags.UpdateTagValuesControl.Tags.Any(t => t.Id == tag));
+				tags.UpdateTagValuesControl.Tags.Single(t => t.Id == tag).Value = value;
+				// The view pushes its validity into IsViewValid.
+				tags.UpdateTagValuesControl.IsViewValid = true;
+				tags.Save.Execute(null);
+				await WaitFor(() => Dialogs.Closed.Contains(dialog));
+				return parameters;
+			}
 
-			tags.UpdateTagValuesControl.Tags.Single(t => t.Id == "DAV:comment").Value = "signed";
-			// The view pushes its validity into IsViewValid.
-			tags.UpdateTagValuesControl.IsViewValid = true;
-			tags.Save.Execute(null);
-			await WaitFor(() => Dialogs.Closed.Contains(dialog));
-
-			var values = await Get<IDocumentsService>().DocumentsTagValues(parameters.Documents);
+			var values = await Get<IDocumentsService>().DocumentsTagValues((await Save("DAV:comment", "signed", "/Contents/A/a.txt", "/Contents/A/b.txt")).Documents);
 			Assert.All(values.Values, v => Assert.Equal("signed", v.Single(t => t.Id == "DAV:comment").Value));
+
+			// The name row renames a document as it is checked in after its tags.
+			var versions = Server.Store.Get("/Contents/A/a.txt").Versions.Count;
+			await Save("DAV:displayname", "c.txt", "/Contents/A/a.txt");
+			var renamed = Server.Store.Get("/Contents/A/c.txt");
+			Assert.Null(Server.Store.Get("/Contents/A/a.txt"));
+			Assert.Null(renamed.CheckedOutBy);
+			Assert.Equal(versions + 1, renamed.Versions.Count);
 		}
 
 		[Fact]
