@@ -51,7 +51,9 @@ namespace BrasaRio.Client.Tests
 		{
 			// DriveHelper creates it from its own services when it mounts the drive.
 			var operations = typeof(DriveHelper).Assembly.GetType("BrasaRio.Client.Code.Drive.DokanOperations", true);
-			return Container.BeginLifetimeScope(b => b.RegisterType(operations).As<IDokanOperations>()).Resolve<IDokanOperations>();
+			var scope = Container.BeginLifetimeScope(b => b.RegisterType(operations).As<IDokanOperations>());
+			Container.Disposer.AddInstanceForDisposal(scope);
+			return scope.Resolve<IDokanOperations>();
 		}
 
 		/// <summary>Opens, reads and closes a document as Dokan does; the size it reports must be what is read.</summary>
