@@ -9,6 +9,9 @@ using BrasaRio.WebDavClient.Concrete.Internal;
 using BrasaRio.WebDavClient.Models;
 using Xunit;
 
+// Mono 6.8 now and then crashes (SIGSEGV in native code) when this assembly's test classes start in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrasaRio.WebDavClient.Tests
 {
 	public class DigestTests
