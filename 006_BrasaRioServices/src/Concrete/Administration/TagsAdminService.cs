@@ -738,10 +738,10 @@ namespace BrasaRio.Services.Concrete.Administration
                     var tag = cache.Tags.FirstOrDefault(t => t.Descriptor.Id == id);
                     if (tag != null)
                     {
-                        if (!string.IsNullOrEmpty(tag.TypeDefinition.Name))
+                        if (!string.IsNullOrEmpty(tag.TypeDefinition.Name) && !cache.Tags.Any(t => t != tag && t.TypeDefinition?.Name == tag.TypeDefinition.Name))
                         {
                             // The tag's named type definition leaves the cache together with the
-                            // tag.
+                            // tag when no other cached tag uses it.
                             cache.TypeDefinitions.RemoveAll(t => t.Name == tag.TypeDefinition.Name);
                         }
 
