@@ -322,9 +322,7 @@ namespace BrasaRio.Services.Concrete.Administration
                     XElement documentElement = GetElementByPath(rootElement, documentPath, TemplateItemType.Document);
                     await LoadPermissionsAndTagValues(documentElement, document);
 
-                    // documentElement is not null-checked here. A path that matches no Document
-                    // makes this line throw, and HandleException handles it.
-                    string source = documentElement.Attribute("source")?.Value;
+                    string source = documentElement?.Attribute("source")?.Value;
                     // The source is stored encoded by EncodingHelper.EncodePath. An empty or
                     // missing source becomes string.Empty.
                     document.Source = !string.IsNullOrEmpty(source) ? EncodingHelper.DecodePath(source) : string.Empty;
@@ -1109,9 +1107,9 @@ namespace BrasaRio.Services.Concrete.Administration
         private List<TagValue> LoadTagValues(XElement xmlElement)
         {
             List<TagValue> result = new List<TagValue>();
-            // xmlElement must not be null here: LoadFolder and LoadDocument call this with the
-            // element they looked up by path.
-            XElement propertiesElement = xmlElement.Elements().FirstOrDefault(e => e.Name.LocalName == "properties");
+            // xmlElement may be null here: LoadFolder and LoadDocument call this with the
+            // element they looked up by path, which is null when nothing matches.
+            XElement propertiesElement = xmlElement?.Elements().FirstOrDefault(e => e.Name.LocalName == "properties");
             if (propertiesElement != null)
             {
                 // The three bookkeeping elements share the properties element with the tag values
@@ -1162,7 +1160,7 @@ namespace BrasaRio.Services.Concrete.Administration
         {
             List<ITagDescriptor> result = new List<ITagDescriptor>();
             // A missing viewcolumns element yields an empty list, not null.
-            IEnumerable<XElement> columnElements = xmlElement.Elements().FirstOrDefault(e => e.Name.LocalName == "viewcolumns")?.Elements();
+            IEnumerable<XElement> columnElements = xmlElement?.Elements().FirstOrDefault(e => e.Name.LocalName == "viewcolumns")?.Elements();
             if (columnElements != null)
             {
                 result = this.tagValueConverter.GetColumnList(columnElements);
@@ -1175,7 +1173,7 @@ namespace BrasaRio.Services.Concrete.Administration
         {
             List<FileMetatag> result = new List<FileMetatag>();
             // A missing filemetatags element yields an empty list, not null.
-            IEnumerable<XElement> tagsElement = xmlElement.Elements().FirstOrDefault(e => e.Name.LocalName == "filemetatags")?.Elements();
+            IEnumerable<XElement> tagsElement = xmlElement?.Elements().FirstOrDefault(e => e.Name.LocalName == "filemetatags")?.Elements();
             if (tagsElement != null)
             {
                 result = tagValueConverter.GetFileMetatags(tagsElement);
