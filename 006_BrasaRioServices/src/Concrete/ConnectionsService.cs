@@ -313,9 +313,9 @@ namespace BrasaRio.Services.Concrete
                 // Saving a profile also makes it the last connection. On insert, connection.Id has
                 // already been set to result at this point.
                 connections.LastConnectionId = connection.Id;
-                // This is an async void call, so it is not awaited: Save can return before the
-                // file is written, and a failure while writing bypasses the catch below.
-                SaveConnections(connections);
+                // The write is awaited, so Save returns only after the file is written, and a
+                // failure while writing reaches the catch below.
+                await SaveConnections(connections);
 
                 if (IsTracingEnabled)
                 {
@@ -351,7 +351,7 @@ namespace BrasaRio.Services.Concrete
 
                 // The file is rewritten and the credential removed even when no profile had this
                 // id.
-                SaveConnections(connections);
+                await SaveConnections(connections);
                 credentialHelper.RemoveCredentials(ConstructCredentialsId(id));
 
                 if (IsTracingEnabled)
@@ -369,7 +369,7 @@ namespace BrasaRio.Services.Concrete
         /// Writes the whole list, replacing the file, with enum values stored as names rather than
         /// numbers.
         /// </summary>
-        private async void SaveConnections(ConnectionsList connectionList)
+        private async Task SaveConnections(ConnectionsList connectionList)
         {
             string filename = await connectionHelper.GetFileConnectionsPath();
             using (MemoryStream stream = new MemoryStream())
