@@ -106,9 +106,8 @@ namespace BrasaRio.Services.Concrete
 					IsCheckedOut = detailsList.Any(t => t.Tag?.Id == "BRASARIO:checked-out-user"),
 					Tags = detailsList
 				};
-				// Value is dereferenced without a null check, so a display name tag with a null
-				// value throws and the call ends in HandleException.
-				result.Name = result.Tags.FirstOrDefault(t => t?.Tag?.Id == "DAV:displayname")?.Value.ToString();
+				// A display name tag with a null value leaves the name null.
+				result.Name = result.Tags.FirstOrDefault(t => t?.Tag?.Id == "DAV:displayname")?.Value?.ToString();
 
 				int version;
 				// Version stays at its default when the tag is missing or not a whole number.

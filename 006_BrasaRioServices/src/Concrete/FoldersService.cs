@@ -88,9 +88,8 @@ namespace BrasaRio.Services.Concrete
                     Tags = folderTags,
                 };
 
-                // The name comes from the display-name tag. Value.ToString() throws if that tag is
-                // present with a null value, and the catch turns that into null.
-                result.Name = result.Tags.FirstOrDefault(t => t?.Tag?.Id == "DAV:displayname")?.Value.ToString();
+                // The name comes from the display-name tag; a null value leaves the name null.
+                result.Name = result.Tags.FirstOrDefault(t => t?.Tag?.Id == "DAV:displayname")?.Value?.ToString();
 
                 // A folder counts as checked out whenever the checked-out-user tag is present,
                 // whatever its value.
