@@ -45,7 +45,7 @@ namespace BrasaRio.Services.Concrete
                 Name = foundObject.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.Name)?.Value?.ToString(),
                 IsAdminFolder = foundObject.FoundProperties.Any(p => p.Name == TagNames.WebDav.IsAdminFolder),
                 CheckedOutToMe = foundObject.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.CheckedOutByUser)?.Value?.ToString() == context.UserName,
-                CheckedOutBy = foundObject.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.CheckedOutByUser)?.Value.ToString(),
+                CheckedOutBy = foundObject.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.CheckedOutByUser)?.Value?.ToString(),
                 BackgroundColor = foundObject.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.Color)?.Value?.ToString(),
                 ForegroundColor = foundObject.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.ForegroundColor)?.Value?.ToString(),
                 VersionNumber = foundObject.FoundProperties.FirstOrDefault(p => p.Name == TagNames.WebDav.VersionNumber)?.Value?.ToString(),
