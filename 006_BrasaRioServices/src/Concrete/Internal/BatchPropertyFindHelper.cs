@@ -24,6 +24,7 @@ namespace BrasaRio.Services.Concrete.Internal
             if (context.IsBatchAllowed)
             {
                 var batchPropertyFindTask = webDavHelper.Client.BatchPropertyFind(paths, properties);
+                await batchPropertyFindTask;
                 // A null or unsuccessful batch result leaves the dictionary empty, and no per-path
                 // requests are sent.
                 if (batchPropertyFindTask.Result?.Success ?? false)
@@ -46,7 +47,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
                 // Failed requests are left out. Each entry is keyed by the path of its response's
                 // first found object, so only that object's properties are kept.
-                propertiesPerPath = propertyFindTasks.Where(t => t.Result.Success)
+                propertiesPerPath = propertyFindTasks.Where(t => t.Result.Success && t.Result.FoundObjects.FirstOrDefault() != null)
                     .GroupBy(t => t.Result.FoundObjects.FirstOrDefault()?.Path.ToString())
                     .ToDictionary(grp => grp.Key, grp => grp.FirstOrDefault()?.Result.FoundObjects.FirstOrDefault()?.FoundProperties);
             }
