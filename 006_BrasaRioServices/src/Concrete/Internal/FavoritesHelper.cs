@@ -56,8 +56,8 @@ namespace BrasaRio.Services.Concrete.Internal
                   var favouritesXml = await xmlDocumentHelper.GetXmlContent(favouritesPath, true);
 
                   // A favourite matches when its url equals a removed document's path, starts with
-                  // a removed folder's path, or equals the removed item's id, whatever its type. A
-                  // prefix match means removing folder "/A" also drops "/A/b.txt" and "/AB".
+                  // a removed folder's path, or equals the removed item's id, whatever its type.
+                  // Folder paths end in "/", so removing folder "/A/" drops "/A/b.txt" but not "/AB/".
                   var elementsToRemove = favouritesXml.Descendants()
                                                       .Where(e => e.Name.LocalName == "favourite" &&
                                                                   e.Descendants()
@@ -99,7 +99,7 @@ namespace BrasaRio.Services.Concrete.Internal
                   var favouritesDescriptor = new ObjectDescriptor {Path = new DavPath(favouritesPath)};
                   var favouritesXml = await xmlDocumentHelper.GetXmlContent(favouritesPath, true);
 
-                  // Each moved object updates only the first matching favourite. The file is saved
+                  // Each moved object updates every matching favourite. The file is saved
                   // and a change is published once per object that matched, not once per batch.
                   foreach (var movedObject in movedObjects)
                   {
@@ -109,7 +109,7 @@ namespace BrasaRio.Services.Concrete.Internal
                       var ObjectId = await GetDocumentOrFolderId(new ObjectDescriptor {Path = new DavPath(movedObject.NewPath)});
 
                       var objectToUpdate = 
-                               favouritesXml.Descendants().FirstOrDefault(e => e.Name.LocalName == "favourite" &&
+                               favouritesXml.Descendants().Where(e => e.Name.LocalName == "favourite" &&
                                                                           e.Descendants().Any(d =>
                                                                           {
                                                                                  // Only url elements count. Their value is decoded
@@ -118,17 +118,17 @@ namespace BrasaRio.Services.Concrete.Internal
                                                                                  var url = d.Name.LocalName == "url" ? EncodingHelper.DecodePath(d.Value) : null;
                                                                                  return string.IsNullOrEmpty(url) ? false : (movedObject.Type == ObjectType.Document && url == movedObject.Path.ToString() ||
                                                                                                                              movedObject.Type != ObjectType.Document && url.StartsWith(movedObject.Path.ToString()));
-                                                                          }));
+                                                                          })).ToList();
 
                       // If no entry matches by path, it falls back to a favourite stored by id.
                       // That comparison uses the raw, undecoded url value.
-                      if (objectToUpdate == null)
-                           objectToUpdate = favouritesXml.Descendants().FirstOrDefault(e => e.Name.LocalName == "favourite" &&
+                      if (!objectToUpdate.Any())
+                           objectToUpdate = favouritesXml.Descendants().Where(e => e.Name.LocalName == "favourite" &&
                                                                                            e.Descendants().Any(d => d.Name.LocalName == "url" &&
-                                                                                                                   d.Value == ObjectId));
-                      if (objectToUpdate != null)
+                                                                                                                   d.Value == ObjectId)).ToList();
+                      if (objectToUpdate.Any())
                       {
-                          UpdateFavorite(objectToUpdate, movedObject.Path.ToString(), movedObject.NewPath);
+                          objectToUpdate.ForEach(o => UpdateFavorite(o, movedObject.Path.ToString(), movedObject.NewPath));
                           await xmlDocumentHelper.UpdateDocumentContent(favouritesXml, favouritesDescriptor);
                           messageHub.Publish(new FavoritesChanged());
                       }
