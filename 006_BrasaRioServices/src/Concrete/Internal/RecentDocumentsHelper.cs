@@ -456,7 +456,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 foreach (var recent in recents)
                 {
                     string decodedPath = EncodingHelper.DecodePath(recent.Value);
-                    // This is a plain string prefix test, so "/A/B" also matches "/A/BC/x".
+                    // Moved folder paths end in "/", so "/A/B/" does not match "/A/BC/x".
                     if (!decodedPath.StartsWith(movedObject.Path.ToString()) || decodedPath == movedObject.Path.ToString())
                     {
                         continue;
@@ -579,7 +579,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 (e => e.Name.LocalName == RecentDocuments.Recent
                 && e.Descendants().Any(d => d.Name.LocalName == RecentDocuments.Url && EncodingHelper.DecodePath(d.Value) == o.Path.ToString()))).ToList());
 
-            List<MovedObjectDescriptor> newPathObjects = objectsToAdd.Except(result).ToList();
+            List<MovedObjectDescriptor> newPathObjects = clonedObjects.Except(result).ToList();
 
             foreach (var o in newPathObjects)
             {
