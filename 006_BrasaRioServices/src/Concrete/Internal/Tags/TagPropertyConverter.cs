@@ -99,7 +99,7 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
             }
             else
             {
-                property.Name = tagId;
+                property.Name = property.Name ?? tagId;
             }
         }
     }
