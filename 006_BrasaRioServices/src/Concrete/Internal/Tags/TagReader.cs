@@ -375,18 +375,36 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                 }
             }
 
-            // IsMultiline is set on the object returned from the cache, so it is shared by every
-            // field using that named type.
+            // IsMultiline is set on a copy when the definition comes from the cache, so other
+            // fields using that named type are not affected.
             if (int.TryParse(metatagElement.Attribute("numberoflines")?.Value, out var numberOfLines))
             {
                 // -1 means unlimited lines; 0 and 1 both keep the field single-line.
                 if (numberOfLines > 1 || numberOfLines == -1)
                 {
+                    var cachedDefinition = typeDefinition;
+                    if (tagsCache.TypeDefinitions.Any(t => ReferenceEquals(t, cachedDefinition)))
+                        typeDefinition = CopyTypeDefinition(typeDefinition);
                     typeDefinition.IsMultiline = true;
                 }
             }
 
             return typeDefinition;
+        }
+
+        private TypeDefinition CopyTypeDefinition(TypeDefinition source)
+        {
+            return new TypeDefinition
+                   {
+                       Name = source.Name,
+                       FilePath = source.FilePath,
+                       IsPicklist = source.IsPicklist,
+                       DefaultValue = source.DefaultValue,
+                       Type = source.Type,
+                       Constraints = source.Constraints,
+                       Values = source.Values,
+                       IsMultiline = source.IsMultiline,
+                   };
         }
 
 
