@@ -28,8 +28,8 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
 
         /// <summary>
         /// A null groupElement means the group is new: a "group" element is created under the first
-        /// MetaTagDefinition element, in that element's namespace. If the document has none, the
-        /// new element stays detached and its attributes are never saved.
+        /// MetaTagDefinition element, or under the document's root when there is none, in that
+        /// element's namespace.
         /// </summary>
         internal async Task WriteTagGroup(TagGroup group, XElement groupElement, XDocument tagsXmlDocument, TagsCache tagsCache)
         {
@@ -39,13 +39,13 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
             {
                 addNew = true;
 
-                XNamespace ns = tagsXmlDocument.Descendants().FirstOrDefault(e => e.Name.LocalName == "MetaTagDefinition")?.Name.Namespace;
+                XElement parentElement = tagsXmlDocument.Descendants().FirstOrDefault(e => e.Name.LocalName == "MetaTagDefinition") ?? tagsXmlDocument.Root;
+                XNamespace ns = parentElement?.Name.Namespace ?? XNamespace.None;
                 
                 groupElement =
                     new XElement(ns + "group");
 
-                tagsXmlDocument.Descendants().FirstOrDefault(e => e.Name.LocalName == "MetaTagDefinition")
-                    ?.Add(groupElement);
+                parentElement?.Add(groupElement);
             }
 
             groupElement.SetAttributeValue("group", group.Descriptor.InternalName);
@@ -144,8 +144,8 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
 
         /// <summary>
         /// An attribute is written only when the value changed from what the element holds and also
-        /// differs from the inherited default. A value set back to the default therefore leaves the
-        /// old attribute in place.
+        /// differs from the inherited default. A value set back to the default removes the
+        /// attribute, so the default is inherited again.
         /// </summary>
         private void SaveRestrictions(TagBase tagItem, XElement itemElement, TagsCache tagsCache, bool addNew)
         {
@@ -160,6 +160,10 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                     // deletes it; otherwise booleans are written lowercase, as "true" or "false".
                     itemElement.SetAttributeValue("viewable", tagItem.Restrictions.IsViewable?.ToString().ToLower());
                 }
+                else
+                {
+                    itemElement.SetAttributeValue("viewable", null);
+                }
             }
 
             if (tagCurrentRestrictions.IsEditable != tagItem.Restrictions.IsEditable)
@@ -167,6 +171,10 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                 if (defaultRestrictions.IsEditable != tagItem.Restrictions.IsEditable)
                 {
                     itemElement.SetAttributeValue("editable", tagItem.Restrictions.IsEditable?.ToString().ToLower());
+                }
+                else
+                {
+                    itemElement.SetAttributeValue("editable", null);
                 }
             }
 
@@ -176,6 +184,10 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                 {
                     itemElement.SetAttributeValue("queryable", tagItem.Restrictions.IsQueryable?.ToString().ToLower());
                 }
+                else
+                {
+                    itemElement.SetAttributeValue("queryable", null);
+                }
             }
 
             if (tagCurrentRestrictions.CanUseAsColumn != tagItem.Restrictions.CanUseAsColumn)
@@ -184,6 +196,10 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                 {
                     itemElement.SetAttributeValue("displaycolumn", tagItem.Restrictions.CanUseAsColumn?.ToString().ToLower());
                 }
+                else
+                {
+                    itemElement.SetAttributeValue("displaycolumn", null);
+                }
             }
 
             if (tagCurrentRestrictions.CanUseForFolder != tagItem.Restrictions.CanUseForFolder)
@@ -191,6 +207,10 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                 if (defaultRestrictions.CanUseForFolder != tagItem.Restrictions.CanUseForFolder)
                 {
                     itemElement.SetAttributeValue("foldermetatag", tagItem.Restrictions.CanUseForFolder?.ToString().ToLower());
+                }
+                else
+                {
+                    itemElement.SetAttributeValue("foldermetatag", null);
                 }
             }
 
