@@ -112,9 +112,8 @@ namespace BrasaRio.Services.Concrete.Internal {
                   Operator = searchHelper.ConvertIntegerSearchConditionBack(condition)
                 };
                 if (value != null) {
-                  // Parsed with the current culture, so a value written as "1.5" may fail or
-                  // change on a machine that uses a comma as the decimal separator.
-                  decimalSearchCondition.Value = decimal.Parse(value);
+                  // Parsed with the invariant culture, matching the form the value is written in.
+                  decimalSearchCondition.Value = decimal.Parse(value, CultureInfo.InvariantCulture);
                 }
                 searchCondition = decimalSearchCondition;
                 break;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using BrasaRio.Services.Constants;
@@ -263,17 +264,17 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                     {
                         typeDefinition.Constraints = new DecimalConstraints();
 
-                        if (decimal.TryParse(minimumValue, out var minDecVal))
+                        if (decimal.TryParse(minimumValue, NumberStyles.Number, CultureInfo.InvariantCulture, out var minDecVal))
                         {
                             ((DecimalConstraints)typeDefinition.Constraints).MinValue = minDecVal;
                         }
 
-                        if (decimal.TryParse(maximumValue, out var maxDecVal))
+                        if (decimal.TryParse(maximumValue, NumberStyles.Number, CultureInfo.InvariantCulture, out var maxDecVal))
                         {
                             ((DecimalConstraints)typeDefinition.Constraints).MaxValue = maxDecVal;
                         }
 
-                        if (decimal.TryParse(resolution, out var resVal))
+                        if (decimal.TryParse(resolution, NumberStyles.Number, CultureInfo.InvariantCulture, out var resVal))
                         {
                             // Resolution is stored as a digit count: 0.01 gives |log10| = 2 and
                             // 100 also gives 2, so the sign of the exponent is lost. A value of
