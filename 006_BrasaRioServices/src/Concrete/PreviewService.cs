@@ -189,8 +189,8 @@ namespace BrasaRio.Services.Concrete
             foreach (var attachment in documents)
             {
                 var key = attachment.Name;
-                // Dictionary.Add throws on a repeated attachment name.
-                returnValue.Add(key, this.Cache.PreviewCacheFileName(attachment, this.context.ConnectionName));
+                // A repeated attachment name keeps the last cache path.
+                returnValue[key] = this.Cache.PreviewCacheFileName(attachment, this.context.ConnectionName);
             }
 
             return returnValue;
