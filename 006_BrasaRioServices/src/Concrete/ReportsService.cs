@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -553,11 +554,11 @@ namespace BrasaRio.Services.Concrete
                         break;
                     case ReportColumnType.Integer:
                         // Integer or float text that fails to parse gives null rather than an
-                        // error. Float parsing uses the current culture.
+                        // error. Float parsing uses the invariant culture.
                         if (int.TryParse(stringValue, out var intValue)) result = intValue;
                         break;
                     case ReportColumnType.Float:
-                        if (float.TryParse(stringValue, out var floatValue)) result = floatValue;
+                        if (float.TryParse(stringValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var floatValue)) result = floatValue;
                         break;
                     default:
                         result = stringValue;
