@@ -426,13 +426,13 @@ namespace BrasaRio.Services.Concrete
 
         /// <summary>
         /// An empty, null or unparseable string yields DateTime.MaxValue, so a share without a
-        /// readable expiry is treated as never expiring. Parsing uses the current culture, while
+        /// readable expiry is treated as never expiring. Parsing uses the invariant culture, as
         /// MapToWebDavShare writes with the invariant culture.
         /// </summary>
         private DateTime GetExpiryDateFromString(string expiryDateString)
         {
             return
-                DateTime.TryParse(expiryDateString, out DateTime expiryDate)
+                DateTime.TryParse(expiryDateString, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime expiryDate)
                     ? expiryDate
                     : DateTime.MaxValue;
         }
