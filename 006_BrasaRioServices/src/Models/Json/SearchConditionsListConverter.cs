@@ -18,21 +18,41 @@ namespace BrasaRio.Services.Models.Json
         {
             // Auto mode writes $type only where the runtime type differs from the declared one,
             // which is always the case for interface elements.
+            var previousHandling = serializer.TypeNameHandling;
+            var previousFormat = serializer.TypeNameAssemblyFormatHandling;
             serializer.TypeNameHandling = TypeNameHandling.Auto;
             serializer.TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple;
-            serializer.Serialize(writer, value);
+            try
+            {
+                serializer.Serialize(writer, value);
+            }
+            finally
+            {
+                serializer.TypeNameHandling = previousHandling;
+                serializer.TypeNameAssemblyFormatHandling = previousFormat;
+            }
         }
 
         public override List<ISearchCondition> ReadJson(JsonReader reader, System.Type objectType, List<ISearchCondition> existingValue, bool hasExistingValue,
             JsonSerializer serializer)
         {
+            var previousHandling = serializer.TypeNameHandling;
+            var previousFormat = serializer.TypeNameAssemblyFormatHandling;
             serializer.TypeNameHandling = TypeNameHandling.Auto;
             serializer.TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple;
-            // The JSON is loaded into a tree first so every $type can be checked before any object
-            // is created.
-            var token = JToken.Load(reader);
-            EnsureKnownTypes(token, serializer);
-            return token.ToObject<List<ISearchCondition>>(serializer);          
+            try
+            {
+                // The JSON is loaded into a tree first so every $type can be checked before any object
+                // is created.
+                var token = JToken.Load(reader);
+                EnsureKnownTypes(token, serializer);
+                return token.ToObject<List<ISearchCondition>>(serializer);
+            }
+            finally
+            {
+                serializer.TypeNameHandling = previousHandling;
+                serializer.TypeNameAssemblyFormatHandling = previousFormat;
+            }
         }
 
         /// <summary>
