@@ -171,7 +171,8 @@ namespace BrasaRio.Plugin.MatterManager.PanelUI
                 OnPropertyChanged();
                 // Indexes with the selected template itself, so a type must come from MatterTypes;
                 // any other descriptor throws KeyNotFoundException.
-                NewMatterKeyData = newMatterType == null? null : matterTypesTags[value];
+                NewMatterKeyData = newMatterType == null? null :
+                    new ObservableCollection<TagValue>(matterTypesTags[value].Select(x => new TagValue(x.Tag, x.Value)));
                 ValidateNewMatterForm();
             }
         }
@@ -409,6 +410,10 @@ namespace BrasaRio.Plugin.MatterManager.PanelUI
         private async Task UpdateNewMatterTab()
         {
             ClearNewMatterFields();
+            if (allTags == null)
+            {
+                await InitializeTags();
+            }
             // Runs the repository calls in the background. The templates' tags are fetched in
             // parallel, one task per template.
             await Task.Run(async () =>
