@@ -159,6 +159,11 @@ namespace BrasaRio.Client.Core.Concrete.Components
             }
             catch (Exception ex)
             {
+                if (jobNumber != thisJob)
+                {
+                    return;
+                }
+
                 // Quota and download errors return at once; the NotSupported check in finally
                 // still runs but finds a view already set.
                 if (ex is QuotaExceededException)
@@ -184,7 +189,7 @@ namespace BrasaRio.Client.Core.Concrete.Components
                 }
 
                 // Errors other than these two show BadFile and are logged. Like the quota and
-                // download views, this view is set without checking the job number.
+                // download views, this view is set only for the current job.
                 CurrentView = new NonRenderableViewerViewModel
                 {
                     RenderErrorType = ErrorType.BadFile,
