@@ -61,6 +61,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                     // LoadColumns is async and is not awaited here, so Columns may still be null
                     // just after this setter returns.
                     if (value.SearchCriteria?.Columns == null) LoadColumns();
+                    CheckQuickSearch();
                     if (value.SearchCriteria?.Conditions != null)
                     {
                         foreach (ISearchCondition condition in value.SearchCriteria?.Conditions)
