@@ -353,10 +353,11 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                 {
                     IsFolder = true;
                     var folder = await foldersService.Details(listItem);
+                    if (jobNumber != currentJobNumber) { return; }//folder changed
                     selectedObjectItem = folder;
                     if (folder != null)
                     {
-                        // The stale check here runs after selectedObjectItem has already been set.
+                        // The stale check here repeats the one made before selectedObjectItem was set.
                         if (jobNumber != currentJobNumber) { return; }//folder changed
 
                         PreviewModel.Folder = folder;
