@@ -64,6 +64,8 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
         private bool isClearCalled;
         private AdvancedSearchViewModel advancedSearch;
         private readonly Subject<object> blockScreenRequests = new Subject<object>();
+        private readonly SerialDisposable tabSelectionSubscription = new SerialDisposable();
+        private readonly SerialDisposable markSelectionSubscription = new SerialDisposable();
 
         private bool runSearch;
         private bool fromLink;
@@ -405,6 +407,8 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             RegisterForDispose(BlockScreenModel);
             RegisterForDispose(SpinnerModel);
             RegisterForDispose(AdvancedSearch);
+            RegisterForDispose(tabSelectionSubscription);
+            RegisterForDispose(markSelectionSubscription);
             copyLinkClipboardMenuItem = new MenuItem {Name = CoreTerms.Common_Menu_CopyLinkToClipboard, Action = commandHelper.CopyUniversalLinkToClipboardCommand};
             copyLinkXBrasarioMenuItem = new MenuItem {Name = CoreTerms.Common_Menu_CopyLinkToClipboard, MenuItems =
                 new ObservableCollection<MenuItem>
@@ -1067,8 +1071,8 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
         }
 
         /// <summary>
-        /// Besides applying preferences, this subscribes to selection messages and runs a full
-        /// refresh each time it is called.
+        /// Besides applying preferences, this replaces its selection-message subscriptions and runs
+        /// a full refresh each time it is called.
         /// </summary>
         private async Task LoadPreferences()
         {
@@ -1090,7 +1094,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                         ProcessSelectionChanges();
                     }
                 );
-            RegisterForDispose(subscriptionTab);
+            tabSelectionSubscription.Disposable = subscriptionTab;
 
             var subscriptionSelection = messageHub
                 .Messages<SelectionChangeRequest>()
@@ -1099,7 +1103,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                         MarkSelected(e.ObjectsToSelect);
                     }
                 );
-            RegisterForDispose(subscriptionSelection);
+            markSelectionSubscription.Disposable = subscriptionSelection;
 
             await RefreshFull().ConfigureAwait(false);
         }
@@ -1701,11 +1705,11 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             SpinnerModel.IsBusy = true;
             IsLoading = true;
 
-            // The server refresh runs before the try, so a failure here leaves the spinner and
-            // loading state on.
-            var refreshedObjects = await folderService.Refresh(new RefreshOptions { Columns = CurrentColumns, Objects = changedObjects}).ConfigureAwait(false);
+            // The server refresh runs inside the try, so a failure here still clears the spinner
+            // and loading state.
             try
             {
+                var refreshedObjects = await folderService.Refresh(new RefreshOptions { Columns = CurrentColumns, Objects = changedObjects}).ConfigureAwait(false);
                 var removedObjectsForRefresh = new List<ListViewItemElement>();
                 foreach (var item in changedObjects)
                 {
@@ -2233,11 +2237,11 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                     }
                     else
                     {
-                        // When the target is not a visible row but its parent is, the parent is
+                        // When the target is not a visible row but its collapsed parent is, the parent is
                         // expanded and the whole selection is tried again, which reveals items one
                         // level down.
                         var foundParent = FlatItems.FirstOrDefault(s => s.Path == descriptor?.Parent?.Path);
-                        if (foundParent != null)
+                        if (foundParent != null && !foundParent.IsExpanded)
                         {
                             await Expand(foundParent).ConfigureAwait(false);
                             MarkSelected(selection);
