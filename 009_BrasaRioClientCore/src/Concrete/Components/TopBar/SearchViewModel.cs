@@ -406,12 +406,12 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
         }
 
         /// <summary>
-        /// The entry is appended to the collection that is shown, and the whole list is saved. The
+        /// The entry is inserted at the start of the collection that is shown, and the whole list is saved. The
         /// ten-entry cap applies only when loading.
         /// </summary>
         private void AddRecentQuickSearch(QuickSearchListItem searchItem)
         {
-            this.RecentQuickSearches.Add(searchItem);
+            this.RecentQuickSearches.Insert(0, searchItem);
             this.OnNotifyPropertyChanged("RecentQuickSearches");
             this.UiPreferencesService.SaveSearches(this.RecentQuickSearches.ToList());
         }
@@ -623,17 +623,14 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
             }
             else
             {
-                // get top 10 tags
-                var tagsResults = await this.SearchService.SuggestTags(searchQuery);
-                // Tags are fetched outside the try, so a failure here escapes this async void
-                // method instead of reaching the catch below.
-                if (tagsResults != null)
-                {
-                    this.TagsResults = tagsResults.Count >= 10 ? tagsResults.GetRange(0, 10) : tagsResults;
-                }
-
                 try
                 {
+                    // get top 10 tags
+                    var tagsResults = await this.SearchService.SuggestTags(searchQuery);
+                    if (tagsResults != null)
+                    {
+                        this.TagsResults = tagsResults.Count >= 10 ? tagsResults.GetRange(0, 10) : tagsResults;
+                    }
                     // get top 10 documents
                     var documentsResult = await this.SearchService.SuggestObjects(new SimpleSearchParameters
                     {
@@ -686,8 +683,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                 }
                 catch (Exception)
                 {
-                    // Any failure after the tag lookup clears all three lists, including the tags
-                    // that were already set.
+                    // Any failure clears all three lists, including tags that were already set.
                     this.TagsResults = new List<ITag>();
                     this.DocumentsResult = new List<ListViewItem>();
                     this.ContentResult = new List<SearchListItem>();
