@@ -85,9 +85,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             Save = commandProvider.CreateRelayCommand(
                 _ =>
                 {
+                    if (allTags == null)
+                        return;
                     dialogsService.CloseDialog(this);
-                    // The returned ids may hold duplicates, as a tag picked in the tree and again
-                    // in the filtered list is added from both sources.
+                    // The returned ids are read from the full tree, so tags hidden by the filter
+                    // are included.
                     parameters.AddCallback(SelectedTagIds());
                 }
             );
@@ -107,6 +109,9 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             // allTags keeps the unfiltered tree so clearing the filter can restore it.
             allTags = FormTagsTree();
             Tags = new ObservableCollection<SelectableTag>(allTags);
+            // A filter typed while loading was skipped by FilterGroups, so it is applied now.
+            if (!string.IsNullOrEmpty(filterText))
+                FilterGroups(filterText);
         }
 
         private async Task LoadEnabledTags(AddTagsActionType actionType)
@@ -213,19 +218,17 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         }
 
         /// <summary>
-        /// Gathers ids of selected tags in the shown list, in nested groups, and those saved from
-        /// the tree before filtering.
+        /// Gathers ids of selected tags in the full tree, including nested groups, so the current
+        /// state of tags hidden by the filter is used.
         /// </summary>
         private List<string> SelectedTagIds()
         {
             var selectedTagIds = new List<string>();
 
             selectedTagIds.AddRange(
-                Tags.Where(t => t.IsSelected && !t.IsGroup).Select(t => t.Id));
+                allTags.Where(t => t.IsSelected && !t.IsGroup).Select(t => t.Id));
 
-            selectedTagIds.AddRange(selectedTreeTagIds);
-
-            Tags.Where(t => t.IsGroup && t.Children.Any())
+            allTags.Where(t => t.IsGroup && t.Children.Any())
                 .ToList().ForEach(g => SetAllChildSelectedTags(g, selectedTagIds));
 
             return selectedTagIds;
@@ -275,6 +278,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
         private void FilterGroups(string filteringText)
         {
+            if (Tags == null)
+                return;
             // An empty filter restores the full tree; selections made on the flat filtered list
             // are still held by the same tag objects.
             if (string.IsNullOrEmpty(filteringText))
