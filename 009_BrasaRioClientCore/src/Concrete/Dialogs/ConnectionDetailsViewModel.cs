@@ -300,8 +300,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
             this.Save = commandProvider.CreateRelayCommand((a =>
             {
-                // The username is lowercased before saving. This throws if Username is null.
-                this.connection.Username = this.connection.Username.ToLower();
+                // The username is lowercased before saving. A null username stays null.
+                this.connection.Username = this.connection.Username?.ToLower();
                 this.SaveConnection();
             }));
 
@@ -408,11 +408,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 var item = ConnectionsList.FirstOrDefault(c => c.Id == conId) ?? ConnectionsList.FirstOrDefault();
                 CurrentConnection = item;
 
-                // Auto-connect calls SaveConnection right away. LoadModel was started by the
-                // CurrentConnection setter and may not have finished yet, so Connection at this
-                // point can still be the one that existed before the load.
+                // Auto-connect calls SaveConnection once the LoadModel started by the
+                // CurrentConnection setter has finished, so Connection is the loaded one.
                 if (autoConnect && CurrentConnection != null)
                 {
+                    await loadModelTask;
                     SaveConnection();
                 }
             }
@@ -456,7 +456,15 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             }
         }
 
+        private Task loadModelTask = Task.CompletedTask;
+
         private async void LoadModel(Guid connectionId)
+        {
+            loadModelTask = LoadModelCore(connectionId);
+            await loadModelTask;
+        }
+
+        private async Task LoadModelCore(Guid connectionId)
         {
             var connectionOptions = await connectionService.Load(connectionId);
             Connection = connectionOptions ?? new ConnectionOptions();
@@ -618,6 +626,9 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                                 progress.Step(1, null);
                                 if (progress.CancellationToken.IsCancellationRequested)
                                 {
+                                    this.SpinnerModel.IsBusy = false;
+                                    this.BlockScreenModel.IsBusy = false;
+                                    progress.Complete();
                                     return;
                                 }
                             }
