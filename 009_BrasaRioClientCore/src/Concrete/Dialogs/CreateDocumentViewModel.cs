@@ -333,7 +333,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
       this.CurrentStepText = string.Format(this.currentStepFormat, 1, CoreTerms.CreateDocument_Step_SelectTemplate);
       this.ChangeActiveSelection();
       this.SaveButtonTitle = CoreTerms.Common_Button_Next;
-      this.CreateFileTitle = string.Format(CoreTerms.CreateDocument_Title_CreateFileInFolder, fileSystemHelper.ShortDisplayPath(this.currentFolder.Path.ToString(), 70, 20));
+      this.CreateFileTitle = string.Format(CoreTerms.CreateDocument_Title_CreateFileInFolder, fileSystemHelper.ShortDisplayPath(this.currentFolder?.Path.ToString() ?? string.Empty, 70, 20));
       this.SecondaryBreadCrumbsViewModel = secondaryBreadCrumbsViewModel;
       this.SecondaryBreadCrumbsViewModel.MaxLengthPath = 70;
       this.SecondaryBreadCrumbsViewModel.MaxLengthName = 12;
@@ -415,7 +415,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
     /// Next needs a chosen template and a non-empty name without illegal characters. It is also
     /// blocked while either tag editor is open, which prevents the flow from starting twice.
     /// </summary>
-    private bool CanGoNext() => !this.IsMergeTagsOpened && !this.IsUpdateTagsOpened && this.selectedMasterDocument != null && !string.IsNullOrEmpty(this.DocumentName) && EncodingHelper.CheckNameIllegalCharacters(this.DocumentName);
+    private bool CanGoNext() => this.currentFolder != null && !this.IsMergeTagsOpened && !this.IsUpdateTagsOpened && this.selectedMasterDocument != null && !string.IsNullOrEmpty(this.DocumentName) && EncodingHelper.CheckNameIllegalCharacters(this.DocumentName);
 
     private async Task LoadDocumentTemplates()
     {
@@ -636,7 +636,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
           }
           else
           {
-            mergedFileContent = filePluginResult.Success ? this.fileSystemHelper.LoadFile(filePluginResult.FilePath) : null;
+            mergedFileContent = (filePluginResult?.Success ?? false) ? this.fileSystemHelper.LoadFile(filePluginResult.FilePath) : null;
           }
         }
         this.SetBlockScreen(CoreTerms.CreateDocument_Progress_UploadingDocument);
