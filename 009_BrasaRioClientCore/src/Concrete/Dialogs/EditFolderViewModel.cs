@@ -47,6 +47,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         private ObservableCollection<Template> templates;
         private ObservableCollection<ITagDescriptor> columns;
         private ObservableCollection<FolderDocumentTag> documentTags;
+        private volatile bool loadFailed;
 
         public string Title { get; }
 
@@ -231,7 +232,23 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
             Save = commandProvider.CreateRelayCommand(
                 o => CanSaveChanges(),
-                async o => await SaveChanges());
+                async o =>
+                {
+                    try
+                    {
+                        await SaveChanges();
+                    }
+                    catch (Exception ex)
+                    {
+                        SpinnerModel.IsBusy = false;
+                        BlockScreenModel.IsBusy = false;
+                        dialogsService.Information(new InformationParameters
+                        {
+                            Title = Title,
+                            Text = ex.Message
+                        });
+                    }
+                });
 
             AddColumns = commandProvider.CreateRelayCommand(p =>
             {
@@ -291,6 +308,10 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                         await LoadDocumentTags();
                     }
                 }
+                catch (Exception)
+                {
+                    loadFailed = true;
+                }
                 finally
                 {
                     SpinnerModel.IsBusy = false;
@@ -310,12 +331,19 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 .Where(m => m.Action == CommonAction.TagGroupChangeRequested)
                 .Subscribe(async e =>
                 {
-                    await LoadAllTags();
-
-                    if (EditOneFolder)
+                    try
                     {
-                        await LoadFolderTags();
-                        await LoadDocumentTags();
+                        await LoadAllTags();
+
+                        if (EditOneFolder)
+                        {
+                            await LoadFolderTags();
+                            await LoadDocumentTags();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        loadFailed = true;
                     }
                 });
 
@@ -340,7 +368,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
         private bool CanSaveChanges()
         {
-            return !SpinnerModel.IsBusy && Validate();
+            return !loadFailed && !SpinnerModel.IsBusy && Validate();
         }
 
         private async Task LoadTemplates(ObjectDescriptor parentFolder)
