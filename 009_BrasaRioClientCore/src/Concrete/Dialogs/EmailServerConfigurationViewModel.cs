@@ -268,7 +268,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             EmailMessage = CoreTerms.EmailServerConfiguration_Message_EmailMessageProgressDisplayedHere;
             // These are the offered port choices. Port itself is an int and can also hold a value
             // outside this list.
-            PortsList = new List<int> { 25, 265, 587 };
+            PortsList = new List<int> { 25, 465, 587 };
 
             // Tests the current unsaved values. Only ValidationException is turned into a message.
             // Any other exception leaves the async lambda, and the finally block still clears both
@@ -520,7 +520,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             }
 
             // An empty test address is allowed. In that case any existing error on this field is
-            // left unchanged rather than removed.
+            // removed.
             if (!string.IsNullOrEmpty(SendTestEmailTo))
             {
                 if (!Regex.IsMatch(SendTestEmailTo, EmailRegex, RegexOptions.IgnoreCase, new System.TimeSpan(0, 0, 0, 0, 250)))
@@ -537,6 +537,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     _validationErrors.Remove(nameof(SendTestEmailTo));
                     RaiseErrorsChanged(nameof(SendTestEmailTo));
                 }
+            }
+            else
+            {
+                _validationErrors.Remove(nameof(SendTestEmailTo));
+                RaiseErrorsChanged(nameof(SendTestEmailTo));
             }
 
             // HasErrors covers every entry in _validationErrors, including ones not touched in
