@@ -40,7 +40,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             {
                 // Opens the log file in Excel by launching it as a separate process. Nothing here
                 // checks whether the path exists.
-                Process.Start("excel", parameters.LogFilePath);
+                Process.Start("excel", $"\"{parameters.LogFilePath}\"");
             });
 
             ButtonCommand = commandProvider.CreateRelayCommand(_ =>
