@@ -293,6 +293,12 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                              .Select(extension => extension.Trim(new[] { ' ' })).ToList();
                      }
 
+                     if (MailingList != null)
+                     {
+                         var mailList = MailingList.Split(new[] { ',', '\n', '\r', ';' });
+                         preferences.MailingList = new List<string>(mailList).FindAll(m => m.Length > 0);
+                     }
+
                      // Commands without an Id cannot be stored, so they drop out of the saved
                      // toolbar layout.
                      preferences.ToolbarCommands = SelectedToolbarCommands.Select(x => x.Id)
@@ -499,6 +505,12 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 IsFormatSimple = true;
             if (preferences.FormatText == FormatTextType.Choose)
                 IsFormatChoose = true;
+
+            OnNotifyPropertyChanged(nameof(IsDateFormatLocal));
+            OnNotifyPropertyChanged(nameof(IsDateFormatRow));
+            OnNotifyPropertyChanged(nameof(IsFormatRichText));
+            OnNotifyPropertyChanged(nameof(IsFormatSimple));
+            OnNotifyPropertyChanged(nameof(IsFormatChoose));
 
             ConnectionsList = await connectionsService.List();
 
