@@ -454,6 +454,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 SqlErrorDetailedMessage = result.SqlErrorMessage;
                 if (string.IsNullOrEmpty(result.SqlErrorMessage))
                 {
+                    ViewErrorMessage = false;
                     FormColumnsAndRows();
                 }
                 else
@@ -557,12 +558,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     }
 
                     // A cell is kept only if its index is not a hidden, foreground-colour or
-                    // background-colour column, so Values lines up with Columns. IndexOf returns
-                    // the first equal value, so when two cells in a row hold equal values (for
-                    // example two nulls), the later cell is judged by the earlier cell's index.
-                    row.Values = item.Where(i => (!hiddenColumnIds.Any() || !hiddenColumnIds.Contains(item.IndexOf(i)))
-                                              && item.IndexOf(i) != fgColorIndex
-                                              && item.IndexOf(i) != bgColorIndex).ToList();
+                    // background-colour column, so Values lines up with Columns. Each cell is
+                    // judged by its own position in the row.
+                    row.Values = item.Where((i, index) => (!hiddenColumnIds.Any() || !hiddenColumnIds.Contains(index))
+                                              && index != fgColorIndex
+                                              && index != bgColorIndex).ToList();
 
                     if (nestedReport != null)
                     {
