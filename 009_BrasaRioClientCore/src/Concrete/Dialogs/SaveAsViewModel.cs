@@ -56,12 +56,17 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     SpinnerModel.IsBusy = true;
                     BlockScreenModel.IsBusy = true;
                     var localFilename = GetNewLocalName();
-                    // Busy flags are reset only if SaveFile and OnSave return normally; there is
-                    // no try/finally here.
-                    fileSystemHelper.SaveFile(localFilename, parameters.Content, true);
-                    parameters.OnSave?.Invoke(localFilename);
-                    SpinnerModel.IsBusy = false;
-                    BlockScreenModel.IsBusy = false;
+                    // Busy flags are reset whether SaveFile and OnSave return normally or throw.
+                    try
+                    {
+                        fileSystemHelper.SaveFile(localFilename, parameters.Content, true);
+                        parameters.OnSave?.Invoke(localFilename);
+                    }
+                    finally
+                    {
+                        SpinnerModel.IsBusy = false;
+                        BlockScreenModel.IsBusy = false;
+                    }
                     dialogsService.CloseDialog(this);
                 });
         }
