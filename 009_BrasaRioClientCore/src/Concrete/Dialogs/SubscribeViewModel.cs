@@ -122,6 +122,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             // and the busy flags are still cleared.
             Save = commandProvider.CreateRelayCommand(async o =>
             {
+                if (SubscriptionSettings == null)
+                {
+                    return;
+                }
+
                 SpinnerModel.IsBusy = true;
                 BlockScreenModel.IsBusy = true;
                 try
@@ -149,8 +154,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             });
 
             // Loading runs in the background so the constructor returns at once;
-            // SubscriptionSettings is null until it finishes, and any exception stays inside this
-            // task.
+            // SubscriptionSettings is null until it finishes. A failed load is reported and closes
+            // the dialog, as there is nothing to edit.
             Task.Run(async () =>
             {
                 SpinnerModel.IsBusy = true;
@@ -158,6 +163,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 try
                 {
                     await FormPossibleSettings(parameters);
+                }
+                catch (Exception e)
+                {
+                    messageHub.Publish(new ErrorMessage { Exception = e });
+                    dialogsService.Value.CloseDialog(this);
                 }
                 finally
                 {
