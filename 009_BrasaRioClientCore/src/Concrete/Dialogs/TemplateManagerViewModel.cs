@@ -451,13 +451,25 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             });
 
             // Loading runs off the calling thread and in order: the tree first, then the tag list
-            // for the folder tag editor. Any exception raised here is not observed by the
-            // constructor.
+            // for the folder tag editor. A failure is reported through the message hub, and the
+            // busy flags are cleared so the dialog stays usable.
             Task.Run(
                 async () =>
                 {
-                    await GetTemplatesTree();
-                    await LoadAllTags();
+                    try
+                    {
+                        await GetTemplatesTree();
+                        await LoadAllTags();
+                    }
+                    catch (Exception e)
+                    {
+                        messageHub.Publish(new ErrorMessage { Exception = e });
+                    }
+                    finally
+                    {
+                        BlockScreenModel.IsBusy = false;
+                        SpinnerModel.IsBusy = false;
+                    }
                 });
         }
 
@@ -507,9 +519,9 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
             var fileAlreadyExist = false;
 
-            // CurrentSelectionObject must already be set by a tree selection. Children may be null
-            // for leaf items.
-            if (CurrentSelectionObject.Children != null)
+            // CurrentSelectionObject is null until a tree item is selected, and again after a
+            // delete. Children may be null for leaf items.
+            if (CurrentSelectionObject?.Children != null)
             {
                 fileAlreadyExist = CurrentSelectionObject.Children.Any(child => child.Title.Equals(ChooseDocument.FileName));
             }
@@ -750,7 +762,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             // CanExecute was last evaluated.
             TemplateTreeItem hasChild = null;
 
-            if (CurrentSelectionObject.Children != null)
+            if (CurrentSelectionObject?.Children != null)
             {
                 hasChild = CurrentSelectionObject.Children.FirstOrDefault(child => child.Title.Equals(ChooseDocument.FileName));
             }
@@ -1031,7 +1043,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
                 ClearCurrentSelection();
                 await GetTemplatesTree();
-                SelectedItem = TemplateTree[0];
+                SelectedItem = TemplateTree.FirstOrDefault();
                 SetSelectedItem(TemplateTree);
             }
             finally
@@ -1597,12 +1609,13 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
             // pathToSelect is reassigned for each folder and file saved during a recursive copy.
             // Copy then selects whichever item was written last.
-            pathToSelect = target.Path + "/" + folderName;
+            var addSlash = target.Path.EndsWith("/") ? string.Empty : "/";
+            pathToSelect = target.Path + addSlash + folderName;
             await templateService.SaveFolder(
                 new Folder
                 {
                     Name = folder.Name,
-                    Path = $"{target.Path}/{folderName}/",
+                    Path = $"{target.Path}{addSlash}{folderName}/",
                     Columns = await foldersService.DefaultColumnDescriptors()
                 },
                 folderName);
@@ -1614,7 +1627,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     // Each child is copied into a synthetic target with an empty child list. Names
                     // inside a freshly created folder therefore never get the copy suffix. The
                     // recursion through CopyItem also handles nested folders.
-                    await CopyItem(child, new TemplateTreeItem { Path = $"{target.Path}/{folderName}/", Children = new List<TemplateTreeItem>() });
+                    await CopyItem(child, new TemplateTreeItem { Path = $"{target.Path}{addSlash}{folderName}/", Children = new List<TemplateTreeItem>() });
                 }
             }
         }
