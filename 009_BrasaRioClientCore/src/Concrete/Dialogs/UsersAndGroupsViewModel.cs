@@ -313,7 +313,14 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     // The selection is remembered by name plus position, because the reload may
                     // replace or remove the item objects.
                     GetPreviousSelection();
-                    await LoadGroups();
+                    try
+                    {
+                        await LoadGroups();
+                    }
+                    finally
+                    {
+                        inProgress = false;
+                    }
                     // The first group is used only when nothing was selected before.
                     if (previousSelection == null && Groups.Count > 0)
                     {
@@ -430,13 +437,13 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                         }
 
                         // For a vanished user, the neighbour at the same position is used, or the
-                        // one before it when the list got shorter. For example, with 3 children
+                        // last one when the list got shorter. For example, with 3 children
                         // left and previousIndex 3, Children[2] is chosen.
                         if (g.Children.Count > 0)
                         {
                             if (g.Children.Count <= previousIndex)
                             {
-                                return g.Children[previousIndex - 1];
+                                return g.Children[g.Children.Count - 1];
                             }
 
                             return g.Children[previousIndex];
@@ -593,8 +600,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
 
         private async void ChangeSelection(object treeItem)
         {
-            // Leaving a pending add needs confirmation. "Forget them" drops the new user and moves
-            // on; "go back" keeps the add.
+            // Leaving a pending add needs confirmation. "Forget them" drops the new user or group
+            // and moves on; "go back" keeps the add.
             if (isAddUserSelected || isAddGroupSelected)
             {
                 dialogsService.Confirmation(new ConfirmationParameters
@@ -605,6 +612,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     CancelCallback = async () =>
                     {
                         EditUserControl.SelectedUser = null;
+                        EditGroupControl.SelectedGroup = null;
                         await SetSelection(treeItem);
                     },
                     Text = CoreTerms.UsersAndGroups_Text_UnsavedChanges,
@@ -705,6 +713,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         {
             if (SelectedTabIndex == 0)
             {
+                if (allGroups == null) return;
                 if (string.IsNullOrEmpty(filteringText))
                 {
                     // An empty or null filter restores the full list and leaves FoundByName
