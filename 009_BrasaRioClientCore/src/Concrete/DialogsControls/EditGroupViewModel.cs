@@ -261,7 +261,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         }
 
         /// <summary>
-        /// Returns whether validation passed, even when the save itself failed with a conflict.
+        /// Returns whether validation passed and the save did not fail with a non-conflict service
+        /// error; a save that failed with a conflict still returns true.
         /// </summary>
         public async Task<bool> Save()
         {
@@ -291,8 +292,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 }
                 catch (ServiceException e)
                 {
-                    // Only conflicts are shown to the user; other service errors are swallowed
-                    // after the state reset, and other exception types propagate.
+                    // Only conflicts are shown to the user; other service errors make Save
+                    // return false, and other exception types propagate.
                     if (e.Kind == ServiceExceptionKind.Error)
                     {
                         dialogsService.Information(new InformationParameters()
@@ -301,6 +302,10 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                             Title = CoreTerms.Common_Title_Error,
                             Text = e.Message
                         });
+                    }
+                    else
+                    {
+                        isValid = false;
                     }
                 }
                 finally
