@@ -466,10 +466,10 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 try
                 {
                     saveResult = await tagService.SaveGroup(SelectedTagGroup);
-                    // A name not yet in the list is added, the list is sorted and a new collection
+                    // After a successful save, a name not yet in the list is added, the list is sorted and a new collection
                     // is assigned rather than edited in place, and other views get the updated
                     // list through the hub. The check reads the field the constructor load fills.
-                    if (!groups.Contains(SelectedTagGroup.Descriptor.InternalName))
+                    if (saveResult.Success && !groups.Contains(SelectedTagGroup.Descriptor.InternalName))
                     {
                         var newGroupList = new List<string>(groups);
                         newGroupList.Add(SelectedTagGroup.Descriptor.InternalName);
@@ -478,14 +478,27 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                         messageHub.Publish(new TagGroupListUpdated { Groups = newGroupList });
                     }
                 }
+                catch (Exception ex)
+                {
+                    dialogsService.Open(Dialog.LogoInformation, new InformationParameters
+                    {
+                        Title = CoreTerms.Common_Title_Warning,
+                        ButtonText = CoreTerms.Common_Button_OK,
+                        Text = ex.Message
+                    });
+                    return;
+                }
                 finally
                 {
                     SpinnerModel.IsBusy = false;
                     SaveButtonTitle = CoreTerms.EditTagGroup_Button_SaveGroup;
-                    NewTagGroupSelected = false;
-                    IsDeleteEnabled = true;
-                    IsSaveEnabled = false;
-                    IsCancelVisible = false;
+                    if (saveResult != null)
+                    {
+                        NewTagGroupSelected = false;
+                        IsDeleteEnabled = true;
+                        IsSaveEnabled = false;
+                        IsCancelVisible = false;
+                    }
 
                     if (saveResult?.Success ?? false)
                         messageHub.Publish(new CommonChangeRequest
@@ -494,8 +507,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                         });
                 }
 
-                // Reached only when SaveGroup returned normally. If it threw, the exception ends
-                // the background task before this point, which keeps saveResult from being null
+                // Reached only when SaveGroup returned normally. If it threw, the catch returns
+                // before this point, which keeps saveResult from being null
                 // here.
                 InformIfFileIsNotAccessible(saveResult, SelectedTagGroup.Descriptor.FilePath);
             });
@@ -523,7 +536,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
                         // Removes the deleted name from the list by assigning a new collection,
                         // and shares the new list through the hub as a save does.
-                        if (groups.Contains(SelectedTagGroup.Descriptor.InternalName))
+                        if (deleteResult.Success && groups.Contains(SelectedTagGroup.Descriptor.InternalName))
                         {
                             var newGroupList = new List<string>(groups);
                             newGroupList.Remove(SelectedTagGroup.Descriptor.InternalName);

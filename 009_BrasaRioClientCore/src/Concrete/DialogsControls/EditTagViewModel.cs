@@ -1250,8 +1250,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
       SelectedTag.ParentGroupName = ParentGroup;
       SelectedTag.Tooltip = QueryTooltip;
 
-      // Saving runs off the caller's thread. The finally block restores the form state whether or
-      // not the service call threw. The group refresh is published only on success.
+      // Saving runs off the caller's thread. A service call that throws is reported and leaves the
+      // form as it was. The group refresh is published only on success.
       Task.Run(async () =>
       {
         SpinnerModel.IsBusy = true;
@@ -1261,21 +1261,34 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         {
           saveResult = await tagService.SaveTag(SelectedTag);
         }
+        catch (Exception ex)
+        {
+          dialogsService.Open(Dialog.LogoInformation, new InformationParameters
+          {
+            Title = CoreTerms.Common_Title_Warning,
+            ButtonText = CoreTerms.Common_Button_OK,
+            Text = ex.Message
+          });
+          return;
+        }
         finally
         {
           SpinnerModel.IsBusy = false;
           SaveButtonTitle = CoreTerms.Common_Button_SaveTag;
-          NewTagSelected = false;
-          IsDeleteEnabled = true;
-          IsSaveEnabled = false;
-          IsCancelVisible = true;
-          NewTagSelected = false;
+          if (saveResult != null)
+          {
+            NewTagSelected = false;
+            IsDeleteEnabled = true;
+            IsSaveEnabled = false;
+            IsCancelVisible = true;
+            NewTagSelected = false;
+          }
           if (saveResult?.Success ?? false)
           {
             messageHub.Publish(new CommonChangeRequest() { Action = CommonAction.TagGroupChangeRequested });
           }
         }
-        // Reached only if SaveTag did not throw. A failure that reports the file as not accessible
+        // Reached only if SaveTag did not throw, as the catch returns. A failure that reports the file as not accessible
         // shows the checked-out warning with the tag's file path.
         InformIfFileIsNotAccessible(saveResult, SelectedTag.Descriptor.FilePath);
       });
