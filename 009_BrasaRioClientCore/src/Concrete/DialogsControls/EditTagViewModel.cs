@@ -1000,7 +1000,10 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
     /// </summary>
     private void ChangeDefaultValue()
     {
-      DefaultValue = SelectedItem.Value;
+      if (SelectedItem != null)
+      {
+        DefaultValue = SelectedItem.Value;
+      }
     }
 
     /// <summary>
@@ -1095,18 +1098,17 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
       if (SelectedTag.TypeDefinition.Type == TagType.Decimal)
       {
         var constraints = SelectedTag?.TypeDefinition.Constraints as DecimalConstraints;
-        // An empty limit field means no limit. A non-numeric entry throws FormatException from
-        // Parse.
-        var max = string.IsNullOrEmpty(MaximumValue?.ToString()) ? null : (decimal?) decimal.Parse(MaximumValue.ToString());
-        var min = string.IsNullOrEmpty(MinimumValue?.ToString()) ? null : (decimal?) decimal.Parse(MinimumValue.ToString());
+        // An empty or non-numeric limit field counts as no limit.
+        var max = decimal.TryParse(MaximumValue?.ToString(), out var parsedMax) ? parsedMax : (decimal?) null;
+        var min = decimal.TryParse(MinimumValue?.ToString(), out var parsedMin) ? parsedMin : (decimal?) null;
 
         return ConstraintIsChanged(constraints?.MaxValue, max) || ConstraintIsChanged(constraints?.MinValue, min);
       }
       else if (SelectedTag.TypeDefinition.Type == TagType.Integer)
       {
         var constraints = SelectedTag?.TypeDefinition.Constraints as IntegerConstraints;
-        var max = string.IsNullOrEmpty(MaximumValue?.ToString()) ? null : (int?) int.Parse(MaximumValue.ToString());
-        var min = string.IsNullOrEmpty(MinimumValue?.ToString()) ? null : (int?)int.Parse(MinimumValue.ToString());
+        var max = int.TryParse(MaximumValue?.ToString(), out var parsedMax) ? parsedMax : (int?) null;
+        var min = int.TryParse(MinimumValue?.ToString(), out var parsedMin) ? parsedMin : (int?) null;
 
         return ConstraintIsChanged(constraints?.MaxValue, max) || ConstraintIsChanged(constraints?.MinValue, min);
       }
@@ -1198,20 +1200,25 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
       // Limits are written only for number types. When both limits are empty, the constraints are
       // dropped.
-      if (MinimumValue != null || MaximumValue != null)
+      if (!string.IsNullOrEmpty(MinimumValue?.ToString()) || !string.IsNullOrEmpty(MaximumValue?.ToString()))
       {
         if (SelectedTag.TypeDefinition.Type == TagType.Decimal)
         {
-          var constraints = SelectedTag.TypeDefinition.Constraints as DecimalConstraints ?? new DecimalConstraints();
-
-          if (MinimumValue != null)
+          // The editor has no resolution field, so a stored resolution is carried over. A limit
+          // that is not a number is left unset.
+          var constraints = new DecimalConstraints
           {
-            constraints.MinValue = decimal.Parse(MinimumValue.ToString());
+            Resolution = (SelectedTag.TypeDefinition.Constraints as DecimalConstraints)?.Resolution
+          };
+
+          if (decimal.TryParse(MinimumValue?.ToString(), out var minimum))
+          {
+            constraints.MinValue = minimum;
           }
 
-          if (MaximumValue != null)
+          if (decimal.TryParse(MaximumValue?.ToString(), out var maximum))
           {
-            constraints.MaxValue = decimal.Parse(MaximumValue.ToString());
+            constraints.MaxValue = maximum;
           }
 
           SelectedTag.TypeDefinitionModel.Constraints = constraints;
@@ -1219,16 +1226,16 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
         if (SelectedTag.TypeDefinition.Type == TagType.Integer)
         {
-          var constraints = SelectedTag.TypeDefinition.Constraints as IntegerConstraints ?? new IntegerConstraints();
+          var constraints = new IntegerConstraints();
 
-          if (MinimumValue != null)
+          if (int.TryParse(MinimumValue?.ToString(), out var minimum))
           {
-            constraints.MinValue = int.Parse(MinimumValue.ToString());
+            constraints.MinValue = minimum;
           }
 
-          if (MaximumValue != null)
+          if (int.TryParse(MaximumValue?.ToString(), out var maximum))
           {
-            constraints.MaxValue = int.Parse(MaximumValue.ToString());
+            constraints.MaxValue = maximum;
           }
 
           SelectedTag.TypeDefinitionModel.Constraints = constraints;
@@ -1386,7 +1393,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
           {
             if (!sourceStr.Contains(value.Value))
             {
-              sourceStr.Add(value.Value.ToString());
+              sourceStr.Add(value.Value?.ToString());
             }
             else
             {
@@ -1403,7 +1410,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
           {
             if (!sourceInteger.Contains(value.Value))
             {
-              sourceInteger.Add(value.Value.ToString());
+              sourceInteger.Add(value.Value?.ToString());
             }
             else
             {
@@ -1420,7 +1427,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
           {
             if (!sourceDecimal.Contains(value.Value))
             {
-              sourceDecimal.Add(value.Value.ToString());
+              sourceDecimal.Add(value.Value?.ToString());
             }
             else
             {
