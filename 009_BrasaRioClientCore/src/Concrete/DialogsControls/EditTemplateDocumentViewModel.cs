@@ -97,8 +97,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
         #region Methods...
         /// <summary>
-        /// Returns HasErrors, so true means invalid. With no tags, both error keys keep whatever
-        /// state the last check left.
+        /// Returns HasErrors, so true means invalid. With no tags, both error keys are cleared.
         /// </summary>
         public bool Validate()
         {
@@ -131,6 +130,13 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                     _validationErrors.Remove("PickField");
                     RaiseErrorsChanged("PickField");
                 }
+            }
+            else
+            {
+                _validationErrors.Remove("Field");
+                RaiseErrorsChanged("Field");
+                _validationErrors.Remove("PickField");
+                RaiseErrorsChanged("PickField");
             }
 
             return HasErrors;
