@@ -156,8 +156,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
         #region Methods...
         /// <summary>
-        /// Returns HasErrors, so true means invalid. An empty tag list leaves both error keys as
-        /// the previous call left them.
+        /// Returns HasErrors, so true means invalid. An empty tag list clears both error keys.
         /// </summary>
         public bool Validate()
         {
@@ -190,6 +189,13 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                     _validationErrors.Remove("PickField");
                     RaiseErrorsChanged("PickField");
                 }
+            }
+            else
+            {
+                _validationErrors.Remove("Field");
+                RaiseErrorsChanged("Field");
+                _validationErrors.Remove("PickField");
+                RaiseErrorsChanged("PickField");
             }
 
             return HasErrors;
