@@ -845,15 +845,29 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 // The title is re-raised but not changed; only the spinner shows the reset in
                 // progress.
                 OnNotifyPropertyChanged("ResetButtonTitle");
-                // An exception here leaves the reset spinner busy, because the cleanup below runs
-                // only on success.
-                await this.usersAndGroupsService.ResetUser(this.SelectedUser.Login);
-                ResetSpinnerModel.IsBusy = false;
-                ResetButtonTitle = CoreTerms.EditUser_Button_ResetUserRestrictions;
-                OnNotifyPropertyChanged("ResetButtonTitle");
-                this.notificationHelper.ShowGeneralMessage(
-                    CoreTerms.NotificationHelper_Text_UserRestrictionsReset,
-                    CoreTerms.NotificationHelper_Title_ResetUser);
+                // The spinner is cleared whether or not the reset succeeds.
+                try
+                {
+                    await this.usersAndGroupsService.ResetUser(this.SelectedUser.Login);
+                    this.notificationHelper.ShowGeneralMessage(
+                        CoreTerms.NotificationHelper_Text_UserRestrictionsReset,
+                        CoreTerms.NotificationHelper_Title_ResetUser);
+                }
+                catch (ServiceException ex)
+                {
+                    dialogsService.Information(new InformationParameters
+                    {
+                        ButtonText = CoreTerms.Common_Button_OK,
+                        Title = CoreTerms.Common_Title_Error,
+                        Text = ex.Message
+                    });
+                }
+                finally
+                {
+                    ResetSpinnerModel.IsBusy = false;
+                    ResetButtonTitle = CoreTerms.EditUser_Button_ResetUserRestrictions;
+                    OnNotifyPropertyChanged("ResetButtonTitle");
+                }
             }
         }
 
@@ -1178,6 +1192,11 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                     }
 
                     ValidateVerifyPassword();
+                }
+
+                if (!string.IsNullOrEmpty(TotpSecret))
+                {
+                    ValidateTotpSecret();
                 }
 
                 isValid = !HasErrors;
