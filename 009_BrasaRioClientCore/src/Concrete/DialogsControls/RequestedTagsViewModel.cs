@@ -13,6 +13,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
     public class RequestedTagsViewModel : BaseDialogViewModel
     {
         private readonly ITagsService tagsService;
+        private readonly System.Threading.Tasks.Task loadAllTagsTask;
 
         public ICommand AddDocumentTags { get; set; }
         private List<ITag> AllTags { get; set; }
@@ -41,14 +42,15 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                         AddCallback = AddAndRemoveDocumentTags
                     }));
             // Tags load in the background, so AllTags stays null until the load finishes and the
-            // add callback depends on it being set by then.
-            System.Threading.Tasks.Task.Run(async () => await LoadAllTags());
+            // add callback waits for the load to complete before using it.
+            loadAllTagsTask = System.Threading.Tasks.Task.Run(async () => await LoadAllTags());
         }
 
         private async System.Threading.Tasks.Task LoadAllTags() =>AllTags = await tagsService.AllTags();
 
         private void AddAndRemoveDocumentTags(List<string> tagIds)
         {
+            loadAllTagsTask.GetAwaiter().GetResult();
             var newTagIds = tagIds;
             foreach (var tagId in newTagIds)
             {
