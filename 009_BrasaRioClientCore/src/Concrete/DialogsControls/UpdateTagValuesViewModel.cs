@@ -63,7 +63,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
             // Preferences load off the constructor so construction does not wait on the service;
             // until the load finishes MultilineHeight stays 0.
-            Task.Run(async () => { await this.LoadPreferences(); });
+            Task.Run(async () => { await this.LoadPreferences(); this.SetMaxHeight(); });
             var pcr = messageHub.Messages<CommonChangeRequest>().Where(m =>
                 m.Action == CommonAction.PreferencesChangeRequested).Subscribe(async e =>
             {
