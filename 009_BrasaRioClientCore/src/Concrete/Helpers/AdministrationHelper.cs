@@ -24,8 +24,8 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
         private readonly IMessageHub messageHub;
         private readonly ProgressHelper progressHelper;
         /// <summary>
-        /// Written only in LockDocuments and never reset, so a cancelled checkout also blocks later
-        /// opens through this instance until a checkout runs uncancelled.
+        /// Reset before each open attempt and written in LockDocuments, so only the current
+        /// checkout's cancellation blocks opening.
         /// </summary>
         private bool isOpenDialogCanceled;
 
@@ -98,6 +98,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
             if (canOpenManager)
             {
+                this.isOpenDialogCanceled = false;
                 // Files already checked out are skipped so they aren't checked out a second time.
                 var notCheckedOutFiles = filesToCheckout.Where(f => !f.IsCheckedOut).ToList();
                 if (notCheckedOutFiles.Any())
@@ -105,7 +106,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                     await this.LockDocuments(notCheckedOutFiles, askOnOverwrite); // checks out all tag files
                 }
 
-                // The flag keeps its earlier value when nothing needed a checkout.
+                // The flag stays false when nothing needed a checkout.
                 if (!this.isOpenDialogCanceled) //if hasn't been canceled
                 {
                     this.dialogsService.Value.Open(managerDialog);
