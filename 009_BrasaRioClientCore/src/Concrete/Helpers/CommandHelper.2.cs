@@ -93,13 +93,12 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                      ActiveSelection.Count(i => !i.IsCheckedOut) > 0,
                 async o => await CheckOut());
 
-            // Operator precedence matters here: && binds tighter than ||, so the predicate is true
-            // whenever any selected item is not checked out, even when disconnected or read-only.
-            // Only the checked-out-to-me branch is guarded by IsConnected and !IsReadOnly.
+            // Both branches, an item checked out to me or an item not yet checked out, are
+            // guarded by IsConnected and !IsReadOnly.
             OpenEditCommand = commandProvider.CreateRelayCommand(
                 o => IsConnected && !IsReadOnly &&
-                         ActiveSelection.Count(i => i.CheckedOutToMe) > 0 ||
-                         ActiveSelection.Count(i => !i.IsCheckedOut) > 0,
+                         (ActiveSelection.Count(i => i.CheckedOutToMe) > 0 ||
+                         ActiveSelection.Count(i => !i.IsCheckedOut) > 0),
                 async o =>
                 {
                     // Only the first selected item decides the branch. A checked-out first item is
@@ -118,7 +117,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                     }
                 });
 
-            // As above, && binds tighter than ||, so CheckCheckoutToMe alone enables the command
+            // Here && binds tighter than ||, so CheckCheckoutToMe alone enables the command
             // without the admin or read-only checks; admins may undo any check-out in the
             // selection.
             UndoCheckOutCommand = commandProvider.CreateRelayCommand(
