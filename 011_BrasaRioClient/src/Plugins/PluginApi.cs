@@ -1045,10 +1045,9 @@ namespace BrasaRio.Client.Plugins
         {
             string path = fileSystemHelper.LocalName(document);
 
-            // IsKnowExtension is given the descriptor text while the file opened is the local
-            // path. Files that pass the check open directly, and others open through the open-with
-            // chooser.
-            if (document != null && !Code.ServiceProviders.Application.IsKnowExtension(document.ToString()))
+            // The local path is checked for a known extension: a known one opens directly, and
+            // an unknown one through the open-with chooser.
+            if (document != null && Code.ServiceProviders.Application.IsKnowExtension(path))
                 Code.ServiceProviders.Application.OpenFile(path);
             else
                 Code.ServiceProviders.Application.OpenFileWith(path);

@@ -145,8 +145,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             {
                     var desc = parameters.ListObjectDescriptor.FirstOrDefault(f => f.Type == ObjectType.Document);
 
-                    // Known extensions go to OpenFileWith and unknown ones to OpenFile.
-                    if (desc != null && !applicationService.IsKnowExtension(desc.ToString()))
+                    // Known extensions go to OpenFile and unknown ones to OpenFileWith.
+                    if (desc != null && applicationService.IsKnowExtension(fileSystemHelper.LocalName(desc)))
                         {
                         applicationService.OpenFile(fileSystemHelper.LocalName(desc));
                         }

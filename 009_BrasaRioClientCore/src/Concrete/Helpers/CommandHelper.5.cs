@@ -470,9 +470,9 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
         internal void OpenFile(ObjectDescriptor document)
         {
             var path = fileSystemHelper.LocalName(document);
-            // The object's text is checked for a known extension: an unknown one goes to OpenFile
-            // and a known one to OpenFileWith.
-            if (document is not null && !applicationService.Value.IsKnowExtension(document.ToString()))
+            // The local path is checked for a known extension: a known one goes to OpenFile
+            // and an unknown one to OpenFileWith.
+            if (document is not null && applicationService.Value.IsKnowExtension(path))
             {
                 applicationService.Value.OpenFile(path);
             } else {
