@@ -373,12 +373,11 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                     fileContents, progress, addedObjects, uploadHelper);
                 uploadHelper.FinalizeOperation();
 
-                // The copy made at the new name is deleted only when content came from disk. It
-                // assumes the first key of objectsToAdd is that renamed path, which holds only
-                // when the dictionary is a single renamed file.
+                // The copy made at the new name is deleted only when content came from disk. Its
+                // path is rebuilt from the original path and the new name.
                 if (renameObject?.NewName != null && !renameObject.NewName.Equals(renameObject.OldName) && fileContents == null)
                 {
-                    var fileToRemovePath = objectsToAdd.Keys.FirstOrDefault();
+                    var fileToRemovePath = fileSystemHelper.GetParentPath(renameObject.Descriptor.Path.ToString()) + "\\" + renameObject.NewName;
                     if (fileToRemovePath != null)
                         fileSystemHelper.RemoveLocalFile(fileToRemovePath);
                 }
