@@ -955,6 +955,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
         private void MarkChangedDocuments(List<ChangedDocumentDescriptor> changedDocuments)
         {
             bool addedItem = false;
+            CheckedOutList ??= new List<ListViewItem>();
             foreach (var document in changedDocuments)
             {
                 // A document matches an existing entry either as that entry itself or as a child
