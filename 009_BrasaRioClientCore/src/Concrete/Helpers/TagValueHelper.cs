@@ -46,6 +46,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 // turned off.
                 if (tagValue.IsPickList)
                 {
+                    tagValue.IsDate = false;
                     tagValue.IsTextField = false;
                     tagValue.IsSingleLine = false;
                     tagValue.PickValue = v.Value;
@@ -163,9 +164,9 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
                 TagValue initialValue = initialValues?.FirstOrDefault(v => v.Id == tag.Id);
 
-                // The != here compares Value as written and may not be a value comparison, e.g. a
-                // freshly copied date against stored text.
-                if (tag.Value != null && (initialValue == null || initialValue.Value != tag.Value))
+                // Values are compared by value; a date is compared against the stored text parsed
+                // as a date.
+                if (tag.Value != null && (initialValue == null || ValueDiffers(tag, initialValue.Value)))
                 {
                     tagValuesToSet.Add(new TagValue
                     {
@@ -209,7 +210,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
                     // The id sets match at this point, so a matching initial value is expected for
                     // every row.
-                    if (tagValue.Value != intialValue.Value)
+                    if (ValueDiffers(tagValue, intialValue.Value))
                     {
                         anyChange = true;
                     }
@@ -217,6 +218,16 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             }
 
             return anyChange;
+        }
+
+        private static bool ValueDiffers(ObjectTagValue tag, object initial)
+        {
+            if (tag.IsDate)
+            {
+                return !Equals(Convert.ToDateTime(initial, CultureInfo.CurrentCulture), tag.Value);
+            }
+
+            return !Equals(initial, tag.Value);
         }
 
         internal bool TagsOrderWasChanged(List<TagValue> initialValues, ObservableCollection<ObjectTagValue> tags)
