@@ -22,12 +22,22 @@ namespace BrasaRio.Client.Core.Models.Tags
         /// <summary>
         /// Indicates if tag item is expanded
         /// </summary>
-        public bool IsExpanded { get; set; }
+        public bool IsExpanded
+        {
+            get { return _isExpanded; }
+            set { _isExpanded = value; NotifyPropertyChanged(); }
+        }
+        private bool _isExpanded;
 
         /// <summary>
         /// Indicates if tag item is selected
         /// </summary>
-        public bool IsSelected { get; set; }
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set { _isSelected = value; NotifyPropertyChanged(); }
+        }
+        private bool _isSelected;
 
         /// <summary>
         /// Indicates if tag is group
@@ -45,8 +55,8 @@ namespace BrasaRio.Client.Core.Models.Tags
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Private, so derived items can't raise PropertyChanged through it, and the
-        /// auto-properties above never call it. Bindings to them won't see later changes.
+        /// Private, so derived items can't raise PropertyChanged through it; IsExpanded and
+        /// IsSelected call it when set. Bindings to the other properties won't see later changes.
         /// </summary>
         private void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
         {
