@@ -340,8 +340,8 @@ namespace BrasaRio.Plugin.MergeTags
         {
             matches.Cast<Match>().ToList().ForEach(field =>
             {
-                // Strips "{!" and the closing brace. "{!abc}" gives "abc".
-                var evaluationSnippetFile = GetEvaluationSnippetFile(field.Value.Substring(2, field.Value.Length - 3));
+                // Takes the name after "{!" without arguments or closing brace. "{!abc}" gives "abc".
+                var evaluationSnippetFile = GetEvaluationSnippetFile(field.Groups[1].Value);
                 if (evaluationSnippetFile != null)
                 {
                     var fileContent = File.ReadAllText(evaluationSnippetFile.FilePath);
@@ -360,6 +360,8 @@ namespace BrasaRio.Plugin.MergeTags
                             var patternContainedMergeTags = mergeFieldRegex.Matches(patternDocument.Content.Text).Cast<Match>().Select(f => f.Value).ToList();
                             nestedFields.AddRange(patternContainedMergeTags.Where(f => !fields.Contains(f)));
                             fields.AddRange(patternContainedMergeTags.Where(sf => !fields.Contains(sf)));
+                            var missing = System.Type.Missing;
+                            patternDocument.Close(ref missing, ref missing, ref missing);
                         }
                     });
                 }
@@ -431,7 +433,7 @@ namespace BrasaRio.Plugin.MergeTags
             {
                 var fields = mergeFieldRegex.Matches(document.Content.Text).Cast<Match>().Select(field => field.Value)
                     .Distinct().ToList();
-                var snippets = snippetValueRegex.Matches(document.Content.Text).Cast<Match>().Select(field => field.Value).ToList();
+                var snippets = snippetValueRegex.Matches(document.Content.Text).Cast<Match>().Select(field => field.Value).Distinct().ToList();
                 // Keeps only the values whose placeholder occurs in the current text. Snippet
                 // references are then added with their quotes stripped, so "'@name'" maps to
                 // "@name" and is handled as a pattern snippet.
