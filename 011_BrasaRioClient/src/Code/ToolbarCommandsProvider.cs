@@ -161,8 +161,13 @@ namespace BrasaRio.Client.Code
 
             messageHub.Messages<Core.Messages.PluginEnabled>().Subscribe(async x =>
             {
-                // add plugin assembly to preferences
-                preferences.ToolbarCommands?.Add($"{AssemblyPrefix}{x.PluginAssembly.Name}");
+                // add plugin assembly to preferences; an empty list already shows every command
+                if (preferences?.ToolbarCommands == null || preferences.ToolbarCommands.Count == 0)
+                {
+                    return;
+                }
+
+                preferences.ToolbarCommands.Add($"{AssemblyPrefix}{x.PluginAssembly.Name}");
                 await preferencesService.Save(preferences);
             });
 
@@ -196,7 +201,7 @@ namespace BrasaRio.Client.Code
         {
             // A null or empty list means no user choice, so every command, plugins included, is
             // shown in registration order.
-            if (preferences.ToolbarCommands == null || preferences.ToolbarCommands.Count == 0)
+            if (preferences?.ToolbarCommands == null || preferences.ToolbarCommands.Count == 0)
             {
                 // load all toolbar commnads & plugins
                 ToolbarCommands = new List<IBaseToolbarCommand>(allCommands);
