@@ -82,6 +82,12 @@ namespace BrasaRio.Client.Components.MediaViewer
         {
             // Calling Play then Stop makes the element open the media so MediaOpened can fill in
             // duration and video state. Playback is left stopped.
+            if (playbackTimer == null)
+            {
+                playbackTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(10) };
+                playbackTimer.Tick += PlaybackTimer_Tick;
+            }
+
             PlayMedia();
             StopMedia();
         }
@@ -122,10 +128,11 @@ namespace BrasaRio.Client.Components.MediaViewer
         }
 
         /// <summary>
-        /// Shared by MediaEnded and StopMedia. It only swaps the buttons back to Play.
+        /// Shared by MediaEnded and StopMedia. It swaps the buttons back to Play and stops the timer.
         /// </summary>
         private void HandleMediaStop()
         {
+            playbackTimer?.Stop();
             PlayMediaButton.Visibility = Visibility.Visible;
             PauseButton.Visibility = Visibility.Hidden;
         }
