@@ -16,6 +16,8 @@ namespace Patagames.Pdf.Net
 
         public int Count => owner.Document.PageCount;
 
+        public PdfPage this[int index] => new PdfPage(owner.Document.Pages[index]);
+
         /// <summary>
         /// Appends the source's pages named by a 1-based range such as "1-5" or "1,3,7-9"; an empty
         /// range such as "1-0" imports nothing.

@@ -25,13 +25,15 @@ namespace BrasaRio.Client.Components.PDFViewer.Helpers
         {
             get
             {
-                if(pdfViewer.SizeMode == SizeModes.Zoom)
+                // Without a loaded document there is no page to measure, so the viewer's zoom is
+                // used as well.
+                if(pdfViewer.SizeMode == SizeModes.Zoom || pdfViewer.Document == null)
                     return pdfViewer.Zoom;
 
                 // Outside Zoom mode, the factor comes from the current page's rendered width. With
-                // ActualWidth 720, the divisor is 720 / 72 * 96 = 960, so a rect width of 960
+                // a page width of 720 points, the divisor is 720 / 72 * 96 = 960, so a rect width of 960
                 // gives 1.0.
-                return (float)(pdfViewer.CalcActualRect(pdfViewer.CurrentIndex).Width / (pdfViewer.ActualWidth / 72.0 * 96.0));
+                return (float)(pdfViewer.CalcActualRect(pdfViewer.CurrentIndex).Width / (pdfViewer.Document.Pages[pdfViewer.CurrentIndex].Width / 72.0 * 96.0));
             }
             set
             {
