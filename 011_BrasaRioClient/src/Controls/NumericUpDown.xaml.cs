@@ -19,7 +19,52 @@ namespace BrasaRio.Client.Controls
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value",
                 typeof(decimal),
-                typeof(NumericUpDown), new PropertyMetadata((decimal)0));
+                typeof(NumericUpDown), new PropertyMetadata((decimal)0, null, CoerceValueIntoRange));
+
+        private EventHandler relayPropertyChanged;
+        private EventHandler relayValueChanged;
+        private bool relaysAttached;
+
+        private static object CoerceValueIntoRange(DependencyObject d, object baseValue)
+        {
+            var control = (NumericUpDown)d;
+            decimal value = (decimal)baseValue;
+            if (value < control.MinValue)
+                value = control.MinValue;
+            if (value > control.MaxValue)
+                value = control.MaxValue;
+            return value;
+        }
+
+        private void AttachRelays()
+        {
+            if (this.relaysAttached)
+                return;
+            DependencyPropertyDescriptor.FromProperty(ValueProperty, typeof(NumericUpDown))
+                .AddValueChanged(this, this.relayPropertyChanged);
+            DependencyPropertyDescriptor.FromProperty(ValueProperty, typeof(NumericUpDown))
+                .AddValueChanged(this, this.relayValueChanged);
+            DependencyPropertyDescriptor.FromProperty(MinValueProperty, typeof(NumericUpDown))
+                .AddValueChanged(this, this.relayPropertyChanged);
+            DependencyPropertyDescriptor.FromProperty(MaxValueProperty, typeof(NumericUpDown))
+                .AddValueChanged(this, this.relayPropertyChanged);
+            this.relaysAttached = true;
+        }
+
+        private void DetachRelays()
+        {
+            if (!this.relaysAttached)
+                return;
+            DependencyPropertyDescriptor.FromProperty(ValueProperty, typeof(NumericUpDown))
+                .RemoveValueChanged(this, this.relayPropertyChanged);
+            DependencyPropertyDescriptor.FromProperty(ValueProperty, typeof(NumericUpDown))
+                .RemoveValueChanged(this, this.relayValueChanged);
+            DependencyPropertyDescriptor.FromProperty(MinValueProperty, typeof(NumericUpDown))
+                .RemoveValueChanged(this, this.relayPropertyChanged);
+            DependencyPropertyDescriptor.FromProperty(MaxValueProperty, typeof(NumericUpDown))
+                .RemoveValueChanged(this, this.relayPropertyChanged);
+            this.relaysAttached = false;
+        }
 
         /// <summary>
         /// Identifies the Step dependency property.
@@ -63,14 +108,11 @@ namespace BrasaRio.Client.Controls
 
             // A Value change raises both PropertyChanged and ValueChanged; a Step change raises
             // neither.
-            DependencyPropertyDescriptor.FromProperty(ValueProperty, typeof(NumericUpDown))
-                .AddValueChanged(this, (sender, args) => this.PropertyChanged?.Invoke(sender, args));
-            DependencyPropertyDescriptor.FromProperty(ValueProperty, typeof(NumericUpDown))
-                .AddValueChanged(this, (sender, args) => this.ValueChanged?.Invoke(sender, args));
-            DependencyPropertyDescriptor.FromProperty(MinValueProperty, typeof(NumericUpDown))
-                .AddValueChanged(this, (sender, args) => this.PropertyChanged?.Invoke(sender, args));
-            DependencyPropertyDescriptor.FromProperty(MaxValueProperty, typeof(NumericUpDown))
-                .AddValueChanged(this, (sender, args) => this.PropertyChanged?.Invoke(sender, args));
+            this.relayPropertyChanged = (sender, args) => this.PropertyChanged?.Invoke(sender, args);
+            this.relayValueChanged = (sender, args) => this.ValueChanged?.Invoke(sender, args);
+            this.AttachRelays();
+            this.Loaded += (sender, args) => this.AttachRelays();
+            this.Unloaded += (sender, args) => this.DetachRelays();
         }
 
         /// <summary>
