@@ -87,8 +87,8 @@ namespace BrasaRio.Client.Converters
                 }
                 else
                 {
-                    // "hh" is a 12-hour clock with no AM/PM marker, so 15:00 shows as 03:00:00.
-                    return dateTime.ToUniversalTime().ToString("ddd, dd MMM yyyy hh:mm:ss") + " GMT";
+                    // "HH" is a 24-hour clock, so 15:00 shows as 15:00:00.
+                    return dateTime.ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss") + " GMT";
                 }
             }
 
