@@ -49,8 +49,8 @@ namespace BrasaRio.Client.Converters
                 }
 
                 // Example: a local 14:05 value on a UTC+2 machine prints as 12:05:00 with a GMT
-                // suffix. The hh pattern is 12-hour with no AM/PM marker.
-                return dateTime.ToUniversalTime().ToString("ddd, dd MMM yyyy hh:mm:ss") + " GMT";
+                // suffix. The HH pattern is 24-hour.
+                return dateTime.ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss") + " GMT";
             }
 
             // Non-DateTime values pass through unchanged.
