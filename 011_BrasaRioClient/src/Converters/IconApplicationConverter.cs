@@ -37,9 +37,10 @@ namespace BrasaRio.Client.Converters
 
         private ImageSource GetImage(MasterDocumentItem masterDocumentItem)
         {
-            // The name must contain a dot; without one LastIndexOf returns -1 and Substring
-            // throws. For "report.pdf" the key is "1.pdf".
-            var extension = "1" + masterDocumentItem.Name.Substring(masterDocumentItem.Name.LastIndexOf('.'));
+            // A name without a dot has no extension and gives the key "1".
+            // For "report.pdf" the key is "1.pdf".
+            var dotIndex = masterDocumentItem.Name.LastIndexOf('.');
+            var extension = "1" + (dotIndex >= 0 ? masterDocumentItem.Name.Substring(dotIndex) : "");
             var size = 1;
             // Maps pixel size to the index IconExtractor expects; any size other than 16, 32, 64
             // or 256 falls back to 1, same as 16.
