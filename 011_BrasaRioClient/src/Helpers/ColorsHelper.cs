@@ -11,9 +11,10 @@ namespace BrasaRio.Client.Helpers
 
         public Color ConvertColor(string color, bool applyAlpha)
         {
-            if (cachedColors != null && cachedColors.ContainsKey(color))
+            var cacheKey = (applyAlpha ? "1:" : "0:") + color;
+            if (cachedColors != null && cachedColors.ContainsKey(cacheKey))
             {
-                return cachedColors[color];
+                return cachedColors[cacheKey];
             }
 
             Color? result = null;
@@ -42,7 +43,7 @@ namespace BrasaRio.Client.Helpers
                 cachedColors = new Dictionary<string, Color>();
             }
 
-            cachedColors.Add(color, sourceColor);
+            cachedColors.Add(cacheKey, sourceColor);
             return sourceColor;
         }
 
