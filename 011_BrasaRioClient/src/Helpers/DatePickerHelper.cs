@@ -50,7 +50,7 @@ namespace BrasaRio.Client.Helpers
       DatePicker dp = sender as DatePicker;
       List<KeyValuePair<DateTime, DateTime>> items = (List<KeyValuePair<DateTime, DateTime>>)e.NewValue;
 
-      foreach (var item in items)
+      foreach (var item in items ?? new List<KeyValuePair<DateTime, DateTime>>())
       {
         dp.BlackoutDates.Add(new CalendarDateRange(item.Key, item.Value));
       }
