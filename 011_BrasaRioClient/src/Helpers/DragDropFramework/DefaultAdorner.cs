@@ -124,7 +124,7 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
         {
             if (adornerElements != null)
             {
-                // One window is reused across drags; only its content is rebuilt for each drag.
+                // A window is created when none is open; its content is rebuilt for each drag.
                 if (dragdropWindow == null)
                 {
                     dragdropWindow = new Window
@@ -162,9 +162,10 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
         {
             if (dragdropWindow != null)
             {
-                // Only the content is cleared; the window object stays for the next
-                // CreateDragDropWindow call.
+                // The window is closed; the next CreateDragDropWindow call creates a new one.
                 dragdropWindow.Content = null;
+                dragdropWindow.Close();
+                dragdropWindow = null;
             }
         }
     }
