@@ -150,7 +150,7 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
 
         private void OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (!isRegistered)
+            if (!isRegistered && scrollContent == null)
             {
                 AddSelectionAdorner();
             }
