@@ -789,8 +789,8 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
 
             short dataFormat = (short)DataFormats.GetDataFormat(format)
                                                  .Id;
-            // The data is serialized to JSON and sent as UTF-8; ListViewDataConsumer reads this
-            // payload back as ASCII.
+            // The data is serialized to JSON and sent as UTF-8; the drop consumers read this
+            // payload back as UTF-8.
             byte[] dataBytes = new UTF8Encoding().GetBytes(JsonConvert.SerializeObject(data));
 
             SetData(dataFormat, dataBytes);

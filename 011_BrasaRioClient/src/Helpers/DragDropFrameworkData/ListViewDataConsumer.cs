@@ -69,9 +69,9 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
             object dataObject   = GetData(e);
             ListViewViewModelDrag dragViewModel = dataObject as ListViewViewModelDrag;
 
-            // ASCII decoding matches the UTF-8 JSON only when all characters are ASCII; any other
-            // bytes decode as '?'.
-            if (dataObject is MemoryStream memory && JsonConvert.DeserializeObject(Encoding.ASCII.GetString(memory.ToArray()), typeof(ListViewViewModelDrag)) is ListViewViewModelDrag vmd)
+            // The JSON stream is UTF-8 encoded, so it is decoded as UTF-8 to keep every
+            // character intact.
+            if (dataObject is MemoryStream memory && JsonConvert.DeserializeObject(Encoding.UTF8.GetString(memory.ToArray()), typeof(ListViewViewModelDrag)) is ListViewViewModelDrag vmd)
                 dragViewModel = vmd;
 
             if (dragViewModel is ListViewViewModelDrag)

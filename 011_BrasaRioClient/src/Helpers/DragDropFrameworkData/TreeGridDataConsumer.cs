@@ -151,10 +151,10 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
             var data = GetData(e);
             switch (data)
             {
-                // An internal drag can arrive as ASCII JSON in a stream. If it does not
+                // An internal drag can arrive as UTF-8 JSON in a stream. If it does not
                 // deserialize to ListViewViewModelDrag, this case is skipped.
                 case MemoryStream memoryStream
-                    when JsonConvert.DeserializeObject(Encoding.ASCII.GetString(memoryStream.ToArray()),
+                    when JsonConvert.DeserializeObject(Encoding.UTF8.GetString(memoryStream.ToArray()),
                              typeof(ListViewViewModelDrag)) is ListViewViewModelDrag draggedModel:
 
                     HandleInternalTreeDropStream(draggedModel, bDrop, sender, e);
