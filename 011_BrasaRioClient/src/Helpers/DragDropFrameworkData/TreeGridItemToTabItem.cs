@@ -67,9 +67,8 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
 
             if (dataContext is MemoryStream stream)
             {
-                // The stream is decoded as ASCII, so any non-ASCII characters in the JSON are
-                // replaced before it is deserialized.
-                if (JsonConvert.DeserializeObject(Encoding.ASCII.GetString(stream.ToArray()),
+                // The stream is decoded as UTF-8 before it is deserialized.
+                if (JsonConvert.DeserializeObject(Encoding.UTF8.GetString(stream.ToArray()),
                         typeof(ListViewViewModelDrag)) is ListViewViewModelDrag serializedData)
                 {
                     HandleDragNDrop(bDrop, e, serializedData.TabId, serializedData.SelectedItems);
