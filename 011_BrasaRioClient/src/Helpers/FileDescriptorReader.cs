@@ -74,7 +74,7 @@ internal static class FileDescriptorReader
             CreationTime = new DateTime(1601, 1, 1).AddTicks(reader.ReadInt64());
             LastAccessTime = new DateTime(1601, 1, 1).AddTicks(reader.ReadInt64());
             LastWriteTime = new DateTime(1601, 1, 1).AddTicks(reader.ReadInt64());
-            FileSize = reader.ReadInt64();
+            FileSize = ((long)reader.ReadUInt32() << 32) | reader.ReadUInt32();
 
             // The name is a fixed 520-byte field, 260 UTF-16 characters, always read in full so
             // the stream stays aligned on the next record.
