@@ -65,8 +65,8 @@ public class FileSystemWatcher : IDisposable
     private Dictionary<string, DateTime>? ignoredEvents;
 
     /// <summary>
-    /// Keyed by the new path, valued with the old path; GetChangedPaths clears it on every call,
-    /// even when it returns nothing.
+    /// Keyed by the new path, valued with the old path; GetChangedPaths removes the entries of the
+    /// paths it returns.
     /// </summary>
     private Dictionary<string, string>? renamedPaths;
 
@@ -222,7 +222,10 @@ public class FileSystemWatcher : IDisposable
         lock (lockChangesObject)
         {
             changedPaths.RemoveAll((string p) => pathsToProcess.Select((MonitoredPath n) => n.NewPath).Contains<string>(p));
-            renamedPaths.Clear();
+            pathsToProcess.ForEach(delegate(MonitoredPath n)
+            {
+                renamedPaths.Remove(n.NewPath);
+            });
         }
         return pathsToProcess;
     }
@@ -326,7 +329,7 @@ public class FileSystemWatcher : IDisposable
             renamedSubscription = (from paths in WhenFileRenamed
                                    select paths).Subscribe(delegate(KeyValuePair<string, string> paths)
             {
-                if (PathIsMonitored(paths.Key))
+                if (PathIsMonitored(paths.Key) || PathIsMonitored(paths.Value))
                 {
                     lock (lockEventsObject)
                     {
@@ -336,24 +339,27 @@ public class FileSystemWatcher : IDisposable
                         }
                         // A rename moves the pending event to the new path with a fresh time, and
                         // a path already pending is replaced by its new name.
-                        AddChangeEvent(paths.Value);
+                        AddChangeEvent(PathIsMonitored(paths.Value) ? paths.Value : paths.Key);
                     }
-                    lock (lockChangesObject)
+                    if (PathIsMonitored(paths.Key) && PathIsMonitored(paths.Value))
                     {
-                        if (changedPaths.Contains(paths.Key))
+                        lock (lockChangesObject)
                         {
-                            changedPaths.Remove(paths.Key);
-                            changedPaths.Add(paths.Value);
-                        }
-                        // A second rename to the same target overwrites the remembered old path,
-                        // so only the last source is kept.
-                        if (renamedPaths.ContainsKey(paths.Value))
-                        {
-                            renamedPaths[paths.Value] = paths.Key;
-                        }
-                        else
-                        {
-                            renamedPaths.Add(paths.Value, paths.Key);
+                            if (changedPaths.Contains(paths.Key))
+                            {
+                                changedPaths.Remove(paths.Key);
+                                changedPaths.Add(paths.Value);
+                            }
+                            // A second rename to the same target overwrites the remembered old path,
+                            // so only the last source is kept.
+                            if (renamedPaths.ContainsKey(paths.Value))
+                            {
+                                renamedPaths[paths.Value] = paths.Key;
+                            }
+                            else
+                            {
+                                renamedPaths.Add(paths.Value, paths.Key);
+                            }
                         }
                     }
                 }
@@ -549,13 +555,11 @@ public class FileSystemWatcher : IDisposable
             if (cachedTime.HasValue)
             {
                 DateTime cachedTimeValueOrDefault = cachedTime.Value;
-                // Within 0.5 s either side of the ignore mark counts as the same change; an event
-                // at 10.0 s against a mark at 10.3 s or 9.6 s is ignored, one at 10.6 s is not.
-                if (!(cachedTimeValueOrDefault.Subtract(eventTime) <= sameChangeInterval))
-                {
-                    return eventTime.Subtract(cachedTimeValueOrDefault) <= sameChangeInterval;
-                }
-                return true;
+                // The mark is set once the client's write has finished, and a pending event keeps
+                // the time of its first raw event, so any event up to 0.5 s after the mark counts
+                // as the same change. An event at 10.0 s against a mark at 10.3 s or 9.6 s is
+                // ignored; against a mark at 9.4 s it is not.
+                return eventTime.Subtract(cachedTimeValueOrDefault) <= sameChangeInterval;
             }
             return false;
         }
