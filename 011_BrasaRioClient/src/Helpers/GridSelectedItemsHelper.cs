@@ -102,7 +102,7 @@ namespace BrasaRio.Client.Helpers
                                 {
                                     // scrolling down.
                                     // scrolls to next partial item.
-                                    scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + scrollViewer.ViewportHeight + 1);
+                                    scrollViewer.ScrollToVerticalOffset(itemIndex - scrollViewer.ViewportHeight + 1);
                                 }
                             }
                         }
