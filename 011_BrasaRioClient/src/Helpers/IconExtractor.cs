@@ -658,7 +658,10 @@ namespace BrasaRio.Client.Helpers
     /// </summary>
     public static ImageSource GetImageSource(string fileName, int size)
     {
-      return ToImageSource(GetIcon(fileName, size));
+      Icon icon = GetIcon(fileName, size);
+      ImageSource source = ToImageSource(icon);
+      Shell32.DestroyIcon(icon.Handle);
+      return source;
     }
 
     private static ImageSource ToImageSource(Icon icon)
