@@ -134,9 +134,8 @@ public class MailHelper : IMailHelper
     {
         try
         {
-            // The extension comparison is exact, so only ".eml" and ".msg" in that form are
-            // handled.
-            if (fileSystemHelper.FileExtension(fileName) == ".eml")
+            // The extension comparison ignores case, so ".EML" and ".Msg" are handled too.
+            if (string.Equals(fileSystemHelper.FileExtension(fileName), ".eml", StringComparison.OrdinalIgnoreCase))
             {
                 MimeMessage mimeMessage = MimeMessage.Load(fileName);
                 List<MimeEntity> list = mimeMessage.Attachments.ToList();
@@ -153,7 +152,7 @@ public class MailHelper : IMailHelper
                     // The name from the content disposition is preferred, with the content type
                     // name used when it is missing.
                     string key = item.ContentDisposition?.FileName ?? item.ContentType.Name;
-                    if (cachePaths.TryGetValue(key, out var value))
+                    if (key != null && cachePaths.TryGetValue(key, out var value))
                     {
                         string parentPath = fileSystemHelper.GetParentPath(value);
                         // The target folder is created first so File.Create does not fail on a
@@ -169,7 +168,7 @@ public class MailHelper : IMailHelper
                 foreach (MimeEntity item2 in list2)
                 {
                     string key2 = item2.ContentDisposition?.FileName ?? item2.ContentType.Name;
-                    if (cachePaths.TryGetValue(key2, out var value2))
+                    if (key2 != null && cachePaths.TryGetValue(key2, out var value2))
                     {
                         string parentPath2 = fileSystemHelper.GetParentPath(value2);
                         if (!fileSystemHelper.CheckFolder(parentPath2))
@@ -183,12 +182,12 @@ public class MailHelper : IMailHelper
                 return;
             }
 
-            if (!(fileSystemHelper.FileExtension(fileName) == ".msg"))
+            if (!string.Equals(fileSystemHelper.FileExtension(fileName), ".msg", StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
 
-            MsgReader.Outlook.Storage.Message message = new MsgReader.Outlook.Storage.Message(fileName, FileAccess.Read);
+            using MsgReader.Outlook.Storage.Message message = new MsgReader.Outlook.Storage.Message(fileName, FileAccess.Read);
             _ = message.Type;
             if (!message.Attachments.Any())
             {
