@@ -17,7 +17,11 @@ public class RegexFilterHelper : IRegexFilterHelper
 			return null;
 		}
 
-		// A filter without a dot throws here.
+		// A filter without a dot gets the ".doc" extension.
+		if (!text.Contains("."))
+		{
+			text += ".doc";
+		}
 		string text2 = text.Substring(text.IndexOf('.'));
 		string text3 = text.Substring(0, text.IndexOf('.'));
 		if (!text3.Contains("*"))
