@@ -89,7 +89,16 @@ namespace BrasaRio.Client.Helpers
             }
             catch (Exception)
             {
-                CreateServerPipe();
+                try
+                {
+                    CreateServerPipe();
+                }
+                catch (IOException e)
+                {
+                    // The pipe is still owned by a running copy, so this copy does not start.
+                    Log.Logger.Error(e, "PIPE EXCEPTION");
+                    Application.Current.Shutdown();
+                }
             }
         }
 
@@ -250,7 +259,8 @@ namespace BrasaRio.Client.Helpers
                     sw.AutoFlush = true;
                     // Only the first argument is sent. WriteLine appends a line break after the
                     // link.
-                    sw.WriteLine(eArgs[0]);
+                    if (eArgs.Length > 0)
+                        sw.WriteLine(eArgs[0]);
                     // Blocks until the server has read everything written, so closing the pipe
                     // does not cut the message short.
                     pipeClient.WaitForPipeDrain();
