@@ -79,12 +79,6 @@ namespace BrasaRio.Client.Plugins
         private bool IsReadOnly { get; set; }
 
         private const int MaxSearchLimit = 10000;
-        /// <summary>
-        /// Starts signalled and auto-resets after each WaitOne, so a confirmation that never shows
-        /// a dialog uses up the single pending signal. It is static, so every PluginApi instance
-        /// shares it.
-        /// </summary>
-        private static readonly AutoResetEvent dialogEvent = new AutoResetEvent(true);
 
         public PluginApi(ITabsService tabsService, IVersionService versionService,
             IFileSystemHelper fileSystemHelper, IDialogsService dialogsService,
@@ -890,7 +884,8 @@ namespace BrasaRio.Client.Plugins
                     }
                     catch (Exception)
                     {
-                        // On a failed add, null is returned without completing the progress.
+                        // On a failed add, the progress is completed and null is returned.
+                        progress?.Complete();
                         return null;
                     }
                     
@@ -1113,6 +1108,8 @@ namespace BrasaRio.Client.Plugins
                     var dialogResult = true;
                     if (Application.Current.MainWindow is ShellView)
                     {
+                        // The dialog is modal: Confirmation returns after it closes, by which time
+                        // the confirm or cancel callback has run.
                         dialogsService.Confirmation(new BrasaRio.Client.Core.Models.ConfirmationParameters
                         {
                             Title = parameters.Title,
@@ -1122,21 +1119,13 @@ namespace BrasaRio.Client.Plugins
                             ConfirmCallback = () =>
                             {
                                 dialogResult = true;
-                                dialogEvent.Set();
                             },
                             CancelCallback = () =>
                             {
                                 dialogResult = false;
-                                dialogEvent.Set();
                             }
                         });
                     }
-
-                    // This waits on the dispatcher thread, so the confirm and cancel callbacks
-                    // must set the event from inside a nested message loop that the dialog service
-                    // runs. When the main window is not a ShellView no dialog opens. The call then
-                    // goes through only if the event is still signalled; otherwise it blocks.
-                    dialogEvent.WaitOne();
 
                     return dialogResult;
                 });
@@ -1385,9 +1374,8 @@ namespace BrasaRio.Client.Plugins
                     return result;
                 }
 
-                // This task is not awaited, so the Save below may run before the folder exists,
-                // and errors from Create are not seen here.
-                foldersService.Create(folderDescriptor);
+                // The folder is created before the Save below runs.
+                foldersService.Create(folderDescriptor).GetAwaiter().GetResult();
 
                 foldersService.Save(new FolderProperties
                     {
