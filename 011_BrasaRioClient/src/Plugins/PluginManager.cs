@@ -123,6 +123,12 @@ namespace BrasaRio.Client.Plugins
                 messageHub.Publish(new CommonChangeRequest(CommonAction.PluginsLoadingStarted));
                 await ActivatePlugins();
                 messageHub.Publish(new CommonChangeRequest(CommonAction.PluginsLoadingFinished));
+
+                if (activePlugins == null)
+                {
+                    return;
+                }
+
                 CreateDisplayElements();
                 pluginsLoaded = true;
                 messageHub.Publish(new PluginsLoaded(pluginsLoaded));
@@ -146,6 +152,11 @@ namespace BrasaRio.Client.Plugins
                         }
                         catch (CannotUnloadAppDomainException)
                         {
+                            unloadFailedPlugins.Add(plugin.Name);
+                        }
+                        catch (Exception e)
+                        {
+                            logger.Error(e, "Error unloading plugin " + plugin.Name);
                             unloadFailedPlugins.Add(plugin.Name);
                         }
                     }
@@ -202,6 +213,7 @@ namespace BrasaRio.Client.Plugins
         private async Task ActivatePlugins()
         {
             activePlugins = new Dictionary<AssemblyName, IPluginHostView>();
+            var loadingPlugins = activePlugins;
             PluginsSettings = new List<ILazySettingsOption>();
             PluginsToolbarButtons = new List<IPluginCommand>();
             PluginsMainMenuItems = new List<MenuItem>();
@@ -241,7 +253,7 @@ namespace BrasaRio.Client.Plugins
                     {
                         var pluginHostView = (IPluginHostView)token.Activate<IPluginHostView>(System.AddIn.Hosting.AddInSecurityLevel.FullTrust);
                         pluginHostView.Initialize(new IdentityPluginApi(pluginPreferences, fileSystemHelper, pluginApi, token.AddInFullName));
-                        activePlugins.Add(token.AssemblyName, pluginHostView);
+                        loadingPlugins.Add(token.AssemblyName, pluginHostView);
                     }
 
                     plugins.Add(token.AssemblyName);
@@ -249,6 +261,21 @@ namespace BrasaRio.Client.Plugins
                 catch (Exception e)
                 {
                     logger.Error(e, "Error loading or activating plugin " + token.AddInFullName);
+                }
+            }
+
+            if (activePlugins != loadingPlugins)
+            {
+                foreach (var plugin in loadingPlugins.Values)
+                {
+                    try
+                    {
+                        UnloadPlugin(plugin);
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Error(e, "Error unloading plugin " + plugin.Name);
+                    }
                 }
             }
         }
@@ -372,9 +399,19 @@ namespace BrasaRio.Client.Plugins
             {
                 var progress = progressHelper.StartProgress();
                 progress.Step(plugin.Name + " plugin is runnng");
-                var runPluginTask = Task.Run(() => plugin.Run());
-                await Task.WhenAll(runPluginTask);
-                progress.Complete();
+                try
+                {
+                    var runPluginTask = Task.Run(() => plugin.Run());
+                    await Task.WhenAll(runPluginTask);
+                }
+                catch (Exception e)
+                {
+                    logger.Error(e, "Error running plugin " + plugin.Name);
+                }
+                finally
+                {
+                    progress.Complete();
+                }
             });
         }
 
