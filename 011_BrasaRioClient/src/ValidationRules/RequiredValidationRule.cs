@@ -12,10 +12,10 @@ namespace BrasaRio.Client.ValidationRules
             // An empty string counts as missing, the same as null.
             if (v is string && string.IsNullOrEmpty(v.ToString()))
             {
-                value = null;
+                v = null;
             }
 
-            return new ValidationResult(value != null, "Field is required.");
+            return new ValidationResult(v != null, "Field is required.");
         }
     }
 }
