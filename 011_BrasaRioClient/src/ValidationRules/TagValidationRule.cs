@@ -37,9 +37,9 @@ namespace BrasaRio.Client.ValidationRules
                     }
 
                     {
-                        // An empty value reaching this point still fails, because int.TryParse
-                        // rejects an empty string.
-                        return new ValidationResult(int.TryParse(s, out _), "Field is not a valid interger");
+                        // An empty value reaching this point belongs to an optional field, so it
+                        // passes.
+                        return new ValidationResult(string.IsNullOrEmpty(s) || int.TryParse(s, out _), "Field is not a valid interger");
                     }
 
                 case TagType.Decimal:
@@ -50,7 +50,7 @@ namespace BrasaRio.Client.ValidationRules
 
                     {
                         // Parsing uses the current thread culture's number format.
-                        return new ValidationResult(decimal.TryParse(s, out _), "Field is not a valid decimal");
+                        return new ValidationResult(string.IsNullOrEmpty(s) || decimal.TryParse(s, out _), "Field is not a valid decimal");
                     }
 
                 default:
