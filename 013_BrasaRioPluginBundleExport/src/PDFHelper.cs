@@ -69,8 +69,8 @@ namespace BrasaRio.Plugin.BundleExport
                 XSize size = gfx.MeasureString(line, font);
                 if (size.Width > maxTextWidth)
                 {
-                    // The line height is scaled by the number of wrapped lines the width needs.
-                    double ratio = Math.Ceiling(size.Width / maxTextWidth);
+                    // The line height is scaled by the number of lines the text wraps to at word boundaries.
+                    double ratio = CountWrappedLines(gfx, line, font, maxTextWidth);
                     size = new XSize(maxTextWidth, Math.Ceiling(size.Height * ratio));
                 }
 
@@ -87,6 +87,27 @@ namespace BrasaRio.Plugin.BundleExport
                 verticalOffset += ParagraphOffset + size.Height;
             }
             document.Save(filePath);
+        }
+
+        private static int CountWrappedLines(XGraphics gfx, string text, XFont font, double maxWidth)
+        {
+            string[] words = text.Split(' ');
+            int count = 1;
+            string current = "";
+            foreach (var word in words)
+            {
+                string candidate = current.Length == 0 ? word : current + " " + word;
+                if (current.Length > 0 && gfx.MeasureString(candidate, font).Width > maxWidth)
+                {
+                    count++;
+                    current = word;
+                }
+                else
+                {
+                    current = candidate;
+                }
+            }
+            return count;
         }
     }
 }
