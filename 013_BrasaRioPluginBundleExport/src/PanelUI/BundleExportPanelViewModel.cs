@@ -531,6 +531,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 		private async Task DoExport()
 		{
 			cancelExport = false;
+			log.Clear();
 			ExportResult = string.Empty;
 			// The backing field is reset directly because the setter ignores decreases. Setting
 			// the property next refreshes FailedFilesVisibility.
@@ -716,9 +717,9 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 				".pages"
 			};
 			var extension = Path.GetExtension(path);
-			// The match is case-sensitive, so a file ending in ".PDF" or ".Docx" is treated as
-			// unsupported. A path with no extension yields an empty string, which never matches.
-			return supportedExtensions.Contains(extension);
+			// The match ignores case, so a file ending in ".PDF" or ".Docx" is treated as
+			// supported. A path with no extension yields an empty string, which never matches.
+			return supportedExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase);
 		}
 
 		private void BlockPluginPanel(string message)
