@@ -131,11 +131,11 @@ namespace BrasaRio.Plugin.UnpackEmail
             {
                 case ".eml":
                     var mimeMessage = MimeMessage.Load(fileName);
-                    var attachments = mimeMessage.Attachments.ToList();
+                    var attachments = mimeMessage.Attachments.Where(p => (p.ContentDisposition?.FileName ?? p.ContentType.Name) != null).ToList();
                     // Only body parts explicitly marked "inline" are taken, since MimeKit's
                     // Attachments collection leaves out inline parts. A part with no disposition
                     // header is not saved.
-                    var bodyParts = mimeMessage.BodyParts.Where(p => p.ContentDisposition?.Disposition == "inline").ToList();
+                    var bodyParts = mimeMessage.BodyParts.Where(p => p.ContentDisposition?.Disposition == "inline" && (p.ContentDisposition.FileName ?? p.ContentType.Name) != null).ToList();
                     // No folder is created when there is nothing to save, so the caller gets null
                     // rather than an empty folder.
                     if (attachments.Any() || bodyParts.Any())
@@ -154,12 +154,14 @@ namespace BrasaRio.Plugin.UnpackEmail
                     }
                     break;
                 case ".msg":
-                    var msg = new Message(fileName, FileAccess.Read);
-                    if (msg.Attachments.Any())
+                    using (var msg = new Message(fileName, FileAccess.Read))
                     {
-                        folderPath = this.CreateFolder(fileName);
+                        if (msg.Attachments.Any())
+                        {
+                            folderPath = this.CreateFolder(fileName);
 
-                        this.SaveAttachmentsOfMsg(msg, folderPath);
+                            this.SaveAttachmentsOfMsg(msg, folderPath);
+                        }
                     }
                     break;
             }
@@ -201,8 +203,8 @@ namespace BrasaRio.Plugin.UnpackEmail
 
         private void SaveAttachmentOfEml(MimeEntity attachment, string folderPath)
         {
-            // The disposition file name is preferred, then the Content-Type name. If both are
-            // missing, GetTargetPath throws and the whole unpack fails.
+            // The disposition file name is preferred, then the Content-Type name. Parts with
+            // neither are left out by UnpackEmail.
             string attachmentName = attachment.ContentDisposition?.FileName ?? attachment.ContentType.Name;
             // File.Create overwrites an existing file, so two parts with the same name leave only
             // the last one written.
