@@ -142,7 +142,7 @@ namespace BrasaRio.Services.Concrete.Internal {
                 searchCondition = new DateSearchCondition {
                   Tag = descriptor,
                   PropertyName = property,
-                  Value = DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.CurrentCulture),
+                  Value = DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.InvariantCulture),
                   Operator = searchHelper.ConvertDateSearchConditionBack(condition)
                 };
                 break;
@@ -299,7 +299,7 @@ namespace BrasaRio.Services.Concrete.Internal {
         conditionElement.Add(new XAttribute("type", searchHelper.ConvertDateSearchCondition(dateSearchCondition.Operator)));
         criteriaElement.Add(conditionElement);
 
-        criteriaElement.Add(new XElement(brasaRioNamespace + "value", dateSearchCondition.Value.ToString("yyyyMMdd")));
+        criteriaElement.Add(new XElement(brasaRioNamespace + "value", dateSearchCondition.Value.ToString("yyyyMMdd", CultureInfo.InvariantCulture)));
       }
 
       if (condition is ContentSearchCondition contentSearchCondition) {

@@ -81,13 +81,13 @@ namespace BrasaRio.WebDavClient.Concrete.Converters
         /// becomes "2024-03-01T12:05:09Z".
         /// </summary>
         public string ConvertToString(DateTime dateTime) =>
-            dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+            dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Date only. The time part and time zone are dropped with no conversion.
         /// </summary>
         public string ConvertToStringAsReportParameter(DateTime dateTime) =>
-            dateTime.ToString("yyyy-MM-dd");
+            dateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Accepts only "yyyy-MM-dd". Any other shape, null or empty gives null.
