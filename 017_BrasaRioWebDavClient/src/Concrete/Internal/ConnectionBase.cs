@@ -76,27 +76,37 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 				ApplyAuthorizationHeader(request);
 				HttpResponseMessage result;
 				var cancellationTokenSource = new CancellationTokenSource();
+				var timeoutTokenSource = parameters.CancellationToken != null
+					? CancellationTokenSource.CreateLinkedTokenSource(parameters.CancellationToken.Value)
+					: new CancellationTokenSource();
 				cancellationTokenSource.CancelAfter((int) timeoutMilliseconds);
-				cancellationTokenSource.Token.Register(() =>
+				var registration = cancellationTokenSource.Token.Register(() =>
 				{
 					if (MillisecondsSinceLastActivity() > timeoutMilliseconds)
 					{
-						TimeoutExpired(timeoutMilliseconds, parameters.Method.Method, parameters.Path.GetValue());
+						timeoutTokenSource.Cancel();
 					}
 				});
+				using (timeoutTokenSource)
 				using (cancellationTokenSource)
+				using (registration)
 				{
 					Interlocked.Increment(ref activeRequests);
 					try
 					{
 						if (parameters.CancellationToken != null)
 						{
-							result = await InternalСlient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, parameters.CancellationToken.Value);
+							result = await InternalСlient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
 						}
 						else
 						{
-							result = await InternalСlient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
+							result = await InternalСlient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
 						}
+					}
+					catch (OperationCanceledException) when (cancellationTokenSource.IsCancellationRequested && !(parameters.CancellationToken?.IsCancellationRequested ?? false))
+					{
+						TimeoutExpired(timeoutMilliseconds, parameters.Method.Method, parameters.Path.GetValue());
+						throw;
 					}
 					finally
 					{
