@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BrasaRio.Services.Abstracts;
@@ -27,6 +28,20 @@ namespace BrasaRio.Services.Tests
 			await recents.Add(new List<ObjectDescriptor> { D("/Contents/A/x.txt") }, new Progress());
 			await WaitFor(() => recents.List().Result.Count == 1);
 			Assert.Equal("x.txt", (await recents.List()).Single().Name);
+		}
+
+		[Fact]
+		public async Task FavouritesAndRecentDocumentsFollowARenamedFolder()
+		{
+			Seed("/Contents/A/x.txt", "x");
+			Seed("/Contents/A/y.txt", "y");
+			Seed("/Home/admin/.settings/recents.xml", "<recents><recent><title>x.txt</title><url>/Contents/A/x.txt</url></recent></recents>");
+			await Connect();
+			var favourites = Get<IFavoritesService>();
+			await favourites.AddItems(new List<ObjectDescriptor> { D("/Contents/A/x.txt"), D("/Contents/A/y.txt") });
+			await Get<IFoldersService>().Rename(D("/Contents/A/"), "B", new Progress());
+			await WaitFor(() => !File.ReadAllText(Server.Store.ContentFile(Server.Store.Get("/Home/admin/.settings/favourites.xml"), null)).Contains("/Contents/A/"));
+			await WaitFor(() => Get<IRecentDocumentsService>().List().Result.Any(r => r.Path.ToString() == "/Contents/B/x.txt"));
 		}
 
 		[Fact]
