@@ -18,6 +18,8 @@ namespace BrasaRio.Services.Tests
 		[Fact]
 		public async Task TagDefinitionsGiveGroupsTypesAndPicklists()
 		{
+			// A multiline field of the named type leaves the other fields of that type single-line.
+			Seed("/BrasaRioConfig/MetaTags/_Test.xml", MetaTags.Replace("</metatags>", @"<metatag tag=""BRASARIO:/Notes"" displayname=""Notes"" type=""Status"" numberoflines=""3"" parentgroups=""BRASARIO:Case""/></metatags>"));
 			await Connect();
 			var tags = Get<ITagsService>();
 			Assert.Contains(await tags.AllGroups(), g => g.Descriptor.Id == "BRASARIO:Case");
@@ -26,6 +28,8 @@ namespace BrasaRio.Services.Tests
 			var status = all.Single(t => t.Descriptor.Id == "BRASARIO:Status").TypeDefinition;
 			Assert.True(status.IsPicklist);
 			Assert.Equal(new[] { "Open", "C" }, status.Values.Select(v => v.Value));
+			Assert.False(status.IsMultiline);
+			Assert.True(all.Single(t => t.Descriptor.Id == "BRASARIO:Notes").TypeDefinition.IsMultiline);
 			Assert.False(all.Single(t => t.Descriptor.Id == "DAV:getlastmodified").IsEditable);
 		}
 
@@ -69,8 +73,13 @@ namespace BrasaRio.Services.Tests
 			tag.TypeDefinitionModel.Type = TagType.String;
 			Assert.True((await admin.SaveTag(tag)).Success);
 			Assert.Contains((await admin.List()).SelectMany(i => new[] { i }.Concat(i.Children ?? new List<TagTreeItem>())), i => i.TagDescriptor.Id == "BRASARIO:Matter");
+			// A new group goes into the file's root, which here is not a MetaTagDefinition element.
+			var group = new TagGroup { TagDescriptor = new TagDescriptor { Id = "BRASARIO:/Billing", DisplayName = "Billing", FilePath = "/BrasaRioConfig/MetaTags/_Test.xml" } };
+			Assert.True((await admin.SaveGroup(group)).Success);
 			await Get<IVersionService>().CheckIn(new[] { definitions }, false, progress, progress, new List<UpdateObjectTags>());
-			Assert.Contains("BRASARIO:/Matter", File.ReadAllText(Server.Store.ContentFile(Server.Store.Get("/BrasaRioConfig/MetaTags/_Test.xml"), null)));
+			var saved = File.ReadAllText(Server.Store.ContentFile(Server.Store.Get("/BrasaRioConfig/MetaTags/_Test.xml"), null));
+			Assert.Contains("BRASARIO:/Matter", saved);
+			Assert.Contains("BRASARIO:/Billing", saved);
 		}
 	}
 }
