@@ -17,8 +17,10 @@ namespace BrasaRio.Plugins.Tests
 			body.Attachments.Add("terms.txt", System.Text.Encoding.UTF8.GetBytes("the terms"));
 			var logo = body.LinkedResources.Add("logo.png", new byte[] { 1, 2, 3 });
 			logo.ContentId = "logo";
-			new MimeMessage(new[] { new MailboxAddress("A", "a@example.org") }, new[] { new MailboxAddress("B", "b@example.org") }, "Terms", body.ToMessageBody())
-				.WriteTo(eml);
+			var message = new MimeMessage(new[] { new MailboxAddress("A", "a@example.org") }, new[] { new MailboxAddress("B", "b@example.org") }, "Terms", body.ToMessageBody());
+			// The text body marked inline without a name, as many mailers write it, is not saved.
+			message.BodyParts.OfType<TextPart>().Single(p => p.IsHtml).ContentDisposition = new ContentDisposition(ContentDisposition.Inline);
+			message.WriteTo(eml);
 
 			var plugin = PluginHost.Activate("Unpack mail plugin");
 			Assert.True(plugin.CanRun(new object[] { eml }));
