@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using BrasaRio.Pipeline.HostViews.Extensions;
 using BrasaRio.Pipeline.HostViews.Models;
+using BrasaRio.Pipeline.HostViews.PluginResults;
 using Xunit;
 
 namespace BrasaRio.Plugins.Tests
@@ -24,6 +25,9 @@ namespace BrasaRio.Plugins.Tests
 				{ "GetParent", args => ((ItemDescriptor)args[0]).IsFolder ? null : new ItemDescriptor("/Matters/", true) },
 				{ "ListDocumentTagDefinitionsForFolders", args => tags.Take(1).ToList() },
 				{ "GetTags", args => new Dictionary<string, object> { { "matter", "M-7" } } },
+				{ "SnippetUserFolderPath", args => "/Snippets/Mine" },
+				{ "SnippetMasterFolderPath", args => "/Snippets" },
+				{ "DownloadToTempFolder", args => new FilePluginResult { Success = false } },
 			});
 			var merge = (IMergeExtension)PluginHost.Activate("Merge tags plugin", api).Extension;
 
@@ -36,6 +40,12 @@ namespace BrasaRio.Plugins.Tests
 			var merged = merge.ContentWithMergedTags(master, new Dictionary<string, object> { { "client", "Acme" }, { "matter", null }, { "judge", "Ruiz" } });
 			Assert.True(merged.Success, merged.ErrorMessage);
 			Assert.Equal(new[] { "Client: Acme", "Matter: M-7", "Judge: Ruiz" }, Docx.Read(master.Path));
+
+			// A pattern snippet named twice is filled in at both places; one that can't be had shows as an error.
+			var twice = new ItemDescriptor(Docx.Create(Path.Combine(folder, "twice.docx"), "See '@terms'", "And '@terms'"), false);
+			merged = merge.ContentWithMergedTags(twice, new Dictionary<string, object>());
+			Assert.True(merged.Success, merged.ErrorMessage);
+			Assert.Equal(new[] { "See *** ERROR ***", "And *** ERROR ***" }, Docx.Read(twice.Path));
 		}
 	}
 }
