@@ -23,7 +23,7 @@ namespace BrasaRio.Client.Tests
 			Assert.Same(loaded, await preferences.Load());
 
 			var changed = await preferences.Load();
-			changed.FileExtensionExcludeList = new System.Collections.Generic.List<string> { "~$*.docx", "*.tmp", "draft.pdf" };
+			changed.FileExtensionExcludeList = new System.Collections.Generic.List<string> { "~$*.docx", "*.tmp", "draft.pdf", "report" };
 			await preferences.Save(changed);
 			var filters = (await preferences.Load()).FileExtensionExcludeList.Select(Get<IRegexFilterHelper>().FilterStringToRegex).ToList();
 
@@ -31,6 +31,7 @@ namespace BrasaRio.Client.Tests
 			Assert.True(Excluded("~$letter.docx"));
 			Assert.True(Excluded("x.tmp"));
 			Assert.True(Excluded("draft-2.pdf"));
+			Assert.True(Excluded("report-1.doc"));
 			Assert.False(Excluded("letter.docx"));
 			Assert.False(Excluded("final.pdf"));
 		}
