@@ -66,6 +66,8 @@ namespace BrasaRio.Services.Tests
 		[Fact]
 		public async Task SavedViewComesBackWithItsCriteria()
 		{
+			// The criteria are stored in one form whatever the culture: here one with a decimal comma.
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 			await SeedCases();
 			var views = Get<IViewsService>();
 			var view = new View
@@ -78,7 +80,11 @@ namespace BrasaRio.Services.Tests
 					Scope = D("/Contents/"),
 					Type = SearchType.Any,
 					Columns = new List<ITagDescriptor> { await Tag("DAV:displayname"), await Tag("BRASARIO:Client") },
-					Conditions = new List<ISearchCondition> { new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Contains, Value = "ACME" } },
+					Conditions = new List<ISearchCondition>
+					{
+						new StringSearchCondition { Tag = await Tag("BRASARIO:Client"), Operator = StringSearchOperator.Contains, Value = "ACME" },
+						new DecimalSearchCondition { Tag = await Tag("BRASARIO:Amount"), Operator = IntegerSearchOperator.GreaterOrEquals, Value = 1.5m },
+					},
 				},
 			};
 			await views.Save(view);
@@ -87,9 +93,10 @@ namespace BrasaRio.Services.Tests
 			var loaded = await views.Load(item.Path.ToString());
 			Assert.Equal(SearchType.Any, loaded.SearchCriteria.Type);
 			Assert.Equal(new[] { "DAV:displayname", "BRASARIO:Client" }, loaded.SearchCriteria.Columns.Select(c => c.Id));
-			var condition = Assert.IsType<StringSearchCondition>(Assert.Single(loaded.SearchCriteria.Conditions));
+			var condition = Assert.IsType<StringSearchCondition>(loaded.SearchCriteria.Conditions[0]);
 			Assert.Equal(StringSearchOperator.Contains, condition.Operator);
 			Assert.Equal("ACME", condition.Value);
+			Assert.Equal(1.5m, Assert.IsType<DecimalSearchCondition>(loaded.SearchCriteria.Conditions[1]).Value);
 			loaded.SearchCriteria.Scope = D("/Contents/");
 			Assert.Single((await Get<ISearchService>().Search(loaded.SearchCriteria)).SearchResults.Items);
 			await views.Remove(item);
