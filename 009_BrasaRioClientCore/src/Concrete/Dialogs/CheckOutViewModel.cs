@@ -166,7 +166,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 });
 
 
-            //Issue #608 Display information about error in the dialog box  
+            // Display information about error in the dialog box
             DisplayErrorFilesInfo = parameters.ErrorFiles > 0;
             ErrorFilesText = $"{parameters.ErrorFiles} {(parameters.ErrorFiles == 1 ? CoreTerms.CheckOut_Message_File : CoreTerms.CheckOut_Message_Files)} " + CoreTerms.CheckOut_Message_FailedToDownload;
             DisplayLogLink = !string.IsNullOrEmpty(parameters.LogFilePath);
