@@ -152,7 +152,7 @@ namespace BrasaRio.Plugin.BundleExport
             using (FileStream fs = new FileStream(outputDocumentPath, FileMode.Open, FileAccess.Read)) {
                 fs.CopyTo(outputStream);
             }
-            foreach (var layer in documents) {
+            foreach (var documentPath in documents) {
                 status.DocumentNumber++;
                 int pageCount = 0;
                 int nextPageIndex = 0;
@@ -161,7 +161,7 @@ namespace BrasaRio.Plugin.BundleExport
                         return lastDocumentPageNumber;
 
                     try {
-                        nextPageIndex = InsertPagesAndNumber(layer, nextPageIndex, outputStream, parameters, startPageNumber, partitionBundleNumber, status, out lastDocumentPageNumber,
+                        nextPageIndex = InsertPagesAndNumber(documentPath, nextPageIndex, outputStream, parameters, startPageNumber, partitionBundleNumber, status, out lastDocumentPageNumber,
                             out pageCount);
                         // Each batch reopens the documents, so a collection after each one keeps
                         // memory from piling up.
@@ -170,13 +170,13 @@ namespace BrasaRio.Plugin.BundleExport
                     catch (Exception exception) {
                         // Wraps the error with the file name so the message shows which input
                         // failed.
-                        throw new Exception($"'{exception.Message}' in file '{Path.GetFileName(layer)}'");
+                        throw new Exception($"'{exception.Message}' in file '{Path.GetFileName(documentPath)}'");
                     }
 
                     if (cancelBundling)
                         return lastDocumentPageNumber;
                 }
-                innerDocuments.Add(layer, pageCount); 
+                innerDocuments.Add(documentPath, pageCount); 
             }
 
             DrawTableOfContents(outputStream, innerDocuments, linkTOC);
@@ -206,11 +206,11 @@ namespace BrasaRio.Plugin.BundleExport
         }
 
         /// <summary>
-        /// Appends up to PagesPerIteration pages of the file named by `stream`, starting at
+        /// Appends up to PagesPerIteration pages of the file named by `documentPath`, starting at
         /// `index`. Returns the next index, or -1 when the file is done or the run is cancelled.
         /// </summary>
         private int InsertPagesAndNumber(
-            string stream,
+            string documentPath,
             int index,
             MemoryStream outputStream,
             BatesNumberingParameters parameters,
@@ -222,7 +222,7 @@ namespace BrasaRio.Plugin.BundleExport
 
             var pdfBatesNumbering = new PDFBatesNumbering();
 
-            PdfDocument innerDocument = PdfReader.Open(stream, PdfDocumentOpenMode.Import);
+            PdfDocument innerDocument = PdfReader.Open(documentPath, PdfDocumentOpenMode.Import);
 
             status.PagesCount = innerDocument.PageCount;
 
@@ -283,9 +283,9 @@ namespace BrasaRio.Plugin.BundleExport
 
             var titleFont = new XFont(FontFamilyName, 14, XFontStyleEx.Bold);
             const string title = "Table of contents";
-            var titleWidth = gfx.MeasureString(title, titleFont);
+            var titleSize = gfx.MeasureString(title, titleFont);
             gfx.DrawString(title, titleFont, XBrushes.Black, horizontalOffset, verticalOffset, XStringFormats.TopLeft);
-            verticalOffset += (ParagraphOffset + titleWidth.Height);
+            verticalOffset += (ParagraphOffset + titleSize.Height);
             horizontalOffset += ParagraphOffset;
 
             double maxTextWidth = (double)page.Width - horizontalOffset - ParagraphOffset;
@@ -295,14 +295,14 @@ namespace BrasaRio.Plugin.BundleExport
             // Content starts at page 2 (1-based) after a single TOC page. The loop below adds one
             // for every extra page the TOC is estimated to need.
             var pageNumber = 2;
-            var tempLink = gfx.MeasureString("temp", linkFont);
-            for (double tocSize = (ParagraphOffset + tempLink.Height) * innerDocuments.Count + (ParagraphOffset + titleWidth.Height); tocSize > maxTextHeight; tocSize -= maxTextHeight)
+            var linkLineSize = gfx.MeasureString("temp", linkFont);
+            for (double tocSize = (ParagraphOffset + linkLineSize.Height) * innerDocuments.Count + (ParagraphOffset + titleSize.Height); tocSize > maxTextHeight; tocSize -= maxTextHeight)
             {
                 pageNumber++;
             }
-            foreach (var layerDocument in innerDocuments)
+            foreach (var tocEntry in innerDocuments)
             {
-                var text = Path.GetFileNameWithoutExtension(layerDocument.Key) ?? "";
+                var text = Path.GetFileNameWithoutExtension(tocEntry.Key) ?? "";
 
                 XSize textSize = gfx.MeasureString(text, linkFont);
                 string stringPageNumber = $" {pageNumber}";
@@ -338,7 +338,7 @@ namespace BrasaRio.Plugin.BundleExport
                 verticalOffset += ParagraphOffset + textSize.Height;
                 // Each entry's target is the running sum of the page counts of the documents
                 // before it.
-                pageNumber += layerDocument.Value;
+                pageNumber += tocEntry.Value;
             }
 
             stream.Position = 0;

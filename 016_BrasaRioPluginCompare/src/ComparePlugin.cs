@@ -89,9 +89,9 @@ namespace BrasaRio.Plugin.Compare
 
         public bool CanStartCompare(String path)
         {
-            var fileName = GetFileExtension(path);
-            var extension = GetExtension(fileName);
-            var result = !String.IsNullOrEmpty(fileName)
+            var fileExtension = GetFileExtension(path);
+            var extension = GetExtension(fileExtension);
+            var result = !String.IsNullOrEmpty(fileExtension)
                          && !String.IsNullOrEmpty(extension)
                          && supportedExtensions.Contains(extension);
             return result;

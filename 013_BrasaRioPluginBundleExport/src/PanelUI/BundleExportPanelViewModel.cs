@@ -639,7 +639,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 
 						// Only files are kept from the folder search. Subfolders returned by the
 						// search are dropped.
-						var collection = (from searchItem in searchResult.Items select searchItem.Item).Where(item1 => !item1.IsFolder);
+						var collection = (from searchItem in searchResult.Items select searchItem.Item).Where(foundItem => !foundItem.IsFolder);
 						foreach (var namedDescriptor in collection)
 						{
 							if (IsSupportedFile(namedDescriptor.Path))
@@ -1031,7 +1031,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 			// Files are processed in file name order, which sets the document order in the bundle
 			// and the numbering sequence.
 			var orderedFilesPaths = filesPaths.OrderBy(Path.GetFileName).ToList();
-			foreach (var filePathRel in orderedFilesPaths)
+			foreach (var filePath in orderedFilesPaths)
 			{
 				if (cancelExport)
 				{
@@ -1040,16 +1040,16 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 				}
 
 				// IndexOf is zero-based, so the first file shows "0 of 5".
-				ProgressText = $@"Convert to PDF {orderedFilesPaths.IndexOf(filePathRel)} of {orderedFilesPaths.Count}";
+				ProgressText = $@"Convert to PDF {orderedFilesPaths.IndexOf(filePath)} of {orderedFilesPaths.Count}";
 
 				// Outputs that share a base name get a counter. For example, "a.docx" and then
 				// "a.pdf" become "a.pdf" and "a_1.pdf".
-				var tempOutput = Path.Combine(tempFolder, Path.GetFileNameWithoutExtension(filePathRel) + ".pdf");
+				var tempOutput = Path.Combine(tempFolder, Path.GetFileNameWithoutExtension(filePath) + ".pdf");
 				var iter = 1;
 				while (convertedTempFiles.Contains(tempOutput))
 				{
 					tempOutput = Path.Combine(tempFolder,
-						$"{Path.GetFileNameWithoutExtension(filePathRel)}_{iter++}.pdf");
+						$"{Path.GetFileNameWithoutExtension(filePath)}_{iter++}.pdf");
 				}
 
 				convertedTempFiles.Add(tempOutput);
@@ -1057,12 +1057,12 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 				var convertToPDF = true;
 
 				// Try to load as is if it's already PDF
-				if (string.Compare(GetExtension(filePathRel), ".pdf", StringComparison.InvariantCultureIgnoreCase) == 0)
+				if (string.Compare(GetExtension(filePath), ".pdf", StringComparison.InvariantCultureIgnoreCase) == 0)
 				{
 					// A PDF is copied to the temp folder first, so Modify mode and numbering never
 					// change the download. If it fails to load, it falls through to conversion
 					// from the original.
-					SafeFileCopy(filePathRel, tempOutput);
+					SafeFileCopy(filePath, tempOutput);
 					if (pdfHelper.TryToLoad(tempOutput, mode, log))
 					{
 						loadedDocuments.Add(tempOutput);
@@ -1072,7 +1072,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 
 				if (convertToPDF)
 				{
-					var convertResult = pluginApi.ConvertToPDF(filePathRel, tempOutput);
+					var convertResult = pluginApi.ConvertToPDF(filePath, tempOutput);
 					if (convertResult.Success && pdfHelper.TryToLoad(convertResult.FilePath, mode, log))
 					{
 						// The planned temp path is recorded rather than convertResult.FilePath.
@@ -1080,7 +1080,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 					}
 					else
 					{
-						failedFiles.Add(filePathRel);
+						failedFiles.Add(filePath);
 
 						// After "continue and log" is chosen, no more prompts are shown. Failures
 						// are still collected and written to the log at the end. Any other
@@ -1092,7 +1092,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 								{
 									Title = StringConsts.ErrorMessageTitle,
 									Message =
-										$"Error loading PDF document: '{Path.GetFileName(convertResult.FilePath ?? filePathRel)}'",
+										$"Error loading PDF document: '{Path.GetFileName(convertResult.FilePath ?? filePath)}'",
 									OptionsList = StringConsts.OptionsList
 								});
 
@@ -1208,7 +1208,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 			
 			var logErrors = false;
 			var continueCopy = true;
-			foreach (var filePathRel in filePaths)
+			foreach (var filePath in filePaths)
 			{
 				if (cancelExport)
 				{
@@ -1216,28 +1216,28 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 					break;
 				}
 
-				ProgressText = $@"Copying {filePaths.IndexOf(filePathRel)} of {filePaths.Count}";
+				ProgressText = $@"Copying {filePaths.IndexOf(filePath)} of {filePaths.Count}";
 
 				try
 				{
 					// A name that collides with an earlier copy in this run gets a counter, so
 					// "x.pdf" twice becomes "x.pdf" and "x_1.pdf". Existing files in the folder
 					// are overwritten.
-					var destinationFileName = Path.Combine(destinationFolder, Path.GetFileName(filePathRel));
+					var destinationFileName = Path.Combine(destinationFolder, Path.GetFileName(filePath));
 					
 					var iter = 1;
 					while (resultingFilesPaths.Contains(destinationFileName))
 					{
 						destinationFileName = Path.Combine(destinationFolder,
-							$"{Path.GetFileNameWithoutExtension(filePathRel)}_{iter++}{GetExtension(filePathRel)}");
+							$"{Path.GetFileNameWithoutExtension(filePath)}_{iter++}{GetExtension(filePath)}");
 					}
 
-					SafeFileCopy(filePathRel, destinationFileName);
+					SafeFileCopy(filePath, destinationFileName);
 					resultingFilesPaths.Add(destinationFileName);
 				}
 				catch (Exception ex)
 				{
-					failedFiles.Add(filePathRel);
+					failedFiles.Add(filePath);
 
 					if (continueCopy)
 					{
@@ -1245,7 +1245,7 @@ namespace BrasaRio.Plugin.BundleExport.PanelUI
 							new OptionsParameters
 							{
 								Title = StringConsts.ErrorMessageTitle,
-								Message = $"Error copying file: '{Path.GetFileName(filePathRel)}'",
+								Message = $"Error copying file: '{Path.GetFileName(filePath)}'",
 								OptionsList = StringConsts.OptionsList
 							});
 

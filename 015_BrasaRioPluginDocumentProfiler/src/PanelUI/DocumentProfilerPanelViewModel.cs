@@ -247,10 +247,10 @@ namespace BrasaRio.Plugin.DocumentProfiler.PanelUI
             }
 
             // Tag may not exist in the folder
-            var tagValue = allTags.FirstOrDefault(x => x.Id == tagValuePair.Key);
-            if (tagValue != null)
+            var tag = allTags.FirstOrDefault(x => x.Id == tagValuePair.Key);
+            if (tag != null)
             {
-               tagValues.Add(tagValuePair.Key, new TagValue(tagValue, tagValuePair.Value));
+               tagValues.Add(tagValuePair.Key, new TagValue(tag, tagValuePair.Value));
             }
          }
 
