@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using BrasaRio.Client.Core.Annotations;
 
-using TemplateTreeItemF = BrasaRio.Services.Models.Administration.Templates.TemplateTreeItem;
+using ServicesTemplateTreeItem = BrasaRio.Services.Models.Administration.Templates.TemplateTreeItem;
 
 namespace BrasaRio.Client.Core.Models
 {
@@ -12,7 +12,7 @@ namespace BrasaRio.Client.Core.Models
     /// Template tree node for the view; hides the base Children with a list of this type so the
     /// tree binds to notifying nodes.
     /// </summary>
-    public class TemplateTreeItem : TemplateTreeItemF, INotifyPropertyChanged
+    public class TemplateTreeItem : ServicesTemplateTreeItem, INotifyPropertyChanged
     {
         private bool isExpanded;
 
@@ -46,7 +46,7 @@ namespace BrasaRio.Client.Core.Models
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public TemplateTreeItem(TemplateTreeItemF baseItem)
+        public TemplateTreeItem(ServicesTemplateTreeItem baseItem)
         {
             // Wraps the children recursively; a null base list stays null rather than becoming
             // empty.

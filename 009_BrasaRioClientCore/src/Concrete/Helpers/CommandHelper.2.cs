@@ -58,11 +58,9 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                     applicationService.Value.ShowInFolder(name);
                 });
 
-            // The selection is cast to NamedObjectDescriptor to get its name; an item of another
-            // type would throw here.
             QuickLookCommand = commandProvider.CreateRelayCommand(
                 o => IsConnected && ActiveSelection.Count == 1,
-                parameters => { QuickLook(ActiveSelection[0], ((NamedObjectDescriptor)ActiveSelection[0]).Name); });
+                parameters => { QuickLook(ActiveSelection[0], ActiveSelection[0].Name); });
 
             CopyLinkToClipboardCommand = commandProvider.CreateRelayCommand(
                 o => IsConnected && !IsReadOnly && ActiveSelection.Count > 0,
@@ -371,7 +369,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 async o => await OpenFileOrFolder(ActiveSelection[0], false));
 
             PermissionsCommand = commandProvider.CreateRelayCommand(
-                o => CaEditPermissions(),
+                o => CanEditPermissions(),
                 parameters => dialogsService.Value.Open(Dialog.Permissions, ActiveSelection[0]));
 
             CopyCommand = commandProvider.CreateRelayCommand(

@@ -186,7 +186,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                    && (context.IsAdmin || ActiveSelection.All(f => f.HasAdminPrivilege));
         }
 
-        private bool CaEditPermissions()
+        private bool CanEditPermissions()
         {
             return IsConnected
                    && !IsReadOnly
@@ -305,9 +305,6 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             {
                 return fileSystemHelper.FolderName(fileName) + "/";
             }
-
-            var fileInfo = fileSystemHelper.CheckFile(fileName);
-            _ = fileInfo.Exists;
 
             return fileSystemHelper.DocumentName(fileName);
         }

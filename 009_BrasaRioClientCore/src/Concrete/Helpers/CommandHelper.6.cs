@@ -104,11 +104,11 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 // Keeps only the topmost changed objects: an item is dropped when its parent's
                 // path is also in the changed set, so a downloaded folder is logged as recent once
                 // instead of with every file inside it.
-                List<ObjectDescriptor> openFolder = changedItems.ChangedObjects
+                List<ObjectDescriptor> topmostChangedObjects = changedItems.ChangedObjects
                     .Where(o => changedItems.ChangedObjects.All(a => a.Path != o.Parent.Path))
                     .ToList();
 
-                var addRecentDocumentsRequest = new AddRecentDocumentsRequest { DocumentsToAdd = openFolder };
+                var addRecentDocumentsRequest = new AddRecentDocumentsRequest { DocumentsToAdd = topmostChangedObjects };
 
                 messageHub.Publish(addRecentDocumentsRequest);
             }

@@ -287,8 +287,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 return new Dictionary<string, TagValue>();
             }
 
-            var progressHost = progressHelper.StartProgress();
-            var progress = progressHost;
+            var progress = progressHelper.StartProgress();
 
             progress.Step(CoreTerms.CommandHelper_Text_PreparingFiles);
 
@@ -307,7 +306,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
             }
             catch (TaskCanceledException)
             {
-                progressHost.Complete();
+                progress.Complete();
                 return new Dictionary<string, TagValue>();
             }
 

@@ -116,7 +116,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
       // Marks the current entry new so AddCurrentItem will push it onto the back list below.
       if (CurrentTabItem?.CurrentItem != null) { CurrentTabItem.CurrentItem.IsNew = true; }
 
-      var clear = new List<Services.Models.NavigationHistoryItem>();
+      var itemsToRemove = new List<Services.Models.NavigationHistoryItem>();
 
       if (CurrentTabItem != null)
       {
@@ -126,9 +126,9 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
           // Collects from the end down to index, so for 5 entries and index 2 it removes entries
           // 4, 3 and 2.
           for (int i = CurrentTabItem.AllItems.Count - 1; i >= index; i--)
-            clear.Add(CurrentTabItem.AllItems[i]);
+            itemsToRemove.Add(CurrentTabItem.AllItems[i]);
 
-          foreach (var item in clear)
+          foreach (var item in itemsToRemove)
             CurrentTabItem.AllItems.Remove(item);
 
           // After the trim AllItems has exactly index entries, so ForwardItems is always empty
@@ -148,7 +148,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
           !string.IsNullOrEmpty(searchView?.Id))
         AddCurrentItem();
 
-      var item2 = new Services.Models.NavigationHistoryItem
+      var newItem = new Services.Models.NavigationHistoryItem
       {
         Path = path,
         Name = tabsService.Value.ActiveTabName,
@@ -161,7 +161,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
       // With no active tab and no prior history the new entry is not stored.
       if (CurrentTabItem != null)
-        CurrentTabItem.CurrentItem = item2;
+        CurrentTabItem.CurrentItem = newItem;
     }
 
     /// <summary>

@@ -34,9 +34,9 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
     {
       // The localized text takes Environment.NewLine as its {0} argument.
       string newBody = string.Format(Properties.CoreTerms.NotificationHelper_Text_ExceededLimitForTheDocumentsYouCanDownload, Environment.NewLine);
-      var message = Properties.CoreTerms.NotificationHelper_Text_DownloadQuotaExceeded;
+      var title = Properties.CoreTerms.NotificationHelper_Text_DownloadQuotaExceeded;
 
-      messageHub.Publish(new ShowNotificationRequested { Message = newBody, Title = message, Type = NotificationType.Error });
+      messageHub.Publish(new ShowNotificationRequested { Message = newBody, Title = title, Type = NotificationType.Error });
       // Published after the notification so listeners also get a quota flag they can act on.
       messageHub.Publish(new DownloadQuotaMessage { IsDownloadQuotaExceeded = true });
     }

@@ -57,7 +57,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                     {
                         // Stored date text is parsed with the current culture. A null value
                         // converts to DateTime.MinValue.
-                        tagValue.DateValue = Convert.ToDateTime((object)v.Value, CultureInfo.CurrentCulture);
+                        tagValue.DateValue = Convert.ToDateTime(v.Value, CultureInfo.CurrentCulture);
                     }
                 }
                 tagValue.MultilineHeight = 25;

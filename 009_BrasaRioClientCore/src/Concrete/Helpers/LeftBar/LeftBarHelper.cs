@@ -591,9 +591,9 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                 // of a moved path through a prefix test.
                 List<ListViewItem> removedItems = listToUpdate.Where(o => changedObjects.Any(f => f.IsRemoved && f.Path == o.Path)).ToList();
                 List<ChangedItem> addedItems = changedObjects.Where(c => c.IsAdded).ToList();
-                // Despite its name, this flag is true when anything was removed or added, and it
-                // triggers a display refresh.
-                bool removedLocal = removedItems.Any() || addedItems.Any();
+                // This flag is true when anything was removed or added, and it triggers a display
+                // refresh.
+                bool addedOrRemoved = removedItems.Any() || addedItems.Any();
 
                 removedItems.ForEach(f => listToUpdate.Remove(f));
 
@@ -626,7 +626,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
                         SortList(listToUpdate);
                 }
 
-                if (removedLocal || hasChanges)
+                if (addedOrRemoved || hasChanges)
                 {
                     UpdateCollection(favouriteCollection, listToUpdate);
                 }
@@ -927,10 +927,10 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
             }
         }
 
-        private bool IsNotExcluded(string path, List<System.Text.RegularExpressions.Regex> documentTemplates)
+        private bool IsNotExcluded(string path, List<System.Text.RegularExpressions.Regex> exclusionPatterns)
         {
             var documentName = fileSystemHelper.DocumentName(path);
-            return documentTemplates.All(r => !r.IsMatch(documentName));
+            return exclusionPatterns.All(r => !r.IsMatch(documentName));
         }
 
         private bool FileIsLocallyChanged(string localName, CheckFileResult fileCheck, List<Services.Models.Tags.TagValue> tagValues)
