@@ -75,10 +75,7 @@ namespace BrasaRio.Pipeline.AddInAdapters
         public ReportResult RunReport(string reportName, Dictionary<string, object> reportParamerters)
         {
             var result = contract.RunReport(reportName, reportParamerters);
-            // The cast only succeeds when the host returns Rows as a concrete List<List<object>>.
-            // Any other list type throws InvalidCastException at this point rather than in the
-            // plug-in.
-            if (result != null) return new ReportResult { Columns = result.Columns, Rows = (List<List<object>>)result.Rows };
+            if (result != null) return new ReportResult { Columns = result.Columns, Rows = result.Rows };
             return null;
         }
         

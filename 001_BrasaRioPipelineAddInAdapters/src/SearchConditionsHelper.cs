@@ -147,13 +147,9 @@ namespace BrasaRio.Pipeline.AddInAdapters
 			throw new ArgumentOutOfRangeException(nameof(searchOperator), searchOperator, null);
 		}
 
-		/// <summary>
-		/// The parameter is named searchOperator but holds a size unit, and the exception reports
-		/// it under that name.
-		/// </summary>
-		static FileSizeUnit Convert(AddInViews.Models.Search.FileSizeUnit searchOperator)
+		static FileSizeUnit Convert(AddInViews.Models.Search.FileSizeUnit unit)
 		{
-			switch (searchOperator)
+			switch (unit)
 			{
 				case AddInViews.Models.Search.FileSizeUnit.Bytes:
 					return FileSizeUnit.Bytes;
@@ -165,7 +161,7 @@ namespace BrasaRio.Pipeline.AddInAdapters
 					return FileSizeUnit.GB;
 			}
 
-			throw new ArgumentOutOfRangeException(nameof(searchOperator), searchOperator, null);
+			throw new ArgumentOutOfRangeException(nameof(unit), unit, null);
 		}
 
 		static IntegerSearchOperator Convert(AddInViews.Models.Search.IntegerSearchOperator searchOperator)

@@ -16,10 +16,9 @@ using PluginResult = BrasaRio.Pipeline.AddInContracts.PluginResults.PluginResult
 using UserDetails = BrasaRio.Pipeline.AddInContracts.Models.UserDetails;
 using IPluginApi = BrasaRio.Pipeline.HostViews.IPluginApi;
 using IProgressHostView = BrasaRio.Pipeline.HostViews.IProgressHostView;
-using ItemDescriptorDm = BrasaRio.Pipeline.HostViews.Models.ItemDescriptor;
-using NamedDescriptorDh = BrasaRio.Pipeline.HostViews.Models.NamedDescriptor;
+using ItemDescriptorHv = BrasaRio.Pipeline.HostViews.Models.ItemDescriptor;
+using NamedDescriptorHv = BrasaRio.Pipeline.HostViews.Models.NamedDescriptor;
 using SearchCriteriaHv = BrasaRio.Pipeline.HostViews.Models.SearchCriteria;
-using UserDetailsDm = BrasaRio.Pipeline.HostViews.Models.UserDetails;
 using FilePluginResult = BrasaRio.Pipeline.AddInContracts.PluginResults.FilePluginResult;
 using FilesPluginResult = BrasaRio.Pipeline.AddInContracts.PluginResults.FilesPluginResult;
 using FilePluginResultHv = BrasaRio.Pipeline.HostViews.PluginResults.FilePluginResult;
@@ -93,7 +92,7 @@ namespace BrasaRio.Pipeline.HostAdapters
             // contract result.
             var report = view.RunReport(reportName, reportParamerters);
             return report != null
-                ? new ReportResult { Columns = report.Columns, Rows = (List<List<object>>)report.Rows }
+                ? new ReportResult { Columns = report.Columns, Rows = report.Rows }
                 : null;
 
         }
@@ -166,7 +165,7 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             // The incoming string must be a JSON list of item descriptors (folder flag and path);
             // it is deserialized straight to the host-view type without a contract-side pass.
-            view.SelectItems(SerializerHelper<ItemDescriptorDm>.DeserializeList(items));
+            view.SelectItems(SerializerHelper<ItemDescriptorHv>.DeserializeList(items));
         }
 
         public ItemDescriptor GetParent(ItemDescriptor item)
@@ -204,7 +203,7 @@ namespace BrasaRio.Pipeline.HostAdapters
         public FilesPluginResult DownloadToTempFolder(string items, string tempFolder)
         {
             // Items arrive as a JSON list of host-view item descriptors, as in SelectItems.
-            var result = view.DownloadToTempFolder(SerializerHelper<ItemDescriptorDm>.DeserializeList(items), tempFolder);
+            var result = view.DownloadToTempFolder(SerializerHelper<ItemDescriptorHv>.DeserializeList(items), tempFolder);
             return CreateContractPluginResult(result);
         }
 
@@ -213,13 +212,13 @@ namespace BrasaRio.Pipeline.HostAdapters
             // The converter returns a CheckOutParametersHv only for CheckOutParameters input, so
             // the cast holds for those and for null; any other value yields an object this cast
             // cannot accept.
-            var result = view.CheckOut(CreateHostItemDescriptor(item), (CheckOutParametersHv)CreateContractOperationParameters(parameters));
+            var result = view.CheckOut(CreateHostItemDescriptor(item), (CheckOutParametersHv)CreateHostOperationParameters(parameters));
             return CreateContractPluginResult(result);
         }
 
         public PluginResult CheckIn(ItemDescriptor item, OperationParameters parameters)
         {
-            var result = view.CheckIn(CreateHostItemDescriptor(item), CreateContractOperationParameters(parameters));
+            var result = view.CheckIn(CreateHostItemDescriptor(item), CreateHostOperationParameters(parameters));
             return CreateContractPluginResult(result);
         }
 
@@ -227,7 +226,7 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             // Same rule as CheckOut: the cast holds only when parameters are AddParameters or
             // null.
-            var result = view.Add(path, CreateHostItemDescriptor(destination), tagValues, (AddParametersHv)CreateContractOperationParameters(parameters));
+            var result = view.Add(path, CreateHostItemDescriptor(destination), tagValues, (AddParametersHv)CreateHostOperationParameters(parameters));
             return CreateContractItemDescriptor(result);
         }
 
@@ -235,7 +234,7 @@ namespace BrasaRio.Pipeline.HostAdapters
         {
             // MoveToTrash and CheckIn take base OperationParameters, so subtype-specific fields
             // survive only because the converter checks the runtime type.
-            var result = view.MoveToTrash(CreateHostItemDescriptor(item), CreateContractOperationParameters(parameters));
+            var result = view.MoveToTrash(CreateHostItemDescriptor(item), CreateHostOperationParameters(parameters));
             return CreateContractItemDescriptor(result);
         }
 
@@ -389,7 +388,7 @@ namespace BrasaRio.Pipeline.HostAdapters
 
         public string AllTemplates()
         {
-            return SerializerHelper<NamedDescriptorDh>.SerializeList(view.AllTemplates());
+            return SerializerHelper<NamedDescriptorHv>.SerializeList(view.AllTemplates());
         }
 
         public Dictionary<string, object> TemplateTags(NamedDescriptor item)
@@ -412,10 +411,10 @@ namespace BrasaRio.Pipeline.HostAdapters
         /// Each converter below returns null for null input and copies only the listed fields into
         /// a new object.
         /// </summary>
-        private ItemDescriptorDm CreateHostItemDescriptor(ItemDescriptor item)
+        private ItemDescriptorHv CreateHostItemDescriptor(ItemDescriptor item)
         {
             return item != null
-                ? new ItemDescriptorDm
+                ? new ItemDescriptorHv
                 {
                     IsFolder = item.IsFolder,
                     Path = item.Path
@@ -423,10 +422,10 @@ namespace BrasaRio.Pipeline.HostAdapters
                 : null;
         }
 
-        private NamedDescriptorDh CreateHostItemDescriptor(NamedDescriptor item)
+        private NamedDescriptorHv CreateHostItemDescriptor(NamedDescriptor item)
         {
             return item != null
-                ? new NamedDescriptorDh
+                ? new NamedDescriptorHv
                 {
                     IsFolder = item.IsFolder,
                     Name = item.Name,
@@ -435,7 +434,7 @@ namespace BrasaRio.Pipeline.HostAdapters
                 : null;
         }
 
-        private ItemDescriptor CreateContractItemDescriptor(ItemDescriptorDm item)
+        private ItemDescriptor CreateContractItemDescriptor(ItemDescriptorHv item)
         {
             return item != null
                 ? new ItemDescriptor
@@ -446,7 +445,7 @@ namespace BrasaRio.Pipeline.HostAdapters
                 : null;
         }
 
-        private NamedDescriptor CreateContractItemDescriptor(NamedDescriptorDh item)
+        private NamedDescriptor CreateContractItemDescriptor(NamedDescriptorHv item)
         {
             return item != null
                 ? new NamedDescriptor
@@ -526,7 +525,7 @@ namespace BrasaRio.Pipeline.HostAdapters
         /// check-out and add options. Returns null for null input, and any other subclass is
         /// reduced to the two base fields.
         /// </summary>
-        private OperationParametersHv CreateContractOperationParameters(OperationParameters parameters)
+        private OperationParametersHv CreateHostOperationParameters(OperationParameters parameters)
         {
             if (parameters is CheckOutParameters checkOutParameters)
             {

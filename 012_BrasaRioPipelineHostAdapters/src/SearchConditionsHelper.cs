@@ -199,12 +199,9 @@ namespace BrasaRio.Pipeline.HostAdapters
             }
         }
 
-        /// <summary>
-        /// The parameter is named hostOperator but holds the add-in's file size unit.
-        /// </summary>
-        private static FileSizeUnit Convert(AddInContracts.Models.Search.FileSizeUnit hostOperator)
+        private static FileSizeUnit Convert(AddInContracts.Models.Search.FileSizeUnit unit)
         {
-            switch (hostOperator)
+            switch (unit)
             {
                 case AddInContracts.Models.Search.FileSizeUnit.Bytes:
                     return FileSizeUnit.Bytes;
@@ -215,7 +212,7 @@ namespace BrasaRio.Pipeline.HostAdapters
                 case AddInContracts.Models.Search.FileSizeUnit.MB:
                     return FileSizeUnit.MB;
                 default:
-                    throw new ArgumentOutOfRangeException("hostOperator", hostOperator, null);
+                    throw new ArgumentOutOfRangeException("unit", unit, null);
             }
         }
 

@@ -22,11 +22,7 @@ namespace BrasaRio.WebDavClient.Constants
         internal const string LicenceInfo = "LicenceInfo";
         internal const string SimpleInfo = "SimpleInfo";
 
-        /// <summary>
-        /// The name of this constant contains a non-Latin "С", so retyping it by hand makes a
-        /// different identifier.
-        /// </summary>
-        internal const string SmtpСonfig = "SMTP-Config";
+        internal const string SmtpConfig = "SMTP-Config";
         internal const string Enabled = "enabled";
         internal const string ShowRecipients = "show-recipients";
         internal const string Server = "server";

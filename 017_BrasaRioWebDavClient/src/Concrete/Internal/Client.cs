@@ -513,7 +513,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
                     // A negative value, which includes a header the helper reports as negative,
                     // falls back to 90. Zero and positive values pass through unchanged; for
                     // example -1 becomes 90 and 30 stays 30.
-                    result.ShareExpireMax = optionsResponse.GetIntValue("x-brasario-share-expire-max") < 0 ? 90 : optionsResponse.GetIntValue("x-brasario-share-expire-max");
+                    result.ShareExpireMax = optionsResponse.GetIntValue("x-brasario-share-expire-max") < 0 ? Constants.Defaults.SharesExpireMax : optionsResponse.GetIntValue("x-brasario-share-expire-max");
                     result.IsShareRequirePassword = optionsResponse.GetBooleanValue("x-brasario-share-require-password");
                     result.SharePasswordRegex = optionsResponse.GetStringValue("x-brasario-share-password-regex");
                     result.SharePasswordDescription = optionsResponse.GetStringValue("x-brasario-share-password-description");
@@ -1066,10 +1066,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
             }
         }
 
-        /// <summary>
-        /// The parameter is passed on as the login of the user to delete, despite its name.
-        /// </summary>
-        public async Task<Result<CommonErrorCode>> DeleteUser(string userGroup)
+        public async Task<Result<CommonErrorCode>> DeleteUser(string user)
         {
             var deleteUserResult = new Result<CommonErrorCode>();
 
@@ -1079,7 +1076,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
                 Path = DavPath.CreateRootPath(),
                 RequestParameters = new RequestParameters
                 {
-                    Content = userManagementHelper.CreateDeleteUserQuery(userGroup),
+                    Content = userManagementHelper.CreateDeleteUserQuery(user),
                 },
             };
 

@@ -36,7 +36,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 			Logger = logger;
 		}
 
-		protected HttpClient InternalСlient
+		protected HttpClient InternalClient
 		{
 			get { return client ?? (client = CreateClient()); }
 			set { client = value; }
@@ -96,11 +96,11 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 					{
 						if (parameters.CancellationToken != null)
 						{
-							result = await InternalСlient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
+							result = await InternalClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
 						}
 						else
 						{
-							result = await InternalСlient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
+							result = await InternalClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
 						}
 					}
 					catch (OperationCanceledException) when (cancellationTokenSource.IsCancellationRequested && !(parameters.CancellationToken?.IsCancellationRequested ?? false))

@@ -64,7 +64,6 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 			progressHandler.HttpSendProgress += UpdateProgress;
 			progressHandler.HttpReceiveProgress += UpdateProgress;
 			ServicePointManager.DefaultConnectionLimit = 4;
-			ServicePointManager.DefaultConnectionLimit = 4;
 
 			var client = new HttpClient(progressHandler)
 			{
@@ -99,12 +98,12 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 					if (string.IsNullOrEmpty(nonce) || NonceIsStale(newNonce, wwwAuthenticateHeader))
 					{
 						nonce = newNonce;
-						InternalСlient = CreateClient();
+						InternalClient = CreateClient();
 						using (HttpRequestMessage request = CreateRequest(parameters.Method, parameters.Path, parameters.RequestParameters,parameters.ProgressCallback))
 						{
 							AddUserAgent(request);
 							ApplyAuthorizationHeader(request);
-							response = await InternalСlient.SendAsync(request);
+							response = await InternalClient.SendAsync(request);
 						}
 					}
 					else
@@ -149,16 +148,10 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 		{
 			if (!string.IsNullOrEmpty(code) && !string.IsNullOrEmpty(state) && !string.IsNullOrEmpty(realm))
 			{
-				string ha1 = ComputeMd5Hash(code + ":" + realm + ":" + state);
-				string ha2 = ComputeMd5Hash(string.Format("{0}:{1}", method, uri.PathAndQuery));
-				string response = ComputeMd5Hash(ha1 + ":" + nonce + ":" + ha2);
 				return "Negotiate code=\"OKTA&" + code + "&state=" + state + "\",nonce=\"" + nonce + "\"";
 			}
 			if (!string.IsNullOrEmpty(code) && !string.IsNullOrEmpty(realm))
 			{
-				string ha1 = ComputeMd5Hash(code + ":" + realm + ":" + state);
-				string ha2 = ComputeMd5Hash(string.Format("{0}:{1}", method, uri.PathAndQuery));
-				string response = ComputeMd5Hash(ha1 + ":" + nonce + ":" + ha2);
 				return "Negotiate code=\"" + code + "\",nonce=\"" + nonce + "\"";
 			}
 			if (!string.IsNullOrEmpty(nonce) && !string.IsNullOrEmpty(realm))
@@ -174,8 +167,8 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 
 		private string GetDigestHeaderAttribute(string attributeName, string digestAuthHeader)
 		{
-			var nonceRegex = new Regex(attributeName + "=\"?([^\" ,]*)\"?");
-			Match m = nonceRegex.Match(digestAuthHeader);
+			var attributeRegex = new Regex(attributeName + "=\"?([^\" ,]*)\"?");
+			Match m = attributeRegex.Match(digestAuthHeader);
 			if (m.Success)
 			{
 				return m.Groups[1].Value;

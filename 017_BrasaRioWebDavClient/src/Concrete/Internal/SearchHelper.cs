@@ -178,7 +178,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 			xmlWriter.WriteStartElement("nresults", "DAV:");
 
 			// A null limit is sent as 50 results.
-			xmlWriter.WriteString((limit?.ToString()) ?? "50");
+			xmlWriter.WriteString((limit?.ToString()) ?? Defaults.NumberSearchResults);
 
 			xmlWriter.WriteEndElement();
 			xmlWriter.WriteEndElement();

@@ -26,7 +26,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
             {
                 xmlWriter.WriteStartElement(WebDavClient.Constants.Elements.BrasarioAdminCommand);
                 xmlWriter.WriteStartElement(WebDavClient.Constants.Elements.GetGroupsAndUsers);
-                xmlWriter.WriteEndElement(); ;
+                xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
             }
             return stringBuilder.ToString();

@@ -225,7 +225,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
       this.isReadOnly = contextLogin.IsReadOnly;
 
       // Both edit commands are disabled in read-only sessions through their can-execute check.
-      this.RemoveView = commandProvider.CreateRelayCommand(с => !this.isReadOnly, e =>
+      this.RemoveView = commandProvider.CreateRelayCommand(o => !this.isReadOnly, e =>
       {
         this.dialogService.Open(Dialog.Confirmation, new ConfirmationParameters()
         {
@@ -235,7 +235,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
         });
       });
 
-      this.RenameView = commandProvider.CreateRelayCommand(с => !this.isReadOnly, (o) =>
+      this.RenameView = commandProvider.CreateRelayCommand(o => !this.isReadOnly, (o) =>
       {
         this.dialogService.Open(Dialog.RenameView, o);
       });
