@@ -26,11 +26,11 @@ namespace BrasaRio.Client.Converters
                     IsChildValue = permission == DisplayPermission.ReadOnly || permission == DisplayPermission.ReadWrite
                 });
             }
-            return Enum.GetValues(typeof(DefaultPermission)).Cast<DefaultPermission>().Select(operators =>
+            return Enum.GetValues(typeof(DefaultPermission)).Cast<DefaultPermission>().Select(permission =>
                 new
                 {
-                    Permission = operators,
-                    Name = operators.GetDisplayName()
+                    Permission = permission,
+                    Name = permission.GetDisplayName()
                 });
         }
 

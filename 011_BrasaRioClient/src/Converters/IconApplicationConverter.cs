@@ -41,32 +41,32 @@ namespace BrasaRio.Client.Converters
             // For "report.pdf" the key is "1.pdf".
             var dotIndex = masterDocumentItem.Name.LastIndexOf('.');
             var extension = "1" + (dotIndex >= 0 ? masterDocumentItem.Name.Substring(dotIndex) : "");
-            var size = 1;
+            var size = IconExtractor.SMALL;
             // Maps pixel size to the index IconExtractor expects; any size other than 16, 32, 64
             // or 256 falls back to 1, same as 16.
             switch (masterDocumentItem.IconSize)
             {
                 case 16:
-                    size = 1;
+                    size = IconExtractor.SMALL;
                     break;
                 case 32:
-                    size = 0;
+                    size = IconExtractor.LARGE;
                     break;
                 case 64:
-                    size = 2;
+                    size = IconExtractor.EXTRALARGE;
                     break;
                 case 256:
-                    size = 4;
+                    size = IconExtractor.JUMBO;
                     break;
             }
             // Example: a 64-pixel pdf gives key "2_1.pdf".
-            var compoundSize = size + "_" + extension;
-            if (cachedImages.ContainsKey(compoundSize))
+            var cacheKey = size + "_" + extension;
+            if (cachedImages.ContainsKey(cacheKey))
             {
-                return cachedImages[compoundSize];
+                return cachedImages[cacheKey];
             }
             var imageSource = IconExtractor.GetImageSource(extension, size);
-            cachedImages.Add(compoundSize, imageSource);
+            cachedImages.Add(cacheKey, imageSource);
             return imageSource;
         }
 

@@ -15,15 +15,15 @@ namespace BrasaRio.Client.Converters
         private ReportColumnConverter converter;
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var tags = value as ObservableCollection<ReportGridColumn>;
+            var reportColumns = value as ObservableCollection<ReportGridColumn>;
             var returnValue = new ObservableCollection<DataGridColumn>();            
-            if (tags != null)
+            if (reportColumns != null)
             {
                 // The index i ties each grid column to the same slot in the row's Values list, so
                 // column order must match value order.
-                for (int i = 0; i < tags.Count; ++i)
+                for (int i = 0; i < reportColumns.Count; ++i)
                 {
-                    var column = tags[i];
+                    var column = reportColumns[i];
                     // Link columns skip the value converter and receive the raw value.
                     if (column.Type == ReportGridColumnType.Link)
                     {

@@ -34,8 +34,8 @@ namespace BrasaRio.Client.Helpers
     /// </summary>
     private static void OnRegisterCommandBindingChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
     {
-      UIElement UIElement = sender as UIElement;
-      if (UIElement is not null)
+      UIElement element = sender as UIElement;
+      if (element is not null)
       {
         if (e.NewValue is ObservableCollection<CommandBinding> commandBindings)
         {
@@ -47,7 +47,7 @@ namespace BrasaRio.Client.Helpers
               GetCommandByName(command.ApplicationCommand),
               (o, args) => { binding.Command.Execute(o); },
               (o, args) => { args.CanExecute = binding.Command.CanExecute(o); });
-            UIElement.CommandBindings.Add(commandBinding);
+            element.CommandBindings.Add(commandBinding);
           }
         }
       }

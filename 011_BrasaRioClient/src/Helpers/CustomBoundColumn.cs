@@ -36,15 +36,15 @@ namespace BrasaRio.Client.Helpers
                 binding = new Binding { Source = dataItem };
             }
             
-            var tb = new ContentControl();
-            tb.ContentTemplate = (DataTemplate)cell.FindResource(TemplateName);
-            tb.SetBinding(ContentControl.ContentProperty, binding);
+            var contentControl = new ContentControl();
+            contentControl.ContentTemplate = (DataTemplate)cell.FindResource(TemplateName);
+            contentControl.SetBinding(ContentControl.ContentProperty, binding);
 
             // Assigned again every time a cell is generated.
             if (!string.IsNullOrEmpty(HeaderTemplateName)) 
                 HeaderTemplate = (DataTemplate)cell.FindResource(HeaderTemplateName);
 
-            return tb;
+            return contentControl;
         }
 
         /// <summary>

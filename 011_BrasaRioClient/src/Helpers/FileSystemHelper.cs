@@ -265,10 +265,10 @@ namespace BrasaRio.Client.Helpers
             if (path.StartsWith("\\"))
                 path = path.Remove(0, 1);
 
-            var tempGuid = Path.Combine(TempApplicationDataFolder, Guid.NewGuid().ToString());
-            Directory.CreateDirectory(tempGuid);
+            var tempFolder = Path.Combine(TempApplicationDataFolder, Guid.NewGuid().ToString());
+            Directory.CreateDirectory(tempFolder);
 
-            var fullName = EnsureWithinFolder(tempGuid, Path.Combine(tempGuid, path));
+            var fullName = EnsureWithinFolder(tempFolder, Path.Combine(tempFolder, path));
             return fullName;
         }
 
@@ -278,11 +278,11 @@ namespace BrasaRio.Client.Helpers
         /// </summary>
         public string ServerDocumentPath(string localName, string serverDestination)
         {
-            var path2 = Path.GetFileName(localName);
-            if (path2 == null)
+            var fileName = Path.GetFileName(localName);
+            if (fileName == null)
                 throw new Exception("You should pass file path!");
 
-            var fullName = Path.Combine(serverDestination, path2);
+            var fullName = Path.Combine(serverDestination, fileName);
             
             return fullName;
         }
@@ -809,19 +809,19 @@ namespace BrasaRio.Client.Helpers
         /// Stops at the first folder that is not empty, or at the top descriptor whose parent is
         /// null.
         /// </summary>
-        private void RemoveEmptyParentFolders(ObjectDescriptor fileDescriptor)
+        private void RemoveEmptyParentFolders(ObjectDescriptor folderDescriptor)
         {
-            if (fileDescriptor is null)
+            if (folderDescriptor is null)
                 return;
 
-            var localParent = LocalName(fileDescriptor);
+            var localParent = LocalName(folderDescriptor);
 
             if (Directory.Exists(localParent) &&
                 !Directory.EnumerateFiles(localParent).Any() &&
                 !Directory.EnumerateDirectories(localParent).Any())
             {
                 Directory.Delete(localParent);
-                RemoveEmptyParentFolders(fileDescriptor.Parent);
+                RemoveEmptyParentFolders(folderDescriptor.Parent);
             }
         }
   
@@ -958,12 +958,12 @@ namespace BrasaRio.Client.Helpers
 
                     var resultFolder = "";
 
-                    var lastFoldersTotalLength = folders[folders.Length - slashesCount].Length < lengthFolderName ? folders[folders.Length - slashesCount] : folders[folders.Length - slashesCount].Substring(0, lengthFolderName) + "...";
+                    var lastFolder = folders[folders.Length - slashesCount].Length < lengthFolderName ? folders[folders.Length - slashesCount] : folders[folders.Length - slashesCount].Substring(0, lengthFolderName) + "...";
 
                     for (int i = 0; i < folders.Length; i++)
                     {
                         var currentFolder = folders[i].Length < lengthFolderName ? folders[i] : folders[i].Substring(0, lengthFolderName) + "...";
-                        if (resultFolder.Length + lastFoldersTotalLength.Length < length)
+                        if (resultFolder.Length + lastFolder.Length < length)
                         {
                             resultFolder = resultFolder.Length > 0 ? resultFolder + " > " : resultFolder;
                             resultFolder += currentFolder;

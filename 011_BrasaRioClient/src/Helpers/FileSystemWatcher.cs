@@ -138,11 +138,11 @@ public class FileSystemWatcher : IDisposable
                           select x.EventArgs.FullPath;
         // Watching starts on connect only when the preference is set, and always stops on
         // disconnect.
-        IDisposable subscription = messageHub.Messages<Core.Messages.ConnectionChanged>().Subscribe(async delegate(Core.Messages.ConnectionChanged e)
+        IDisposable connectionSubscription = messageHub.Messages<Core.Messages.ConnectionChanged>().Subscribe(async delegate(Core.Messages.ConnectionChanged e)
         {
             if (e.IsConnected)
             {
-                if ((await preferencesService.Load()).OptionMonitorContents != 0)
+                if ((await preferencesService.Load()).OptionMonitorContents != Services.Models.Preferences.OptionMonitorContentsType.DoNotMonitor)
                 {
                     Run();
                 }
@@ -152,12 +152,12 @@ public class FileSystemWatcher : IDisposable
                 Stop();
             }
         });
-        compositeDisposable.Add(subscription);
-        IDisposable subscription2 = (from e in messageHub.Messages<Core.Messages.CommonChangeRequest>()
+        compositeDisposable.Add(connectionSubscription);
+        IDisposable preferencesSubscription = (from e in messageHub.Messages<Core.Messages.CommonChangeRequest>()
                                      where e.Action == Core.Models.CommonAction.PreferencesChangeRequested
                                      select e).Subscribe(async delegate(Core.Messages.CommonChangeRequest e)
         {
-            if ((await preferencesService.Load()).OptionMonitorContents != 0)
+            if ((await preferencesService.Load()).OptionMonitorContents != Services.Models.Preferences.OptionMonitorContentsType.DoNotMonitor)
             {
                 // Guarded so a repeated folder change does not call Run again on a watcher that is
                 // already running.
@@ -171,7 +171,7 @@ public class FileSystemWatcher : IDisposable
                 Stop();
             }
         });
-        compositeDisposable.Add(subscription2);
+        compositeDisposable.Add(preferencesSubscription);
     }
 
     /// <summary>
@@ -197,11 +197,11 @@ public class FileSystemWatcher : IDisposable
             {
                 changedPaths.ForEach(delegate(string path)
                 {
-                    renamedPaths.TryGetValue(path, out var value);
+                    renamedPaths.TryGetValue(path, out var oldPath);
                     pathsToProcess.Add(new MonitoredPath
                     {
                         NewPath = path, 
-                        OldPath = value
+                        OldPath = oldPath
                     });
                 });
                 parallelPaths.ForEach(delegate(string path)
@@ -417,7 +417,7 @@ public class FileSystemWatcher : IDisposable
     {
         // A plain prefix test, so a sibling folder whose name starts with the monitored folder's
         // name also matches.
-        return monitoredFolders.Any<string>(new Func<string, bool>(path.StartsWith));
+        return monitoredFolders.Any(path.StartsWith);
     }
 
     /// <summary>
@@ -554,12 +554,12 @@ public class FileSystemWatcher : IDisposable
             }
             if (cachedTime.HasValue)
             {
-                DateTime cachedTimeValueOrDefault = cachedTime.Value;
+                DateTime ignoredTime = cachedTime.Value;
                 // The mark is set once the client's write has finished, and a pending event keeps
                 // the time of its first raw event, so any event up to 0.5 s after the mark counts
                 // as the same change. An event at 10.0 s against a mark at 10.3 s or 9.6 s is
                 // ignored; against a mark at 9.4 s it is not.
-                return eventTime.Subtract(cachedTimeValueOrDefault) <= sameChangeInterval;
+                return eventTime.Subtract(ignoredTime) <= sameChangeInterval;
             }
             return false;
         }

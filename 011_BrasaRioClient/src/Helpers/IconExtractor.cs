@@ -163,7 +163,7 @@ namespace BrasaRio.Client.Helpers
       public uint dwAttributes;
       [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
       public string szDisplayName;
-      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = NAMESIZE)]
       public string szTypeName;
     };
 
@@ -490,7 +490,7 @@ namespace BrasaRio.Client.Helpers
     private static Icon GetIcon(string fName, int size)
     {
       SHFILEINFO shfi = new SHFILEINFO();
-      var shell32 = SHGFI.SysIconIndex | SHGFI.UseFileAttributes;
+      var flags = SHGFI.SysIconIndex | SHGFI.UseFileAttributes;
 
       nint hImgSmall = IntPtr.Zero;
 
@@ -500,7 +500,7 @@ namespace BrasaRio.Client.Helpers
           0,
           ref shfi,
           (uint)Marshal.SizeOf(shfi),
-          (uint)shell32);
+          (uint)flags);
 
       IImageList spiml = null;
       Guid guil = new Guid(IID_IImageList);
@@ -621,18 +621,18 @@ namespace BrasaRio.Client.Helpers
       return GetIconImage(extension + $"{checkedOut}.png", checkedOut, row.Path.ToString());
     }
 
-    private static ImageSource CreateImageSource(PackIconMaterialLightKind folder, bool checkedOut)
+    private static ImageSource CreateImageSource(PackIconMaterialLightKind kind, bool checkedOut)
     {
       // While cachedIcons is null, before the first GetImagesFolder, every call builds a new
       // drawing and nothing is stored.
-      if (cachedIcons != null && cachedIcons.ContainsKey(folder + checkedOut.ToString()))
+      if (cachedIcons != null && cachedIcons.ContainsKey(kind + checkedOut.ToString()))
       {
         // The key joins the kind name with "True" or "False", e.g. "FolderTrue". It matches the
         // interpolated key used in Add below.
-        return cachedIcons[folder + checkedOut.ToString()];
+        return cachedIcons[kind + checkedOut.ToString()];
       }
 
-      PackIconBase<PackIconMaterialLightKind> icon = new PackIconMaterialLight() { Kind = folder };
+      PackIconBase<PackIconMaterialLightKind> icon = new PackIconMaterialLight() { Kind = kind };
 
       var color = System.Windows.Media.Color.FromArgb(255, 45, 140, 52);
       if (checkedOut)
@@ -649,7 +649,7 @@ namespace BrasaRio.Client.Helpers
 
       DrawingGroup drawingGroup = new DrawingGroup() { Children = { geometryDrawingBorders } };
       DrawingImage drawingImage = new DrawingImage() { Drawing = drawingGroup };
-      cachedIcons?.Add($"{folder}{checkedOut}", drawingImage);
+      cachedIcons?.Add($"{kind}{checkedOut}", drawingImage);
       return drawingImage;
     }
 

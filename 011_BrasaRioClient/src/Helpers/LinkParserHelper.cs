@@ -41,10 +41,10 @@ public class LinkParserHelper
 			if (num > 1 && num < link.Length - 1)
 			{
 				string text = link.Substring(num);
-				int num2 = text.IndexOf("/", StringComparison.Ordinal);
-				if (num2 > -1)
+				int slashIndex = text.IndexOf("/", StringComparison.Ordinal);
+				if (slashIndex > -1)
 				{
-					return text.Substring(0, num2);
+					return text.Substring(0, slashIndex);
 				}
 			}
 		}
@@ -86,8 +86,8 @@ public class LinkParserHelper
 		try
 		{
 			string serverName = GetStartUpServer(link);
-			ConnectionOptions byServer = await connectionsService.GetByServer(serverName);
-			if (byServer == null)
+			ConnectionOptions connection = await connectionsService.GetByServer(serverName);
+			if (connection == null)
 			{
 				dialogsService.Value.Information(new InformationParameters
 				{
@@ -96,7 +96,7 @@ public class LinkParserHelper
 				});
 				return null;
 			}
-			return byServer.Id;
+			return connection.Id;
 		}
 		catch (Exception ex)
 		{

@@ -106,10 +106,10 @@ public class MailHelper : IMailHelper
                 mailItem.BodyFormat = Microsoft.Office.Interop.Outlook.OlBodyFormat.olFormatHTML;
                 if (mail.Attachments != null)
                 {
-                    foreach (string attachment2 in mail.Attachments)
+                    foreach (string attachmentPath in mail.Attachments)
                     {
                         // Short paths are passed so long file names are accepted by Outlook.
-                        mailItem.Attachments.Add(fileSystemHelper.ShortPath(attachment2), Type.Missing, Type.Missing, Type.Missing);
+                        mailItem.Attachments.Add(fileSystemHelper.ShortPath(attachmentPath), Type.Missing, Type.Missing, Type.Missing);
                     }
                 }
 
@@ -138,16 +138,16 @@ public class MailHelper : IMailHelper
             if (string.Equals(fileSystemHelper.FileExtension(fileName), ".eml", StringComparison.OrdinalIgnoreCase))
             {
                 MimeMessage mimeMessage = MimeMessage.Load(fileName);
-                List<MimeEntity> list = mimeMessage.Attachments.ToList();
+                List<MimeEntity> attachmentParts = mimeMessage.Attachments.ToList();
                 // Inline body parts are handled too, because pictures embedded in the body are not
                 // listed among attachments.
-                List<MimeEntity> list2 = mimeMessage.BodyParts.Where((MimeEntity p) => p.ContentDisposition?.Disposition == "inline").ToList();
-                if (!list.Any() && !list2.Any())
+                List<MimeEntity> inlineParts = mimeMessage.BodyParts.Where((MimeEntity p) => p.ContentDisposition?.Disposition == "inline").ToList();
+                if (!attachmentParts.Any() && !inlineParts.Any())
                 {
                     return;
                 }
 
-                foreach (MimeEntity item in list)
+                foreach (MimeEntity item in attachmentParts)
                 {
                     // The name from the content disposition is preferred, with the content type
                     // name used when it is missing.
@@ -165,17 +165,17 @@ public class MailHelper : IMailHelper
                     }
                 }
 
-                foreach (MimeEntity item2 in list2)
+                foreach (MimeEntity inlinePart in inlineParts)
                 {
-                    string key2 = item2.ContentDisposition?.FileName ?? item2.ContentType.Name;
-                    if (key2 != null && cachePaths.TryGetValue(key2, out var value2))
+                    string inlineName = inlinePart.ContentDisposition?.FileName ?? inlinePart.ContentType.Name;
+                    if (inlineName != null && cachePaths.TryGetValue(inlineName, out var inlineCachePath))
                     {
-                        string parentPath2 = fileSystemHelper.GetParentPath(value2);
-                        if (!fileSystemHelper.CheckFolder(parentPath2))
+                        string inlineParentPath = fileSystemHelper.GetParentPath(inlineCachePath);
+                        if (!fileSystemHelper.CheckFolder(inlineParentPath))
                         {
-                            fileSystemHelper.CreateFolder(parentPath2);
+                            fileSystemHelper.CreateFolder(inlineParentPath);
                         }
-                        SaveAttachmentOfEml(item2, value2);
+                        SaveAttachmentOfEml(inlinePart, inlineCachePath);
                     }
                 }
 
@@ -188,46 +188,43 @@ public class MailHelper : IMailHelper
             }
 
             using MsgReader.Outlook.Storage.Message message = new MsgReader.Outlook.Storage.Message(fileName, FileAccess.Read);
-            _ = message.Type;
             if (!message.Attachments.Any())
             {
                 return;
             }
 
-            _ = message.Attachments.Count;
-            foreach (object attachment in (List<object>)message.Attachments)
+            foreach (object attachment in message.Attachments)
             {
-                attachment.GetType();
-                if (attachment is Attachment attachment2)
+                if (attachment is Attachment msgAttachment)
                 {
                     // Hidden attachments are skipped.
-                    if (!attachment2.Hidden)
+                    if (!msgAttachment.Hidden)
                     {
-                        byte[] data = attachment2.Data;
-                        if (cachePaths.TryGetValue(attachment2.FileName, out var value3))
+                        byte[] data = msgAttachment.Data;
+                        if (cachePaths.TryGetValue(msgAttachment.FileName, out var attachmentCachePath))
                         {
-                            string parentPath3 = fileSystemHelper.GetParentPath(value3);
-                            if (!fileSystemHelper.CheckFolder(parentPath3))
+                            string attachmentParentPath = fileSystemHelper.GetParentPath(attachmentCachePath);
+                            if (!fileSystemHelper.CheckFolder(attachmentParentPath))
                             {
-                                fileSystemHelper.CreateFolder(parentPath3);
+                                fileSystemHelper.CreateFolder(attachmentParentPath);
                             }
 
-                            using FileStream fileStream = File.Create(value3);
+                            using FileStream fileStream = File.Create(attachmentCachePath);
                             fileStream.Write(data, 0, data.Length);
                         }
                     }
                 }
 
                 // Attached messages are saved whole as files in their own right.
-                if (attachment is MsgReader.Outlook.Storage.Message message2 && cachePaths.TryGetValue(message2.FileName, out var value4))
+                if (attachment is MsgReader.Outlook.Storage.Message attachedMessage && cachePaths.TryGetValue(attachedMessage.FileName, out var messageCachePath))
                 {
-                    string parentPath4 = fileSystemHelper.GetParentPath(value4);
-                    if (!fileSystemHelper.CheckFolder(parentPath4))
+                    string messageParentPath = fileSystemHelper.GetParentPath(messageCachePath);
+                    if (!fileSystemHelper.CheckFolder(messageParentPath))
                     {
-                        fileSystemHelper.CreateFolder(parentPath4);
+                        fileSystemHelper.CreateFolder(messageParentPath);
                     }
 
-                    message2.Save(value4);
+                    attachedMessage.Save(messageCachePath);
                 }
             }
         }

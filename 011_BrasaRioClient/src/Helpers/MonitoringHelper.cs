@@ -26,22 +26,22 @@ public class MonitoringHelper
 		this.messageHub = messageHub;
 		messageHub.Messages<MonitoringCheckRequested>().Subscribe(async delegate(MonitoringCheckRequested e)
 		{
-			List<ObjectDescriptor> list = new List<ObjectDescriptor>();
+			List<ObjectDescriptor> changedObjects = new List<ObjectDescriptor>();
 			// Local paths take priority; changed objects are used only when no paths are given.
 			if (e.ChangedLocalPaths != null)
 			{
-				list.AddRange(e.ChangedLocalPaths.Select((string path) => new ObjectDescriptor
+				changedObjects.AddRange(e.ChangedLocalPaths.Select((string path) => new ObjectDescriptor
 				{
 					Path = new WebDavClient.Models.DavPath(path)
 				}));
 			}
 			else if (e.ChangedObjects != null)
 			{
-				list.AddRange(e.ChangedObjects);
+				changedObjects.AddRange(e.ChangedObjects);
 			}
-			if (list.Count > 0)
+			if (changedObjects.Count > 0)
 			{
-				await CheckAddedExistingFiles(list);
+				await CheckAddedExistingFiles(changedObjects);
 			}
 		});
 	}
@@ -66,8 +66,8 @@ public class MonitoringHelper
 	private async Task CheckChanges(List<MonitoredPath> changedPaths)
 	{
 		// A missing or unreadable "ShowDrive" setting is treated as false.
-		bool.TryParse(ConfigurationManager.AppSettings["ShowDrive"], out var result);
-		MonitoredDocumentsCheckResult checkResult = await monitoredDocumentsService.CheckDocumentsForCheckIn(changedPaths, result);
+		bool.TryParse(ConfigurationManager.AppSettings["ShowDrive"], out var showDrive);
+		MonitoredDocumentsCheckResult checkResult = await monitoredDocumentsService.CheckDocumentsForCheckIn(changedPaths, showDrive);
 		// Nothing is published when only renames were found.
 		if (!checkResult.ChangedDocuments.Any() && !checkResult.AddedDocuments.Any()) { return; }
 

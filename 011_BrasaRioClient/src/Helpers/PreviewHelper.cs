@@ -59,11 +59,11 @@ namespace BrasaRio.Client.Helpers
         /// </summary>
         public string ConvertDocument(string localPath, string pdfLocalPath, bool deleteOriginal = true)
         {
-            var pluginConfiguration = new ConversionConfig {
+            var conversionConfig = new ConversionConfig {
                     UseCache = false
             };
 
-            var documentHandler = new ConversionHandler(pluginConfiguration);
+            var documentHandler = new ConversionHandler(conversionConfig);
             var saveOptions = new PdfSaveOptions { ConvertFileType = PdfSaveOptions.PdfFileType.Pdf };
             ConvertedDocument result = null;
             using (FileStream fstream = new FileStream(localPath, FileMode.Open, FileAccess.Read, FileShare.Read))

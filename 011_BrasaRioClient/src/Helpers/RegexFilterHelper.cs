@@ -22,14 +22,14 @@ public class RegexFilterHelper : IRegexFilterHelper
 		{
 			text += ".doc";
 		}
-		string text2 = text.Substring(text.IndexOf('.'));
-		string text3 = text.Substring(0, text.IndexOf('.'));
-		if (!text3.Contains("*"))
+		string extension = text.Substring(text.IndexOf('.'));
+		string namePattern = text.Substring(0, text.IndexOf('.'));
+		if (!namePattern.Contains("*"))
 		{
-			text3 += "*";
+			namePattern += "*";
 		}
 
-		Regex result = new Regex(Regex.Escape(text3).Replace("\\*", ".*") + Regex.Escape(text2));
+		Regex result = new Regex(Regex.Escape(namePattern).Replace("\\*", ".*") + Regex.Escape(extension));
 		return result;
 	}
 }

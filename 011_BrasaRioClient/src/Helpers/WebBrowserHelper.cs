@@ -21,9 +21,9 @@ namespace BrasaRio.Client.Helpers
             return (string)dependencyObject.GetValue(UrlProperty);
         }
 
-        public static void SetUrl(DependencyObject dependencyObject, string body)
+        public static void SetUrl(DependencyObject dependencyObject, string url)
         {
-            dependencyObject.SetValue(UrlProperty, body);
+            dependencyObject.SetValue(UrlProperty, url);
         }
 
         private static void OnUrlChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

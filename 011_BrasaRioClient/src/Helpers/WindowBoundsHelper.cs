@@ -35,11 +35,11 @@ namespace BrasaRio.Client.Helpers
             var virtualScreen = new Rect();
             foreach (var screen in System.Windows.Forms.Screen.AllScreens)
             {
-                var workingArea = new Rect(
+                var screenBounds = new Rect(
                     new Point(screen.Bounds.X, screen.Bounds.Y),
                     new Size(screen.Bounds.Width, screen.Bounds.Height));
 
-                virtualScreen.Union(workingArea);
+                virtualScreen.Union(screenBounds);
             }
 
             if (bounds.Top < virtualScreen.Top) bounds.Top = virtualScreen.Top;

@@ -146,9 +146,9 @@ namespace BrasaRio.Client.Plugins
                     {
                         using (var responseStream = await response.Content.ReadAsStreamAsync())
                         {
-                            using (StreamReader stream = new StreamReader(responseStream, Encoding.UTF8))
+                            using (StreamReader reader = new StreamReader(responseStream, Encoding.UTF8))
                             {
-                                return stream.ReadToEnd();
+                                return reader.ReadToEnd();
                             }
                         }
                     }

@@ -189,7 +189,7 @@ namespace BrasaRio.Client.Plugins
             var parameters = reportParamerters?.Select(pair => new ReportParameterValue
                                                      {
                                                          Id = pair.Key,
-                                                         Type = GetType(pair.Value),
+                                                         Type = GetParameterTagType(pair.Value),
                                                          Value = pair.Value
                                                      }).ToList();
 
@@ -208,15 +208,15 @@ namespace BrasaRio.Client.Plugins
         /// Maps a parameter's runtime type to a tag type. Only DateTime, int and double are
         /// recognised; long, float, decimal, bool and null all fall through to String.
         /// </summary>
-        private Services.Models.Tags.TagType GetType(object obj)
+        private Services.Models.Tags.TagType GetParameterTagType(object value)
         {
-            if (obj is DateTime)
+            if (value is DateTime)
                 return Services.Models.Tags.TagType.Date;
 
-            if (obj is int)
+            if (value is int)
                 return Services.Models.Tags.TagType.Integer;
 
-            if (obj is double)
+            if (value is double)
                 return Services.Models.Tags.TagType.Decimal;
 
             return Services.Models.Tags.TagType.String;
@@ -453,7 +453,7 @@ namespace BrasaRio.Client.Plugins
 
             // ToDictionary throws if the details contain the same tag id twice, unlike GetTags,
             // which keeps the last value.
-            return details.Tags.ToDictionary(x => x.Tag.Id, x => (object) x.Value);
+            return details.Tags.ToDictionary(x => x.Tag.Id, x => x.Value);
         }
 
         public IList<NamedDescriptor> SelectedItems()
@@ -824,8 +824,8 @@ namespace BrasaRio.Client.Plugins
                 IProgress progress = parameters.DisplayDialogs ? progressHelper.StartProgress() : null;
 
                 var folderDescriptor = new ObjectDescriptor() { Path = new DavPath(destination.Path) };
-                var path1 = fileSystemHelper.DocumentName(path);
-                var documentDescriptor = new ObjectDescriptor() { Path = new DavPath($"{folderDescriptor.Path}{path1}") };
+                var documentName = fileSystemHelper.DocumentName(path);
+                var documentDescriptor = new ObjectDescriptor() { Path = new DavPath($"{folderDescriptor.Path}{documentName}") };
 
                 var tags = tagValues == null
                     ? new List<TagValue>()
@@ -871,7 +871,7 @@ namespace BrasaRio.Client.Plugins
                 {
                     // Copies the file into the local working folder under its document name,
                     // overwriting, before the add. The add itself is passed the original path.
-                    var destFile = fileSystemHelper.GetParentPath(fileSystemHelper.LocalName(documentDescriptor)) + "\\" + path1;
+                    var destFile = fileSystemHelper.GetParentPath(fileSystemHelper.LocalName(documentDescriptor)) + "\\" + documentName;
                     fileSystemHelper.CopyFile(path, destFile, true);
 
                     List<ObjectDescriptor> resultList;
@@ -1425,7 +1425,7 @@ namespace BrasaRio.Client.Plugins
                 var searchItem = new SearchItem
                     {
                         Item = new NamedDescriptor(item.Path.ToString(), item.Name, item.Type != Services.Models.ObjectType.Document),
-                        ColumnValues = item.Tags.ToDictionary(tag => tag.Id, tag => (object) tag.Value)
+                        ColumnValues = item.Tags.ToDictionary(tag => tag.Id, tag => tag.Value)
                     };
 
                 result.Items.Add(searchItem);

@@ -187,8 +187,7 @@ namespace BrasaRio.Client.Plugins
         {
             // The extension gets its own unload call before its add-in controller shuts it down.
             plugin.Unload();
-            var @object = (object)plugin;
-            var addInController = System.AddIn.Hosting.AddInController.GetAddInController(@object);
+            var addInController = System.AddIn.Hosting.AddInController.GetAddInController(plugin);
             addInController.Shutdown();
         }
 
@@ -251,7 +250,7 @@ namespace BrasaRio.Client.Plugins
                     // Disabled add-ins are still listed in plugins but never activated.
                     if (pluginService.IsPluginEnabled(token.AssemblyName))
                     {
-                        var pluginHostView = (IPluginHostView)token.Activate<IPluginHostView>(System.AddIn.Hosting.AddInSecurityLevel.FullTrust);
+                        var pluginHostView = token.Activate<IPluginHostView>(System.AddIn.Hosting.AddInSecurityLevel.FullTrust);
                         pluginHostView.Initialize(new IdentityPluginApi(pluginPreferences, fileSystemHelper, pluginApi, token.AddInFullName));
                         loadingPlugins.Add(token.AssemblyName, pluginHostView);
                     }

@@ -218,7 +218,7 @@ namespace BrasaRio.Client.Plugins
         private bool SetIsEnabledPermanentPlugin(string pluginLocalPath, bool isEnabled)
         {
             var filePath = Path.Combine(pluginLocalPath, "plugin_config.xml");
-            SaveFileDelete(filePath);
+            SafeFileDelete(filePath);
 
             PluginConfig config = new PluginConfig { IsEnabled = isEnabled, Url = null};
             try
@@ -248,7 +248,7 @@ namespace BrasaRio.Client.Plugins
                     var coResult = await versionService.CheckOut(new List<ObjectDescriptor> { configDescriptor }, null, null, null, false);
                     if (coResult.ChangedObjects.Count == 1)
                     {
-                        SaveFileDelete(configLocalPath);
+                        SafeFileDelete(configLocalPath);
                         XmlSerializerHelper.Serialize(config, configLocalPath);
                         var ciResult = await versionService.CheckIn(new List<ObjectDescriptor> { configDescriptor }, true, null, null, null);
                         if (ciResult.ChangedObjects.Count == 1)
@@ -281,7 +281,7 @@ namespace BrasaRio.Client.Plugins
             
             return false;
         }
-        private void SaveFileDelete(string path)
+        private void SafeFileDelete(string path)
         {
             if (File.Exists(path))
             {

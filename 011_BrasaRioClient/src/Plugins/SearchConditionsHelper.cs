@@ -203,9 +203,9 @@ namespace BrasaRio.Client.Plugins
     /// <summary>
     /// Converts a file size unit. Any value outside Bytes, KB, MB and GB throws.
     /// </summary>
-    private static service.Search.FileSizeUnit Convert(model.FileSizeUnit hostOperator)
+    private static service.Search.FileSizeUnit Convert(model.FileSizeUnit hostUnit)
     {
-      switch (hostOperator)
+      switch (hostUnit)
       {
         case model.FileSizeUnit.Bytes:
           return service.Search.FileSizeUnit.Bytes;
@@ -216,7 +216,7 @@ namespace BrasaRio.Client.Plugins
         case model.FileSizeUnit.GB:
           return service.Search.FileSizeUnit.GB;
         default:
-          throw new ArgumentOutOfRangeException(nameof(hostOperator), hostOperator, null);
+          throw new ArgumentOutOfRangeException(nameof(hostUnit), hostUnit, null);
       }
     }
 

@@ -259,7 +259,7 @@ namespace BrasaRio.Client.Components.Main
 
                           // A LogoutException never reaches the notification path. It only shows
                           // the lost-connection dialog.
-                          if (exceptionToHandle is LogoutException exception)
+                          if (exceptionToHandle is LogoutException)
                           {
                               HandleLostConnection();
                               return;

@@ -525,11 +525,11 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
     /// </summary>
     private void ClosingTab(object param)
     {
-        BrasaRio.Services.Models.Tab tabToOpen = null;
+        BrasaRio.Services.Models.Tab openedTab = null;
         TabAdapterViewModel tabToClose = null;
         if (param is TabAdapterViewModel tabToCloseParam)
         {
-            tabToOpen = OpenedTabs.FirstOrDefault(tab => tab.TabId == tabToCloseParam.TabViewModel.TabId);
+            openedTab = OpenedTabs.FirstOrDefault(tab => tab.TabId == tabToCloseParam.TabViewModel.TabId);
             tabToClose = tabToCloseParam;
         }
 
@@ -537,14 +537,14 @@ public class MainViewModel : Conductor<IScreen>.Collection.OneActive, ITabsServi
         {
             tabToClose = Items.Select(i => i as TabAdapterViewModel)
                 .FirstOrDefault(tab => tab?.TabViewModel.TabId == tabToRemove.TabId);
-            tabToOpen = tabToRemove;
+            openedTab = tabToRemove;
         }
 
-        if (tabToOpen != null && tabToClose != null)
+        if (openedTab != null && tabToClose != null)
         {
             // The record is removed and saved before the view model closes, so OpenedTabs no
             // longer lists the tab when the close runs.
-            OpenedTabs.Remove(tabToOpen);
+            OpenedTabs.Remove(openedTab);
             uiPreferencesService.SaveTabs(OpenedTabs);
             tabToClose.TryCloseAsync();
         }

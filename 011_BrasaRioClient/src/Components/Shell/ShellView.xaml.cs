@@ -56,7 +56,7 @@ public partial class ShellView
                 // maximised window fits the monitor's working area and leaves the taskbar visible.
                 handled = true;
                 break;
-            case 0x46: // WM_WINDOWPOSCHANGING
+            case Common.WM_WINDOWPOSCHANGING: // WM_WINDOWPOSCHANGING
                 WINDOWPOS pos = (WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(WINDOWPOS));
                 // 0x0002 is SWP_NOMOVE, taken from the message header. Those messages are passed
                 // on untouched.

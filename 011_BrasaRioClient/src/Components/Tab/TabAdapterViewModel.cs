@@ -44,7 +44,7 @@ namespace BrasaRio.Client.Components.Tab
 			ShadeScreenModel = tabViewModel.ShadeScreenModel;
 
 			// Only folder requests for this tab's id update its path.
-			var d1 = messageHub.Messages<ShowFolderRequested>()
+			var showFolderSubscription = messageHub.Messages<ShowFolderRequested>()
 				.Where(e => e.TabId == tabViewModel.TabId)
 				.Subscribe(e =>
 				{
@@ -54,9 +54,9 @@ namespace BrasaRio.Client.Components.Tab
 					TabPath = e.Folder.Path.ToString();
 					FocusTab = true;
 				});
-			RegisterForDispose(d1);
+			RegisterForDispose(showFolderSubscription);
 
-			var d2 = messageHub.Messages<CommonChangeRequest>()
+			var reloadSubscription = messageHub.Messages<CommonChangeRequest>()
 				.Where(e => e.Action == CommonAction.ReloadRackspace)
 				.Subscribe(_ =>
 				{
@@ -65,7 +65,7 @@ namespace BrasaRio.Client.Components.Tab
 					FocusTab = false;
 					FocusTab = true;
 				});
-			RegisterForDispose(d2);
+			RegisterForDispose(reloadSubscription);
 		}
 
 		public override Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)

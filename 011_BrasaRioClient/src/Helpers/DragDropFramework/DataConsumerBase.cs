@@ -192,9 +192,9 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
         private void ContextMenu_Closed(object sender, RoutedEventArgs e)
         {
             // With three items the menu holds Move, Copy and Cancel, so index 2 is Cancel.
-            if (sender is ContextMenu ppp && ppp.Items.Count == 3)
+            if (sender is ContextMenu contextMenu && contextMenu.Items.Count == 3)
             {
-                (ppp.Items[2] as MenuItem)?.Command.Execute(null);
+                (contextMenu.Items[2] as MenuItem)?.Command.Execute(null);
             }
         }
     }

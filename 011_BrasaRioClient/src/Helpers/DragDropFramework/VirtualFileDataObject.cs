@@ -390,15 +390,15 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
         /// <param name="fileDescriptors">The file descriptors.</param>
         public void SetData(IEnumerable<FileDescriptor> fileDescriptors)
         {
-            FileDescriptor[] fileDescriptors2 = fileDescriptors as FileDescriptor[] ?? fileDescriptors.ToArray();
-            System.Diagnostics.Trace.WriteLine($"SetData call. fileDescriptors:{fileDescriptors2.Count()}");
+            FileDescriptor[] descriptors = fileDescriptors as FileDescriptor[] ?? fileDescriptors.ToArray();
+            System.Diagnostics.Trace.WriteLine($"SetData call. fileDescriptors:{descriptors.Count()}");
 
             List<byte> fileGroupDescriptor = new List<byte>();
 
             // The header holds the item count and is followed directly by one FILEDESCRIPTOR per
             // item, in the same order as the content indexes below.
-            fileGroupDescriptor.AddRange(StructureBytes(new NativeMethods.FILEGROUPDESCRIPTOR {cItems = (UInt32)fileDescriptors2.Length}));
-            foreach (FileDescriptor fileDescriptor in fileDescriptors2)
+            fileGroupDescriptor.AddRange(StructureBytes(new NativeMethods.FILEGROUPDESCRIPTOR {cItems = (UInt32)descriptors.Length}));
+            foreach (FileDescriptor fileDescriptor in descriptors)
             {
                 NativeMethods.FILEDESCRIPTOR fd = new NativeMethods.FILEDESCRIPTOR
                                                   {
@@ -436,7 +436,7 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
             SetData(FILEDESCRIPTORW, fileGroupDescriptor);
 
             int i = 0;
-            foreach (FileDescriptor fileDescriptor in fileDescriptors2)
+            foreach (FileDescriptor fileDescriptor in descriptors)
             {
                 // i matches each descriptor's position in the group, which is the lindex the shell
                 // asks for.

@@ -100,7 +100,6 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
                 // entry.
                 timer?.Dispose();
                 doExpand = false;
-                e.Handled = false;
                 e.Handled = true;
 
                 if (sender is DataGrid dataGrid

@@ -63,9 +63,9 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
         {
             // The payload comes in one of three forms. The first form that matches wins, and any
             // other payload leaves the event unhandled.
-            var dataContext = GetData(e);
+            var data = GetData(e);
 
-            if (dataContext is MemoryStream stream)
+            if (data is MemoryStream stream)
             {
                 // The stream is decoded as UTF-8 before it is deserialized.
                 if (JsonConvert.DeserializeObject(Encoding.UTF8.GetString(stream.ToArray()),
@@ -80,19 +80,19 @@ namespace BrasaRio.Client.Helpers.DragDropFrameworkData
                 return;
             }
 
-            if (dataContext is ListViewViewModelDrag _listViewPostBackData)
+            if (data is ListViewViewModelDrag dragModel)
             {
                 e.Effects = DragDropEffects.Move;
                 e.Handled = true;
 
-                HandleDragNDrop(bDrop, e, _listViewPostBackData.TabId, _listViewPostBackData.SelectedItems);
+                HandleDragNDrop(bDrop, e, dragModel.TabId, dragModel.SelectedItems);
                 return;
             }
 
 
-            if (dataContext is TreeGridDataProvider<TSourceContainer, TSourceObject> provider)
+            if (data is TreeGridDataProvider<TSourceContainer, TSourceObject> provider)
             {
-                var sourceContext = (provider.SourceContainer as TSourceContainer as DataGrid)?.DataContext as ListViewViewModel;
+                var sourceContext = (provider.SourceContainer as DataGrid)?.DataContext as ListViewViewModel;
                 if (sourceContext is not null)
                     HandleDragNDrop(bDrop, e, sourceContext.TabId, sourceContext.SelectedItems);
             }

@@ -218,7 +218,7 @@ namespace BrasaRio.Client.Components.PDFViewer.Helpers
             }
         }
 
-        delegate void DelegateType1();
+        delegate void EmptyDelegate();
 
         /// <summary>
         /// Invoking an empty delegate at Background priority returns only after the higher-priority
@@ -226,7 +226,7 @@ namespace BrasaRio.Client.Components.PDFViewer.Helpers
         /// </summary>
         static void DoEvents()
         {
-            DelegateType1 d = DoEventsInternal;
+            EmptyDelegate d = DoEventsInternal;
             System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, d);
         }
 
