@@ -91,7 +91,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 isDefault = connection.Port == (connection.IsSecure ? DefaultSecurePort : DefaultInsecurePort);
                 ToggleCheck();
 
-                OnNotifyPropertyChanged(HelpNamespace);
+                OnNotifyPropertyChanged(nameof(Connection));
                 OnNotifyPropertyChanged(nameof(IsDefault));
             }
         }
@@ -185,7 +185,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 ToggleCheck();
 
                 OnNotifyPropertyChanged(nameof(IsSecure));
-                OnNotifyPropertyChanged(HelpNamespace);
+                OnNotifyPropertyChanged(nameof(Connection));
             }
         }
 
@@ -198,7 +198,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 ToggleCheck();
 
                 OnNotifyPropertyChanged(nameof(IsDefault));
-                OnNotifyPropertyChanged(HelpNamespace);
+                OnNotifyPropertyChanged(nameof(Connection));
             }
         }
 

@@ -511,14 +511,14 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         categoryItem.Children = new List<CategoryItem>();
       category.Children.ForEach(ch =>
       {
-        CategoryItem categoryItem1 = new CategoryItem()
+        CategoryItem childItem = new CategoryItem()
         {
           Name = ch.Name,
           Path = ch.Path,
           IsExpanded = false
         };
-        this.LoadCategoryChildren(ch, categoryItem1);
-        categoryItem.Children.Add(categoryItem1);
+        this.LoadCategoryChildren(ch, childItem);
+        categoryItem.Children.Add(childItem);
       });
     }
 
@@ -705,12 +705,12 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
       {
         Path = new BrasaRio.WebDavClient.Models.DavPath(documentPath)
       };
-      bool flag = await this.documentsService.AnyExistingDocuments(new List<ObjectDescriptor>()
+      bool documentExists = await this.documentsService.AnyExistingDocuments(new List<ObjectDescriptor>()
       {
         document
       }, (IProgress) null);
       string documentFullName = this.GetDocumentFullName();
-      if (flag)
+      if (documentExists)
       {
         this.SpinnerModel.IsBusy = false;
         this.dialogsService.Open<InformationParameters>(Models.Dialog.LogoInformation, new InformationParameters()
@@ -747,18 +747,17 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         this.SpinnerModel.IsBusy = false;
         List<ObjectTag> folderDocumentTags = await this.foldersService.DocumentTags(document.Parent);
         // Only folder document tags that are marked required and belong to the "MERGE:" namespace
-        // count here. The casts assume that every tag returned for the folder is a
-        // FolderDocumentTag.
-        List<ObjectTag> requiredMergeTags = folderDocumentTags.Where(t => ((FolderDocumentTag) t).IsRequired && ((BaseTagDescriptor) t).Namespace == "MERGE:").ToList();
+        // count here.
+        List<ObjectTag> requiredMergeTags = folderDocumentTags.Where(t => t.IsRequired && t.Namespace == "MERGE:").ToList();
         // A required merge tag that has no placeholder in the template stops the flow. It takes
         // precedence over placeholders that name unknown tags.
-        ObjectTag objectTag = requiredMergeTags.FirstOrDefault(tag => !masterMergetTags.TagIds.Contains(((BaseTagDescriptor) tag).Id));
+        ObjectTag objectTag = requiredMergeTags.FirstOrDefault(tag => !masterMergetTags.TagIds.Contains(tag.Id));
         if (objectTag != null)
         {
           this.CurrentStepText = string.Format(this.currentStepFormat, 2, CoreTerms.CreateDocument_Step_SetMergeTags);
           this.ErrorsMergeTagsModel = new ErrorsMergeTagsViewModel(new List<string>()
           {
-            "The tag " + ((BaseTagDescriptor) objectTag).DisplayName + " is required to assemble this document but no placeholder for this tag can be found in the document template."
+            "The tag " + objectTag.DisplayName + " is required to assemble this document but no placeholder for this tag can be found in the document template."
           });
           this.IsErrorsMergeTagsOpened = true;
           // Creation stays disabled for the rest of this dialog's life, because nothing shown sets
@@ -782,7 +781,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
           {
             mergeTagsToSet = new MasterMergeTags();
             // Required merge tags are removed from the list the editor offers.
-            mergeTagsToSet.TagIds = result.TagIds.Where(t => !requiredMergeTags.Select(rt => ((BaseTagDescriptor) rt).Id).Contains(t)).ToList() ?? new List<string>();
+            mergeTagsToSet.TagIds = result.TagIds.Where(t => !requiredMergeTags.Select(rt => rt.Id).Contains(t)).ToList() ?? new List<string>();
             mergeTagsToSet.MissingTagIds = result.MissingTagIds ?? new List<string>();
             mergeTagsToSet.NotExistingTagNames = result.NotExistingTagIds ?? new List<string>();
           }
@@ -836,18 +835,18 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
       string applicationDataFolder = this.fileSystemHelper.TempApplicationDataFolder;
       if (!Directory.Exists(applicationDataFolder))
         Directory.CreateDirectory(applicationDataFolder);
-      string path3 = Path.Combine(applicationDataFolder, Guid.NewGuid().ToString());
-      Directory.CreateDirectory(path3);
-      string str = Path.Combine(path3, Path.GetFileName(masterFile.Path.ToString()));
+      string tempFolder = Path.Combine(applicationDataFolder, Guid.NewGuid().ToString());
+      Directory.CreateDirectory(tempFolder);
+      string tempFilePath = Path.Combine(tempFolder, Path.GetFileName(masterFile.Path.ToString()));
       string from = this.fileSystemHelper.LocalName(masterFile);
-      this.fileSystemHelper.CopyFile(from, str, false);
-      FileAttributes attributes = File.GetAttributes(str);
+      this.fileSystemHelper.CopyFile(from, tempFilePath, false);
+      FileAttributes attributes = File.GetAttributes(tempFilePath);
       if ((attributes & FileAttributes.ReadOnly) != 0)
       {
         FileAttributes fileAttributes = attributes & ~FileAttributes.ReadOnly;
-        File.SetAttributes(str, fileAttributes);
+        File.SetAttributes(tempFilePath, fileAttributes);
       }
-      return new ItemDescriptor(str, false);
+      return new ItemDescriptor(tempFilePath, false);
     }
 
     private void SetBlockScreen(string label)

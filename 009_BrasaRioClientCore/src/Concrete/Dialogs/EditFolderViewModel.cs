@@ -457,11 +457,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             var documentTags = await foldersService.DocumentTags(EditableFolder);
 
             // The baseline holds copies, so toggling IsRequired on the displayed items doesn't
-            // change it. The cast expects the service to return FolderDocumentTag instances.
+            // change it.
             initialDocumentTags.AddRange(documentTags
                 .Select(t => new FolderDocumentTag(t)
                 {
-                    IsRequired = ((FolderDocumentTag)t).IsRequired
+                    IsRequired = t.IsRequired
                 })
                 .ToList());
 
@@ -478,7 +478,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             initialDocumentTags.AddRange(documentTags
                 .Select(t => new FolderDocumentTag(t)
                 {
-                    IsRequired = ((FolderDocumentTag)t).IsRequired
+                    IsRequired = t.IsRequired
                 })
                 .ToList());
 

@@ -98,9 +98,9 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             {
                 // The server id of the item is read from its "documentid" or "folderid" tag. If
                 // the tag is missing, BrasarioId stays null.
-                var tag = parameters.Item.Type == ObjectType.Document ? "documentid" : "folderid";
-                var tt = parameters.Item.Tags.FirstOrDefault(t => t.Id == tag);
-                var brasarioId = tt?.Value.ToString();
+                var idTagId = parameters.Item.Type == ObjectType.Document ? "documentid" : "folderid";
+                var idTag = parameters.Item.Tags.FirstOrDefault(t => t.Id == idTagId);
+                var brasarioId = idTag?.Value.ToString();
 
                 Share = new Share
                 {

@@ -107,10 +107,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             set
             {
                 preferences = value;
-                // This raises change notification under the name "Preferences" (the value of
-                // HelpNamespace), which matches the property name only because the two strings are
-                // equal.
-                OnNotifyPropertyChanged(HelpNamespace);
+                OnNotifyPropertyChanged(nameof(Preferences));
             }
         }
         public bool IsChangesNewFiles

@@ -54,7 +54,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     // The stored view is loaded by path and only its name is replaced, so other
                     // stored fields are written back as loaded rather than taken from the list
                     // item.
-                    var newItem = await viewsService.Load(((ObjectDescriptor)view).Path.ToString());
+                    var newItem = await viewsService.Load(view.Path.ToString());
                     newItem.Name = view.Name;
                     await viewsService.Save(newItem);
                     // Without an active tab, Guid.Empty is sent as the tab id.

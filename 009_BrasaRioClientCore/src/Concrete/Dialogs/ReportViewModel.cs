@@ -669,8 +669,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             BlockScreenModel.IsBusy = true;
             try
             {
-                var tempFolder = excelHelper.ExportToExcel(reportTitle, result);
-                applicationService.OpenFile(tempFolder);
+                var exportedFilePath = excelHelper.ExportToExcel(reportTitle, result);
+                applicationService.OpenFile(exportedFilePath);
             }
             finally
             {

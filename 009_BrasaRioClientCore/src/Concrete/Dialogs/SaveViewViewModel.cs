@@ -54,7 +54,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     // overwrite the one it was copied from.
                     View.Id = Guid.NewGuid()
                         .ToString();
-                    ((ObjectDescriptor)view).Path = null;
+                    view.Path = null;
                     await viewsService.Save(View);
                     // When no tab is active, Guid.Empty is sent as the tab id.
                     messageHub.Publish(new ViewsChangeRequest {ViewId = View.Id, TabId = tabsService.ActiveTabId ?? Guid.Empty});

@@ -760,11 +760,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         {
             // The duplicate check is repeated here because the chosen file may change after
             // CanExecute was last evaluated.
-            TemplateTreeItem hasChild = null;
+            TemplateTreeItem existingChild = null;
 
             if (CurrentSelectionObject?.Children != null)
             {
-                hasChild = CurrentSelectionObject.Children.FirstOrDefault(child => child.Title.Equals(ChooseDocument.FileName));
+                existingChild = CurrentSelectionObject.Children.FirstOrDefault(child => child.Title.Equals(ChooseDocument.FileName));
             }
 
             // Nothing happens unless a source file was chosen. A folder selection takes priority
@@ -778,7 +778,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                         BlockScreenModel.IsBusy = true;
                         SpinnerModel.IsBusy = true;
 
-                        if (hasChild != null)
+                        if (existingChild != null)
                         {
                             dialogsService.Information(new InformationParameters
                             {
@@ -810,7 +810,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     {
                         // The tree is navigated only when a new document was written. After the
                         // duplicate notice the current selection is left alone.
-                        if (hasChild == null)
+                        if (existingChild == null)
                         {
                             GoToCreatedItem(TemplateTree);
                         }
@@ -823,7 +823,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 {
                     try
                     {
-                        if (hasChild != null)
+                        if (existingChild != null)
                         {
                             dialogsService.Information(new InformationParameters
                             {
@@ -849,7 +849,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     }
                     finally
                     {
-                        if (hasChild == null)
+                        if (existingChild == null)
                         {
                             GoToCreatedItem(TemplateTree);
                         }

@@ -278,8 +278,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         /// Reorders versionItems in place: it copies, sorts, then clears and re-adds, so bound
         /// views keep the same collection instance. A null sortDirection means a user click. In
         /// that case the column's stored direction is used for this sort and then flipped for the
-        /// next click. For example, Ascending (0) sorts ascending now and becomes Descending, which
-        /// sorts descending next and becomes 0 again. A given direction sorts with that value and
+        /// next click. For example, Ascending sorts ascending now and becomes Descending, which
+        /// sorts descending next and becomes Ascending again. A given direction sorts with that value and
         /// leaves the stored one unchanged.
         /// </summary>
         public void Sort(object param, ListSortDirection? sortDirection,
@@ -299,10 +299,10 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             currentSortingColumn = new ColumnSortable
                 {DisplayName = column.DisplayName, SortDirection = column.SortDirection};
 
-            // ListSortDirection.Ascending is 0, so this alternates between Ascending and
+            // This alternates between Ascending and
             // Descending.
             if (sortDirection == null)
-                column.SortDirection = column.SortDirection == 0 ? ListSortDirection.Descending : 0;
+                column.SortDirection = column.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
 
             var newItems = versionItems.ToList();
             newItems.Sort(comparer);

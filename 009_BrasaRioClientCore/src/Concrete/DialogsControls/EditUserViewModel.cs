@@ -1263,12 +1263,12 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         /// <summary>
         ///  Removes group from user's group list
         /// </summary>
-        private void RemoveGroupFromUser(object user)
+        private void RemoveGroupFromUser(object groupName)
         {
-            // The argument is a group name; it moves between the member and non-member lists, then
+            // The group moves between the member and non-member lists, then
             // the search results are refreshed.
-            NotMemberGroups.Add((string)user);
-            UserGroups.Remove((string)user);
+            NotMemberGroups.Add((string)groupName);
+            UserGroups.Remove((string)groupName);
             OnNotifyPropertyChanged("NotLastGroup");
             SearchGroup(this.searchText);
         }
@@ -1276,10 +1276,10 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         /// <summary>
         ///  Adds group to user's group list
         /// </summary>
-        private void AddUserToGroup(object user)
+        private void AddUserToGroup(object groupName)
         {
-            NotMemberGroups.Remove((string)user);
-            UserGroups.Add((string)user);
+            NotMemberGroups.Remove((string)groupName);
+            UserGroups.Add((string)groupName);
             OnNotifyPropertyChanged("NotLastGroup");
             SearchGroup(this.searchText);
         }

@@ -51,8 +51,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         private void AddAndRemoveDocumentTags(List<string> tagIds)
         {
             loadAllTagsTask.GetAwaiter().GetResult();
-            var newTagIds = tagIds;
-            foreach (var tagId in newTagIds)
+            foreach (var tagId in tagIds)
             {
                 // Only ids not already present are added, so repeated callbacks with the same
                 // selection create no duplicates; ids unknown to AllTags are skipped.

@@ -193,7 +193,7 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             {
                 Title = t.DisplayName,
                 Value = t.DisplayName
-            } as PickListValue).ToList() ?? new List<PickListValue>();
+            }).ToList() ?? new List<PickListValue>();
         }
 
         /// <summary>

@@ -462,8 +462,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 {
                     if (documents.Count == 1 || documents.Select(d => d.Parent.Path).Distinct().Count() == 1)
                     {
-                        folderDocumentTags = _parameters.FolderDocumentTags?.Where( t => ((FolderDocumentTag)t).IsRequired).ToList() 
-                            ?? (await _foldersService.DocumentTags(documents[0].Parent)).Where(t => ((FolderDocumentTag) t).IsRequired).ToList();
+                        folderDocumentTags = _parameters.FolderDocumentTags?.Where( t => t.IsRequired).ToList() 
+                            ?? (await _foldersService.DocumentTags(documents[0].Parent)).Where(t => t.IsRequired).ToList();
                     }
                 }
 
@@ -540,8 +540,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             {
                 if (documents.Count == 1 || documents.Select(d=>d.Parent.Path).Distinct().Count()==1)
                 {
-                    folderDocumentTags = _parameters.FolderDocumentTags?.Where(t => ((FolderDocumentTag) t).IsRequired).ToList() 
-                        ?? (await _foldersService.DocumentTags(documents[0].Parent)).Where(t => ((FolderDocumentTag) t).IsRequired).ToList();
+                    folderDocumentTags = _parameters.FolderDocumentTags?.Where(t => t.IsRequired).ToList() 
+                        ?? (await _foldersService.DocumentTags(documents[0].Parent)).Where(t => t.IsRequired).ToList();
                 }
             }
 
@@ -738,8 +738,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 Name = tag.Name,
                 Namespace = tag.Namespace,
                 DisplayName = tag.DisplayName,
-                IsRequired = ((FolderDocumentTag) tag).IsRequired,
-                IsNotEmpty = ((FolderDocumentTag) tag).IsRequired,
+                IsRequired = tag.IsRequired,
+                IsNotEmpty = tag.IsRequired,
                 IsPickList = tag.IsPicklist,
                 IsDate = tag.Type == TagType.Date,
                 IsTextField = tag.Type != TagType.Date,
@@ -749,15 +749,13 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
             // The document's own value comes first, then the tag definition's default; if neither
             // exists the value is null.
-            objectTag.Value = documentTagValues?.FirstOrDefault(v => v.Id == tag.Id)?.Value ?? AllTags.FirstOrDefault(a => a.Descriptor.Id == tag.Id)?.TypeDefinition.DefaultValue ?? null;
+            objectTag.Value = documentTagValues?.FirstOrDefault(v => v.Id == tag.Id)?.Value ?? AllTags.FirstOrDefault(a => a.Descriptor.Id == tag.Id)?.TypeDefinition.DefaultValue;
             
             objectTag.TagType = tag.Type;
 
-            var tagValue = objectTag;
+            SetObjectTagValueProperties(objectTag);
 
-            SetObjectTagValueProperties(tagValue);
-
-            return tagValue;
+            return objectTag;
         }
 
         /// <summary>
@@ -804,15 +802,14 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 IsAdded = isAdded
             };
 
-            var tagValue = objectTag;
             // A merge tag is required exactly when neither a folder value nor a definition default
             // exists.
-            tagValue.IsRequired = tagValue.DefaultValue == null;
-            tagValue.IsNotEmpty = tagValue.DefaultValue == null;
+            objectTag.IsRequired = objectTag.DefaultValue == null;
+            objectTag.IsNotEmpty = objectTag.DefaultValue == null;
 
-            SetObjectTagValueProperties(tagValue);
+            SetObjectTagValueProperties(objectTag);
 
-            return tagValue;
+            return objectTag;
         }
 
         private void AddCommentTagIfNotAdded(ObservableCollection<ObjectTagValue> objectTags)
@@ -928,11 +925,11 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
             if (UpdateTagValuesControl.Tags.Count > 0)
             {
-                var tag1 = UpdateTagValuesControl.Tags.FirstOrDefault(t => 
+                var emptyRequiredTextTag = UpdateTagValuesControl.Tags.FirstOrDefault(t => 
                     (t.Value == null || string.IsNullOrEmpty(t.Value.ToString())) 
                     && t.IsTextField && t.IsRequired);
 
-                if (tag1 != null)
+                if (emptyRequiredTextTag != null)
                 {
                     _validationErrors["Field"] = new List<string> { "Field is required" };
                     RaiseErrorsChanged("Field");
@@ -940,14 +937,14 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                     return false;
                 }
 
-                var tag2 = UpdateTagValuesControl.Tags.FirstOrDefault(t => 
+                var invalidRequiredPickTag = UpdateTagValuesControl.Tags.FirstOrDefault(t => 
                      (
                      (t.PickValue == null || string.IsNullOrEmpty(t.PickValue.ToString())) ||
                      t.PossibleValues.Any(a => a.Title == t.PickValue && !a.Allow)
                      ) 
                      && t.IsPickList && t.IsRequired);
 
-                if (tag2 != null)
+                if (invalidRequiredPickTag != null)
                 {
                     _validationErrors["Field"] = new List<string> { "Field is required" };
                     RaiseErrorsChanged("Field");

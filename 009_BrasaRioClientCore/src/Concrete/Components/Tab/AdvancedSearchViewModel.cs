@@ -266,7 +266,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                     ActionType = AddTagsActionType.AddSearchConditions,
                     ExistingTagIds = new List<string>(),
                     RequiredTagIds = new List<string>(),
-                    AddCallback = AddAndRemoveFolderColumns
+                    AddCallback = AddSearchConditions
                 });
             });
 
@@ -406,7 +406,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
         /// Callback from the add-tags dialog. Ids not found in AllTags are skipped silently. Each
         /// match is added to both condition lists, and repeated ids make repeated conditions.
         /// </summary>
-        private void AddAndRemoveFolderColumns(List<string> tagIds)
+        private void AddSearchConditions(List<string> tagIds)
         {
             foreach (var tagId in tagIds)
             {

@@ -142,13 +142,13 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             // keeps just the last one after 300 ms of quiet. Rapid arrow-key browsing therefore
             // loads one item, not every item passed. Results are observed on the dispatcher
             // because DoLoad changes the bound TreeItems collection.
-            var s = messageHub.Messages<TabChangeRequest>()
+            var selectionSubscription = messageHub.Messages<TabChangeRequest>()
                 .Where(e => e.TabId == TabId && (e.Action == TabAction.SelectionChanged || e.Action == TabAction.RefreshDetailsRequested))
                 .Throttle(TimeSpan.FromMilliseconds(300))
                 .ObserveOnDispatcher()
                 .Subscribe(async e => await DoLoad());
-            RegisterForDispose(s);
-            var v = messageHub.Messages<VersionDetailsRequested>()
+            RegisterForDispose(selectionSubscription);
+            var versionDetailsSubscription = messageHub.Messages<VersionDetailsRequested>()
                 .Subscribe(async e =>
                 {
                     // Version details are loaded only by the panel the message names, and only
@@ -166,9 +166,9 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                         }
                     }
                 });
-            RegisterForDispose(v);
+            RegisterForDispose(versionDetailsSubscription);
 
-            var t = messageHub.Messages<TabChangeRequest>()
+            var detailsToggleSubscription = messageHub.Messages<TabChangeRequest>()
                 .Where(e => e.TabId == TabId
                 && (e.Action == TabAction.DetailsToggled 
                 || e.Action == TabAction.OpenDetailsRequested 
@@ -191,12 +191,12 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                     ShowButtons = ShowDetails && tabsService.SelectedPath?.Type == ObjectType.Document;
                     await DoLoad();
                 });
-            RegisterForDispose(t);
+            RegisterForDispose(detailsToggleSubscription);
 
-            var u = messageHub.Messages<ShowFolderRequested>()
+            var showFolderSubscription = messageHub.Messages<ShowFolderRequested>()
                 .Where(e => e.TabId == TabId)
                 .Subscribe(async e => { await DoLoad(e.Folder); });
-            RegisterForDispose(u);
+            RegisterForDispose(showFolderSubscription);
 
             if (TreeItems == null)
             {
@@ -205,7 +205,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
 
             // This reacts to every quota message, with no tab filter, and replaces the preview
             // with a quota-exceeded error view.
-            var w = messageHub
+            var quotaSubscription = messageHub
                 .Messages<DownloadQuotaMessage>()
                 .Subscribe(e =>
                 {
@@ -216,7 +216,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                     };
                 });
 
-            RegisterForDispose(w);
+            RegisterForDispose(quotaSubscription);
 
             // Always enabled. Rows that are not attachment rows are ignored.
             AttachmentSelectedItemChanged = commandProvider.CreateRelayCommand(

@@ -606,14 +606,14 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             {
                 if (tabsService.SingleTab)
                 {
-                    result &= SelectedItems.Count == 1 && ((ObjectDescriptor) SelectedItems[0]).Type == ObjectType.Folder;
+                    result &= SelectedItems.Count == 1 && SelectedItems[0].Type == ObjectType.Folder;
                 }
                 else
                 {
-                    result &= tabsService.ActiveSelection.Count == 1 && (((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.Folder ||
-                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.HomeFolder ||
-                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.ContentsFolder ||
-                                                                         ((ObjectDescriptor) tabsService.ActiveSelection[0]).Type == ObjectType.TrashFolder);
+                    result &= tabsService.ActiveSelection.Count == 1 && (tabsService.ActiveSelection[0].Type == ObjectType.Folder ||
+                                                                         tabsService.ActiveSelection[0].Type == ObjectType.HomeFolder ||
+                                                                         tabsService.ActiveSelection[0].Type == ObjectType.ContentsFolder ||
+                                                                         tabsService.ActiveSelection[0].Type == ObjectType.TrashFolder);
                 }
             }
             return result;
@@ -629,9 +629,9 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             var folders = fileNames.Select(filePath => new ObjectDescriptor {Path = new DavPath(filePath)}).ToList();
             var fileContents = applicationService.GetClipboardFiles();
             // The paste target is the single selected folder, otherwise the folder being shown.
-            var destinationFolder = (SelectedItems.Count == 1 && ((ObjectDescriptor)SelectedItems[0]).Type == ObjectType.Folder)
+            var destinationFolder = (SelectedItems.Count == 1 && SelectedItems[0].Type == ObjectType.Folder)
                 ? SelectedItems[0]
-                : new ListViewItemElement {Path = ((ObjectDescriptor) RootPath).Path};
+                : new ListViewItemElement {Path = RootPath.Path};
 
 
             // Pasting a folder into itself is refused before anything is sent to the server.
@@ -2334,7 +2334,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
         private void ProcessSelectionChanges()
         {
             var selection = tabsService.ActiveSelection;
-            if (selection.Count == 1 && ((ObjectDescriptor) selection[0]).Type == ObjectType.Document)
+            if (selection.Count == 1 && selection[0].Type == ObjectType.Document)
             {
                 // Only a single selected document gets the file menu. Several items, folders and
                 // an empty selection all get the folder menu.
@@ -2359,7 +2359,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
             ContextMenuItems.Remove(enclosingMenuItem);
             if (AdvancedSearch.SearchView != null && selection.Count == 1)
             {
-                enclosingMenuItem.Name = ((ObjectDescriptor)selection[0]).Type == ObjectType.Document ? CoreTerms.Menu_Item_OpenEnclosingFolder : CoreTerms.Menu_Item_OpenFolder ;
+                enclosingMenuItem.Name = selection[0].Type == ObjectType.Document ? CoreTerms.Menu_Item_OpenEnclosingFolder : CoreTerms.Menu_Item_OpenFolder ;
                 ContextMenuItems.Insert(0, enclosingMenuItem);
             }
         }

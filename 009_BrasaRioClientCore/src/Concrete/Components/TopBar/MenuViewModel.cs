@@ -38,8 +38,8 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
         private readonly IFileSystemHelper fileSystemHelper;
         private readonly IPreferencesService preferencesService;
         private readonly IUiPreferencesService uiPreferencesService;
-        private MenuItem copyLink1MenuItem;
-        private MenuItem copyLink2MenuItem;
+        private MenuItem copyLinkClipboardMenuItem;
+        private MenuItem copyLinkXBrasarioMenuItem;
 
         /// <summary>
         /// Read once per instance from the localized resources. It is also used to fill the
@@ -74,12 +74,12 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                 Name = CoreTerms.Menu_Item_CreateShare,
                 Action = this.commandHelper.CreateShareCommand
             };
-            copyLink1MenuItem = new MenuItem
+            copyLinkClipboardMenuItem = new MenuItem
             {
                 Name = CoreTerms.Menu_Item_CopyLinkToClipboard,
                 Action = this.commandHelper.CopyUniversalLinkToClipboardCommand
             };
-            copyLink2MenuItem = new MenuItem
+            copyLinkXBrasarioMenuItem = new MenuItem
             {
                 Name = CoreTerms.Menu_Item_CopyLinkToClipboard,
                 MenuItems = new ObservableCollection<MenuItem>
@@ -271,7 +271,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                         Name = CoreTerms.Menu_Item_ShowInExplorer,
                         Action = commandHelper.ShowInExplorerCommand
                     },
-                    copyLink1MenuItem,
+                    copyLinkClipboardMenuItem,
                     new MenuItem
                     {
                         Name = CoreTerms.Menu_Item_MailAsAttachment,
@@ -425,7 +425,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                         Name = CoreTerms.Menu_Item_QuickLook,
                         Action = commandHelper.QuickLookCommand
                     },
-                    copyLink1MenuItem,
+                    copyLinkClipboardMenuItem,
                     new MenuItem
                     {
                         Name = CoreTerms.Menu_Item_MailAsAttachment,
@@ -675,11 +675,11 @@ namespace BrasaRio.Client.Core.Concrete.Components.TopBar
                 // The preference picks either the single universal-link item or the submenu that
                 // also offers the other link form. The chosen instance replaces the current one in
                 // the same slot.
-                MenuItems[0].MenuItems[index] = copyLink1MenuItem;
+                MenuItems[0].MenuItems[index] = copyLinkClipboardMenuItem;
             }
             else
             {
-                MenuItems[0].MenuItems[index] = copyLink2MenuItem;
+                MenuItems[0].MenuItems[index] = copyLinkXBrasarioMenuItem;
             }
         }
         private async Task ReconstructReportMenu(bool isConnected)

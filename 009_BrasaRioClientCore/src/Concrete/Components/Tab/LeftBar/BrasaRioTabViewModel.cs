@@ -610,12 +610,12 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab.LeftBar
                     .OfType<AwaitingAddNewFolderItem>()
                     .SelectMany(folder => folder.Files)
                     .ToList();
-                var bdopfolders =
+                var newFolderParents =
                     fileFromNewFolders.Select(document => document.Parent).Distinct();
                 // Each distinct parent is created at most once, and only if it does not exist yet.
                 // This must happen before the upload so every batch has a server folder to go
                 // into.
-                foreach (var folder in bdopfolders)
+                foreach (var folder in newFolderParents)
                 {
                     if (!await folderService.FolderAlreadyExists(folder))
                     {
