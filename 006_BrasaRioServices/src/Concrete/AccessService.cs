@@ -50,7 +50,7 @@ namespace BrasaRio.Services.Concrete
                 if (privileges != null)
                 {
                     // A permission value of zero means the user has no rights.
-                    hasAccess = tagValueConverter.GetPermissions(privileges) != 0;
+                    hasAccess = tagValueConverter.GetPermissions(privileges) != Models.Permissions.Permission.NoAccess;
                 }
             }
 

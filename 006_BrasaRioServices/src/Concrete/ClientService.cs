@@ -231,7 +231,6 @@ namespace BrasaRio.Services.Concrete
                         }
                     }
 
-                    var isReadOnly = result.IsReadonlyServer;
                 }
                 else
                 { throw new ServiceException("Failed on getting options from the server", ServiceExceptionKind.Error); }

@@ -360,19 +360,19 @@ namespace BrasaRio.Services.Concrete
         /// </summary>
         private async Task<string> GetDocumentOrFolderId(ObjectDescriptor objectToFind)
         {
-            var ObjectTag = "";
+            var idPropertyName = "";
             var propertytofind = new List<PropertyToFind>();
 
             if (objectToFind.Type == ObjectType.Document)
             {
                 propertytofind.Add(PropertiesToFind.DocumentId);
-                ObjectTag = "documentid";
+                idPropertyName = "documentid";
             }
 
             if (objectToFind.Type == ObjectType.Folder)
             {
                 propertytofind.Add(PropertiesToFind.FolderId);
-                ObjectTag = "folderid";
+                idPropertyName = "folderid";
             }
 
             var result = await this.webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.CurrentOnly, propertytofind);
@@ -380,12 +380,12 @@ namespace BrasaRio.Services.Concrete
             if (!result.Success)
                 throw new ServiceException($"Objects Canot find property {objectToFind.Path}", ServiceExceptionKind.Error);
 
-            var ObjectToString = result.FoundObjects.FirstOrDefault()?.FoundProperties?.FirstOrDefault(p => p.Name == ObjectTag)?.Value?.ToString();
+            var objectId = result.FoundObjects.FirstOrDefault()?.FoundProperties?.FirstOrDefault(p => p.Name == idPropertyName)?.Value?.ToString();
 
-            if (string.IsNullOrEmpty(ObjectToString))
-                throw new ServiceException($"Objects does not nave property {ObjectTag}", ServiceExceptionKind.Error);
+            if (string.IsNullOrEmpty(objectId))
+                throw new ServiceException($"Objects does not nave property {idPropertyName}", ServiceExceptionKind.Error);
 
-            return ObjectToString;
+            return objectId;
         }
     }
 }

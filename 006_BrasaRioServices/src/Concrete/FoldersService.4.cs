@@ -36,10 +36,10 @@ namespace BrasaRio.Services.Concrete
 
             try
             {
-                Stopwatch ticks = null;
+                Stopwatch stopwatch = null;
                 if (IsTracingEnabled)
                 {
-                    ticks = TraceServiceCallStart(scope, $"Move items {string.Join(",", items)} to {moveDestination.Path}");
+                    stopwatch = TraceServiceCallStart(scope, $"Move items {string.Join(",", items)} to {moveDestination.Path}");
                 }
 
                 progress.UpdateTotal(items.Count, "Copy items", false);
@@ -86,7 +86,7 @@ namespace BrasaRio.Services.Concrete
 
                 if (IsTracingEnabled)
                 {
-                    this.TraceServiceCallEnd(ticks, scope);
+                    this.TraceServiceCallEnd(stopwatch, scope);
                 }
             }
             catch (ServiceException)
@@ -127,10 +127,10 @@ namespace BrasaRio.Services.Concrete
 
             try
             {
-                Stopwatch ticks = null;
+                Stopwatch stopwatch = null;
                 if (IsTracingEnabled)
                 {
-                    ticks = TraceServiceCallStart(scope, $"Copy items {string.Join(",", items)} to {moveDestination.Path}");
+                    stopwatch = TraceServiceCallStart(scope, $"Copy items {string.Join(",", items)} to {moveDestination.Path}");
                 }
 
                 // Each item is copied straight to destination plus name, and the last argument
@@ -145,7 +145,7 @@ namespace BrasaRio.Services.Concrete
 
                 if (IsTracingEnabled)
                 {
-                    this.TraceServiceCallEnd(ticks, scope);
+                    this.TraceServiceCallEnd(stopwatch, scope);
                 }
             }
             catch (ServiceException)
@@ -169,10 +169,10 @@ namespace BrasaRio.Services.Concrete
 
             try
             {
-                Stopwatch ticks = null;
+                Stopwatch stopwatch = null;
                 if (IsTracingEnabled)
                 {
-                    ticks = TraceServiceCallStart(scope, "Duplicate items " + string.Join(",", items));
+                    stopwatch = TraceServiceCallStart(scope, "Duplicate items " + string.Join(",", items));
                 }
 
                 // Names are worked out before any copy starts. New copies made in this call are
@@ -191,7 +191,7 @@ namespace BrasaRio.Services.Concrete
 
                 if (IsTracingEnabled)
                 {
-                    this.TraceServiceCallEnd(ticks, scope);
+                    this.TraceServiceCallEnd(stopwatch, scope);
                 }
             }
             catch (ServiceException)
@@ -285,10 +285,10 @@ namespace BrasaRio.Services.Concrete
 
             try
             {
-                Stopwatch ticks = null;
+                Stopwatch stopwatch = null;
                 if (IsTracingEnabled)
                 {
-                    ticks = TraceServiceCallStart(scope, $"Create folder {folder.Path}");
+                    stopwatch = TraceServiceCallStart(scope, $"Create folder {folder.Path}");
                 }
 
                 // The folder name is taken from the requested path and trimmed of surrounding
@@ -317,7 +317,7 @@ namespace BrasaRio.Services.Concrete
 
                 if (IsTracingEnabled)
                 {
-                    this.TraceServiceCallEnd(ticks, scope);
+                    this.TraceServiceCallEnd(stopwatch, scope);
                 }
             }
             catch (ServiceException)
@@ -343,10 +343,10 @@ namespace BrasaRio.Services.Concrete
 
             try
             {
-                Stopwatch ticks = null;
+                Stopwatch stopwatch = null;
                 if (IsTracingEnabled)
                 {
-                    ticks = TraceServiceCallStart(scope, $"Save properties for {folder.ObjectToUpdate.Path}");
+                    stopwatch = TraceServiceCallStart(scope, $"Save properties for {folder.ObjectToUpdate.Path}");
                 }
 
                 // All tags are read once. The same list is used for the column cache and the tag
@@ -391,7 +391,7 @@ namespace BrasaRio.Services.Concrete
 
                 if (IsTracingEnabled)
                 {
-                    this.TraceServiceCallEnd(ticks, scope);
+                    this.TraceServiceCallEnd(stopwatch, scope);
                 }
             }
             catch (ServiceException)
@@ -427,10 +427,10 @@ namespace BrasaRio.Services.Concrete
 
             try
             {
-                Stopwatch ticks = null;
+                Stopwatch stopwatch = null;
                 if (IsTracingEnabled)
                 {
-                    ticks = TraceServiceCallStart(scope, "Set folder tags for 2 or more folders");
+                    stopwatch = TraceServiceCallStart(scope, "Set folder tags for 2 or more folders");
                 }
 
                 var allTags = await this.tagHelper.AllTags();
@@ -450,7 +450,7 @@ namespace BrasaRio.Services.Concrete
 
                 if (IsTracingEnabled)
                 {
-                    this.TraceServiceCallEnd(ticks, scope);
+                    this.TraceServiceCallEnd(stopwatch, scope);
                 }
             }
             catch (ServiceException)

@@ -88,13 +88,13 @@ namespace BrasaRio.Services.Concrete
           Columns = allColumns.validColumnTags.Select(t => new Column(t)).ToList()
         };
 
-        var addAdminFolderAndPreferredTemplateColumns = false;
+        var isAdminFolder = false;
 
         var items = new List<ListViewItem>();
 
         //Adding return "report" folder
         await context.ShowEveryFolder();
-        var showParentFolder = await context.ShowAdminFolders();
+        var showAdminFolders = await context.ShowAdminFolders();
 
         foreach (var item in findResult.FoundObjects)
         {
@@ -105,7 +105,7 @@ namespace BrasaRio.Services.Concrete
             var displayName = item.FoundProperties.FirstOrDefault(p => p.Name == TagNames.BrasaRio.Name)?.Value?.ToString();
             // Dot-prefixed items are listed only when admin folders are shown; an item with no
             // display name is hidden too unless admin folders are shown.
-            if (showParentFolder || (!string.IsNullOrEmpty(displayName) && !displayName.StartsWith(".")))
+            if (showAdminFolders || (!string.IsNullOrEmpty(displayName) && !displayName.StartsWith(".")))
             {
               var lvi = GetListViewItem(item, criteria.Columns, allColumns.validColumnTags);
               items.Add(lvi);
@@ -116,14 +116,14 @@ namespace BrasaRio.Services.Concrete
             //Parent folder (Metadata)
             listView.DisplayName = item.FoundProperties?.FirstOrDefault(p => p.Name == TagNames.BrasaRio.Name)?.Value?.ToString();
             //Admin folders
-            addAdminFolderAndPreferredTemplateColumns = item.FoundProperties?.Any(p => p.Name == TagNames.WebDav.IsAdminFolder) ?? false;
+            isAdminFolder = item.FoundProperties?.Any(p => p.Name == TagNames.WebDav.IsAdminFolder) ?? false;
           }
         }
 
-        await adminFoldersHelper.SetIsAdminFolder(items, new ExtendedObjectDescriptor { Path = criteria.Path, IsAdminFolder = addAdminFolderAndPreferredTemplateColumns });
+        await adminFoldersHelper.SetIsAdminFolder(items, new ExtendedObjectDescriptor { Path = criteria.Path, IsAdminFolder = isAdminFolder });
 
         // Invalid items stay in the list when preferences are ignored or admin folders are shown.
-        if (!(criteria.IgnorePreference) && !showParentFolder)
+        if (!(criteria.IgnorePreference) && !showAdminFolders)
           items.RemoveAll(li => li.Type == ObjectType.Invalid);
 
         listView.Items = items;

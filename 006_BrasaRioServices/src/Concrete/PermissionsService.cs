@@ -304,7 +304,7 @@ namespace BrasaRio.Services.Concrete
 
                 // NoAccess and any unmapped value send no flags for the default entry.
                 default:
-                    returnValue.Permissions = 0;
+                    returnValue.Permissions = Permissions.NoAccess;
                     break;
             }
 

@@ -327,7 +327,7 @@ namespace BrasaRio.Services.Concrete
                     Name = element.Attribute("prompt")?.Value,
                     Placeholder = element.Attribute("placeholder")?.Value,
                     IsEditable = string.IsNullOrEmpty(editable) || editable == "yes" || (editable == "admin" && context.IsAdmin),
-                    Type = (TagType?)tag?.TypeDefinition.Type ?? TagType.String,
+                    Type = tag?.TypeDefinition.Type ?? TagType.String,
                     PossibleValues = tag?.TypeDefinition.Values,
                     DefaultValue = tag != null
                         ? (tag.TypeDefinition.Type == TagType.Date ? (object)ParseDefaultDate(defaultValue) : tagValueConverter.GetValue(tag.TypeDefinition.Type, defaultValue, null))

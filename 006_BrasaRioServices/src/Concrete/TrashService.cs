@@ -88,7 +88,6 @@ namespace BrasaRio.Services.Concrete
                 // folder. The query is lazy and is evaluated again each time it is enumerated.
                 var pathsToRemove =
                     res.FoundObjects.Where(o => o.Path != new DavPath(UserTrashPath)).Select(o => o.Path);
-                ;
                 // Ids are gathered for every entry before any delete is issued.
                 foreach (DavPath p in pathsToRemove.ToList())
                 {
@@ -164,20 +163,20 @@ namespace BrasaRio.Services.Concrete
                     {
                         // Stays empty for types that are neither document nor folder, which skips
                         // the id lookup below.
-                        string ObjectTag = "";
+                        string idPropertyName = "";
                         if (o.Type == FoundObjectType.Document)
                         {
-                            ObjectTag = "documentid";
+                            idPropertyName = "documentid";
                         }
                         if (o.Type == FoundObjectType.Folder)
                         {
-                            ObjectTag = "folderid";
+                            idPropertyName = "folderid";
                         }
 
-                        if (!string.IsNullOrEmpty(ObjectTag))
+                        if (!string.IsNullOrEmpty(idPropertyName))
                         {
                             // Both id properties are requested, but only the one named by
-                            // ObjectTag is read.
+                            // idPropertyName is read.
                             result =
                                 await
                                     this.webDavHelper.Client.PropertyFind(o.Path,
@@ -191,7 +190,7 @@ namespace BrasaRio.Services.Concrete
 
                             string objectid =
                                 result.FoundObjects.FirstOrDefault()
-                                    ?.FoundProperties?.FirstOrDefault(p => p.Name == ObjectTag)
+                                    ?.FoundProperties?.FirstOrDefault(p => p.Name == idPropertyName)
                                     ?.Value?.ToString();
 
                             if (!string.IsNullOrEmpty(objectid))
@@ -206,7 +205,6 @@ namespace BrasaRio.Services.Concrete
                         }
                     }
 
-                    ;
                 return objectstoremove;
         }
 
@@ -767,17 +765,17 @@ namespace BrasaRio.Services.Concrete
         private async Task<string> GetDocumentOrFolderId(ObjectDescriptor objectToFind)
         {
                     List<PropertyToFind> properiestosearch = new List<PropertyToFind>();
-                    string ObjectTag = "";
+                    string idPropertyName = "";
                     if (objectToFind.Type == ObjectType.Document)
                     {
                         properiestosearch.Add(PropertiesToFind.DocumentId);
-                        ObjectTag = "documentid";
+                        idPropertyName = "documentid";
                     }
 
                     if (objectToFind.Type == ObjectType.Folder)
                     {
                         properiestosearch.Add(PropertiesToFind.FolderId);
-                        ObjectTag = "folderid";
+                        idPropertyName = "folderid";
                     }
                     
                     var res =
@@ -793,12 +791,12 @@ namespace BrasaRio.Services.Concrete
 
                     string docid =
                         res.FoundObjects.FirstOrDefault()
-                            ?.FoundProperties?.FirstOrDefault(p => p.Name == ObjectTag)
+                            ?.FoundProperties?.FirstOrDefault(p => p.Name == idPropertyName)
                             ?.Value?.ToString();
                     if (string.IsNullOrEmpty(docid))
                     {
                         throw new ServiceException(
-                            "Objects does not nave property " + ObjectTag,
+                            "Objects does not nave property " + idPropertyName,
                             ServiceExceptionKind.Error);
                     }
 

@@ -329,7 +329,7 @@ namespace BrasaRio.Services.Concrete
 
                                 try
                                 {
-                                  if (!EncodingHelper.CheckPathIllegalCharacters(((object)checkOutDocument.Path).ToString()))
+                                  if (!EncodingHelper.CheckPathIllegalCharacters(checkOutDocument.Path.ToString()))
                                   {
                                     throw new IllegalCharactersException(ServicesTerms.VersionService_IllegalCharactersCheckOutInSingleFile);
                                   }
@@ -399,7 +399,7 @@ namespace BrasaRio.Services.Concrete
                             {
                               try
                               {
-                                if (!EncodingHelper.CheckPathIllegalCharacters(((object)checkOutFolder.Path).ToString()))
+                                if (!EncodingHelper.CheckPathIllegalCharacters(checkOutFolder.Path.ToString()))
                                 {
                                   throw new IllegalCharactersException(ServicesTerms.VersionService_IllegalCharactersCheckOutInSingleFolder);
                                 }
@@ -1748,7 +1748,7 @@ namespace BrasaRio.Services.Concrete
                                   return new FileTaskResult { Cancel = true };
                                 }
 
-                                if (!EncodingHelper.CheckPathIllegalCharacters(((object)downloadDocument.Path).ToString()))
+                                if (!EncodingHelper.CheckPathIllegalCharacters(downloadDocument.Path.ToString()))
                                 {
                                   throw new IllegalCharactersException(ServicesTerms.VersionService_IllegalCharactersDownloadInSingleFile);
                                 }

@@ -14,10 +14,10 @@ namespace BrasaRio.Services.Constants
 
         internal static class BrasaRio
         {
-            internal const string LastWriteTime = Tags.Dav.CheckedOut;
+            internal const string CheckedOut = Tags.Dav.CheckedOut;
             internal const string Name = Tags.Dav.DisplayName;
             internal const string CheckedOutByUser = Tags.BrasaRio.CheckedOutUser;
-            internal const string Color = Tags.DmUser.BackgroundColour;
+            internal const string BackgroundColor = Tags.DmUser.BackgroundColour;
             internal const string ForegroundColor = Tags.DmUser.ForegroundColour;
             internal const string BrasaRioFolderId = Tags.BrasaRio.FolderId;
             internal const string BrasaRioId = Tags.BrasaRio.DocumentId;

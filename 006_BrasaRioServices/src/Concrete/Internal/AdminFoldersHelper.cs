@@ -92,7 +92,7 @@ namespace BrasaRio.Services.Concrete.Internal
         {
             ObjectDescriptor parent = parentFolder.Parent;
             var parentFoldersWithoutCache = new List<ObjectDescriptor>();
-            var allParentsAreAdminFolders = false;
+            var anyParentIsAdminFolder = false;
 
             // Walks up the parents until the root; the root itself is never checked, and a cached
             // true ends the walk early.
@@ -106,7 +106,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 }
                 else if (res.Value)
                 {
-                    allParentsAreAdminFolders = true;
+                    anyParentIsAdminFolder = true;
                     // Setting parent to null together with the null-conditional below ends the
                     // loop.
                     parent = null;
@@ -115,7 +115,7 @@ namespace BrasaRio.Services.Concrete.Internal
                 parent = parent?.Parent;
             }
 
-            if (!allParentsAreAdminFolders && parentFoldersWithoutCache.Any())
+            if (!anyParentIsAdminFolder && parentFoldersWithoutCache.Any())
             {
                 List<Task<PropertyFindResult>> tasks = parentFoldersWithoutCache.Select(f =>
                     webDavHelper.Client.PropertyFind(
@@ -146,12 +146,12 @@ namespace BrasaRio.Services.Concrete.Internal
 
                     if (isAdminFolder)
                     {
-                        allParentsAreAdminFolders = true;
+                        anyParentIsAdminFolder = true;
                     }
                 }
             }
 
-            return allParentsAreAdminFolders;
+            return anyParentIsAdminFolder;
         }
 
         private void CacheFolderIsAdminValues(List<ListViewItem> itemsList)

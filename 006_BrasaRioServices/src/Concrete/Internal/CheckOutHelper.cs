@@ -177,26 +177,24 @@ namespace BrasaRio.Services.Concrete.Internal
                                         continue;
                                     }
 
-                                    // Despite the name, this flag holds whether DAV:checked-out
-                                    // was returned, the same test used for IsCheckedOut below.
-                                    var isObjectExists = findResult.Value.Any(v => v.Id == "DAV:checked-out");
+                                    var isCheckedOut = findResult.Value.Any(v => v.Id == "DAV:checked-out");
 
-                                    DownloadingFileInfo? document = null;
-                                    if (!isObjectExists)
+                                    DownloadingFileInfo? fileInfo = null;
+                                    if (!isCheckedOut)
                                     {
-                                        document = new DownloadingFileInfo();
+                                        fileInfo = new DownloadingFileInfo();
 
                                         //prepare additional data for downlading
                                         var date = foundObjectParseHelper.GetServerFileModified(findResult.Value);
 
                                         if (date != null)
                                         {
-                                            document.LastModified = date; //override dates
+                                            fileInfo.LastModified = date; //override dates
                                         }
 
                                         if (long.TryParse(foundObjectParseHelper.PropertyStringValue(findResult.Value, "DAV:getcontentlength"), out var length))
                                         {
-                                            document.ContentLength = length;
+                                            fileInfo.ContentLength = length;
                                         }
                                     }
 
@@ -205,7 +203,7 @@ namespace BrasaRio.Services.Concrete.Internal
                                         Path = new DavPath(findResult.Key),
                                         IsCheckedOut = findResult.Value.Any(p => p.Id == "DAV:checked-out"),
                                         CheckedOutUsername = findResult.Value.FirstOrDefault(p => p.Id == "BRASARIO:checked-out-user")?.Value?.ToString(),
-                                        FileInfo = document
+                                        FileInfo = fileInfo
                                     });
                                 }
                             }

@@ -222,7 +222,7 @@ namespace BrasaRio.Services.Concrete.Internal
                     IsKnown = (tag?.ParentGroupName != null),
                     Name = tag?.Descriptor.DisplayName,
                     Tag = tag?.Descriptor,
-                    Type = tag?.TypeDefinition.Type ?? 0
+                    Type = tag?.TypeDefinition.Type ?? TagType.String
                 };
             }).ToList();
 

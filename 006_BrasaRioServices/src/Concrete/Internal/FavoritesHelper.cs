@@ -147,31 +147,31 @@ namespace BrasaRio.Services.Concrete.Internal
         private async System.Threading.Tasks.Task<string> GetDocumentOrFolderId(ObjectDescriptor objectToFind)
         {
             var propertiesToFind = new List<PropertyToFind>();
-            var ObjectTag = string.Empty;
+            var idPropertyName = string.Empty;
 
             // The property asked for, and the tag read back, depend on the object type. Any other
             // type sends an empty property list and then fails the empty-value check below.
             if (objectToFind.Type == ObjectType.Document)
             {
                 propertiesToFind.Add(PropertiesToFind.DocumentId);
-                ObjectTag = "documentid";
+                idPropertyName = "documentid";
             }
             if (objectToFind.Type == ObjectType.Folder)
             {
                 propertiesToFind.Add(PropertiesToFind.FolderId);
-                ObjectTag = "folderid";
+                idPropertyName = "folderid";
             }
 
-            var parentFolder = await webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.CurrentOnly,  propertiesToFind);
-            if (!parentFolder.Success)
+            var findResult = await webDavHelper.Client.PropertyFind(objectToFind.Path, Depth.CurrentOnly,  propertiesToFind);
+            if (!findResult.Success)
                 throw new ServiceException($"Objects Canot find property {objectToFind.Path}", ServiceExceptionKind.Error);
 
-            var parentFolderId = parentFolder.FoundObjects.FirstOrDefault()?.FoundProperties?.FirstOrDefault(p => p.Name == ObjectTag)?.Value?.ToString();
+            var objectId = findResult.FoundObjects.FirstOrDefault()?.FoundProperties?.FirstOrDefault(p => p.Name == idPropertyName)?.Value?.ToString();
 
-            if (string.IsNullOrEmpty(parentFolderId))
-                throw new ServiceException($"Objects does not nave property {ObjectTag}", ServiceExceptionKind.Error);
+            if (string.IsNullOrEmpty(objectId))
+                throw new ServiceException($"Objects does not nave property {idPropertyName}", ServiceExceptionKind.Error);
 
-            return parentFolderId;
+            return objectId;
         }
 
         /// <summary>

@@ -202,7 +202,7 @@ namespace BrasaRio.Services.Concrete.Internal
                         {
                             throw new ServiceException(string.Format(ServicesTerms.Common_Message_ErrorOnFindPropertiesParam, objectDescriptor.Path), ServiceExceptionKind.GeneralWebDavError);
                         }
-                        string path2 = EncodingHelper.EncodePath(objectDescriptor.Path.ToString());
+                        string urlValue = EncodingHelper.EncodePath(objectDescriptor.Path.ToString());
                         string titleValue = foundProperties[objectDescriptor.Path.ToString()].FirstOrDefault(p => p.Id == "DAV:displayname")?.Value?.ToString();
                         string folderId = foundProperties[objectDescriptor.Path.ToString()].FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.FolderId)?.Value?.ToString();
                         string documentId = foundProperties[objectDescriptor.Path.ToString()].FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.DocumentId)?.Value?.ToString();
@@ -213,7 +213,7 @@ namespace BrasaRio.Services.Concrete.Internal
                         if (!string.IsNullOrEmpty(documentId))
                         {
                             recentElement = ExistingRecentElement(recentsXml, documentId);
-                            path2 = documentId;
+                            urlValue = documentId;
                             if (recentElement  != null)
                             {
                                 recentElement.Remove();
@@ -224,7 +224,7 @@ namespace BrasaRio.Services.Concrete.Internal
                         if (!string.IsNullOrEmpty(folderId))
                         {
                             recentElement = ExistingRecentElement(recentsXml, folderId);
-                            path2 = folderId;
+                            urlValue = folderId;
                             if (recentElement != null)
                             {
                                 recentElement.Remove();
@@ -248,7 +248,7 @@ namespace BrasaRio.Services.Concrete.Internal
                             (
                                 RecentDocuments.Recent,
                                 new XElement(RecentDocuments.Title, titleValue),
-                                new XElement(RecentDocuments.Url, path2)
+                                new XElement(RecentDocuments.Url, urlValue)
                             )
                         );
                     }
@@ -386,8 +386,8 @@ namespace BrasaRio.Services.Concrete.Internal
                             };
                             // Throws when the moved object has no id. The semaphore is still
                             // released in finally.
-                            var newPath = await GetDocumentOrFolderId(descriptor);
-                            recentElement = ExistingRecentElement(recentsXml, newPath);
+                            var objectId = await GetDocumentOrFolderId(descriptor);
+                            recentElement = ExistingRecentElement(recentsXml, objectId);
                         }
 
                         if (recentElement != null)
@@ -586,10 +586,10 @@ namespace BrasaRio.Services.Concrete.Internal
                 PropertyFindResult find = await webDavHelper.Client.PropertyFind(new DavPath(o.NewPath), Depth.CurrentOnly, new List<PropertyToFind> { PropertiesToFind.DocumentId, PropertiesToFind.FolderId });
 
                 FoundObject foundObject = find.FoundObjects.FirstOrDefault();
-                string tagValue = foundObject?.FoundProperties?.FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.DocumentId)?.Value?.ToString() ?? foundObject?.FoundProperties?.FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.FolderId)?.Value?.ToString();
+                string objectId = foundObject?.FoundProperties?.FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.DocumentId)?.Value?.ToString() ?? foundObject?.FoundProperties?.FirstOrDefault(p => p.Name == WebDavClient.Constants.WebDav.FolderId)?.Value?.ToString();
                // Path is overwritten with the id, so that the match below compares it against the
                // stored URL.
-               o.Path = new DavPath(tagValue);
+               o.Path = new DavPath(objectId);
             }
             result.AddRange(newPathObjects.Where(o => recentsXml.Descendants().Any
                 (e => e.Name.LocalName == RecentDocuments.Recent

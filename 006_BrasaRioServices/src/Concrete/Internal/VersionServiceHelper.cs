@@ -226,13 +226,13 @@ namespace BrasaRio.Services.Concrete.Internal
             if (!upload) return;
 
             var newTags = uploadHelper.SetTags(new List<ObjectDescriptor> { checkedObject }, progress, preparedResult,
-                false, false, out var subFoldersToCheck, preparedResult.InitialDocuments);
+                false, false, out var applyToAll, preparedResult.InitialDocuments);
             preparedResult.UpdateTags.AddRange(newTags);
 
-            // A true subFoldersToCheck means the user's answers apply to the whole batch. Every
+            // A true applyToAll means the user's answers apply to the whole batch. Every
             // initial document other than this one is then queued, and the answers are reused
             // through TagValues.
-            if (!subFoldersToCheck) return;
+            if (!applyToAll) return;
             preparedResult.IsAppliedToAll = true; // decisions should be applied to all - checkedin folder is last
 
             // Each initial document other than this one is queued here even if it was already

@@ -174,7 +174,7 @@ namespace BrasaRio.Services.Concrete.Internal
 {
     try
     {
-        ((IDisposable)Client)?.Dispose();
+        Client?.Dispose();
     }
     finally
     {
@@ -765,7 +765,7 @@ namespace BrasaRio.Services.Concrete.Internal
 
         public void Dispose()
         {
-            ((IDisposable) client)?.Dispose();
+            client?.Dispose();
         }
     }
 }

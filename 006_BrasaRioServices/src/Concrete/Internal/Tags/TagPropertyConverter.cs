@@ -75,14 +75,14 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
         {
             // The local file's creation time is sent as a BRASARIO file-created property,
             // formatted the same way as Date tags.
-            var fileDestImageDate = fileSystemHelper.CheckFile(localFileName);
+            var fileInfo = fileSystemHelper.CheckFile(localFileName);
 
             properties.Add(new PropertyToUpdate
             {                
                 Name = "file-created",
                 Namespace = "BRASARIO:",
                 Remove = false,
-                Value = dateConverter.ConvertToString(fileDestImageDate.Created.DateTime)
+                Value = dateConverter.ConvertToString(fileInfo.Created.DateTime)
             });
         }
 

@@ -38,8 +38,6 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
             if (tagRestrictions.HasNullRestrictions)
             {
                 var parentRestrictions = DefaultRestrictionsForTagItem(groupElement, tagsCache);
-                // Despite the parameter names, the first argument is the one filled in: null
-                // values on tagRestrictions take the parent's values.
                 CopyRestrictions(tagRestrictions, parentRestrictions);
             }
 
@@ -117,7 +115,7 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
         {
             return new Restrictions
                    {
-                       MultipleOccurrenceAllowed = GetIsMultiline(tagItemElement.Attribute("occurrence")?.Value),
+                       MultipleOccurrenceAllowed = GetMultipleOccurrenceAllowed(tagItemElement.Attribute("occurrence")?.Value),
                        IsViewable = ParseViewableEditable(tagItemElement.Attribute("viewable")?.Value),
                        IsEditable = ParseViewableEditable(tagItemElement.Attribute("editable")?.Value),
                        IsQueryable = bool.TryParse(tagItemElement.Attribute("queryable")?.Value, out var isQueryable)
@@ -185,28 +183,28 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
         /// Fills each null rule on the first argument from the second; values already set stay as
         /// they are. MultipleOccurrenceAllowed is not a nullable rule and is never copied.
         /// </summary>
-        private void CopyRestrictions(Restrictions sourceRestrictions, Restrictions destinationRestrictions)
+        private void CopyRestrictions(Restrictions restrictions, Restrictions parentRestrictions)
         {
-            if (!sourceRestrictions.IsViewable.HasValue)
-                sourceRestrictions.IsViewable = destinationRestrictions.IsViewable;
-            if (!sourceRestrictions.IsEditable.HasValue)
-                sourceRestrictions.IsEditable = destinationRestrictions.IsEditable;
-            if (!sourceRestrictions.IsQueryable.HasValue)
-                sourceRestrictions.IsQueryable = destinationRestrictions.IsQueryable;
-            if (!sourceRestrictions.CanUseAsColumn.HasValue)
-                sourceRestrictions.CanUseAsColumn = destinationRestrictions.CanUseAsColumn;
-            if (!sourceRestrictions.CanUseForFolder.HasValue)
-                sourceRestrictions.CanUseForFolder = destinationRestrictions.CanUseForFolder;
+            if (!restrictions.IsViewable.HasValue)
+                restrictions.IsViewable = parentRestrictions.IsViewable;
+            if (!restrictions.IsEditable.HasValue)
+                restrictions.IsEditable = parentRestrictions.IsEditable;
+            if (!restrictions.IsQueryable.HasValue)
+                restrictions.IsQueryable = parentRestrictions.IsQueryable;
+            if (!restrictions.CanUseAsColumn.HasValue)
+                restrictions.CanUseAsColumn = parentRestrictions.CanUseAsColumn;
+            if (!restrictions.CanUseForFolder.HasValue)
+                restrictions.CanUseForFolder = parentRestrictions.CanUseForFolder;
         }
 
         /// <summary>
         /// Occurrence may be a boolean or a count: any count other than 0 or 1 means multiple, e.g.
         /// 3 or -1 gives true and 1 gives false; missing or unparsable text gives false.
         /// </summary>
-        private bool GetIsMultiline(string attributeValue)
+        private bool GetMultipleOccurrenceAllowed(string attributeValue)
         {
-            if (bool.TryParse(attributeValue, out var isMultiline))
-                return isMultiline;
+            if (bool.TryParse(attributeValue, out var allowsMultiple))
+                return allowsMultiple;
             else if (int.TryParse(attributeValue, out var numberOfOccurrence))
                 return numberOfOccurrence < 0 || numberOfOccurrence > 1;
             return false;
