@@ -234,7 +234,7 @@ namespace BrasaRio.Services.Concrete
             return folderFindResult.Success && folderFindResult.FoundObjects.Where(o => o.Path != folder.Path).Select(o => fileSystemHelper.FolderName(o.Path.ToString()).ToLower()).Contains(requestedFolderName);
         }
 
-#if false // another version: FoldersService.6.cs builds the fuller Browse
+#if false // another version: FoldersService.Browse.cs builds the fuller Browse
         public async Task<ListView> Browse(BrowseCriteria criteria)
         {
             CheckArgumentIsValidBrowseCriteria(criteria);
@@ -302,7 +302,7 @@ namespace BrasaRio.Services.Concrete
         }
 #endif
 
-#if false // another version: FoldersService.7.cs builds the fuller Columns
+#if false // another version: FoldersService.ColumnsAndDocumentTags.cs builds the fuller Columns
         public async Task<List<ITagDescriptor>> Columns(ObjectDescriptor folder)
         {
             CheckArgumentIsFolder(folder);
@@ -485,7 +485,7 @@ namespace BrasaRio.Services.Concrete
             }
         }
 
-#if false // another version: FoldersService.7.cs builds the fuller DocumentTags
+#if false // another version: FoldersService.ColumnsAndDocumentTags.cs builds the fuller DocumentTags
         public async Task<List<ObjectTag>> DocumentTags(ObjectDescriptor folder)
         {
             CheckArgumentIsFolder(folder);

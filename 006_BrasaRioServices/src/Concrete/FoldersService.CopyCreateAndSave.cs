@@ -463,7 +463,7 @@ namespace BrasaRio.Services.Concrete
             }
         }
 
-#if false // another version: FoldersService.8.cs builds the fuller TemplatesForFolder
+#if false // another version: FoldersService.TemplatesForFolder.cs builds the fuller TemplatesForFolder
         public async Task<List<Template>> TemplatesForFolder(ObjectDescriptor parentFolder)
         {
             var templates = await this.AllTemplates();
