@@ -27,12 +27,6 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
         private readonly ITagsService tagsService;
         private ObservableCollection<SelectableTag> tags;
         private List<SelectableTag> allTags;
-        private bool treeView = true;
-        /// <summary>
-        /// Holds the selection taken from the tree view when a filter starts, so it survives while
-        /// only the flat filtered list is shown.
-        /// </summary>
-        private List<string> selectedTreeTagIds;
         private string filterText;
 
         public string Title { get; private set; }
@@ -73,7 +67,6 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             SetTitle(parameters.ActionType);
             this.requiredTagIds = parameters.RequiredTagIds;
             this.existingTagIds = parameters.ExistingTagIds;
-            this.selectedTreeTagIds = new List<string>();
 
             Cancel = commandProvider.CreateRelayCommand(
                 _ =>
@@ -286,25 +279,11 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             {
                 Tags = new ObservableCollection<SelectableTag>(
                     allTags);
-                this.treeView = true;
                 return;
-            }
-
-            // The tree selection is captured only when leaving tree view, so typing further does
-            // not overwrite it with the filtered list.
-            if (this.treeView)
-            {
-                this.selectedTreeTagIds.Clear();
-                this.selectedTreeTagIds.AddRange(
-                    Tags.Where(t => t.IsSelected && !t.IsGroup).Select(t => t.Id));
-
-                Tags.Where(t => t.IsGroup && t.Children.Any())
-                    .ToList().ForEach(g => SetAllChildSelectedTags(g, this.selectedTreeTagIds));
             }
 
             Tags = new ObservableCollection<SelectableTag>(
                     FilterTagsList(filteringText, allTags).ToList());
-            this.treeView = false;
         }
 
         /// <summary>

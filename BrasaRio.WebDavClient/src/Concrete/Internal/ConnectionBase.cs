@@ -94,14 +94,7 @@ namespace BrasaRio.WebDavClient.Concrete.Internal
 					Interlocked.Increment(ref activeRequests);
 					try
 					{
-						if (parameters.CancellationToken != null)
-						{
-							result = await InternalClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
-						}
-						else
-						{
-							result = await InternalClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
-						}
+						result = await InternalClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutTokenSource.Token);
 					}
 					catch (OperationCanceledException) when (cancellationTokenSource.IsCancellationRequested && !(parameters.CancellationToken?.IsCancellationRequested ?? false))
 					{

@@ -68,7 +68,7 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                         {
                             // Quick-search conditions get no row in TagSearchConditions; only the
                             // QuickSearchText banner shows them.
-                            if (condition is QuickSearchCondition) CheckQuickSearch();
+                            if (condition is QuickSearchCondition) continue;
                             else
                             {
                                 if (condition is TagSearchCondition tagCondition && tagCondition.Tag != null)

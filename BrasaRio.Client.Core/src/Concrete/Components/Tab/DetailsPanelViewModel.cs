@@ -357,9 +357,6 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
                     selectedObjectItem = folder;
                     if (folder != null)
                     {
-                        // The stale check here repeats the one made before selectedObjectItem was set.
-                        if (jobNumber != currentJobNumber) { return; }//folder changed
-
                         PreviewModel.Folder = folder;
                         LoadFolderSection(folder.Tags, folder.IsCheckedOut);
                         // Folders have no file version.
