@@ -290,11 +290,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                              .Select(extension => extension.Trim(new[] { ' ' })).ToList();
                      }
 
-                     if (MailingList != null)
-                     {
-                         var mailList = MailingList.Split(new[] { ',', '\n', '\r', ';' });
-                         preferences.MailingList = new List<string>(mailList).FindAll(m => m.Length > 0);
-                     }
+                     ApplyMailingList();
 
                      // Commands without an Id cannot be stored, so they drop out of the saved
                      // toolbar layout.
@@ -327,16 +323,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                         Body = preferences.Text,
                         Subject = preferences.Subject
                     };
-                    // Unlike the extension list, addresses are not trimmed here, so "a@x, b@x"
-                    // keeps a leading space on the second entry. A null MailingList reuses the
-                    // stored list.
-                    if (MailingList != null)
-                    {
-                        var list = MailingList.Split(
-                            new[] { ',', '\n', '\r', ';' });
-                        preferences.MailingList = new List<string>(list);
-                        preferences.MailingList = preferences.MailingList.FindAll(m => m.Length > 0);
-                    }
+                    ApplyMailingList();
                     mail.To = preferences.MailingList;
 
                     string attachmentsFolder = fileSystemHelper.ApplicationDataFolder + "\\.attachments";
@@ -551,6 +538,21 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             {
                 IsChangesNewFiles = false;
                 IsExcludeList = false;
+            }
+        }
+
+        /// <summary>
+        /// Unlike the extension list, addresses are not trimmed here, so "a@x, b@x" keeps a leading
+        /// space on the second entry. A null MailingList keeps the stored list.
+        /// </summary>
+        private void ApplyMailingList()
+        {
+            if (MailingList != null)
+            {
+                var list = MailingList.Split(
+                    new[] { ',', '\n', '\r', ';' });
+                preferences.MailingList = new List<string>(list);
+                preferences.MailingList = preferences.MailingList.FindAll(m => m.Length > 0);
             }
         }
 
