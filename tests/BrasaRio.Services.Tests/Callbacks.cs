@@ -47,6 +47,7 @@ namespace BrasaRio.Services.Tests
 		public List<UpdateObjectTags> SetTags(List<ObjectDescriptor> documents, IProgress progress, CheckInPreparedResult preparedResult, bool firstCheckIn, bool diaplyApplyToAll, out bool applyToAll, List<ObjectDescriptor> initialDocuments = null)
 		{
 			applyToAll = true;
+			Steps.Add("tags for " + string.Join(", ", documents.ConvertAll(d => d.Path.ToString())));
 			return Tags;
 		}
 		public bool AskIfCheckInSearchedFile(ObjectDescriptor document) => true;

@@ -67,12 +67,46 @@ namespace BrasaRio.Services.Tests
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			File.WriteAllText(file, "inside");
 
+			await Get<IMonitoredDocumentsService>().CheckDocumentsForCheckIn(new List<MonitoredPath> { new MonitoredPath { NewPath = file } }, true);
 			var checkResult = await Get<IMonitoredDocumentsService>().CheckDocumentsForCheckIn(new List<MonitoredPath> { new MonitoredPath { NewPath = file } }, true);
 
 			var added = Assert.Single(checkResult.AddedDocuments);
 			Assert.Equal("/Contents/New Folder/inside.txt", added.Path.ToString());
 			Assert.Equal("/Contents/New Folder/", added.NewFolderParent.Path.ToString());
 			Assert.Equal(added.Path, Assert.Single(await Get<IMonitoredDocumentsService>().ListAwaitingAddDocuments()).Path);
+		}
+
+		[Fact]
+		public async Task CheckingInAFolderAddsOnlyTheLocalFilesTheServerLacks()
+		{
+			Seed("/Contents/F/Sub/old.txt", "old");
+			await Connect();
+			var versions = Get<IVersionService>();
+			var progress = new Progress();
+			await versions.Download(new[] { D("/Contents/F/") }, progress, progress, progress);
+			await versions.CheckOut(new[] { D("/Contents/F/") }, progress, progress, progress);
+			File.WriteAllText(Local("/Contents/F/Sub/new.txt"), "new");
+			var versionsBefore = Server.Store.Get("/Contents/F/Sub/old.txt").Versions.Count;
+			await versions.CheckIn(new[] { D("/Contents/F/") }, false, progress, progress, new List<Models.Version.UpdateObjectTags>());
+			Assert.Equal("new", File.ReadAllText(Server.Store.ContentFile(Server.Store.Get("/Contents/F/Sub/new.txt"), null)));
+			Assert.Equal(versionsBefore, Server.Store.Get("/Contents/F/Sub/old.txt").Versions.Count);
+			Assert.Equal("tags for /Contents/F/Sub/new.txt", Assert.Single(progress.Steps, s => s?.StartsWith("tags for ") == true));
+			Assert.Empty(progress.Errors);
+		}
+
+		[Fact]
+		public async Task DownloadGoesOnPastAFolderThatCannotBeMadeLocally()
+		{
+			Seed("/Contents/A/a.txt", "a");
+			Seed("/Contents/B/b.txt", "b");
+			await Connect();
+			var blocked = Local("/Contents/A/").TrimEnd('/', '\\');
+			Directory.CreateDirectory(Path.GetDirectoryName(blocked));
+			File.WriteAllText(blocked, "in the way");
+			var progress = new Progress();
+			await Get<IVersionService>().Download(new[] { D("/Contents/A/"), D("/Contents/B/") }, progress, progress, progress);
+			Assert.NotEmpty(progress.Errors);
+			Assert.Equal("b", File.ReadAllText(Local("/Contents/B/b.txt")));
 		}
 
 		[Fact]

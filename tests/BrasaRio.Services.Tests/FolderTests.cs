@@ -30,6 +30,9 @@ namespace BrasaRio.Services.Tests
 			Assert.Equal("Case 1", item.Tags.First(t => t.Id == "DAV:displayname").Value);
 			var files = await folders.Browse(new BrowseCriteria { Path = P("/Contents/Case 1/"), Columns = columns });
 			Assert.Equal(4, files.Items.Single().Tags.First(t => t.Id == "DAV:getcontentlength").Value);
+			Server.Store.Get("/Contents/Case 1/letter.txt").Length = 3L << 30;
+			var large = await folders.Browse(new BrowseCriteria { Path = P("/Contents/Case 1/"), Columns = columns });
+			Assert.Equal(3L << 30, large.Items.Single().Tags.First(t => t.Id == "DAV:getcontentlength").Value);
 			// The list binds column i to each row's Tags[i].
 			Assert.Equal(files.Columns.Select(c => c.Id), files.Items.Single().Tags.Take(files.Columns.Count).Select(t => t.Id));
 		}

@@ -25,6 +25,12 @@ namespace BrasaRio.Services.Tests
 			Assert.Single(check.RestorableObjects);
 			await trash.RestoreFrom(new List<ObjectDescriptor> { D("/Trash/admin/Contents/A/x.txt") }, progress, progress);
 			Assert.NotNull(Server.Store.Get("/Contents/A/x.txt"));
+			Seed("/Contents/B/w.txt", "w");
+			await trash.MoveTo(new List<ObjectDescriptor> { D("/Contents/B/") }, progress, progress);
+			Seed("/Contents/A/z.txt", "another z");
+			var clash = await trash.CheckRestoringDocuments(new[] { D("/Trash/admin/Contents/A/z.txt"), D("/Trash/admin/Contents/B/") }, progress);
+			Assert.Equal("/Trash/admin/Contents/A/z.txt", Assert.Single(clash.ExistingDocuments).Path.ToString());
+			Assert.Equal("/Trash/admin/Contents/B/", Assert.Single(clash.RestorableObjects).Path.ToString());
 			var deleted = await trash.Delete(new[] { D("/Trash/admin/Contents/A/y.txt") }, progress);
 			Assert.Single(deleted.DeletedObjects);
 			Assert.Null(Server.Store.Get("/Trash/admin/Contents/A/y.txt"));

@@ -97,10 +97,10 @@ namespace BrasaRio.Client.Converters
 
         private object ConvertFileSize(object value)
         {
-            // Only int sizes are formatted, so sizes stay below 2 GB; other types pass through
-            // unchanged.
-            if (value is int length)
+            // Int and long sizes are formatted; other types pass through unchanged.
+            if (value is int || value is long)
             {
+                long length = System.Convert.ToInt64(value);
                 string[] suffix = { "B", "KB", "MB", "GB", "TB", "PB", "EB" };
                 if (length == 0)
                 {

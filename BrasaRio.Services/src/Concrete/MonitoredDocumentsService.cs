@@ -486,7 +486,7 @@ namespace BrasaRio.Services.Concrete
             var uiPreferences = await uiPreferencesHelper.Load();
             if (uiPreferences.AwaitingFirstCheckInPaths?.Any() == true)
             {
-                uiPreferences.AwaitingFirstCheckInPaths.AddRange(addedDocuments.Select(d => d.Path.ToString()));
+                uiPreferences.AwaitingFirstCheckInPaths.AddRange(addedDocuments.Select(d => d.Path.ToString()).Except(uiPreferences.AwaitingFirstCheckInPaths));
             }
             else
             {

@@ -424,7 +424,7 @@ namespace BrasaRio.Services.Concrete
         }
 
         /// <summary>
-        /// Folders whose restore path is free are added to neither list in checkResult.
+        /// Folders whose restore path is free are restorable as they stand.
         /// </summary>
         private void CheckDocumentsAndFolders(List<ObjectDescriptor> objectsToCheck, List<FoundObject> foundObjects,
                                                 List<string> existingFolderTrashPaths, RestoreCheckResult checkResult,
@@ -442,6 +442,10 @@ namespace BrasaRio.Services.Concrete
                 else if (foundObjects.Any(p => p.Path.ToString() == restoredPath))
                 {
                     existingFolderTrashPaths.Add(o.Path.ToString());
+                }
+                else
+                {
+                    checkResult.RestorableObjects.Add(o);
                 }
             }
         }

@@ -812,8 +812,10 @@ namespace BrasaRio.Services.Concrete
 
           if (checkInObject.Type == ObjectType.Folder)
           {
-            // Missing subfolders are created before the folder's own checkout is undone.
+            // Missing subfolders are created and new local files added before the folder's own
+            // checkout is undone.
             await checkInHelper.CreateSubfolders(preparedResult, checkInObject, progress, result);
+            await checkInHelper.FirstCheckInDocuments(preparedResult, checkInObject, progress, result, cleanAfterCheckIn, allTags);
             if (progress?.CancellationToken.IsCancellationRequested == true)
             {
               return result;
@@ -894,7 +896,7 @@ namespace BrasaRio.Services.Concrete
                                  }
 
                                  // Tasks run at the same time and all add to the shared
-                                 // `result.ChangedObjects`.
+                                 // `result.ChangedObjects`, under its lock.
                                  await UndoCheckOutForObject(objectToUndoLock, result, cleanAfterUndoLock);
                                  progress?.Step(TrimFileProgressMessage(ServicesTerms.Version_Message_UndoCheckOut, versionServiceHelper.GetObjectName(objectToUndoLock), progress.MessageMaxLenght));
                                  return new FileTaskResult { Success = true };
@@ -932,7 +934,10 @@ namespace BrasaRio.Services.Concrete
       {
         // The local copy is cleaned or made read-only only after the server accepted the undo.
         checkInHelper.CleanOrSetReadonlyDocument(checkedOutObject, cleanAfterUndoLock);
-        result.ChangedObjects.Add(checkedOutObject);
+        lock (result.ChangedObjects)
+        {
+          result.ChangedObjects.Add(checkedOutObject);
+        }
       }
     }
 
@@ -1536,9 +1541,8 @@ namespace BrasaRio.Services.Concrete
           {
             if (fileOperationHelper != null)
             {
-              // Here a true answer ends the download, the opposite of the illegal-characters
-              // handling above.
-              if (fileOperationHelper.HandleException(ex, createdFolder))
+              // As in the illegal-characters handling above, a false answer ends the download.
+              if (!fileOperationHelper.HandleException(ex, createdFolder))
               {
                 return result;
               }

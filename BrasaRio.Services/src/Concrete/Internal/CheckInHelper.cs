@@ -105,9 +105,9 @@ namespace BrasaRio.Services.Concrete.Internal
           }
         }
 
-        // Lists the folder's existing server children; local subfolders and files missing from
-        // this list become items to create or add.
-        var newDocuments = await webDavHelper.Client.PropertyFind(folder.Path, Depth.CurrentOnly,
+        // Lists the folder's existing server contents at every depth; local subfolders and files
+        // missing from this list become items to create or add.
+        var newDocuments = await webDavHelper.Client.PropertyFind(folder.Path, Depth.Infinity,
           new List<PropertyToFind>());
         if (newDocuments.Success)
         {
@@ -317,8 +317,11 @@ namespace BrasaRio.Services.Concrete.Internal
           await webDavHelper.AddExistingDocument(sourcePath, addedDocument, properties,
             new FileProgressHelper(progress));
           CleanOrSetReadonlyDocument(addedDocument, cleanAfterCheckIn);
-          // Tasks run concurrently, so ChangedObjects is appended from several threads at once.
-          result.ChangedObjects.Add(addedDocument);
+          // Tasks run concurrently, so each append to ChangedObjects takes its lock.
+          lock (result.ChangedObjects)
+          {
+            result.ChangedObjects.Add(addedDocument);
+          }
 
           return new FileTaskResult { Success = true };
         }));

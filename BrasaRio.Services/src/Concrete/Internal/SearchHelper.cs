@@ -254,7 +254,7 @@ namespace BrasaRio.Services.Concrete.Internal
 				{
 					Name = condition.Tag.Name,
 					Namespace = condition.Tag.Namespace,
-					Type = PropertyValueType.Integer
+					Type = PropertyValueType.Float
 				},
 				Value = condition.Value
 			});

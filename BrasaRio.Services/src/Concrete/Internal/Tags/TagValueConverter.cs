@@ -61,11 +61,15 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
                     break;
 
                 case TagType.Integer:
-                // File sizes beyond int range fail to parse and fall back to the default.
+                // File sizes beyond int range are read as long.
                 case TagType.FileSize:
                     if (int.TryParse(propertyValue?.ToString(), out var parsedInt))
                     {
                         convertedTagValue = parsedInt;
+                    }
+                    else if (type == TagType.FileSize && long.TryParse(propertyValue?.ToString(), out var parsedLong))
+                    {
+                        convertedTagValue = parsedLong;
                     }
                     else if(int.TryParse(defaultValue?.ToString(), out var parsedDefaultInt))
                     {
