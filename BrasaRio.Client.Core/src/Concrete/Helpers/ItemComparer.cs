@@ -39,7 +39,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
       {
         if (item1.Type != ObjectType.Folder && item2.Type == ObjectType.Folder)
         {
-          if (sortDirection != ListSortDirection.Ascending)
+          if (sortDirection == ListSortDirection.Ascending)
             return 1;
 
           return -1;
@@ -47,7 +47,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 
         if (item1.Type == ObjectType.Folder && item2.Type != ObjectType.Folder)
         {
-          if (sortDirection != ListSortDirection.Ascending)
+          if (sortDirection == ListSortDirection.Ascending)
             return -1;
 
           return 1;
@@ -74,8 +74,8 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
           compareResult = StringCompareHelper.Compare(obj1.ToString(), obj2.ToString());
         else if (obj1 is DateTime && obj2 is DateTime)
           compareResult = DateTime.Compare((DateTime)obj1, (DateTime)obj2);
-        else if (obj1 is int && obj2 is int)
-          compareResult = Math.Sign((int)obj1 - (int)obj2);
+        else if ((obj1 is int || obj1 is long) && (obj2 is int || obj2 is long))
+          compareResult = Convert.ToInt64(obj1).CompareTo(Convert.ToInt64(obj2));
       }
 
       // Descending negates the result, so missing values then sort last.

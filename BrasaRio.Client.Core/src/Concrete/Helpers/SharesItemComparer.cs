@@ -24,18 +24,18 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
                 return 0;
             }
 
-            // With the preference on, a non-folder sorts before a folder, so folders come last in
+            // With the preference on, a folder sorts before a non-folder, so folders come first in
             // ascending order.
             if (this.firstFolders)
             {
                 if (xShareListItem.Type != ObjectType.Folder && yShareListItem.Type == ObjectType.Folder)
                 {
-                    return -1;
+                    return 1;
                 }
 
                 if (xShareListItem.Type == ObjectType.Folder && yShareListItem.Type != ObjectType.Folder)
                 {
-                    return 1;
+                    return -1;
                 }
             }
 

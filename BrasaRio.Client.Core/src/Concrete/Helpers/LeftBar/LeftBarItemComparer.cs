@@ -35,16 +35,16 @@ namespace BrasaRio.Client.Core.Concrete.Helpers.LeftBar
 
             if (this.firstFolders)
             {
-                // A non-folder sorts before a folder here, so folders end up after other items
+                // A folder sorts before a non-folder here, so folders end up before other items
                 // when the preference is on.
                 if (first.Type != ObjectType.Folder && second.Type == ObjectType.Folder)
                 {
-                    return -1;
+                    return 1;
                 }
 
                 if (first.Type == ObjectType.Folder && second.Type != ObjectType.Folder)
                 {
-                    return 1;
+                    return -1;
                 }
             }
 
