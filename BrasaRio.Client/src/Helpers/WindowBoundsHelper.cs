@@ -9,12 +9,12 @@ namespace BrasaRio.Client.Helpers
             DependencyProperty.RegisterAttached("Bounds", typeof(WindowBounds), typeof(Window),
                 new PropertyMetadata(new WindowBounds(), BoundsPropertyChanged));
 
-        public static bool GetBounds(DependencyObject element)
+        public static WindowBounds GetBounds(DependencyObject element)
         {
-            return (bool)element.GetValue(BoundsProperty);
+            return (WindowBounds)element.GetValue(BoundsProperty);
         }
 
-        public static void SetBounds(DependencyObject element, bool value)
+        public static void SetBounds(DependencyObject element, WindowBounds value)
         {
             element.SetValue(BoundsProperty, value);
         }

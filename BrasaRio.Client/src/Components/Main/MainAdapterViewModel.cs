@@ -170,8 +170,7 @@ namespace BrasaRio.Client.Components.Main
         }
 
         /// <summary>
-        /// Only the main window's first two owned windows are copied, so an error dialog further
-        /// down the list is not found. CopyTo throws if the main window owns more than two.
+        /// All of the main window's owned windows are copied and searched for an open error dialog.
         /// </summary>
         internal bool HasOpenedErrorDialogs
         {
@@ -179,7 +178,7 @@ namespace BrasaRio.Client.Components.Main
             {
                 return Application.Current.Dispatcher.Invoke(() =>
                 {
-                    var windows = new Window[2];
+                    var windows = new Window[Application.Current.MainWindow?.OwnedWindows.Count ?? 0];
                     Application.Current.MainWindow?.OwnedWindows.CopyTo(windows, 0);
 
                     return windows.Count(w =>
