@@ -37,6 +37,8 @@ namespace BrasaRio.WebDavClient.Tests
 				HttpListenerContext second = await listener.GetContextAsync();
 				authorization = second.Request.Headers["Authorization"];
 				second.Response.AddHeader("x-brasario-username", "ann");
+				second.Response.AddHeader("x-brasario-userIsAdmin", "1");
+				second.Response.AddHeader("x-brasario-userCapabilities", "ADDF,DELD,AQRY");
 				second.Response.Close();
 			});
 
@@ -52,6 +54,7 @@ namespace BrasaRio.WebDavClient.Tests
 
 				Assert.True(result.Success);
 				Assert.Equal("ann", result.UserName);
+				Assert.False(result.UserIsAdmin);
 			}
 
 			// RFC 2069: response = MD5(MD5(user:realm:password) ":" nonce ":" MD5(method ":" uri))
