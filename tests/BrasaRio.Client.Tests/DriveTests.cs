@@ -47,6 +47,25 @@ namespace BrasaRio.Client.Tests
 			Assert.Equal(Encoding.UTF8.GetBytes("my notes"), Read(drive, @"\Home\ann\notes.txt"));
 		}
 
+		[Fact]
+		public async Task ADocumentCheckedOutToAnotherUserIsNotReplacedByARename()
+		{
+			Seed("/Contents/Case 7/letter.txt", Encoding.UTF8.GetBytes("original"));
+			Server.Store.Get("/Contents/Case 7/letter.txt").CheckedOutBy = "bob";
+			await Connect();
+			var drive = Operations();
+			Assert.Equal(Encoding.UTF8.GetBytes("original"), Read(drive, @"\Contents\Case 7\letter.txt"));
+			var draft = new Handle();
+			Assert.Equal(DokanResult.Success, drive.CreateFile(@"\Contents\Case 7\draft.txt", FileAccess.GenericWrite, FileShare.None, FileMode.CreateNew, FileOptions.None, FileAttributes.Normal, draft));
+			Assert.Equal(DokanResult.Success, drive.WriteFile(@"\Contents\Case 7\draft.txt", Encoding.UTF8.GetBytes("draft"), out _, 0, draft));
+			drive.Cleanup(@"\Contents\Case 7\draft.txt", draft);
+			drive.CloseFile(@"\Contents\Case 7\draft.txt", draft);
+
+			Assert.NotEqual(DokanResult.Success, drive.MoveFile(@"\Contents\Case 7\draft.txt", @"\Contents\Case 7\letter.txt", true, new Handle()));
+			Assert.Equal(Encoding.UTF8.GetBytes("original"), Read(drive, @"\Contents\Case 7\letter.txt"));
+			Assert.Equal(Encoding.UTF8.GetBytes("draft"), Read(drive, @"\Contents\Case 7\draft.txt"));
+		}
+
 		private IDokanOperations Operations()
 		{
 			// DriveHelper creates it from its own services when it mounts the drive.

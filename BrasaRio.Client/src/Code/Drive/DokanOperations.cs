@@ -302,9 +302,12 @@ internal class DokanOperations : IDokanOperations
                             // A missing local copy is allowed only for a versioned document that
                             // has not been tried yet. That open goes on to CheckoutOrDownload,
                             // which fetches or checks it out.
-                            if (!isVersionedFile || missedFiles.Contains(fullPath))
+                            lock (missedFiles)
                             {
-                                result = DokanResult.FileNotFound;
+                                if (!isVersionedFile || missedFiles.Contains(fullPath))
+                                {
+                                    result = DokanResult.FileNotFound;
+                                }
                             }
                         }
                         
@@ -415,7 +418,10 @@ internal class DokanOperations : IDokanOperations
                         }
                         // Records the path so later write opens of this document skip the server
                         // checkout.
-                        missedFiles.Add(fullPath);
+                        lock (missedFiles)
+                        {
+                            missedFiles.Add(fullPath);
+                        }
                     }
                 }
                 else
@@ -423,7 +429,12 @@ internal class DokanOperations : IDokanOperations
                     // The document has no local copy yet. It is checked out only on the first
                     // attempt for this path; later opens that require an existing file get
                     // FileNotFound from CreateFile.
-                    if (!missedFiles.Contains(fullPath))
+                    bool missed;
+                    lock (missedFiles)
+                    {
+                        missed = missedFiles.Contains(fullPath);
+                    }
+                    if (!missed)
                     {
                         VersionResult versionResult = versionService.CheckOut(new List<ObjectDescriptor> { item.Information }, null, null, null, true).GetAwaiter().GetResult();
                         CorrectAttributes(fullPath);
@@ -431,13 +442,21 @@ internal class DokanOperations : IDokanOperations
                         {
                             RefreshFileDirectory(fullPath);
                         }
-                        missedFiles.Add(fullPath);
+                        lock (missedFiles)
+                        {
+                            missedFiles.Add(fullPath);
+                        }
                     }
                 }
             }
             else if (!fileExists)
             {
-                if (!missedFiles.Contains(fullPath))
+                bool missed;
+                lock (missedFiles)
+                {
+                    missed = missedFiles.Contains(fullPath);
+                }
+                if (!missed)
                 {
                     try
                     {
@@ -452,7 +471,10 @@ internal class DokanOperations : IDokanOperations
                     
                     // Added even when the download failed, so a retried open is not downloaded
                     // again; it gets FileNotFound instead.
-                    missedFiles.Add(fullPath);
+                    lock (missedFiles)
+                    {
+                        missedFiles.Add(fullPath);
+                    }
                     if (result == QuotaExceeded)
                     {
                         // Shown only once per path, since the path is now in missedFiles.
@@ -792,8 +814,11 @@ internal class DokanOperations : IDokanOperations
                     if (item != null && item.Information.Type == ObjectType.Document && !item.IsLocal)
                     {
                         result = CheckoutOrDownload(fullPathNew, true, item, true);
-                        File.Delete(fullPathNew);
-                        File.Move(fullPathOld, fullPathNew);
+                        if (result == DokanResult.Success)
+                        {
+                            File.Delete(fullPathNew);
+                            File.Move(fullPathOld, fullPathNew);
+                        }
                     }
                     else
                     {
