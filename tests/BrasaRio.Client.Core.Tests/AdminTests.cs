@@ -80,6 +80,23 @@ namespace BrasaRio.Client.Core.Tests
 		}
 
 		[Fact]
+		public async Task AReportWithNoParametersThatDoesNotRunByItselfRunsOnRefresh()
+		{
+			Seed("/Contents/a.txt", "a");
+			Seed("/BrasaRioConfig/Reports/All.dmReport.xml", "<dmReport><description>All</description>"
+				+ "<sql autorun=\"no\">SELECT name FROM documents WHERE path LIKE '/Contents/%' ORDER BY name</sql></dmReport>");
+			await Connect();
+			await WaitFor(() => Synced("/BrasaRioConfig/Reports/All.dmReport.xml"));
+			var report = (await Get<IReportsService>().List()).Single();
+			var dialog = Get<ReportViewModel>(new NamedParameter("parameters", new ReportDialogParameters { Report = report }));
+
+			await WaitFor(() => dialog.Refresh.CanExecute(null));
+			dialog.Refresh.Execute(null);
+			await WaitFor(() => dialog.Items?.Count > 0);
+			Assert.Equal(new object[] { "a.txt" }, Assert.Single(dialog.Items).Values);
+		}
+
+		[Fact]
 		public async Task TemplateManagerShowsADocumentsTagValuesAndKeepsThemOnLeavingIt()
 		{
 			Seed("/Contents/c.txt", "c");

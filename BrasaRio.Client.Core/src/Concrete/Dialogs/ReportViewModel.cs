@@ -285,7 +285,8 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                 Thread.CurrentThread.ManagedThreadId));
 
             // Refresh stays off until a run has finished, because IsRefreshEnabled becomes true
-            // only in RunReport's finally.
+            // in RunReport's finally, or, for a report with no parameters to enter, once it has
+            // loaded.
             return !isBusy && IsRefreshEnabled;
         }
 
@@ -320,7 +321,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             // clears it in its own finally.
             BlockScreenModel.IsBusy = false;
 
-            Parameters = MapParameters(report.Parameters, parameterValues);
+            Parameters = MapParameters(report.Parameters ?? new List<BrasaRio.Services.Models.Reports.ReportParameter>(), parameterValues);
 
             descriptionTemplate = report.Description.TrimStart(' ');
             
@@ -341,6 +342,7 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
                     Trace.WriteLine("ELSE BEFORE UPDATE PROPS");
                     InfoVisibility = true;
                     DialogMessage = CoreTerms.Report_Text_EnterParametrs;
+                    IsRefreshEnabled = !CanOpenParameters(Parameters);
                     // Description is cleared first so that FormDescription, which fills it only
                     // while it is empty, rebuilds it from the template.
                     Description = "";

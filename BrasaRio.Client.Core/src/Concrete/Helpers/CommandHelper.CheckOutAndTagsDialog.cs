@@ -28,7 +28,7 @@ namespace BrasaRio.Client.Core.Concrete.Helpers
 			try
 			{
 				var operationCallback = new FileOperationHelper(dialogsService.Value, fileSystemHelper, ClientTerms.FileOperationHelper_CheckOutOperationName);
-				// Overwrite prompts are asked only when the preference is Yes. The final true
+				// Overwrite prompts are asked only when the preference is OnlyIfWritable. The final true
 				// argument is passed to the version service as given.
 				var result = await versionService.CheckOut(objectsToCheckOut.ToList(), operationProgress, new DownloadHelper(dialogsService.Value, fileSystemHelper, preferences.AskOnFileOverwrite == AskOnFileOverwriteType.OnlyIfWritable), operationCallback, true);
 				var changed = result != null && result.ChangedObjects.Any();
