@@ -25,7 +25,15 @@ namespace BrasaRio.Client.Core.Tests
 				var dialog = View<UpdateDocumentTagsViewModel>(new NamedParameter("parameters", parameters));
 				var tags = dialog.UpdateTagsControlModel;
 				await WaitFor(() => !tags.SpinnerModel.IsBusy && tags.UpdateTagValuesControl.Tags.Any(t => t.Id == tag));
-				tags.UpdateTagValuesControl.Tags.Single(t => t.Id == tag).Value = value;
+				if (value != null)
+				{
+					tags.UpdateTagValuesControl.Tags.Single(t => t.Id == tag).Value = value;
+				}
+				else
+				{
+					tags.UpdateTagValuesControl.SelectedItem = tags.UpdateTagValuesControl.Tags.Single(t => t.Id == tag);
+					tags.UpdateTagValuesControl.RemoveTag.Execute(null);
+				}
 				// The view pushes its validity into IsViewValid.
 				tags.UpdateTagValuesControl.IsViewValid = true;
 				tags.Save.Execute(null);
@@ -35,6 +43,9 @@ namespace BrasaRio.Client.Core.Tests
 
 			var values = await Get<IDocumentsService>().DocumentsTagValues((await Save("DAV:comment", "signed", "/Contents/A/a.txt", "/Contents/A/b.txt")).Documents);
 			Assert.All(values.Values, v => Assert.Equal("signed", v.Single(t => t.Id == "DAV:comment").Value));
+			// Deleting a row removes the value the document holds.
+			await Save("DAV:comment", null, "/Contents/A/b.txt");
+			Assert.DoesNotContain(await Get<IDocumentsService>().DocumentTagValues(D("/Contents/A/b.txt")), t => t.Id == "DAV:comment" && t.Value != null);
 
 			// The name row renames a document as it is checked in after its tags.
 			var versions = Server.Store.Get("/Contents/A/a.txt").Versions.Count;

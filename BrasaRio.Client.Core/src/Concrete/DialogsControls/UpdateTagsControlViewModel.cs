@@ -559,8 +559,9 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 documentTagValues = new List<TagValue>(); 
             }
             
-            // This assignment is replaced a few lines later by the folder values, so removal and
-            // change detection compare against folder tag values.
+            // This assignment is replaced below by the folder values, and those are then overlaid
+            // by the document's own values that the list shows, so removal and change detection
+            // compare against the values the list starts with.
             _initialValues = documentTagValues;
 
             List<PickListValue> templatesNames;
@@ -584,6 +585,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
             var reorderedTags = ReorderTagsAccordingTo(folderDocumentTags, tags);
             _documentTags = new ObservableCollection<ObjectTagValue>(reorderedTags);
+            _initialValues = _initialValues.Where(v => documentTagValues.All(d => d.Id != v.Id))
+                .Concat(documentTagValues.Where(v => _documentTags.Any(t => t.Id == v.Id))).ToList();
             SetActualTagList();
         }
 
