@@ -606,7 +606,7 @@ namespace BrasaRio.Client.Helpers
         {
             var checkedOutFiles = checkoutObjects
                 .Where(o => o.Type == ObjectType.Document)
-                .Select(LocalName)
+                .Select(o => PrefixLongPath(LocalName(o)))
                 .ToList();
 
             var checkedOutFolders = checkoutObjects
