@@ -50,6 +50,8 @@ namespace BrasaRio.Services.Tests
 			})).SearchResults.Items.Select(i => i.Path.ToString().Substring(12)));
 			Assert.Equal("big.txt", await Find(new IntegerSearchCondition { Tag = await Tag("BRASARIO:Pages"), Operator = IntegerSearchOperator.GreaterOrEquals, Value = 10 }));
 			Assert.Equal("big.txt", await Find(new PicklistSearchCondition { Tag = await Tag("BRASARIO:Status"), Value = "C" }));
+			// A picklist criterion with no tag is dropped, and the search with no conditions left still runs.
+			Assert.Equal("", await Find(new PicklistSearchCondition { Value = "C" }));
 			Assert.Equal("big.txt", await Find(new DateSearchCondition { Tag = await Tag("BRASARIO:Due"), Operator = DateSearchOperator.Before, Value = new DateTime(2024, 2, 1) }));
 			// "This week" starts on Monday at midnight.
 			var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));

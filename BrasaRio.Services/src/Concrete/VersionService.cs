@@ -346,12 +346,14 @@ namespace BrasaRio.Services.Concrete
                                            };
                                   }
 
-                                  // A failed GET with any other code is not reported. Execution
-                                  // still goes on to the server checkout.
-                                  if (getResult.Success)
+                                  // A failed GET with any other code is returned as an error,
+                                  // before the server checkout.
+                                  if (!getResult.Success)
                                   {
-                                    SaveDocument(checkOutDocument.Path.ToString(), localName, getResult.Body, lastModifiedDates, false);
+                                    ThrowGetException(getResult.ErrorCode, checkOutDocument.Path.ToString());
                                   }
+
+                                  SaveDocument(checkOutDocument.Path.ToString(), localName, getResult.Body, lastModifiedDates, false);
                                 }
                                 catch (Exception ex)
                                 {

@@ -297,7 +297,10 @@ namespace BrasaRio.Services.Concrete.Administration
                     // The existing group element is looked up by InternalName. When none matches,
                     // null is passed to WriteTagGroup.
                     var element = tagsXmlDocument.Descendants().FirstOrDefault(e => e.Name.LocalName == "group" && e.Attribute("group")?.Value == group.Descriptor.InternalName);
-                    await tagWriter.WriteTagGroup(group, element, tagsXmlDocument, tagHelper.GetTagsCache());
+                    // A child's file that cannot be edited stops the save before anything is
+                    // written to this file.
+                    if (!await tagWriter.WriteTagGroup(group, element, tagsXmlDocument, tagHelper.GetTagsCache()))
+                        return new TagResult { Success = false, FileNotAccessible = true };
                     xmlDocumentHelper.UpdateLocalDocument(tagsXmlDocument, tagFileLocalPath);
                     UpdateCacheGroups(group);
                 }

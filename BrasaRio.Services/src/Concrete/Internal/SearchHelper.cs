@@ -287,7 +287,10 @@ namespace BrasaRio.Services.Concrete.Internal
 			List<SearchCondition> searchConditions)
 		{
 			// The picklist tag is looked up among allTags by id so its declared type decides the
-			// property type. If the tag is not found, the condition is skipped.
+			// property type. If the tag is not set or not found, the condition is skipped.
+			if (condition?.Tag == null)
+				return;
+
 			var tag = allTags.FirstOrDefault(t => t.Descriptor.Id == condition.Tag.Id);
 			if (tag == null)
 				return;

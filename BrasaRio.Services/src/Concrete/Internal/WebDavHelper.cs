@@ -523,11 +523,14 @@ namespace BrasaRio.Services.Concrete.Internal
                     isCheckedOut = (await Client.CheckOut(document.Path)).Success;
                 }
 
-                // If the check-out fails, the method returns without uploading and without an
-                // error.
+                // If the check-out fails, nothing is uploaded and the failure is thrown.
                 if (isCheckedOut)
                 {
                     await UpdateAndCheckInDocument(document, newContent);
+                }
+                else
+                {
+                    throw new Exception(string.Format(ServicesTerms.Common_Message_CouldNotSaveContentOfAFile, document.Path));
                 }
             }
             else if (result.ErrorCode is PropertyFindErrorCode.NotFound)

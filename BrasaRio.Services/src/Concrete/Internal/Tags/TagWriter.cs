@@ -31,7 +31,7 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
         /// MetaTagDefinition element, or under the document's root when there is none, in that
         /// element's namespace.
         /// </summary>
-        internal async Task WriteTagGroup(TagGroup group, XElement groupElement, XDocument tagsXmlDocument, TagsCache tagsCache)
+        internal async Task<bool> WriteTagGroup(TagGroup group, XElement groupElement, XDocument tagsXmlDocument, TagsCache tagsCache)
         {
             bool addNew = false;
             
@@ -52,10 +52,11 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
 
             // Children are found by the name stored in tagsCache, so this must run before the
             // cache is refreshed. The cross-file step returns false when a file cannot be edited,
-            // but that result is ignored here.
+            // and then the group is not written either.
             if (!string.IsNullOrEmpty(group.Descriptor.InternalName))
             {
-                await UpdateParentGroupName(group, group.Descriptor.InternalName, tagsXmlDocument, tagsCache);
+                if (!await UpdateParentGroupName(group, group.Descriptor.InternalName, tagsXmlDocument, tagsCache))
+                    return false;
             }
 
             groupElement.SetAttributeValue("displayname", group.Descriptor.DisplayName);
@@ -70,6 +71,7 @@ namespace BrasaRio.Services.Concrete.Internal.Tags
             // addNew makes the current restrictions start empty, so every value that differs from
             // the default gets written.
             SaveRestrictions(group, groupElement, tagsCache, addNew);
+            return true;
         }
 
         /// <summary>
