@@ -48,6 +48,8 @@ namespace BrasaRio.Client.Tests
 			Assert.True(files.CheckFile(local).Exists);
 			Assert.True(File.GetAttributes(local).HasFlag(FileAttributes.ReadOnly));
 			Assert.Equal("/Contents/Case 7/letter.txt", files.ServerName(local));
+			// A write that fails is passed on to the caller.
+			Assert.ThrowsAny<Exception>(() => files.SaveFile(Path.GetDirectoryName(local), new MemoryStream(new byte[] { 1 }), false));
 		}
 
 		[Fact]
@@ -99,7 +101,7 @@ namespace BrasaRio.Client.Tests
 				Items = new System.Collections.Generic.List<System.Collections.Generic.List<object>>
 				{
 					new System.Collections.Generic.List<object> { "big.txt", "Red", 10 },
-					new System.Collections.Generic.List<object> { "small.txt", null, 1 }
+					new System.Collections.Generic.List<object> { "small.txt", "Unlisted", 1 }
 				}
 			};
 
@@ -113,6 +115,8 @@ namespace BrasaRio.Client.Tests
 			Assert.Equal(10d, Convert.ToDouble(sheet.Cells[2, 2].Value));
 			Assert.Equal("FFFC0107", sheet.Row(2).Style.Fill.BackgroundColor.Rgb);
 			Assert.Equal("small.txt", sheet.Cells[3, 1].Value);
+			// A colour name that is not known leaves the row unfilled.
+			Assert.Equal(OfficeOpenXml.Style.ExcelFillStyle.None, sheet.Row(3).Style.Fill.PatternType);
 		}
 	}
 }

@@ -209,11 +209,13 @@ namespace BrasaRio.Client.Helpers
                 case "Bubblegum":  return Color.FromArgb(253, 66, 255);
                 case "Carnation":  return Color.FromArgb(253, 111, 207);
                 default:
-                    // Names not listed fall through to the system colour names. Any exception from
-                    // FromName yields null, which leaves that row's colour unset.
+                    // Names not listed fall through to the system colour names. A name that is
+                    // not one of them, or any exception from FromName, yields null, which leaves
+                    // that row's colour unset.
                     try
                     {
-                        return Color.FromName(color);
+                        var namedColor = Color.FromName(color);
+                        return namedColor.IsKnownColor ? namedColor : (Color?)null;
                     }
                     catch
                     {

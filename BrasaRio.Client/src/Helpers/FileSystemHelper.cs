@@ -410,8 +410,7 @@ namespace BrasaRio.Client.Helpers
 
         /// <summary>
         /// Writes the stream from its start, sets the modification time, and optionally marks the
-        /// file read-only. All exceptions are only logged, so callers cannot tell a failed write
-        /// from a successful one.
+        /// file read-only. An exception is logged and passed on to the caller.
         /// </summary>
         public void SaveFile(string fileName, Stream stream, DateTimeOffset lastModified, bool readOnly)
         {
@@ -472,6 +471,7 @@ namespace BrasaRio.Client.Helpers
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error writing to " + fileName);
+                throw;
             }
             finally
             {

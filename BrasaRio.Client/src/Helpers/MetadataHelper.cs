@@ -47,9 +47,12 @@ namespace BrasaRio.Client.Helpers
         catch (Exception e)
         {
           logger.Error(e, $"Error removing metadata from pdf file: {path}");
+          // A save that failed part way may have left a partial temp file, which must not
+          // replace the original.
+          File.Delete(tempPath);
         }
 
-        // If loading or saving failed, no temp file may exist, and the original is then left
+        // If loading or saving failed, no temp file exists, and the original is then left
         // unchanged.
         if (File.Exists(tempPath))
         {

@@ -512,12 +512,11 @@ namespace BrasaRio.Client.Components.Main
             // repeated logouts show nothing.
             if (errorsList.All(e => e.Title != displayLostConection.Title))
             {
-                errorsList.Add(displayLostConection);
-
-                // The entry is removed after EXCEPTION_TIMEOUT (3 s). After that, the same error
-                // can show again if no error dialog is still open.
+                // The entry is queued only when the dialog shows, and is removed after
+                // EXCEPTION_TIMEOUT (3 s). After that, the same error can show again.
                 if (!HasOpenedErrorDialogs && !handledExceptions.Contains(displayLostConection))
                 {
+                    errorsList.Add(displayLostConection);
                     handledExceptions.Add(displayLostConection);
 
                      // The timer callback runs off the UI thread and changes the same lists that
@@ -822,8 +821,8 @@ namespace BrasaRio.Client.Components.Main
             var success = false;
 
             // Retries at most once a second for about three minutes, and stops early once
-            // IsReconnecting is cleared, for example by a CancelReconnecting message. Thread.Sleep
-            // blocks the calling thread between attempts.
+            // IsReconnecting is cleared, for example by a CancelReconnecting message. The wait
+            // between attempts is awaited, so the UI thread stays free.
             while ((DateTime.Now - startReconnecting).TotalMinutes < 3 && IsReconnecting)
             {
                 try
@@ -858,7 +857,7 @@ namespace BrasaRio.Client.Components.Main
                     success = false;
                 }
 
-                Thread.Sleep(1000);
+                await Task.Delay(1000);
             }
 
             // Reaching this point with IsReconnecting still set means the three-minute window ran

@@ -364,19 +364,20 @@ namespace BrasaRio.Client.Helpers.DragDropFramework
                 if (item.Type == Services.Models.ObjectType.Folder)
                 {
                     // Folder children are loaded by blocking on Task.Run so the async call is not
-                    // resumed on the calling thread while it waits.
+                    // resumed on the calling thread while it waits. Their names are relative to the
+                    // dragged folder's parent, so they start with the folder's own name.
                     foreach (Services.Models.ObjectDescriptor child in Task.Run(async () => { return await sourceContext.LoadFolderChildren(item); })
                                                                           .Result)
                         if (child.Type == Services.Models.ObjectType.Document)
                             fileDescriptorList.Add(new FileDescriptor
                                                    {
-                                                       Name = child.Path.Substring(child.Path.ToString().IndexOf(item.Name, StringComparison.Ordinal)), StreamContents = async () => { return await sourceContext.LoadFile(child); }
+                                                       Name = child.Path.Substring(item.Path.ToString().TrimEnd('/').LastIndexOf('/') + 1), StreamContents = async () => { return await sourceContext.LoadFile(child); }
                                                    });
 
                         else
                             fileDescriptorList.Add(new FileDescriptor
                                                    {
-                                                       Name = child.Path.Substring(child.Path.ToString().IndexOf(item.Name, StringComparison.Ordinal)), IsFolder = true, StreamContents = async () => { return await Task.FromResult(Stream.Null); }
+                                                       Name = child.Path.Substring(item.Path.ToString().TrimEnd('/').LastIndexOf('/') + 1), IsFolder = true, StreamContents = async () => { return await Task.FromResult(Stream.Null); }
                                                    });
                 }
             }
