@@ -114,6 +114,13 @@ namespace BrasaRio.Client.Core.Tests
 			manager.ChangeCurrentSelection.Execute(manager.TemplateTree.Single());
 			await WaitFor(() => manager.IsFolderSelected && !manager.SpinnerModel.IsBusy);
 			Assert.Equal("ACME", (await templates.LoadDocument("Matter/c.txt")).TagValues.Single().Value);
+
+			// With a document selected, a new folder has no place to go, so its Save stays off.
+			manager.ChangeCurrentSelection.Execute(manager.TemplateTree.Single().Children.Single());
+			await WaitFor(() => manager.IsDocumentSelected && !manager.SpinnerModel.IsBusy);
+			manager.CreateFolder.Execute(null);
+			manager.AddFolderToTemplateViewModel.NewFolderName = "Drafts";
+			Assert.False(manager.Save.CanExecute(null));
 		}
 
 		[Fact]

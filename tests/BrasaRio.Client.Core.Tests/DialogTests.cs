@@ -19,6 +19,8 @@ namespace BrasaRio.Client.Core.Tests
 			Seed("/Contents/A/a.txt", "a");
 			Seed("/Contents/A/b.txt", "b");
 			await Connect();
+			// The folder lists its own document tags; the comment row follows them.
+			await Get<IFoldersService>().Save(new FolderProperties { ObjectToUpdate = D("/Contents/A/"), DocumentTags = new List<Services.Models.Tags.FileMetatag> { new Services.Models.Tags.FileMetatag { Namespace = "BRASARIO:", Name = "Client" } } });
 			async Task<UpdateTagsParameters> Save(string tag, string value, params string[] paths)
 			{
 				var parameters = new UpdateTagsParameters { Documents = paths.Select(D).ToList(), UpdateTagsAction = UpdateTagsActionType.UpdateDocument };

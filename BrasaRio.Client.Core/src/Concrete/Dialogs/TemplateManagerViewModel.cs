@@ -578,6 +578,10 @@ namespace BrasaRio.Client.Core.Concrete.Dialogs
             });
 
 
+            // With neither a folder nor a template selected there is nowhere to add the folder,
+            // so Save stays disabled instead of keeping the previous panel's command.
+            Save = commandProvider.CreateRelayCommand(e => false, e => { });
+
             // CurrentFolder.Path already ends with "/", so the new name is appended directly, for
             // example "T/Docs/" plus "New" gives "T/Docs/New/".
             if (!string.IsNullOrEmpty(CurrentFolder.Path))

@@ -359,29 +359,34 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
             SpinnerModel.IsBusy = true;
             BlockScreenModel.IsBusy = true;
 
-            // The busy flags are reset only on normal completion; an exception from saving or
-            // OnUpdate leaves them set.
-            switch (_parameters.UpdateTagsAction)
+            // The busy flags are reset in finally, so an exception from saving or OnUpdate does
+            // not leave the dialog blocked.
+            try
             {
-                case UpdateTagsActionType.UpdateDocument:
-                    await UpdateDocumentTags();
-                    break;
-                default:
-                    var actionUpdateTags = new ActionUpdateTags
-                    {
-                        UpdateObjectTags = GetTagsToUpdate(),
-                    };
+                switch (_parameters.UpdateTagsAction)
+                {
+                    case UpdateTagsActionType.UpdateDocument:
+                        await UpdateDocumentTags();
+                        break;
+                    default:
+                        var actionUpdateTags = new ActionUpdateTags
+                        {
+                            UpdateObjectTags = GetTagsToUpdate(),
+                        };
 
-                    actionUpdateTags.ActionAfterCreate = ActionAfterCreate;
+                        actionUpdateTags.ActionAfterCreate = ActionAfterCreate;
                     
-                    _parameters.OnUpdate(actionUpdateTags, ApplyToAll);
+                        _parameters.OnUpdate(actionUpdateTags, ApplyToAll);
 
-                    Close?.Invoke(this, new EventArgs());
-                    break;
+                        Close?.Invoke(this, new EventArgs());
+                        break;
+                }
             }
-
-            SpinnerModel.IsBusy = false;
-            BlockScreenModel.IsBusy = false;
+            finally
+            {
+                SpinnerModel.IsBusy = false;
+                BlockScreenModel.IsBusy = false;
+            }
         }
 
         /// <summary>
@@ -480,15 +485,15 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 var mergedTags = await LoadFolderTagValues(documents);
                 var mergedObjectTags = MappedTags(_parameters.MergeTagsToSet ?? new MasterMergeTags(), mergedTags);
 
-                // Merge tags not already in the list are put at the front; each insert at 0
-                // reverses their relative order.
+                // Merge tags not already in the list are put at the front, ahead of the other
+                // tags that are not folder tags; each insert at 0 reverses their relative order.
                 foreach (var tag in mergedObjectTags.Where(t => !tags.Contains(t)))
                 {
                     tags.Insert(0, tag);
                 }
 
-                // Reordering by folder tags drops any tag that is not a folder tag, including the
-                // added comment and merge tags, whenever the folder list is not empty.
+                // Reordering puts the folder tags first, in folder order; the merge tags, the
+                // comment and any other tag follow them.
                 var reorderedTags = ReorderTagsAccordingTo(folderDocumentTags,tags);
 
                 _applyToAllTags = new ObservableCollection<ObjectTagValue>(reorderedTags);
@@ -591,8 +596,9 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
         }
 
         /// <summary>
-        /// An empty order list returns the target unchanged, with no ordering and no filtering.
-        /// Otherwise only tags found in orderedTags remain, in that order.
+        /// An empty order list returns the target unchanged. Otherwise the tags found in
+        /// orderedTags come first, in that order, and the others (merge, comment and further
+        /// document tags) follow in their own order.
         /// </summary>
         private ObservableCollection<ObjectTagValue> ReorderTagsAccordingTo(List<ObjectTag> orderedTags, ObservableCollection<ObjectTagValue> target)
         {
@@ -607,6 +613,8 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
                 
                 if (found != null) result.Add(found);
             }
+            foreach (var tag in target.Where(t => orderedTags.All(o => o.Id != t.Id)))
+                result.Add(tag);
             return result;
         }
 
@@ -866,10 +874,15 @@ namespace BrasaRio.Client.Core.Concrete.DialogsControls
 
             var progress = _progressHelper.StartProgress();
 
-            // Complete is not reached if UpdateTags throws.
-            await _versionService.UpdateTags(updateTags, progress);
-
-            progress.Complete();
+            // Complete runs even if UpdateTags throws, so the progress does not stay open.
+            try
+            {
+                await _versionService.UpdateTags(updateTags, progress);
+            }
+            finally
+            {
+                progress.Complete();
+            }
         }
 
         /// <summary>

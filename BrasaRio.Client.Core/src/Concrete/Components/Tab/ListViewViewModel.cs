@@ -2132,13 +2132,15 @@ namespace BrasaRio.Client.Core.Concrete.Components.Tab
 
             SelectedItems?.Clear();
             ListView view = null;
-            // If loading fails, the method returns and the previous rows stay on screen.
+            // If loading fails, the error is shown, the method returns and the previous rows stay
+            // on screen.
             try
             {
                 view = await Load(folder).ConfigureAwait(false);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                messageHub.Publish(new ErrorMessage { Exception = exception });
                 return;
             }
 
