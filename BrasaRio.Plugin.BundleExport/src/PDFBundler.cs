@@ -55,13 +55,14 @@ namespace BrasaRio.Plugin.BundleExport
             var summary = new BundleSummary {
                 Success = false
             };
-            // ToDictionary throws on a duplicate path, and that ends up in ErrorMessage.
-            var documentSizes = parameters.Files.ToDictionary(x => x, x => new FileInfo(x).Length);
-            var status = new Status {
-                DocumentsCount = parameters.Files.Count
-            };
             try
             {
+                // ToDictionary throws on a duplicate path, and FileInfo.Length on a missing file;
+                // both end up in ErrorMessage.
+                var documentSizes = parameters.Files.ToDictionary(x => x, x => new FileInfo(x).Length);
+                var status = new Status {
+                    DocumentsCount = parameters.Files.Count
+                };
                 if (documentSizes.Sum(x => x.Value) < parameters.BundleMaxSize)
                 {
                     ConcatDocuments(documentSizes.Keys.ToList(), parameters.OutputFileName, parameters.BatesNumbering, parameters.LinkTOC, null, null, status);

@@ -63,6 +63,10 @@ namespace BrasaRio.Plugins.Tests
 
 			Assert.True(summary.Success, summary.ErrorMessage);
 			Assert.Equal(1 + 2, PageCount(output));
+			// A missing file comes back in ErrorMessage like any other failure.
+			summary = new PDFBundler().Bundle(new BundleParameters { Files = new List<string> { Path.Combine(folder, "missing.pdf") }, BatesNumbering = null, BundleMaxSize = 1L << 30, OutputFileName = output });
+			Assert.False(summary.Success);
+			Assert.NotNull(summary.ErrorMessage);
 		}
 
 		[Fact]
